@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+
+namespace SelmeTia
+{
+    namespace Models.Helpers
+    {
+        public class PKBApiMedicationPostResponse
+        {
+            [JsonProperty(PropertyName = "id")]
+            public string NewPKBGuid { get; set; }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelmeTia.Models.CacheDB
+{
+    public class MedicineCache : Base<MedicineCache>
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace SelmeTia.Models.CacheDB
+{
+    public class ReadingsCache : Base<ReadingsCache>
+    {
+        public string json { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelmeTia.ViewModels.Authentication
+{
+    public enum AccountType
+    {
+        Both, New, Existing, Locked
+    }
+}

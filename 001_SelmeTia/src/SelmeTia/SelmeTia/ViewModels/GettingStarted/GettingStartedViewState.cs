@@ -1,0 +1,8 @@
+namespace SelmeTia.ViewModels.GettingStarted
+{
+    enum GettingStartedViewState
+    {
+        AddMedicine,
+        CreateAccount
+    };
+}

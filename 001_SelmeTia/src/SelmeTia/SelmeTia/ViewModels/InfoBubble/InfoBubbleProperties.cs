@@ -1,0 +1,13 @@
+namespace SelmeTia.ViewModels.InfoBubble
+{
+    public enum InfoBubbleType
+    {
+        IntakesSchedule,
+        Medication,
+        DossierDiary,
+        DossierFeeling,
+        DossierPersonalInfo,
+        PharmacyMessages,
+        PharmacyOrders
+    }
+}

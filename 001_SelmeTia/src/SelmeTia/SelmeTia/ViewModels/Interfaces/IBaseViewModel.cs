@@ -1,0 +1,9 @@
+namespace SelmeTia.ViewModels.Interfaces
+{
+    public interface IBaseViewModel
+    {
+        void WillDisappear();
+        void DidDismiss(bool successFull);
+        void DidGoBack();
+    }
+}

@@ -1,0 +1,10 @@
+namespace SelmeTia.ViewModels.Interfaces
+{
+    public enum PermissionStatus
+    {
+        Unknown,
+        NotRequested,
+        Granted,
+        Denied,
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelmeTia.ViewModels.Interfaces
+{
+    public enum ScrollDirection
+    {
+        Top
+    }
+}

@@ -1,0 +1,17 @@
+namespace SelmeTia.ViewModels.MedicineSetupFlow
+{
+    public enum ViewState
+    {
+        NotSet,
+        SelectMedicine,
+        SelectMoment,
+        SelectAmounts,
+        SelectFrequency,
+        SelectPeriod,
+        MomentAmountFrequencyPeriodSummary,
+        NotificationPermissions,
+        Completed,
+        RequestNotificationPermissionsExplanation,
+        DeniedNotificationPermissions,
+    }
+}

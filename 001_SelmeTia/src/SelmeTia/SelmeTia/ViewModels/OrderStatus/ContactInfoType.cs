@@ -1,0 +1,7 @@
+namespace SelmeTia.ViewModels.OrderStatus
+{
+    public enum ContactInfoType
+    {
+        Person, Address
+    }
+}

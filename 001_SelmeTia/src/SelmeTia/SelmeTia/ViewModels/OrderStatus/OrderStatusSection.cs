@@ -1,0 +1,7 @@
+namespace SelmeTia.ViewModels.OrderStatus
+{
+    public enum OrderStatusSection
+    {
+        Header, ContactInfo, OrderStates, Photo, Medicines
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelmeTia.ViewModels.OrderStatus
+{
+    public enum OrderType
+    {
+        Medication, Photo
+    }
+}

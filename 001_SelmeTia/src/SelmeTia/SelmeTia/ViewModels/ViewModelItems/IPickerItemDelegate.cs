@@ -1,0 +1,7 @@
+namespace SelmeTia.ViewModels.ViewModelItems
+{
+    public interface IPickerItemDelegate
+    {
+        void ItemUpdated(int identifier);
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelmeTia.ViewModels.ViewModelItems
+{
+    public enum InputFieldType
+    {
+        Text, Numeric, Phone, Email, Secret, Otp
+    }
+}

@@ -1,0 +1,47 @@
+using SelmeTia.Util;
+
+namespace SelmeTia.ViewModels.ViewModelItems
+{
+    public enum ViewTypes
+    {
+        AppBarViewTransparent,
+        DaySelection,
+        ListHeader,
+        Text,
+        ToggleWithTitle,
+        Medicine,
+        MedicineEditAmount,
+        Moment,
+        MomentSelectable,
+        MomentSetAmounts,
+        MomentWithSummary,
+        AccountProfilePicture,
+        IconText,
+        IconTextWithSubtitle,
+        IconTextWithImageButton,
+        IconTextWithCheckBox,
+        InputField,
+        InputFieldWithIcon,
+        ViewBar,
+        Spacer,
+        ButtonPrimary,
+        ButtonSecondary,
+        ButtonTertiary,
+        ButtonTertiaryInverted,
+        ButtonFlat,
+        ButtonFlatInverted,
+        ProgressBar,
+        ProgressStepper,
+        Picker,
+        DatePicker,
+        Date,
+        TimePicker,
+        Footer,
+        InputFieldWithSurroundingText,
+        RadioButtons,
+        WarningBar,
+        Image,
+        CheckBoxWithText,
+        ImageWithText,
+    }
+}

@@ -1,0 +1,10 @@
+namespace SelmeTia.ViewModels.ViewModelItems
+{
+    public enum WarningBarStyle
+    {
+        Yellow,
+        Red,
+        Peach,
+        DarkTeal
+    }
+}

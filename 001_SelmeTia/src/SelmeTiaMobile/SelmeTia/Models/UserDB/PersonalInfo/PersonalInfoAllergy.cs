@@ -1,0 +1,41 @@
+using Newtonsoft.Json;
+using SQLite;
+using SQLiteNetExtensions.Attributes;
+using SelmeTia.Models.UserDB.PersonalInfo;
+
+namespace SelmeTia.Models.UserDB.PersonalInfo
+{
+    public class PersonalInfoAllergy : SynchedBase<PersonalInfoAllergy, PersonalInfoAllergy, PersonalInfoAllergy.Child>
+    {
+        public enum Child { PersonalInfo }
+
+        protected override void LoadChild(Child child, bool selfIsSaved)
+        {
+            switch (child)
+            {
+                case Child.PersonalInfo:
+                    this.PersonalInfo = PersonalInfo.Instance;
+                    break;
+                default:
+                    break;
+            }
+        }
+
+        #region API values
+
+        #region Local db fields
+
+        public string PersonalInfoId { get; set; }
+
+        #endregion
+
+        public string Description { get; set; }
+
+        #endregion
+        #region Local objects
+
+        [Newtonsoft.Json.JsonIgnore]
+        public PersonalInfo PersonalInfo { get; set; }
+        #endregion
+    }
+}

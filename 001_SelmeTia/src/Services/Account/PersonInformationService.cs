@@ -1,0 +1,18 @@
+using System.Net.Http;
+using SelmeTia.Api;
+using SelmeTia.Database.Repositories;
+using SelmeTia.Models.Intakes;
+using SelmeTia.Models.UserDB;
+using SelmeTia.Models.UserDB.Schedule;
+using SelmeTia.Util;
+using SelmeTia.Util.Attributes;
+using SelmeTia.ViewModels.Schedule;
+using static SelmeTia.Services.DependencyInitializer;
+
+namespace SelmeTia.Services.Account
+{
+    public interface IPersonInformationService
+    {
+        NameInfo GetNameInfo();
+    }
+}

@@ -1,0 +1,8 @@
+namespace SelmeTia.Util
+{
+    public enum DynamicLinkMatchConfidence
+    {
+        Strong,
+        Weak
+    }
+}

@@ -1,0 +1,18 @@
+using Intakes = SelmeTia.Models.Intakes;
+using System;
+
+namespace SelmeTia.ViewModels.ViewModelItems
+{
+    public class MomentViewModelSelectable : MomentViewModel
+    {
+        public readonly bool Selected;
+        public readonly Action ItemSelectionTapped;
+
+        public MomentViewModelSelectable(Intakes.IconType icon, string name, string time, bool selected, Action itemTapAction = null, Action itemSelectionTapped = null)
+            : base(icon, name, time, active: selected, itemTapAction, largeTimes: true)
+        {
+            Selected = selected;
+            ItemSelectionTapped = itemSelectionTapped;
+        }
+    }
+}

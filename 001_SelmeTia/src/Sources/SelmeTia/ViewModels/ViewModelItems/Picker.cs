@@ -1,0 +1,12 @@
+namespace SelmeTia.ViewModels.ViewModelItems
+{
+    public class Picker
+    {
+        public readonly PickerItem[] Items;
+
+        public Picker(PickerItem[] items)
+        {
+            Items = items;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelmeTia.State.Database
+{
+    public interface IDatabaseStateUpdateListener
+    {
+        void DatabaseUpdated(DatabaseState newState);
+    }
+}

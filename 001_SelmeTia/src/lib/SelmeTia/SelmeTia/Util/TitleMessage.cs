@@ -1,0 +1,8 @@
+namespace SelmeTia.Util
+{
+    public struct TitleMessage
+    {
+        public string Title;
+        public string Message;
+    }
+}

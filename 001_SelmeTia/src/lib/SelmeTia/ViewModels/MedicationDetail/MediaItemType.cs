@@ -1,0 +1,14 @@
+using SelmeTia.Util;
+
+namespace SelmeTia.ViewModels.MedicationDetail
+{
+    public enum MediaItemType
+    {
+        Debug,
+        General,
+        MedicineCost,
+        Image,
+        Youtube,
+        Category
+    }
+}

@@ -1,0 +1,14 @@
+namespace SelmeTia.ViewModels.MedicationDetail
+{
+    public enum MedicationDetailSectionType
+    {
+        Stock,
+        Moments,
+        MedicineInfo,
+        AddUserProduct,
+        PersonalSettings,
+        Notes,
+        InfoItems,
+    }
+
+}

@@ -1,0 +1,7 @@
+namespace SelmeTia.ViewModels.MedicationDetail
+{
+    public enum PersonalSettingsRow
+    {
+        Nickname, Prescriber, Colors, ExpirationDate
+    }
+}

@@ -1,0 +1,8 @@
+namespace SelmeTia.ViewModels
+{
+    public enum OrderOverViewSection
+    {
+        Header, ContactInfo, AddressInfo, Medicines, Comment
+    }
+
+}

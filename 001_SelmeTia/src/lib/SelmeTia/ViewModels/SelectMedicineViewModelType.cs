@@ -1,0 +1,8 @@
+namespace SelmeTia.ViewModels
+{
+    public enum SelectMedicineViewModelType
+    {
+        Default,
+        Intake
+    }
+}

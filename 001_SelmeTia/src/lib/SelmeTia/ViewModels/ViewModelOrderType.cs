@@ -1,0 +1,9 @@
+namespace SelmeTia.ViewModels
+{
+    public enum ViewModelOrderType
+    {
+        Email,
+        Ezorg,
+        SelmeTia
+    }
+}

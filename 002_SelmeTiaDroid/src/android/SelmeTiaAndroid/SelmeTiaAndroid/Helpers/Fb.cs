@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Support.V4.App;
+using Android.Views;
+using Android.Widget;
+using Java.Lang;
+using SelmeTia.Hybrid.Logger;
+using Debug = System.Diagnostics.Debug;
+using Exception = System.Exception;
+
+namespace SelmeTia.Droid.Helpers
+{
+    public class Fb
+    {
+        public static void Log(string tag, double? valueToSum = null, Dictionary<string, string> extraParameters = null)
+        {
+            if (tag.Length > 40)
+            {
+				tag = tag.Substring(0, 40);
+            }
+
+			SelmeTia.Util.Analytics.AnalyticsSDkHelper.Instance.LogEvent(tag, valueToSum, extraParameters);
+        }
+    }
+}
