@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using SelmeTia.Models.MedicineDB;
 using SelmeTia.Models.MedicineDB.Enums;
-using SelmeTia.Resources;
 using Xamarin.Essentials;
 
 namespace SelmeTia.Controllers

@@ -1,5 +1,4 @@
 using System;
-using SelmeTia.Resources;
 
 namespace SelmeTia.Models.UserDB.FeelingScore
 {
