@@ -29,12 +29,12 @@ namespace SelmeTia.Util
         protected string errorMessage;
         protected FileStream fs;
 
-        Font headerFont = FontFactory.GetFont("Helvetica", 24f, Font.BOLD, Color.BLACK);
-        Font sectionHeaderFont = FontFactory.GetFont("Segoe UI", 18f, Font.BOLD, Color.BLACK);
-        Font subSectionHeaderFont = FontFactory.GetFont("Segoe UI", 12f, Font.BOLD, Color.BLACK);
-        Font errorLineFont = FontFactory.GetFont("Segoe UI", 12f, Font.ITALIC, Color.BLACK);
-        Font emptyLineFont = FontFactory.GetFont("Segoe UI", 12f, Font.ITALIC, Color.BLACK);
-        Font footerFont = FontFactory.GetFont("Segoe UI", 8f, Font.ITALIC, Color.GRAY);
+        Font headerFont = FontFactory.GetFont("Helvetica", 24f, Font.BOLD, BaseColor.Black);
+        Font sectionHeaderFont = FontFactory.GetFont("Segoe UI", 18f, Font.BOLD, BaseColor.Black);
+        Font subSectionHeaderFont = FontFactory.GetFont("Segoe UI", 12f, Font.BOLD, BaseColor.Black);
+        Font errorLineFont = FontFactory.GetFont("Segoe UI", 12f, Font.ITALIC, BaseColor.Black);
+        Font emptyLineFont = FontFactory.GetFont("Segoe UI", 12f, Font.ITALIC, BaseColor.Black);
+        Font footerFont = FontFactory.GetFont("Segoe UI", 8f, Font.ITALIC, BaseColor.Gray);
 
         public MedicalFileExporter()
         {

@@ -1,0 +1,7 @@
+// Stands in for PCLCrypto's ICryptographicKey (the PCLCrypto package).
+namespace PCLCrypto
+{
+    public interface ICryptographicKey
+    {
+    }
+}
