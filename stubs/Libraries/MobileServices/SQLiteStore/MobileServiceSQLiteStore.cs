@@ -307,7 +307,7 @@ namespace Microsoft.WindowsAzure.MobileServices.SQLiteStore
                 case "BOOLEAN":
                     return new JValue(Convert.ToInt64(value) != 0);
                 case "DATETIME":
-                    return value is string ? new JValue(value) : new JValue(Epoch.AddSeconds(Convert.ToDouble(value)));
+                    return value is string ? new JValue(value) : new JValue(Epoch.AddMilliseconds(Math.Round(Convert.ToDouble(value) * 1000)));
                 case "JSON":
                     return value is string json ? JsonConvert.DeserializeObject<JToken>(json, MobileServiceClient.WireSettings) : new JValue(value);
                 default:
