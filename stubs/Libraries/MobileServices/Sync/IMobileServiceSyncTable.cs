@@ -7,6 +7,7 @@ using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 
 namespace Microsoft.WindowsAzure.MobileServices.Sync
 {
@@ -59,7 +60,8 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
 
         public Task RefreshAsync(T instance)
         {
-            var row = client.SyncContext.Store.Lookup(tableName, ToItem(instance).Value<string>("id"));
+            var contract = (JsonObjectContract)client.Serializer.ContractResolver.ResolveContract(instance.GetType());
+            var row = client.SyncContext.Store.Lookup(tableName, (string)contract.Properties.GetClosestMatchProperty("id").ValueProvider.GetValue(instance));
             if (row != null)
             {
                 using (var reader = row.CreateReader())
