@@ -166,7 +166,8 @@ namespace SelmeTia
         Verbose,
         Debug,
         Warning,
-        Error
+        Error,
+        ERROR = Error
     }
 
     public enum ApiVersion
@@ -189,7 +190,10 @@ namespace SelmeTia
         Enabled,
         Disabled,
         Verify,
-        Unknown
+        Unknown,
+        NonExistent,
+        None = Disabled,
+        Ready = Enabled
     }
 
     public struct OpeningHours

@@ -20,5 +20,17 @@ public enum AlarmScheduleReason
     TimeChanged,
     RegularPlanning,
     BackupRetrieved,
-    MedicinesChanged
+    MedicinesChanged,
+
+    // The Android app's names of the same reasons
+    SystemBootCompleted = Boot,
+    DeviceTimezoneChanged = TimeZoneChanged,
+    APP_UPDATE = AppUpdate,
+    Snooze = Snoozed,
+    RegularAlarmService = RegularPlanning,
+    AlarmReceiver = RecurringNotificationTriggered,
+    MomentChanged = IntakesChanged,
+    IntakeMomentDeleted = IntakesChanged,
+    SettingsChanged = FeelingNotificationsChanged,
+    MedicationRemoved = MedicinesChanged
 }

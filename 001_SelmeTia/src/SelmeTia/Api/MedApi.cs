@@ -12,7 +12,9 @@ namespace SelmeTia.Api
     {
         Android,
         iOS,
-        Unknown
+        Unknown,
+        Windows,
+        IOS = iOS
     }
 
     public interface IMedApi

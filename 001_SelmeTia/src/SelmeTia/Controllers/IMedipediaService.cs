@@ -17,6 +17,8 @@ namespace SelmeTia.Controllers
     {
         Standard,
         FMD,
+        Normal = Standard,
+        GS1 = FMD,
     }
 
     public interface IMedipediaService
@@ -54,7 +56,10 @@ namespace SelmeTia.Controllers
         Existing,
         Replacable,
         Unknown,
-        Ignore
+        Ignore,
+        Barcode = New,
+        SimilarBarcode = Replacable,
+        AlreadyScanned = Existing
     }
 
     public struct MedicineScanResult

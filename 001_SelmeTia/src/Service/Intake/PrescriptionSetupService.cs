@@ -10,9 +10,9 @@ using static SelmeTia.Services.DependencyInitializer;
 
 namespace SelmeTia.Services
 {
-    public enum PrescriptionSetupSectionType { StartStop, Frequency, Moments, DisableSchedule };
-    public enum DosesInputType { Constant, Variable, AtIntake }
-    public enum IntakeFrequencyType { Daily, Weekly, Monthly }
+    public enum PrescriptionSetupSectionType { StartStop, Frequency, Moments, DisableSchedule, Disable = DisableSchedule };
+    public enum DosesInputType { Constant, Variable, AtIntake, OnSchedule }
+    public enum IntakeFrequencyType { Daily, Weekly, Monthly, Customized = Weekly }
     public enum MonthSelectionType { NumberedDay, WeekDay }
 
     public interface IPrescriptionSetupService
@@ -65,6 +65,13 @@ namespace SelmeTia.Services
         /// <summary>
         /// Constructor should load the currently active Prescription based on the provided Prescription
         /// </summary>
-        Prescription
+        Prescription,
+
+        // Older names: a new schedule is made for a user product, an existing one is edited.
+        Create = UserProduct,
+        Manually = UserProduct,
+        ByUserProductId = UserProduct,
+        NewUserProduct = UserProduct,
+        Edit = Prescription
     }
 }

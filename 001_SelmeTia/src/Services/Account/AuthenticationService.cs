@@ -117,7 +117,16 @@ namespace SelmeTia.Services.Account
         /// <summary>
         /// Verification of a user lead to an unhandled result
         /// </summary>
-        Failed
+        Failed,
+        /// <summary>
+        /// The server could not be reached
+        /// </summary>
+        CouldNotConnect,
+
+        Success = Succeeded,
+        OK = Succeeded,
+        BadLoginCredentials = InvalidCredentials,
+        Error = Failed
     }
 
     /// <summary>
@@ -182,7 +191,9 @@ namespace SelmeTia.Services.Account
         /// <summary>
         /// The OTP provided is valid
         /// </summary>
-        Valid
+        Valid,
+        InvalidOtp = Invalid,
+        Succeeded = Valid
     }
 
     /// <summary>

@@ -19,6 +19,10 @@ namespace SelmeTia.Util
         Small,
         Medium,
         Large,
-        XLarge
+        XLarge,
+        Phone = Small,
+        Phablet = Medium,
+        Tablet = Large,
+        Laptop = XLarge
     }
 }

@@ -3,6 +3,7 @@ namespace SelmeTia.Util
     public enum DynamicLinkMatchConfidence
     {
         Strong,
-        Weak
+        Weak,
+        Soft = Weak
     }
 }

@@ -13,7 +13,14 @@ namespace SelmeTia.Models.UserDB.FeelingScore
         EvenSpreadThree,
         EvenSpreadFive,
         EveryDay,
-        EveryWeek
+        EveryWeek,
+        OnWeekday,
+        OnLastAllergyAttack,
+        OnAllergyAttack,
+        OnMedicineUsage,
+        Off = None,
+        DailyAt = EveryDay,
+        WeeklyAt = EveryWeek
     }
 
     public static class FeelingScoreNotificationOptionExtensions

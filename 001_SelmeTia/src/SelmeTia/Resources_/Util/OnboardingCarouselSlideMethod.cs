@@ -3,6 +3,7 @@ namespace SelmeTia.Util
     public enum OnboardingCarouselSlideMethod
     {
         Auto,
-        Manual
+        Manual,
+        Automatic = Auto
     }
 }

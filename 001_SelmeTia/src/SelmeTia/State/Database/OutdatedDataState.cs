@@ -1,6 +1,7 @@
 using Microsoft.WindowsAzure.MobileServices.SQLiteStore;
 using Microsoft.WindowsAzure.MobileServices.Sync;
 
+using SelmeTia.Api;
 using SelmeTia.Models.UserDB;
 using SelmeTia.State.App;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using SelmeTia.Models.UserDB.Order;
+using SelmeTia.Models.Helpers;
 using SharedResources;
 
 namespace SelmeTia.ViewModels.OrderStatus

@@ -3,6 +3,7 @@ namespace SelmeTia.ViewModels
     public enum SelectMedicineViewModelType
     {
         Default,
-        Intake
+        Intake,
+        Stock
     }
 }

@@ -5,6 +5,7 @@ namespace SelmeTia.ViewModels
         MediumGrey, OffBlack, Teal, LightGrey, White,
         DarkTeal, LightTeal, Purple, Coral, Peach,
         LightCoral, Black, DarkGrey, RedAccent, GreenAccent,
-        AmberAccent, SoftGrey, PlatformGrey, Yellow
+        AmberAccent, SoftGrey, PlatformGrey, Yellow,
+        DarkSalmon, Gray50, DischargeLetteringColor
     }
 }

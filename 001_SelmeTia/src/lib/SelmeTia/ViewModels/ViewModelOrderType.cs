@@ -4,6 +4,7 @@ namespace SelmeTia.ViewModels
     {
         Email,
         Ezorg,
+        EzOrg = Ezorg,
         SelmeTia
     }
 }

@@ -2,6 +2,7 @@ namespace SelmeTia.ViewModels.Authentication
 {
     public enum AccountType
     {
-        Both, New, Existing, Locked
+        Both, New, Existing, Locked,
+        Login = Existing
     }
 }

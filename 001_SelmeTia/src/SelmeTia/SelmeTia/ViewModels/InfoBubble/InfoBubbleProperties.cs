@@ -8,6 +8,9 @@ namespace SelmeTia.ViewModels.InfoBubble
         DossierFeeling,
         DossierPersonalInfo,
         PharmacyMessages,
-        PharmacyOrders
+        PharmacyOrders,
+        MED_ADD = Medication,
+        FeelingCheckin = DossierFeeling,
+        Order = PharmacyOrders
     }
 }

@@ -2,6 +2,7 @@ namespace SelmeTia.ViewModels.Interfaces
 {
     public enum HighlightDuration
     {
-        None, Short, Long
+        None, Short, Long,
+        Instantly = None
     }
 }

@@ -4,7 +4,7 @@ using SelmeTia.Util;
 
 namespace SelmeTia.ViewModels.Interfaces
 {
-    public enum MapsRequest { Query, Destination }
+    public enum MapsRequest { Query, Destination, Standard = Query }
 
     public interface IRouter
     {

@@ -6,5 +6,6 @@ namespace SelmeTia.ViewModels.Interfaces
         NotRequested,
         Granted,
         Denied,
+        NotSet = Unknown,
     }
 }

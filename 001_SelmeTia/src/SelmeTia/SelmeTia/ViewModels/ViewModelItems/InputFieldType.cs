@@ -2,6 +2,8 @@ namespace SelmeTia.ViewModels.ViewModelItems
 {
     public enum InputFieldType
     {
-        Text, Numeric, Phone, Email, Secret, Otp
+        Text, Numeric, Phone, Email, Secret, Otp,
+        Number, Decimal, Name, PersonInitials,
+        Password = Secret, PhoneNumber = Phone
     }
 }

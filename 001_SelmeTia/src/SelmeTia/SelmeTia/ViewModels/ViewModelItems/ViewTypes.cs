@@ -43,5 +43,8 @@ namespace SelmeTia.ViewModels.ViewModelItems
         Image,
         CheckBoxWithText,
         ImageWithText,
+        ProgressActive,
+        Progress = ProgressStepper,
+        StyledIconText = IconText,
     }
 }

@@ -20,7 +20,7 @@ namespace SelmeTia.ViewModels.ViewModelItems
             if (image != null)
             {
                 string imageString = image;
-                Image = Platform == PlatformType.Android
+                Image = Platform == Api.Platform.Android
                     ? imageString
                     : imageString + "pt";
             }

@@ -12,7 +12,9 @@ namespace SelmeTia.ViewModels.ViewModelItems
         public enum ProgressType
         {
             Determinate,
-            Indeterminate
+            Indeterminate,
+            Fixed = Determinate,
+            Progressive = Indeterminate
         }
 
         /// <summary>

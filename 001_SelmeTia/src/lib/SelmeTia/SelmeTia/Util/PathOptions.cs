@@ -60,5 +60,15 @@ namespace SelmeTia.Util
         Profile,
 
         DashboardRetentionAction,
+
+        ShopWebview,
+
+        CameraPicture = PicturesTakePicture,
+        LocalPicture = PicturesGetPicture,
+        Pharmacy = PharmacyHome,
+        EditAlarm = MomentEdit,
+        MedicalComplaints = AccountMedicalComplaints,
+        MedicineMoment = MedicineMomentSelectSetup,
+        open = DashboardMessage,
     }
 }

@@ -9,6 +9,7 @@ namespace SelmeTia.ViewModels.MedicationDetail
         MedicineCost,
         Image,
         Youtube,
-        Category
+        Category,
+        Video = Youtube
     }
 }

@@ -9,6 +9,10 @@ namespace SelmeTia.ViewModels.MedicationDetail
         PersonalSettings,
         Notes,
         InfoItems,
+        MedicationInfo = MedicineInfo,
+        AddMedication = AddUserProduct,
+        UserProduct = AddUserProduct,
+        Information = InfoItems,
     }
 
 }

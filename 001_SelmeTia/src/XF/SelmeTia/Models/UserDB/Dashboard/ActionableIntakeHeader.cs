@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using SelmeTia.Resources;
+using SelmeTia.Models.Dashboard;
 
 namespace SelmeTia.Models.UserDB.Dashboard
 {

@@ -15,6 +15,11 @@ namespace SelmeTia.Models.Helpers
 {
     public static class Retention
     {
+        public enum RetentionActionType
+        {
+            Notification
+        }
+
         public class RetentionAction
         {
             public RetentionActionType Type { get; set; } // Push Notification/Local Notification/Dashboard Card

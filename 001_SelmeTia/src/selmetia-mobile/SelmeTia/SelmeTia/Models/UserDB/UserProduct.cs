@@ -77,7 +77,8 @@ namespace SelmeTia.Models.UserDB
         public enum AddUserProductResult
         {
             New,
-            Replaced
+            Replaced,
+            Success = New
         }
             
         public static void AddUserProduct(string productOrArticleGuid, UserProductType type, AddOrReplaceResultDelegate resultDelegate, ReplacePermissionDelegate replacePermission = null)

@@ -1,0 +1,12 @@
+namespace SelmeTia
+{
+    namespace Models.Helpers
+    {
+        public enum OrderDeliveryMethod
+        {
+            Pharmacy,
+            Home,
+            NursingHome
+        }
+    }
+}

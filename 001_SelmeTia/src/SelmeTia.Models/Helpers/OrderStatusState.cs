@@ -1,0 +1,12 @@
+namespace SelmeTia
+{
+    namespace Models.Helpers
+    {
+        public enum OrderStatusState
+        {
+            Neutral,
+            Positive,
+            Negative
+        }
+    }
+}

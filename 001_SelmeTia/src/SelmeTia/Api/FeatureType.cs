@@ -1,0 +1,8 @@
+namespace SelmeTia.Models
+{
+    public enum FeatureType
+    {
+        Unknown,
+        Module
+    }
+}

@@ -1,0 +1,12 @@
+namespace SelmeTia.Models.AdverseEffect
+{
+    public enum Action
+    {
+        Unknown,
+        Stopped,
+        DoseReduced,
+        DoseIncreased,
+        NoChange,
+        NotApplicable
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelmeTia.Models.AdverseEffect
+{
+    public enum Characterization
+    {
+        Interacting
+    }
+}

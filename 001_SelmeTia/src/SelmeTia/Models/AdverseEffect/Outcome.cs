@@ -1,0 +1,11 @@
+namespace SelmeTia.Models.AdverseEffect
+{
+    public enum Outcome
+    {
+        Unknown,
+        Recovered,
+        Recovering,
+        NotRecovered,
+        RecoveredWithEffects
+    }
+}

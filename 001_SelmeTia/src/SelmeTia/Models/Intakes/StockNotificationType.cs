@@ -1,0 +1,9 @@
+namespace SelmeTia.Models.Intakes
+{
+    public enum StockNotificationType
+    {
+        None,
+        Days,
+        Amount
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelmeTia.Models.UserDB
+{
+    public enum BackupTimeLineEntryType
+    {
+        Feeling
+    }
+}

@@ -1,0 +1,6 @@
+namespace SelmeTia.Models.UserDB.Schedule
+{
+    public interface IMomentDoses
+    {
+    }
+}

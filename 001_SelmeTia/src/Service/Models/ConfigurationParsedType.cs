@@ -1,0 +1,10 @@
+namespace SelmeTia.Models
+{
+    public enum ConfigurationParsedType
+    {
+        None,
+        String,
+        Int,
+        Bool
+    }
+}

@@ -1,0 +1,14 @@
+namespace SelmeTia.Models.Helpers
+{
+    public enum RetentionActionEnum
+    {
+        EnableTour,
+        DisableTour,
+        SuccessfulOnboardingReaction,
+        UnsuccessfulOnboardingReaction,
+        OnboardingReactionSatisfied,
+        OnboardingReactionNotSatisfied,
+        ShowAppHistoryWeekScheduleTour,
+        ShowAppPharmacyTour
+    }
+}

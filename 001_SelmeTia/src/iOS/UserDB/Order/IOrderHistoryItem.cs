@@ -1,0 +1,6 @@
+namespace SelmeTia.Models.UserDB.Order
+{
+    public interface IOrderHistoryItem
+    {
+    }
+}

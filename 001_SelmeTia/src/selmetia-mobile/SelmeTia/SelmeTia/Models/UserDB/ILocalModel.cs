@@ -1,0 +1,7 @@
+namespace SelmeTia.Models.UserDB
+{
+    public interface ILocalModel<TChild>
+    {
+        string Id { get; }
+    }
+}
