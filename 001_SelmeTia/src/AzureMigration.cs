@@ -18,7 +18,6 @@ using SelmeTia.Models.UserDB.PersonalInfo;
 using SelmeTia.Util;
 using SelmeTia.Models.MedicineDB;
 using SelmeTia.ViewModels;
-using SelmeTia.Models.UserDB.Mapping;
 using PersonalInfo = SelmeTia.Models.UserDB.PersonalInfo;
 
 namespace SelmeTia.Database.CloudSyncMigration

@@ -4,7 +4,6 @@ using SelmeTia.Models;
 using SelmeTia.Models.UserDB.PersonalInfo;
 using System;
 using System.Collections.Generic;
-using SelmeTia.Models.JsonSerializableOptionals;
 using System.Threading.Tasks;
 using System.Net;
 using System.Linq;

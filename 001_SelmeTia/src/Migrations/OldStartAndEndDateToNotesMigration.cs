@@ -1,7 +1,5 @@
 using System;
 using SelmeTia.Models.UserDB;
-using SelmeTia.ViewModels.SelmeTiaTip;
-using SelmeTia.Views.Profile;
 
 namespace SelmeTia.Controllers.Migrations
 {

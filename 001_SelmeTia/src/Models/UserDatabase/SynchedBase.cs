@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using SelmeTia.Database.Repositories;
 using SelmeTia.Models.UserDB;
-using SelmeTia.Service.Crypto;
 using SelmeTia.State.Account;
 using Newtonsoft.Json;
 using SQLite;

@@ -9,7 +9,6 @@ using SelmeTia.Models.UserDB.Schedule;
 using SelmeTia.Util;
 using SelmeTia.ViewModels.Schedule;
 using SQLite;
-using SelmeTia.Models.DB;
 
 namespace SelmeTia.Services
 {

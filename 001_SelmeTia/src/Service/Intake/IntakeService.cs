@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using SelmeTia.Database.Repositories;
 using SelmeTia.Models.UserDB;
 using SelmeTia.Models.UserDB.Schedule;
-using SelmeTia.Service.Crypto;
 using SelmeTia.ViewModels.Schedule;
 using Newtonsoft.Json;
 using static SelmeTia.Services.DependencyInitializer;

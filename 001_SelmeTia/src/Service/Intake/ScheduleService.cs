@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SelmeTia.Models.UserDB;
 using SelmeTia.Util;
-using SelmeTia.Util.Attributes;
 using SelmeTia.ViewModels.Schedule;
 using static SelmeTia.Services.DependencyInitializer;
 

@@ -5,7 +5,6 @@ using SelmeTia.Models.Intakes;
 using SelmeTia.Models.UserDB;
 using SelmeTia.Models.UserDB.Schedule;
 using SelmeTia.Util;
-using SelmeTia.Util.Attributes;
 using SelmeTia.ViewModels.Schedule;
 using static SelmeTia.Services.DependencyInitializer;
 

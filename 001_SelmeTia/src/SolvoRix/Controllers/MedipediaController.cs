@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SelmeTia.Models.MedicineDB;
-using SelmeTia.Models.MedicineDB.Enums;
 using SelmeTia.Resources;
 using Xamarin.Essentials;
 

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using SelmeTia.Api;
-using SelmeTia.Services.Alarms;
 using SelmeTia.Util;
 using System.Net.Http;
 using System.Net.Http.Headers;

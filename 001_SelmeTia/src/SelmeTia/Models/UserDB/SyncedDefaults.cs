@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SelmeTia;
-using SelmeTia.Controllers.Medicines;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SQLiteNetExtensions.Attributes;

@@ -4,10 +4,8 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SQLite;
-using SelmeTia.Views.Patient;
 using System.Threading.Tasks;
 using SQLiteNetExtensions.Attributes;
-using SelmeTia.Utilities;
 using SelmeTia.Models.Intakes;
 
 namespace SelmeTia.Models.UserDB

@@ -1,7 +1,6 @@
 using SelmeTia.Api;
 using Newtonsoft.Json;
 using Refit;
-using SelmeTia.Cardinal;
 
 
 namespace SelmeTia.ApiFirebase

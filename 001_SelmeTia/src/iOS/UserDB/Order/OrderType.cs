@@ -1,4 +1,3 @@
-using SelmeTia.Content.Localization;
 
 namespace SelmeTia.Models.UserDB.Order
 {

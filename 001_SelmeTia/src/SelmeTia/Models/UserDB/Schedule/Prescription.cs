@@ -1,10 +1,7 @@
-using SelmeTia.ViewModels.Product;
 using SelmeTia.ViewModels.Schedule;
-using SelmeTia.Models.Data;
 using Newtonsoft.Json;
 using SQLiteNetExtensions.Attributes;
 using SelmeTia.Models.Intakes;
-using SelmeTia.Models.ImportExport.Erlang.Records.Schedule.UserDb;
 
 namespace SelmeTia.Models.UserDB.Schedule
 {

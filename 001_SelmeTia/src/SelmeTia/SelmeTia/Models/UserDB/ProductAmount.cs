@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SelmeTia.Database;
-using SelmeTia.Services.TimeService;
 using Newtonsoft.Json;
 using SQLite;
 using SQLiteNetExtensions.Attributes;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SelmeTia.Database;
 using SelmeTia.Models.Helpers;
-using SelmeTia.Models.UserDB.Moments;
 using SelmeTia.Models.UserDB.Schedule;
 using Newtonsoft.Json;
 using SQLite;

@@ -1,5 +1,4 @@
 using SelmeTia.Api;
-using SelmeTia.Cardinal;
 using SelmeTia.Models;
 using SelmeTia.Models.Dashboard;
 using SelmeTia.Models.UserDB;

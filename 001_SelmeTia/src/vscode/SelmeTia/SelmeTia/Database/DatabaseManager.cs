@@ -17,7 +17,6 @@ using SelmeTia.Models.UserDB;
 using SelmeTia.State.App;
 using SelmeTia.State.Database;
 using SelmeTia.Util;
-using SelmeTia.Util.Compatibility;
 using Microsoft.WindowsAzure.MobileServices;
 using Microsoft.WindowsAzure.MobileServices.Sync;
 using Microsoft.WindowsAzure.MobileServices.SQLiteStore;

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using SelmeTia.Helpers;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
-using SelmeTia.Content.Localization;
 
 namespace SelmeTia.Models.UserDB.PersonalInfo
 {

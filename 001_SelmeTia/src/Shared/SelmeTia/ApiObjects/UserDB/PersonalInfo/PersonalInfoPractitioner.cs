@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using SelmeTia.Models.Info;
 using SQLiteNetExtensions.Attributes;
 
 namespace SelmeTia.Models.UserDB.PersonalInfo
