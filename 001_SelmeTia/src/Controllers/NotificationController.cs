@@ -48,7 +48,7 @@ namespace SelmeTia.Controllers
         public static event Action RescheduleInvoked;
         public static LocalCodeDelegates.ILocalNotificationsPlanner NativePlaner;
 
-        public static void Reschedule(ScheduleType type, AlarmScheduleReason reason)
+        public static void Reschedule(ScheduleType type, AlarmScheduleReason reason = AlarmScheduleReason.Unknown)
         {            
             RescheduleInvoked?.Invoke();
 

@@ -244,7 +244,7 @@ namespace SelmeTia
         public static SetUserIdDelegate SetUserId;
         public static UpdateUserPropertiesDelegate UpdateUserProperties;
 
-        public delegate void LogEventDelegate(string eventName, double? valueToSum = null, Dictionary<string, string> parameters = null);
+        public delegate void LogEventDelegate(string eventName, double? valueToSum = null, Dictionary<string, string> logParams = null);
         public delegate void LogPropertyDelegate(string propertyName, string parameters = null);
         public delegate void SetUserIdDelegate(string userId);
         public delegate void UpdateUserPropertiesDelegate(Dictionary<string, string> properties);

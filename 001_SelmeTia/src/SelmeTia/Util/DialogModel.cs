@@ -10,20 +10,23 @@ namespace SelmeTia.Util
         public readonly DialogButton? DoButton;
         public readonly DialogButton[] DialogOptions;
         public readonly bool DismissOnSelect;
+        public readonly bool IsCancelable;
 
         public DialogModel(string title,
-            string message,
-            DialogButton dismissButton,
-            DialogButton? doButton = null,
-            DialogButton[] dialogOptions = null,
-            bool dismissOnSelect = true)
+            string message = null,
+            DialogButton positiveButton = default,
+            DialogButton? negativeButton = null,
+            DialogButton[] buttons = null,
+            bool dismissOnSelect = true,
+            bool isCancelable = false)
         {
             Title = title;
             Message = message;
-            DismissButton = dismissButton;
-            DoButton = doButton;
-            DialogOptions = dialogOptions;
+            DismissButton = positiveButton;
+            DoButton = negativeButton;
+            DialogOptions = buttons;
             DismissOnSelect = dismissOnSelect;
+            IsCancelable = isCancelable;
         }
     }
 
@@ -32,9 +35,9 @@ namespace SelmeTia.Util
         public readonly string ButtonCaption;
         public readonly Action ButtonAction;
         public readonly string ButtonImage;
-        public DialogButton(string buttonCaption, Action buttonAction = null, string buttonImage = null)
+        public DialogButton(string caption, Action buttonAction = null, string buttonImage = null)
         {
-            ButtonCaption = buttonCaption;
+            ButtonCaption = caption;
             ButtonAction = buttonAction;
             ButtonImage = buttonImage;
         }

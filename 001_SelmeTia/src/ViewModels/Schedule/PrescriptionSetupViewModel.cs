@@ -424,7 +424,7 @@ namespace SelmeTia.ViewModels.Schedule
             Listeners.NotifiyListeners(l => l.SummaryUpdated());
         }
 
-        public async Task<bool> Save(ReturnedErrorMessage errorDelegate)
+        public async Task<bool> Save(ReturnedErrorMessage errorDelegate = null)
         {
             SaveError = await _prescriptionSetupService.Save();
             if (SaveError == null)

@@ -25,11 +25,11 @@ namespace SelmeTia.ViewModels.ViewModelItems
         public readonly ViewTypes ViewType;
         public readonly string Identifier;
 
-        public ViewItem(ViewTypes viewType, object item, string identifier = null)
+        public ViewItem(ViewTypes type, object model, string id = null)
         {
-            Item = item;
-            ViewType = viewType;
-            Identifier = identifier;
+            Item = model;
+            ViewType = type;
+            Identifier = id;
         }
     }
 

@@ -938,8 +938,8 @@ namespace SelmeTia.ViewModels.MedicineSetupFlow
             var appBar = new ViewItem(ViewTypes.AppBarViewTransparent,
                                       new AppBar(new Text(title),
                                                  new Text(subtitle),
-                                                 leadingImageResource: Cancelable && DeviceInfo.Platform == Platform.iOS ? "baseline_close_white_36pt" : null,
-                                                 leadingAction: () => {if (Cancelable && DeviceInfo.Platform == Platform.iOS) DidDismiss(false);}),
+                                                 iconLeft: Cancelable && DeviceInfo.Platform == Platform.iOS ? "baseline_close_white_36pt" : null,
+                                                 actionLeft: () => {if (Cancelable && DeviceInfo.Platform == Platform.iOS) DidDismiss(false);}),
                                       null);
             return appBar;
         }

@@ -64,10 +64,10 @@ namespace SelmeTia.ViewModels.Authentication
                     inputFieldType: InputFieldType.Email,
                     placeholder: AuthenticationResources.LoginOrRegisterEmailFormFieldPlaceholder,
                     style: SelmeTiaTextStyle.InputFieldStyle()),
-                    identifier: EmailIdentifier),
+                    id: EmailIdentifier),
                 CreateRelativeSpacer(),
                 CreateButtonBar(positive: new Button(AuthenticationResources.LoginOrRegisterContinueButtonCaption,
-                    clickedAction: () =>
+                    tapAction: () =>
                     {
                         AnalyticsLoggerDelegate.LogEvent?.Invoke("register_or_login_next");
                         VerifyEmail(DataSource.GetStringValue(EmailIdentifier), true);
@@ -103,7 +103,7 @@ namespace SelmeTia.ViewModels.Authentication
                     VerifyEmail(_email, false);
                     DataSource?.UpdateViewItem(CreateEmailResendButton(false));
                 }, enabledButton), null),
-            }), identifier: EmailResendButtonIdentifier);
+            }), id: EmailResendButtonIdentifier);
         }
 
         private void SetResendEmailTimer()
@@ -165,7 +165,7 @@ namespace SelmeTia.ViewModels.Authentication
                 body: AuthenticationResources.EnterPhoneNumberBodyText,
                 inputFields: new[]
                 {
-                    new ViewItem(ViewTypes.InputFieldWithIcon, new InputFieldWithIcon(string.Empty, string.Empty, "baseline_phone_black_24", InputFieldType.Phone, AuthenticationResources.EnterPhoneNumberPlaceholder, style: SelmeTiaTextStyle.InputFieldStyle()), identifier: PhoneNumberIdentifier)
+                    new ViewItem(ViewTypes.InputFieldWithIcon, new InputFieldWithIcon(string.Empty, string.Empty, "baseline_phone_black_24", InputFieldType.Phone, AuthenticationResources.EnterPhoneNumberPlaceholder, style: SelmeTiaTextStyle.InputFieldStyle()), id: PhoneNumberIdentifier)
                 },
                 buttonPositive: new Button(AuthenticationResources.EnterPhoneNumberNextButtonCaption, () =>
                 {
@@ -223,7 +223,7 @@ namespace SelmeTia.ViewModels.Authentication
                     DataSource?.UpdateViewItem(CreateOtpResendButton(existingAccount, false));
                     SetResendOtpTimer(existingAccount);
                 }, enabledButton), null),
-            }), identifier:OtpResendButtonIdentifier);
+            }), id:OtpResendButtonIdentifier);
         }
 
         private void InvalidOtp(bool existingAccount)
@@ -256,7 +256,7 @@ namespace SelmeTia.ViewModels.Authentication
                         VerifyPhone(newValue);
                     },
                     style: SelmeTiaTextStyle.InputFieldStyle()),
-                identifier: OtpIdentifier);
+                id: OtpIdentifier);
         }
 
         private void SetupCreatePasswordViewState()
@@ -319,7 +319,7 @@ namespace SelmeTia.ViewModels.Authentication
                             }
                         },
                         style: SelmeTiaTextStyle.InputFieldStyle()),
-                    identifier: NewPasswordIdentifier);
+                    id: NewPasswordIdentifier);
         }
 
         private ViewItem CreateRepeatPasswordField(string value = null, string repeatPasswordErrorText = null)
@@ -340,7 +340,7 @@ namespace SelmeTia.ViewModels.Authentication
                             }
                         },
                         style: SelmeTiaTextStyle.InputFieldStyle()),
-                    identifier: RepeatPasswordIdentifier);
+                    id: RepeatPasswordIdentifier);
         }
         
         private void SetupSummary()
@@ -626,7 +626,7 @@ namespace SelmeTia.ViewModels.Authentication
                     inputFieldType: InputFieldType.Email,
                     placeholder: AuthenticationResources.LoginOrRegisterEmailFormFieldPlaceholder,
                     style: SelmeTiaTextStyle.InputFieldStyle()),
-                    identifier: EmailIdentifier),
+                    id: EmailIdentifier),
                     CreateRelativeSpacer(),
                     CreateButtonBar(positive: new Button(AuthenticationResources.LoginOrRegisterContinueButtonCaption, () =>
                     {
@@ -893,13 +893,13 @@ namespace SelmeTia.ViewModels.Authentication
                     AnalyticsLogger.LogButtonTap("login_or_register");
                     ViewState = ViewState.LoginOrRegister;
                 }, 
-                verticalMargin: Margins.Default)),
+                margin: Margins.Default)),
                 new ViewItem(ViewTypes.ButtonFlatInverted, new Button(AuthenticationResources.AccountLoggedOutNoAccount,() =>
                 {
                     AnalyticsLogger.LogButtonTap("clear_app");
                     DialogHandler?.ShowDialog(ConfirmCleanApp);
                 },
-                verticalMargin: Margins.Only(16, 8, 16, 16)))
+                margin: Margins.Only(16, 8, 16, 16)))
 
             });
 
@@ -936,7 +936,7 @@ namespace SelmeTia.ViewModels.Authentication
                     inputFieldType: InputFieldType.Email,
                     placeholder: AuthenticationResources.LoginOrRegisterEmailFormFieldPlaceholder,
                     style: SelmeTiaTextStyle.InputFieldStyle()),
-                    identifier: EmailIdentifier),
+                    id: EmailIdentifier),
                 CreateLoginPasswordInputField(),
                 CreatePasswordForgetButton(),
                 CreateRelativeSpacer(),
@@ -1024,7 +1024,7 @@ namespace SelmeTia.ViewModels.Authentication
                         errorText: error,
                         updatedCallback: null,
                         style: SelmeTiaTextStyle.InputFieldStyle()),
-                    identifier: OverwriteIdentifier);
+                    id: OverwriteIdentifier);
         }
 
         private void SetupLoginViewState()
@@ -1059,7 +1059,7 @@ namespace SelmeTia.ViewModels.Authentication
                             DataSource?.UpdateViewItem(CreateLoginPasswordInputField(p));
                         } : null,
                         style: SelmeTiaTextStyle.InputFieldStyle()),
-                identifier: PasswordIdentifier);
+                id: PasswordIdentifier);
         }
 
         #endregion
@@ -1084,7 +1084,7 @@ namespace SelmeTia.ViewModels.Authentication
 
         private static ViewItem CreateProgressView(double progress = 0)
         {
-            return new ViewItem(ViewTypes.ProgressBar, new Progress(Progress.ProgressType.Determinate, progress, color: SelmeTiaColor.White), identifier: "pullingInfo");
+            return new ViewItem(ViewTypes.ProgressBar, new Progress(Progress.ProgressType.Determinate, progress, color: SelmeTiaColor.White), id: "pullingInfo");
         }
 
         private ViewItem CreateFinishingProgressView()

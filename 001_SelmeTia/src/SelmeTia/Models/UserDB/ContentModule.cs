@@ -170,7 +170,7 @@ namespace SelmeTia.Models.UserDB
 						if (module.IsOn)
 							onModules.Add(module.Name);
 					var request = new RequestModules() { Modules = onModules.ToArray() };
-					var result = await MedApi.Instance().PutEnabledModules(request);
+					await MedApi.Instance().PutEnabledModules(request);
 				}
 				catch (Exception e) { Logger.Log(e); }
 			});

@@ -57,7 +57,7 @@ namespace SelmeTia.ViewModels.DynamicLink
 
             EnableService(PharmacyServiceId);
             AnalyticsLoggerDelegate.LogEvent?.Invoke("dynamic_link_configuration_option_completed",
-                    parameters: new Dictionary<string, string>
+                    logParams: new Dictionary<string, string>
                     {
                         ["service_id"] = PharmacyServiceId,
                         ["configuration_option_id"] = PharmacyConfigurationOptionId
@@ -68,7 +68,7 @@ namespace SelmeTia.ViewModels.DynamicLink
         public void SkipConfiguration()
         {
             AnalyticsLoggerDelegate.LogEvent?.Invoke("dynamic_link_configuration_option_skipped",
-                    parameters: new Dictionary<string, string>
+                    logParams: new Dictionary<string, string>
                     {
                         ["service_id"] = PharmacyServiceId,
                         ["configuration_option_id"] = PharmacyConfigurationOptionId

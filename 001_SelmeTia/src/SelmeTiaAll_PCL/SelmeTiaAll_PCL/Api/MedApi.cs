@@ -11,6 +11,7 @@ using System.Threading;
 using SelmeTia.Models;
 using SelmeTia.Models.Helpers;
 using static SelmeTia.State.Account.AccountState;
+using SelmeTia.State.Account;
 using SelmeTia.Models.UserDB;
 using SelmeTia.AnalyticsLogging;
 using SelmeTia.Models.Dashboard;

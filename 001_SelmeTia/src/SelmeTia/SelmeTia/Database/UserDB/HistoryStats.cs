@@ -34,7 +34,7 @@ namespace SelmeTia.Models.UserDB
                 start.SecondsSince1970(), end.SecondsSince1970());
         }
 
-        public static double PercentageTaken(int startDaysAgo, int endDaysAgo)
+        public static double PercentageTaken(int startDaysAgo, int endDaysAgo = 0)
         {
             var takenCount = TotalTakenCount(startDaysAgo, endDaysAgo);
             var totalCount = TotalCount(startDaysAgo, endDaysAgo);

@@ -11,7 +11,7 @@ namespace SelmeTia.ViewModels.Interfaces
 
         void Dismiss(bool successFull = true);
 
-        void EndEditing(Action completion);
+        void EndEditing(Action completion = null);
 
         void KeepScreenOn(bool enabled);
 

@@ -6,5 +6,12 @@ namespace SelmeTia.ViewModels.ViewModelItems
     {
         public readonly bool IsInverted;
         public readonly bool IsChecked;
+
+        public CheckBoxWithText(string title, bool isChecked, System.Action onTap = null, bool isInverted = false)
+            : base(title, onTap: onTap, titleStyle: SelmeTiaTextStyle.BodyStyle(isInverted))
+        {
+            IsChecked = isChecked;
+            IsInverted = isInverted;
+        }
     }
 }

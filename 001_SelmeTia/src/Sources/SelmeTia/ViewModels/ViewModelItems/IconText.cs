@@ -12,14 +12,15 @@ namespace SelmeTia.ViewModels.ViewModelItems
         public readonly string AccessoryImage;
         public readonly int? MaxLines;
         public readonly SelmeTiaTextStyle Style;
+        public readonly bool IconRight;
 
-        public IconText(string title, string image = null, Action itemTapAction = null, bool active = true, string accessoryImage = null, int? maxLines = null, SelmeTiaTextStyle textStyle = null)
+        public IconText(string title, string titleImageId = null, Action onTap = null, bool active = true, string accessoryImage = null, int? maxLines = null, SelmeTiaTextStyle titleStyle = null, bool iconRight = false)
         {
-            Title = new Text(title, textStyle);
+            Title = new Text(title, titleStyle);
 
-            if (image != null)
+            if (titleImageId != null)
             {
-                string imageString = image;
+                string imageString = titleImageId;
                 Image = Platform == PlatformType.Android
                     ? imageString
                     : imageString + "pt";
@@ -29,11 +30,12 @@ namespace SelmeTia.ViewModels.ViewModelItems
                 Image = null;
             }
 
-            ItemTapAction = itemTapAction;
+            ItemTapAction = onTap;
             Active = active;
             AccessoryImage = accessoryImage;
             MaxLines = maxLines;
-            Style = textStyle ?? SelmeTiaTextStyle.BodyStyle(false, SelmeTiaTextStyle.FontWeight.Regular, 17, SelmeTiaTextStyle.TextAlignment.Left);
+            IconRight = iconRight;
+            Style = titleStyle ?? SelmeTiaTextStyle.BodyStyle(false, SelmeTiaTextStyle.FontWeight.Regular, 17, SelmeTiaTextStyle.TextAlignment.Left);
         }
     }
 }

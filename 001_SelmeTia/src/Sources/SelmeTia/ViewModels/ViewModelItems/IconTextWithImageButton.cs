@@ -5,10 +5,12 @@ namespace SelmeTia.ViewModels.ViewModelItems
     public class IconTextWithImageButton : IconText
     {
         public readonly string ButtonImage;
+        public readonly bool ShouldShowIconButton;
 
-        public IconTextWithImageButton(string title, string image, string buttonImage, Action itemTapAction, bool active = true) : base(title, image, itemTapAction, active)
+        public IconTextWithImageButton(string title, string titleImageId, string rightImageId, Action onButtonTap, bool active = true, bool shouldShowIconButton = true) : base(title, titleImageId, onButtonTap, active)
         {
-            ButtonImage = buttonImage;
+            ButtonImage = rightImageId;
+            ShouldShowIconButton = shouldShowIconButton;
         }
     }
 }

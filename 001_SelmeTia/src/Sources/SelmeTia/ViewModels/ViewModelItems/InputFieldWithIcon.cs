@@ -6,11 +6,11 @@ namespace SelmeTia.ViewModels.ViewModelItems
     {
         public readonly string Icon;
 
-        public InputFieldWithIcon(string title, string value, string icon, InputFieldType type, string placeholder, string errorText = null, Action<string> onTextChanged = null, SelmeTiaTextStyle textStyle = null, int? maxDigits = null)
-            : base(title, value, type, placeholder, errorText, onTextChanged, null, maxDigits)
+        public InputFieldWithIcon(string emptyText, string initialText, string icon, InputFieldType inputFieldType, string placeholder, string errorText = null, Action<string> updatedCallback = null, SelmeTiaTextStyle style = null, int? maxDigits = null)
+            : base(emptyText, initialText, inputFieldType, placeholder, errorText, updatedCallback, null, maxDigits)
         {
             Icon = icon;
-            TextStyle = textStyle;
+            TextStyle = style;
         }
     }
 }

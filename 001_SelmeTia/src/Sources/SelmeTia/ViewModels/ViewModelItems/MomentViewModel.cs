@@ -19,10 +19,10 @@ namespace SelmeTia.ViewModels.ViewModelItems
 
             Title = new IconText(
                 title: name,
-                image: icon.ToString(),
-                itemTapAction: null,
+                titleImageId: icon.ToString(),
+                onTap: null,
                 active: true,
-                textStyle: titleStyle);
+                titleStyle: titleStyle);
             
             largeTimes = largeTimes && !Util.DeviceService.Instance.IsSmall;
             if (!largeTimes)

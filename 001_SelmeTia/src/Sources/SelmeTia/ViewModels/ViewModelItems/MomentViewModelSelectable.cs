@@ -14,5 +14,13 @@ namespace SelmeTia.ViewModels.ViewModelItems
             Selected = selected;
             ItemSelectionTapped = itemSelectionTapped;
         }
+
+        /// <summary>
+        ///     The tile that adds a new moment.
+        /// </summary>
+        public MomentViewModelSelectable(Action addMomentTapped)
+            : this(Intakes.IconType.Generic, "Nieuw moment", "", false, addMomentTapped, addMomentTapped)
+        {
+        }
     }
 }

@@ -278,7 +278,7 @@ namespace SelmeTia.Database {
 
         public static CancellationTokenSource PushingCancellationTokenSource;
         // Can be called multiple times simultaneously and it is safe
-        public static async Task SyncTables(CancellationToken cancellationToken) {
+        public static async Task SyncTables(CancellationToken cancellationToken = default) {
             await DatabaseConnectionController.LoginIfNeeded();
 
             if (cancellationToken.IsCancellationRequested) {
