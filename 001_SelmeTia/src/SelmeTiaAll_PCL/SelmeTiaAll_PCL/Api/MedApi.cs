@@ -585,7 +585,7 @@ namespace SelmeTia.Api
 
         public static IMedApi Instance(Func<List<MethodBase>> stackTraceGetter)
         {
-            return RestServiceFor<IMedApi>(httpClientInstance(stackTraceGetter), new RefitSettings { JsonSerializerSettings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore } });
+            return RestServiceFor<IMedApi>(httpClientInstance(stackTraceGetter), new RefitSettings(new NewtonsoftJsonContentSerializer(new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore })));
         }
 
         public static IMedApi Instance()

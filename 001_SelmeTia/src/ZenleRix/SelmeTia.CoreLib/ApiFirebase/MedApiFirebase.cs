@@ -1,3 +1,4 @@
+using System;
 using SelmeTia.Api;
 using Newtonsoft.Json;
 using Refit;
@@ -12,13 +13,12 @@ namespace SelmeTia.ApiFirebase
         {
             return RestService.For<IMedApiFirebase>(
                     API_BASE_URL_FIREBASE,
-                   new RefitSettings
-                   {
-                       JsonSerializerSettings = new JsonSerializerSettings
+                   new RefitSettings(new NewtonsoftJsonContentSerializer(
+                       new JsonSerializerSettings
                        {
                            NullValueHandling = NullValueHandling.Ignore,
                        }
-                   }
+                   ))
                   );
         }
 
@@ -44,7 +44,7 @@ namespace SelmeTia.ApiFirebase
         {
             get
             {
-                return "https://" + API_BASE_HOST_FIREBASE;
+                return Environment.GetEnvironmentVariable("SELMETIA_FUNCTIONS_URL") ?? "https://" + API_BASE_HOST_FIREBASE;
             }
         }
     }
