@@ -28,6 +28,8 @@ namespace SelmeTia
         /// <summary>
         ///     The first character as the reader sees it: a surrogate pair or a combined character stays whole.
         /// </summary>
+        public static string CapitalizeFirstCharacter(this string text) => Statics.UppercaseFirst(text);
+
         public static string UnicodeSafeFirstCharacter(this string text) => string.IsNullOrEmpty(text) ? null : StringInfo.GetNextTextElement(text);
 
         public static string Fill(this string format, params object[] args) => Smart.Format(format, args);
@@ -83,9 +85,9 @@ namespace SelmeTia
         private static string RelativeDayName(DateTime dateTime)
         {
             if (dateTime.IsToday())
-                return "Vandaag";
+                return TimeResources.Today;
             if (dateTime.IsYesterday())
-                return "Gisteren";
+                return TimeResources.Yesterday;
             if (dateTime.IsSameDayAs(DateTime.Today.AddDays(1)))
                 return "Morgen";
             return null;
