@@ -788,7 +788,7 @@ namespace SelmeTia.Services
                     var recurrencePattern = new RecurrencePattern(FrequencyType.Daily, interval);
                     if (until < Date.MaxValue)
                     {
-                        recurrencePattern.Until = until;
+                        recurrencePattern.Until = new CalDateTime(until);
                     }
                     events.Add(new CalendarEvent
                         {
@@ -842,7 +842,7 @@ namespace SelmeTia.Services
                             };
                             if (until < Date.MaxValue)
                             {
-                                mRecurrencePattern.Until = until;
+                                mRecurrencePattern.Until = new CalDateTime(until);
                             }
                             events.Add(new CalendarEvent
                                 {
@@ -865,7 +865,7 @@ namespace SelmeTia.Services
                             };
                             if (until < Date.MaxValue)
                             {
-                                mRecurrencePattern2.Until = until;
+                                mRecurrencePattern2.Until = new CalDateTime(until);
                             }
                             events.Add(new CalendarEvent
                                 {
@@ -913,7 +913,7 @@ namespace SelmeTia.Services
             };
             if (EventEndDate < Date.MaxValue)
             {
-                recurrencePattern.Until = EventEndDate;
+                recurrencePattern.Until = new CalDateTime(EventEndDate);
             }
 
             events.Add(new CalendarEvent

@@ -1,4 +1,3 @@
-using SelmeTia.ViewModels.Product;
 using SelmeTia.ViewModels.Schedule;
 using SelmeTia.Models.Data;
 using Newtonsoft.Json;
