@@ -599,7 +599,7 @@ namespace SelmeTia.Services
                         Frequency = 1;
                         foreach (var _event in recurringItems)
                         {
-                            int shift = _event.Start.Date.Subtract((DateTime)StartDate).Days / 7;
+                            int shift = _event.Start.Value.Date.Subtract((DateTime)StartDate).Days / 7;
 
                             groupedEvents[shift] = true;
                         }
