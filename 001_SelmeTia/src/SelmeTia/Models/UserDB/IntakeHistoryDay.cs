@@ -105,7 +105,7 @@ namespace SelmeTia.Models.UserDB
 
         public static IntakeHistoryDay GetHistoryDayForToday()
         {
-            return GetHistoryDay(Date.Today);
+            return GetHistoryDay(DateTime.Today);
         }
 
         public static bool AllMedicineOfDayFilledIn(string historyDayId)
