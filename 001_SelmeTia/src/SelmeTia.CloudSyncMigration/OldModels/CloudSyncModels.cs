@@ -2,6 +2,7 @@ using System;
 using SQLite;
 using Newtonsoft.Json;
 using SelmeTia.Database.CloudSyncMigration.OldModels;
+using SelmeTia.Models.UserDB.FeelingScore;
 using System.Collections.Generic;
 
 #region Legacy models
@@ -341,7 +342,7 @@ namespace SelmeTia.Database.CloudSyncMigration.OldModels
         //This class is a many-to-many link between _settings and FeelingScoreType to enable multiple entries in the dashboard. 
         public FeelingScoreNotificationOption Value { get; set; }
         
-        public FeelingScoreNotifictionOptionTiming Timing { get; set; }
+        public FeelingScoreNotificationOptionTiming Timing { get; set; }
         public Day Day { get; set; }
     }
 

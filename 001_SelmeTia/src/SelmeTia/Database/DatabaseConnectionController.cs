@@ -194,7 +194,8 @@ namespace SelmeTia.Database
       string localDbPath =
         GetNewDbPath(await GetDatabaseName(helper, Database.Local, 
                                    CurrentUserState == UserState.Offline ? false : true), helper);
-      var syncDbConnection = new SQLiteConnection(syncDbPath, enableWal: true);
+      var syncDbConnection = new SQLiteConnection(syncDbPath);
+      syncDbConnection.EnableWriteAheadLogging();
       DatabaseManager.SetJournalMode(syncDbConnection);
       
       DatabaseManager.Client = new MobileServiceClient(AppVersionConstants.AzureMobileAppUri);
@@ -213,8 +214,9 @@ namespace SelmeTia.Database
         var oldDbPath = GetOldDbPath("User.sqlite", helper);
         if (File.Exists(oldDbPath))
         {
-          using (SQLiteConnection oldConnection = new SQLiteConnection(oldDbPath, enableWal: true))
+          using (SQLiteConnection oldConnection = new SQLiteConnection(oldDbPath))
           {
+            oldConnection.EnableWriteAheadLogging();
             await CloudSyncMigration.AzureMigration.Migrate(oldConnection);
           }
 

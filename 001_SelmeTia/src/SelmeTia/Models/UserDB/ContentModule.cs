@@ -19,6 +19,8 @@ namespace SelmeTia.Models.UserDB
 			TableName = TableTitle;
 		}
 
+		public enum Child { }
+
 		protected override void LoadChild(Child child, bool selfIsSaved)
 		{}
 

@@ -21,6 +21,8 @@ namespace SelmeTia.Models.UserDB
 			TableName = "DashboardCard";
 		}
 
+		public enum Child { }
+
 		protected override void LoadChild(Child child, bool selfIsSaved)
 		{}
 

@@ -23,5 +23,9 @@ namespace SelmeTia.Models.UserDB
             IntakeHistoryMoments
         }
 
+        protected override void LoadChild(Child child, bool selfIsSaved)
+        {
+        }
+
     }
 }

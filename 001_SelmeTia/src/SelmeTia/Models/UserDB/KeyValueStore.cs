@@ -14,6 +14,8 @@ namespace SelmeTia.Models.UserDB
             TableName = Title;
         }
 
+        public enum Child { }
+
         protected override void LoadChild(KeyValueStoreTable.Child child, bool selfIsSaved) { }
 
         public string Key { get; set; }

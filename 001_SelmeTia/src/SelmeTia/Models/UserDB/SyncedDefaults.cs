@@ -13,6 +13,7 @@ namespace SelmeTia.Models.UserDB
     public class SyncedDefaults : SynchedBase<SyncedDefaults, SyncedDefaults, SyncedDefaults.Child>, ISyncedDefaults
     {
         private static SyncedDefaults _instance;
+        public enum Child { }
         protected override void LoadChild(Child child, bool selfIsSaved)
         {
 

@@ -30,5 +30,9 @@ namespace SelmeTia.Models.UserDB
         {
             IntakeMoments
         }
+
+        protected override void LoadChild(Child child, bool selfIsSaved)
+        {
+        }
     }
 }

@@ -392,7 +392,7 @@ namespace SelmeTia.Models.UserDB.PersonalInfo
                 {
                     var serialized = JsonConvert.SerializeObject(tmpGeneratedNotification);
 
-                    SelmeTia.Models.UserDB.PersonalInfo.KeyValueStore.SerializedAllGeneratedNotifications = serialized;
+                    SelmeTia.Models.UserDB.KeyValueStore.SerializedAllGeneratedNotifications = serialized;
 
                     return serialized;
                 });

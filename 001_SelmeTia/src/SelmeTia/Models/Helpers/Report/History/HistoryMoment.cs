@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using SelmeTia.Database.CloudSyncMigration.OldModels;
+using SelmeTia.Models.Intakes;
 using SelmeTia.Models.UserDB;
 
 namespace SelmeTia.Models.Helpers.Report.History

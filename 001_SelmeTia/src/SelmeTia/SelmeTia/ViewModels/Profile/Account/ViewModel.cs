@@ -7,6 +7,7 @@ using SelmeTia.Api;
 using SelmeTia.Database;
 using SelmeTia.DI;
 using SelmeTia.LocalCodeDelegates;
+using SelmeTia.Services;
 using SelmeTia.Services.Account;
 using SelmeTia.Util;
 using SelmeTia.ViewModels.AbstractViewModels;

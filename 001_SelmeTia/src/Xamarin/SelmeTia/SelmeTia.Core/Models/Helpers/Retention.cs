@@ -659,7 +659,7 @@ namespace SelmeTia.Models.Helpers
                     return SynchedBase<UserProduct, UserProductTable, UserProductTable.Child>.Where(u =>
                         u.Stock < 0f).Any();
                 case RetentionMessageRequirement.NoPharmacy:
-                    return PersonalInfo.PersonalInfo.Instance.SelectedPharmacy == null;
+                    return UserDB.PersonalInfo.PersonalInfo.Instance.SelectedPharmacy == null;
                 default:
                     return true;
             }
