@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using SQLite;
 using SelmeTia.Models.Intakes;
 using System;
-using static SelmeTia.Models.UserDB.UserMedicineTable;
 
 namespace SelmeTia.Models.UserDB
 {
