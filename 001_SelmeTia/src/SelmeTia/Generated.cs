@@ -166,7 +166,8 @@ namespace SelmeTia
         Verbose,
         Debug,
         Warning,
-        Error
+        Error,
+        ERROR = Error
     }
 
     public enum ApiVersion
@@ -189,7 +190,10 @@ namespace SelmeTia
         Enabled,
         Disabled,
         Verify,
-        Unknown
+        Unknown,
+        NonExistent,
+        None = Disabled,
+        Ready = Enabled
     }
 
     public struct OpeningHours
@@ -244,7 +248,7 @@ namespace SelmeTia
         public static SetUserIdDelegate SetUserId;
         public static UpdateUserPropertiesDelegate UpdateUserProperties;
 
-        public delegate void LogEventDelegate(string eventName, double? valueToSum = null, Dictionary<string, string> parameters = null);
+        public delegate void LogEventDelegate(string eventName, double? valueToSum = null, Dictionary<string, string> logParams = null);
         public delegate void LogPropertyDelegate(string propertyName, string parameters = null);
         public delegate void SetUserIdDelegate(string userId);
         public delegate void UpdateUserPropertiesDelegate(Dictionary<string, string> properties);

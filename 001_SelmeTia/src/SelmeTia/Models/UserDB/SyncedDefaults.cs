@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SelmeTia;
-using SelmeTia.Controllers.Medicines;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SQLiteNetExtensions.Attributes;
@@ -13,6 +12,7 @@ namespace SelmeTia.Models.UserDB
     public class SyncedDefaults : SynchedBase<SyncedDefaults, SyncedDefaults, SyncedDefaults.Child>, ISyncedDefaults
     {
         private static SyncedDefaults _instance;
+        public enum Child { }
         protected override void LoadChild(Child child, bool selfIsSaved)
         {
 

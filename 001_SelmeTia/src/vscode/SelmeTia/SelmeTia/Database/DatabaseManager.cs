@@ -17,7 +17,6 @@ using SelmeTia.Models.UserDB;
 using SelmeTia.State.App;
 using SelmeTia.State.Database;
 using SelmeTia.Util;
-using SelmeTia.Util.Compatibility;
 using Microsoft.WindowsAzure.MobileServices;
 using Microsoft.WindowsAzure.MobileServices.Sync;
 using Microsoft.WindowsAzure.MobileServices.SQLiteStore;
@@ -278,7 +277,7 @@ namespace SelmeTia.Database {
 
         public static CancellationTokenSource PushingCancellationTokenSource;
         // Can be called multiple times simultaneously and it is safe
-        public static async Task SyncTables(CancellationToken cancellationToken) {
+        public static async Task SyncTables(CancellationToken cancellationToken = default) {
             await DatabaseConnectionController.LoginIfNeeded();
 
             if (cancellationToken.IsCancellationRequested) {
