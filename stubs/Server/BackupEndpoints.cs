@@ -112,7 +112,7 @@ namespace SelmeTia.Server
             b.MapUser(app, "GET", "/backup/status", (context, body, account) => Backend.Ok(new JsonObject
             {
                 ["status"] = account.Backup.Status, ["lastBackupDateTime"] = Backend.Iso(account.Backup.LastBackupAt),
-                ["otherDeviceStatus"] = account.Backup.HasBlob ? "ready" : "none",
+                ["otherDeviceStatus"] = account.Backup.HasBlob ? "enabled" : "disabled",
                 ["lastOtherDeviceBackupDateTime"] = Backend.Iso(account.Backup.LastBackupAt)
             }));
 
