@@ -4,7 +4,6 @@ using SelmeTia.Models;
 using SelmeTia.Models.Dashboard;
 using SelmeTia.Models.Helpers;
 using SelmeTia.Models.UserDB;
-using SelmeTia.Resources.Resources.Synced;
 using SelmeTia.Services;
 using SelmeTia.Util;
 using System;

@@ -3,7 +3,6 @@ using SelmeTia.Models;
 using SelmeTia.Models.UserDB;
 using SelmeTia.Models.UserDB.PersonalInfo;
 using SelmeTia.Models.UserDB.Schedule;
-using SelmeTia.ServerInterfaces;
 using SelmeTia.State.App;
 using System;
 using System.Linq;

@@ -1,5 +1,6 @@
 using System;
 using SelmeTia.Models;
+using SelmeTia.Models.Dashboard;
 using SelmeTia.Models.UserDB;
 
 namespace SelmeTia.Controllers.Dashboard

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
-using SelmeTia.Database.Repositories;
 using SelmeTia.Models.UserDB;
 using SelmeTia.State.Account;
 using Newtonsoft.Json;

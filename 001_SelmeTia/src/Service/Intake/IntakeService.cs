@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SelmeTia.Database.Repositories;
 using SelmeTia.Models.UserDB;
 using SelmeTia.Models.UserDB.Schedule;
 using SelmeTia.ViewModels.Schedule;

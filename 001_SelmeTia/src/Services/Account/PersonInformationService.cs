@@ -1,6 +1,5 @@
 using System.Net.Http;
 using SelmeTia.Api;
-using SelmeTia.Database.Repositories;
 using SelmeTia.Models.Intakes;
 using SelmeTia.Models.UserDB;
 using SelmeTia.Models.UserDB.Schedule;

@@ -4,7 +4,6 @@ using SelmeTia.Util;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using static SelmeTia.Services.DependencyInitializer;
-using SelmeTia.Database.Repositories;
 using SelmeTia.Models;
 using SelmeTia.Models.Intakes;
 using SelmeTia.Models.UserDB;

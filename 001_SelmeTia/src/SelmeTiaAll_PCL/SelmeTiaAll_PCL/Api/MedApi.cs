@@ -13,7 +13,6 @@ using SelmeTia.Models.Helpers;
 using static SelmeTia.State.Account.AccountState;
 using SelmeTia.State.Account;
 using SelmeTia.Models.UserDB;
-using SelmeTia.AnalyticsLogging;
 using SelmeTia.Models.Dashboard;
 using SelmeTia.Controllers.Dashboard;
 using SelmeTia.Database;

@@ -5,7 +5,6 @@ using SQLite;
 using Newtonsoft.Json;
 using SQLiteNetExtensions.Attributes;
 using SelmeTia.Models.Helpers;
-using SelmeTia.Helpers;
 
 namespace SelmeTia.Models.UserDB.Order
 {

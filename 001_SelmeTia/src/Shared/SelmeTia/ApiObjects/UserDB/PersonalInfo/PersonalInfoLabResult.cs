@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using SelmeTia.Helpers;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 
