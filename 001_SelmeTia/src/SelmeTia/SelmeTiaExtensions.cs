@@ -25,12 +25,17 @@ namespace SelmeTia
 
         public static char? FirstCharacter(this string text) => string.IsNullOrEmpty(text) ? (char?)null : text[0];
 
+        public static string CapitalizeFirstCharacter(this string text) => Statics.UppercaseFirst(text);
+
         /// <summary>
         ///     The first character as the reader sees it: a surrogate pair or a combined character stays whole.
         /// </summary>
-        public static string CapitalizeFirstCharacter(this string text) => Statics.UppercaseFirst(text);
+        public static string UnicodeSafeFirstCharacter(this string text) => string.IsNullOrEmpty(text) ? null : text.UnicodeSafeSubstring(0, 1);
 
-        public static string UnicodeSafeFirstCharacter(this string text) => string.IsNullOrEmpty(text) ? null : StringInfo.GetNextTextElement(text);
+        /// <summary>
+        ///     Substring counted in characters as the reader sees them (text elements), so an emoji is never cut in half.
+        /// </summary>
+        public static string UnicodeSafeSubstring(this string text, int startIndex, int length) => new StringInfo(text).SubstringByTextElements(startIndex, length);
 
         public static string Fill(this string format, params object[] args) => Smart.Format(format, args);
 
