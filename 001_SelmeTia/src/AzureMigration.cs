@@ -203,7 +203,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 
 					localDefault.ID = 0;
 					field.SetValue(null, localDefault);
-					LocalDefaults.Instance.Save(forceNoSyncing: true);
+					LocalDefaults.Instance.Save(localOnly: true);
 					break;
 				}
 

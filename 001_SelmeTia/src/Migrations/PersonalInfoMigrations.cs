@@ -1,5 +1,6 @@
 using SelmeTia.Database;
 using SelmeTia.Models;
+using SelmeTia.Models.UserDB;
 using SelmeTia.Models.UserDB.PersonalInfo;
 using SelmeTia.Services;
 using SelmeTia.State.App;

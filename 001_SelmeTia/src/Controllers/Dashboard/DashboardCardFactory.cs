@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SelmeTia.Api;
+using SelmeTia.Models.Dashboard;
 using SelmeTia.Models.Helpers;
 using SelmeTia.Models.UserDB;
 using SelmeTia.Models.UserDB.Order;

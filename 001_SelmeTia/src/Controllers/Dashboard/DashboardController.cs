@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using SelmeTia.DI;
+using SelmeTia.Models.Dashboard;
 using SelmeTia.Models.UserDB;
 
 namespace SelmeTia.Controllers.Dashboard

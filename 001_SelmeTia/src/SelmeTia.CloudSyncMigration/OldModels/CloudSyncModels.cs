@@ -2,7 +2,6 @@ using System;
 using SQLite;
 using Newtonsoft.Json;
 using SelmeTia.Database.CloudSyncMigration.OldModels;
-using SelmeTia.Models.UserDB.FeelingScore;
 using System.Collections.Generic;
 
 #region Legacy models

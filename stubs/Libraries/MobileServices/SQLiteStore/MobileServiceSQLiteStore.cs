@@ -40,6 +40,8 @@ namespace Microsoft.WindowsAzure.MobileServices.SQLiteStore
         {
             var settings = MobileServiceClient.DefaultSerializerSettings();
             var contract = (JsonObjectContract)settings.ContractResolver.ResolveContract(typeof(T));
+            // The package builds a default item of T to read the table from; that also runs T's static constructor.
+            contract.DefaultCreator?.Invoke();
             var columns = Columns("id", "TEXT");
             foreach (var property in contract.Properties.Where(p => !p.Ignored && p.Readable))
             {

@@ -517,7 +517,7 @@ namespace SelmeTia.Database {
         }
         
         public static void CheckAndCreateMedicineIndexes() {
-            var paracetamol = Base<Medicine>.TableQuery.Where(m => m.Name == "Paracetamol");
+            var paracetamol = Models.MedicineDB.Base<Medicine>.TableQuery.Where(m => m.Name == "Paracetamol");
             if (paracetamol.Any()) {
                 return;
             }
