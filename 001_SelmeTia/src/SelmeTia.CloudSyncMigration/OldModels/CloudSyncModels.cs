@@ -2,6 +2,12 @@ using System;
 using SQLite;
 using Newtonsoft.Json;
 using SelmeTia.Database.CloudSyncMigration.OldModels;
+using SelmeTia.Models;
+using SelmeTia.Models.Intakes;
+using SelmeTia.Models.MedicineDB;
+using SelmeTia.Models.UserDB;
+using SelmeTia.Models.UserDB.FeelingScore;
+using SelmeTia.Models.UserDB.PersonalInfo;
 using System.Collections.Generic;
 
 #region Legacy models
