@@ -26,7 +26,7 @@ namespace SelmeTia.Controllers.Dashboard
         /// </summary>
         public static bool IsCompletelyFilledIn(this DashboardCard card)
         {
-            if (card.CardType != Models.Dashboard.DashboardCardType.Intake)
+            if (card.CardType != DashboardCardType.Intake)
                 throw new ArgumentException("Only intake cards can be filled in");
 
             var history = IntakeHistoryMoment.Get(card.ObjectGuid);

@@ -82,11 +82,11 @@ namespace SelmeTia.Models.UserDB.Order
                 case Child.Statuses:
                     if (Statuses == null)
                     {
-                        Statuses = Where<OrderStatus>(s => s.HistoryId == ID).ToList();
+                        Statuses = Base<OrderStatus>.Where(s => s.HistoryId == ID).ToList();
                     }
                     return;
                 case Child.Products:
-                    Products = Where<OrderProduct>(p => p.HistoryId == ID).ToList();
+                    Products = Base<OrderProduct>.Where(p => p.HistoryId == ID).ToList();
                     return;
             }
         }

@@ -112,7 +112,7 @@ namespace SelmeTia.ViewModels.MedicationDetail
 		{
 			string footer = null;
 
-			if (Feature.CustomStockNotifications)
+			if (Util.Feature.CustomStockNotifications)
 			{
 				if (UserProduct.Stock >= 0)
 				{
