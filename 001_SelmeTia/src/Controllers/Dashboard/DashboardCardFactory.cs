@@ -245,7 +245,7 @@ namespace SelmeTia.Controllers.Dashboard
             card.ShowAt = warningDate;
             card.ObjectGuid = userProduct.Id;
             card.Add(NewHeaderContent());
-            card.Add(NewTextContent(string.Format("{0} is houdbaar tot {1:d MMMM yyyy}. Controleer of je op tijd een nieuwe verpakking hebt.", userProduct.NicknameAdaptedTitle, userProduct.ExpirationDate)));
+            card.Add(NewTextContent(string.Format("{0} is houdbaar tot {1:d MMMM yyyy}. Controleer of u op tijd een nieuwe verpakking heeft.", userProduct.NicknameAdaptedTitle, userProduct.ExpirationDate)));
             card.Add(new DashboardCardButton(DashboardResources.DashboardButtonView, AppUri.EnumToPath(PathOptions.MedicineDetail) + "/" + userProduct.Id));
             Dashboard.AddCard(card);
         }
@@ -267,7 +267,7 @@ namespace SelmeTia.Controllers.Dashboard
         {
             var card = NewCard(DashboardCardType.Changelog, "Nieuw: een schema per medicijn", Origin, DateTime.Now, 0);
             card.Add(NewHeaderContent());
-            card.Add(NewTextContent("Je kunt nu voor elk medicijn een eigen schema instellen, bijvoorbeeld om de dag, eens per week of eens per maand. Je bestaande innamemomenten zijn omgezet naar schema's."));
+            card.Add(NewTextContent("U kunt nu voor elk medicijn een eigen schema instellen, bijvoorbeeld om de dag, eens per week of eens per maand. Uw bestaande innamemomenten zijn omgezet naar schema's."));
             card.Add(new DashboardCardButton(DashboardResources.DashboardButtonView, AppUri.EnumToPath(PathOptions.MedicineOverview)));
             Dashboard.AddCard(card);
         }
