@@ -6,6 +6,7 @@ using SelmeTia.Controllers;
 using SelmeTia.Database;
 using SelmeTia.DI;
 using SelmeTia.Models.Dashboard;
+using SelmeTia.Models.Helpers;
 using SelmeTia.Models.UserDB;
 using SelmeTia.Models.UserDB.Schedule;
 using SelmeTia.Services;
@@ -60,6 +61,24 @@ namespace SelmeTia.Tests
             Assert.True(updated.ButtonsHidden);
             Assert.Equal(DashboardCardContentMedicine.MedicineTakenState.Taken,
                 updated.Content.Single(c => c.ContentType == DashboardCardContentType.Medicine).Medicine.TakenState);
+        }
+
+        [Fact]
+        public void AnsweringTheSatisfactionQuestionReplacesItsPlannedCardByTheReviewCard()
+        {
+            Retention.TriggerMessages(Retention.InstallMessages.Where(m => m.Key == DashboardRetentionCardObjectId.AskSatisfaction).ToList());
+
+            var asked = DashboardController.Instance.CardsWhere(c => c.CardType == DashboardCardType.Retention
+                && c.ObjectGuid == nameof(DashboardRetentionCardObjectId.AskSatisfaction)).Single();
+            Assert.DoesNotContain(DashboardController.Instance.Cards, c => c.Id == asked.Id);
+
+            var yes = new Uri(asked.Buttons[0].ClickURI);
+            Assert.Equal(PathOptions.DashboardRetentionAction, AppUri.UriToEnum(yes.ToString()));
+            Retention.HandleRetentionAction(new[] { yes.Segments.Last() });
+
+            Assert.Empty(DashboardController.Instance.CardsWhere(c => c.ObjectGuid == nameof(DashboardRetentionCardObjectId.AskSatisfaction)));
+            var review = DashboardController.Instance.Cards.Single(c => c.ObjectGuid == nameof(DashboardRetentionCardObjectId.AskReview));
+            Assert.Equal(AppUri.RetentionPtadToURI(RetentionPtad.AppStore), review.Buttons.Single().ClickURI);
         }
 
         private static Task DashboardThreadDone()
