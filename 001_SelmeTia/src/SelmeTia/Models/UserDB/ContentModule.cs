@@ -19,6 +19,8 @@ namespace SelmeTia.Models.UserDB
 			TableName = TableTitle;
 		}
 
+		public enum Child { }
+
 		protected override void LoadChild(Child child, bool selfIsSaved)
 		{}
 
@@ -170,7 +172,7 @@ namespace SelmeTia.Models.UserDB
 						if (module.IsOn)
 							onModules.Add(module.Name);
 					var request = new RequestModules() { Modules = onModules.ToArray() };
-					var result = await MedApi.Instance().PutEnabledModules(request);
+					await MedApi.Instance().PutEnabledModules(request);
 				}
 				catch (Exception e) { Logger.Log(e); }
 			});

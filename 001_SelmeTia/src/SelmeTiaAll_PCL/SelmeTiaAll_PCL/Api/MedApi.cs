@@ -11,6 +11,7 @@ using System.Threading;
 using SelmeTia.Models;
 using SelmeTia.Models.Helpers;
 using static SelmeTia.State.Account.AccountState;
+using SelmeTia.State.Account;
 using SelmeTia.Models.UserDB;
 using SelmeTia.AnalyticsLogging;
 using SelmeTia.Models.Dashboard;
@@ -584,7 +585,7 @@ namespace SelmeTia.Api
 
         public static IMedApi Instance(Func<List<MethodBase>> stackTraceGetter)
         {
-            return RestServiceFor<IMedApi>(httpClientInstance(stackTraceGetter), new RefitSettings { JsonSerializerSettings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore } });
+            return RestServiceFor<IMedApi>(httpClientInstance(stackTraceGetter), new RefitSettings(new NewtonsoftJsonContentSerializer(new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore })));
         }
 
         public static IMedApi Instance()

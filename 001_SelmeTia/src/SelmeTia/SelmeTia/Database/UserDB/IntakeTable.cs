@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using SQLite;
 using SelmeTia.Models.Intakes;
 using System;
-using static SelmeTia.Models.UserDB.UserMedicineTable;
 
 namespace SelmeTia.Models.UserDB
 {
@@ -29,6 +28,10 @@ namespace SelmeTia.Models.UserDB
         public enum Child
         {
             IntakeMoments
+        }
+
+        protected override void LoadChild(Child child, bool selfIsSaved)
+        {
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using SelmeTia.Models.Dashboard;
 
 namespace SelmeTia.Models.UserDB.Dashboard
 {
