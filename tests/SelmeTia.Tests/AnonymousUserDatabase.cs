@@ -3,6 +3,7 @@ using System.IO;
 using System.Net.Http;
 using SelmeTia.Api;
 using SelmeTia.Database;
+using SelmeTia.Models;
 using SelmeTia.State.Account;
 using SelmeTia.State.App;
 using Xunit;
