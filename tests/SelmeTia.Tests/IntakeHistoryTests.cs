@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using SelmeTia.Controllers.Dashboard;
+using SelmeTia.Models.Dashboard;
 using SelmeTia.Models.MedicineDB;
 using SelmeTia.Models.UserDB;
 using SelmeTia.Models.UserDB.Schedule;
@@ -86,6 +88,8 @@ namespace SelmeTia.Tests
 
             var history = TodaysMomentsOf(product);
             Assert.Equal(new[] { (0, 1f), (23, 2f) }, history.Select(m => (m.Hour, m.IntakeHistoryMedicines.Single().Amount)));
+            var card = Assert.Single(DashboardController.Instance.CardsWhere(c => c.CardType == DashboardCardType.Intake && c.Title == "Middernacht"));
+            Assert.Equal(history.Last().Id, card.ObjectGuid);
         }
 
         [Fact]
