@@ -7,6 +7,7 @@ using SelmeTia.Models.MedicineDB;
 using SelmeTia.Models.UserDB;
 using SelmeTia.Models.UserDB.Schedule;
 using SelmeTia.Services;
+using SelmeTia.ViewModels.Schedule;
 using Xunit;
 
 namespace SelmeTia.Tests
@@ -41,6 +42,13 @@ namespace SelmeTia.Tests
             return IntakeHistoryDay.GetHistoryDayForToday().IntakeHistoryMoments
                 .Where(m => m.IntakeHistoryMedicines.Any(medicine => medicine.UserMedicineId == product.Id))
                 .ToArray();
+        }
+
+        private static bool TomorrowHasAnIntakeOf(UserProduct product)
+        {
+            var tomorrow = ScheduleService.Instance.GetScheduleDay(DateTime.Today.AddDays(1));
+            return tomorrow != null && tomorrow.IntakeHistoryMoments
+                .Any(m => m.IntakeHistoryMedicines.Any(medicine => medicine.UserMedicineId == product.Id));
         }
 
         [Fact]
@@ -106,8 +114,21 @@ namespace SelmeTia.Tests
             Assert.Null(await service.Save());
 
             Assert.Empty(TodaysMomentsOf(product));
-            Assert.Contains(ScheduleService.Instance.GetScheduleDay(DateTime.Today.AddDays(1)).IntakeHistoryMoments,
-                m => m.IntakeHistoryMedicines.Any(medicine => medicine.UserMedicineId == product.Id));
+            Assert.True(TomorrowHasAnIntakeOf(product));
+        }
+
+        [Fact]
+        public async Task APrescriptionEndingTodayPlansNothingTomorrow()
+        {
+            var product = NewProduct("Amoxicilline");
+            var service = new PrescriptionSetupService();
+            service.Reload(ConstructorType.UserProduct, product.Id, new[] { NewMoment("Kuur", 0, 2).Id });
+            service.EndDate = Date.Today;
+
+            Assert.Null(await service.Save());
+
+            Assert.Single(TodaysMomentsOf(product));
+            Assert.False(TomorrowHasAnIntakeOf(product));
         }
     }
 }
