@@ -29,10 +29,16 @@ namespace SelmeTia.Tests
             return moment;
         }
 
-        private static async Task<PrescriptionSetupService> Prescribe(UserProduct product, params Moment[] moments)
+        private static PrescriptionSetupService SetUp(UserProduct product, params Moment[] moments)
         {
             var service = new PrescriptionSetupService();
             service.Reload(ConstructorType.UserProduct, product.Id, moments.Select(m => m.Id).ToArray());
+            return service;
+        }
+
+        private static async Task<PrescriptionSetupService> Prescribe(UserProduct product, params Moment[] moments)
+        {
+            var service = SetUp(product, moments);
             Assert.Null(await service.Save());
             return service;
         }
@@ -104,8 +110,7 @@ namespace SelmeTia.Tests
         public async Task AWeeklyPrescriptionLeavesTheOtherDaysEmpty()
         {
             var product = NewProduct("Methotrexaat");
-            var service = new PrescriptionSetupService();
-            service.Reload(ConstructorType.UserProduct, product.Id, new[] { NewMoment("Wekelijks", 9, 0).Id });
+            var service = SetUp(product, NewMoment("Wekelijks", 9, 0));
             service.SelectedFrequencyType = IntakeFrequencyType.Weekly;
             var tomorrow = new bool[7];
             tomorrow[DateTime.Today.AddDays(1).DayOfWeek.ToIntWithMondayAs0()] = true;
@@ -121,8 +126,7 @@ namespace SelmeTia.Tests
         public async Task APrescriptionEndingTodayPlansNothingTomorrow()
         {
             var product = NewProduct("Amoxicilline");
-            var service = new PrescriptionSetupService();
-            service.Reload(ConstructorType.UserProduct, product.Id, new[] { NewMoment("Kuur", 0, 2).Id });
+            var service = SetUp(product, NewMoment("Kuur", 0, 2));
             service.EndDate = Date.Today;
 
             Assert.Null(await service.Save());
