@@ -149,7 +149,8 @@ namespace SelmeTia.Models.UserDB
             if (askAmount.Count > 0)
                 await intakeService.RequestTakenAmount(askAmount, takenAmountRequester, stockDaysLeftDelegate);
 
-            await Task.WhenAll(notTaken.Except(askAmount).Select(m => m.SetTaken(true, stockDaysLeftDelegate, true)));
+            foreach (var medicine in notTaken.Except(askAmount))
+                await medicine.SetTaken(true, stockDaysLeftDelegate, true);
 
             CheckAllMedicineFilledIn();
             allTaskCompleted?.SetResult(true);
@@ -171,7 +172,8 @@ namespace SelmeTia.Models.UserDB
                 return;
             }
 
-            await Task.WhenAll(IntakeHistoryMedicines.Select(m => m.SetTaken(false, stockDaysLeftDelegate, true)));
+            foreach (var medicine in IntakeHistoryMedicines)
+                await medicine.SetTaken(false, stockDaysLeftDelegate, true);
             CheckAllMedicineFilledIn();
         }
 
