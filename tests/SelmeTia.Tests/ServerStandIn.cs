@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -28,19 +29,31 @@ namespace SelmeTia.Tests
         [DllImport("libc")]
         private static extern int setenv(string name, string value, int overwrite);
 
-        public ServerStandIn()
+        private static string ServerFolder
         {
-            var root = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(root.FullName, "SelmeTia.sln")))
-                root = root.Parent;
-            var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
-            var server = Path.Combine(root.FullName, "stubs", "Server", "bin", configuration, "net10.0");
+            get
+            {
+                var root = new DirectoryInfo(AppContext.BaseDirectory);
+                while (!File.Exists(Path.Combine(root.FullName, "SelmeTia.sln")))
+                    root = root.Parent;
+                var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
+                return Path.Combine(root.FullName, "stubs", "Server", "bin", configuration, "net10.0");
+            }
+        }
 
-            // .NET on Linux reads the trusted roots through OpenSSL, which reads the process environment itself.
-            var certificate = Path.Combine(server, "cert.pem");
+        // Before any TLS connection of the test process: .NET on Linux reads the trusted roots once, through
+        // OpenSSL, which reads SSL_CERT_FILE from the process environment itself.
+        [ModuleInitializer]
+        internal static void TrustCertificate()
+        {
+            var certificate = Path.Combine(ServerFolder, "cert.pem");
             Environment.SetEnvironmentVariable("SSL_CERT_FILE", certificate);
             setenv("SSL_CERT_FILE", certificate, 1);
+        }
 
+        public ServerStandIn()
+        {
+            var server = ServerFolder;
             DataFolder = Path.Combine(Path.GetTempPath(), "selmetia-server-" + Guid.NewGuid().ToString("N"));
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             foreach (var argument in new[] { Path.Combine(server, "SelmeTia.Server.dll"), "--port", "0", "--data", DataFolder, "--client-id", ClientId, "--client-secret", ClientSecret })
