@@ -62,6 +62,25 @@ namespace SelmeTia.Tests
         }
 
         [Fact]
+        public async Task AnExpiredAccessTokenIsRenewedWithTheRefreshTokenWhichIsThenUsedUp()
+        {
+            var first = await MedApi.GetUserToken();
+            var user = MedApi.CurrentApiUser;
+            var refreshToken = user.RefreshToken;
+            user.UserAccessToken = new MedApi.OauthTokenInfo(first, 0);
+
+            var renewed = await MedApi.GetUserToken();
+
+            Assert.NotEqual(first, renewed);
+            Assert.NotEqual(refreshToken, user.RefreshToken);
+            var reused = await Assert.ThrowsAsync<Refit.ApiException>(() => MedApi.Instance().RefreshAccessToken(new OauthRefreshRequest
+            {
+                GrantType = "refresh_token", ClientId = MedApi.CLIENT_ID, ClientSecret = MedApi.CLIENT_SECRET, RefreshToken = refreshToken
+            }));
+            Assert.Equal(HttpStatusCode.Unauthorized, reused.StatusCode);
+        }
+
+        [Fact]
         public async Task AWrongPasswordIsRefused()
         {
             await MedApi.GetUserToken();
