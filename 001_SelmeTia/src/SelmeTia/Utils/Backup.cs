@@ -252,6 +252,7 @@ namespace SelmeTia.Utils
             {
                 encrypt.Write(input, 0, rreadLength);
             }
+            encrypt.FlushFinalBlock();
         }
 
         public static void DecryptStream(Stream inStream, Stream outStream, byte[] hashedKey)
@@ -265,6 +266,7 @@ namespace SelmeTia.Utils
             {
                 encrypt.Write(input, 0, rreadLength);
             }
+            encrypt.FlushFinalBlock();
         }
     }
 }
