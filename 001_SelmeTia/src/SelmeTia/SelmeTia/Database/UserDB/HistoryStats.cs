@@ -18,7 +18,7 @@ namespace SelmeTia.Models.UserDB
             return IntakeHistoryProductTable.ExecuteScalar<int>("SELECT COUNT(*) FROM HistoryMedicine m " +
                 "INNER JOIN HistoryMoment mo ON m.HistoryMomentId = mo.ID " +
                 "INNER JOIN HistoryDay d ON mo.HistoryDayID = d.ID " +
-                "WHERE d.Date >= ? AND d.Date <= ?",
+                "WHERE d.Date >= ? AND d.Date < ?",
                 start.SecondsSince1970(), end.SecondsSince1970());
         }
 
@@ -30,7 +30,7 @@ namespace SelmeTia.Models.UserDB
             return IntakeHistoryProductTable.ExecuteScalar<int>("SELECT COUNT(*) FROM HistoryMedicine m " +
                 "INNER JOIN HistoryMoment mo ON m.HistoryMomentId = mo.ID " +
                 "INNER JOIN HistoryDay d ON mo.HistoryDayID = d.ID " +
-                "WHERE d.Date >= ? AND d.Date <= ? AND m.Taken = 1",
+                "WHERE d.Date >= ? AND d.Date < ? AND m.Taken = 1",
                 start.SecondsSince1970(), end.SecondsSince1970());
         }
 
@@ -51,7 +51,7 @@ namespace SelmeTia.Models.UserDB
                 "FROM HistoryMedicine m " +
                 "INNER JOIN HistoryMoment mo ON m.HistoryMomentId = mo.ID " +
                 "INNER JOIN HistoryDay d ON mo.HistoryDayID = d.ID " +
-                "WHERE d.Date >= ? AND d.Date <= ? " +
+                "WHERE d.Date >= ? AND d.Date < ? " +
                 "GROUP BY m.Name " +
                 "ORDER BY Percentage LIMIT 1", start, end).FirstOrDefault();
         }
@@ -96,13 +96,13 @@ namespace SelmeTia.Models.UserDB
                 var taken = IntakeHistoryProductTable.ExecuteScalar<int>("SELECT COUNT(*) FROM HistoryMedicine m " +
                   "INNER JOIN HistoryMoment mo ON m.HistoryMomentId = mo.ID " +
                   "INNER JOIN HistoryDay d ON mo.HistoryDayID = d.ID " +
-                  "WHERE d.Date >= ? AND d.Date <= ? AND m.Taken = 1",
+                  "WHERE d.Date >= ? AND d.Date < ? AND m.Taken = 1",
                   date.SecondsSince1970(), endOfDay.SecondsSince1970());
 
                 var total = IntakeHistoryProductTable.ExecuteScalar<int>("SELECT COUNT(*) FROM HistoryMedicine m " +
                    "INNER JOIN HistoryMoment mo ON m.HistoryMomentId = mo.ID " +
                    "INNER JOIN HistoryDay d ON mo.HistoryDayID = d.ID " +
-                   "WHERE d.Date >= ? AND d.Date <= ?",
+                   "WHERE d.Date >= ? AND d.Date < ?",
                    date.SecondsSince1970(), endOfDay.SecondsSince1970());
 
                 takenDict[date.DayOfWeek] += taken;
@@ -174,7 +174,7 @@ namespace SelmeTia.Models.UserDB
                     "INNER JOIN HistoryMoment mo ON m.HistoryMomentId = mo.ID " +
                     "INNER JOIN HistoryDay d ON mo.HistoryDayID = d.ID " +
                     "INNER JOIN IntakeMoment imo ON imo.ID = mo.IntakeMomentId " +
-                    "INNER JOIN Intake i ON i.ID = imo.IntakeId AND d.Date >= ? AND d.Date <= ? " +
+                    "INNER JOIN Intake i ON i.ID = imo.IntakeId AND d.Date >= ? AND d.Date < ? " +
                     "GROUP BY i.ID " +
                     "ORDER BY Percentage LIMIT 1",
                     date.SecondsSince1970(), endOfDay.SecondsSince1970()))
@@ -221,7 +221,7 @@ namespace SelmeTia.Models.UserDB
             foreach (var info in IntakeHistoryProductTable.Query<IntakeDelayInfo>("SELECT m.FilledInDate, mo.Hour, mo.Minute, d.Date FROM HistoryMedicine m " +
                 "INNER JOIN HistoryMoment mo ON m.HistoryMomentId = mo.ID " +
                 "INNER JOIN HistoryDay d ON mo.HistoryDayID = d.ID WHERE " +
-                "m.FilledInDate > 0 AND d.Date >= ? AND d.Date <= ?", start.SecondsSince1970(), end.SecondsSince1970()))
+                "m.FilledInDate > 0 AND d.Date >= ? AND d.Date < ?", start.SecondsSince1970(), end.SecondsSince1970()))
             {
                 results.Add(info.Diff);
             }
@@ -242,7 +242,7 @@ namespace SelmeTia.Models.UserDB
                 "INNER JOIN HistoryDay d ON mo.HistoryDayID = d.ID " +
                 "INNER JOIN IntakeMoment imo ON imo.ID = mo.IntakeMomentId " +
                 "INNER JOIN Intake i ON i.ID = imo.IntakeId WHERE " +
-                "m.FilledInDate > 0 AND d.Date >= ? AND d.Date <= ?", start.SecondsSince1970(), end.SecondsSince1970()))
+                "m.FilledInDate > 0 AND d.Date >= ? AND d.Date < ?", start.SecondsSince1970(), end.SecondsSince1970()))
             {
                 if (!totalDict.ContainsKey(info.IntakeId))
                 {
