@@ -519,7 +519,7 @@ namespace SelmeTia.Util
                     if (tEntry?.Illness != null)
                     {
                         table.AddCell(new Paragraph("Aandoening"));
-                        table.AddCell(new Paragraph(tEntry.Illness.ToString()));
+                        table.AddCell(new Paragraph(string.Join(", ", tEntry.Illness)));
                     }
                 }
                 catch(Exception e) { doc.Add(new Paragraph("Fout bij schrijven van aandoeningen in dagboektabel.", errorLineFont)); }
