@@ -115,24 +115,27 @@ namespace SelmeTia.Tests
         }
 
         [Fact]
-        public async Task ABackupPutIsFetchedWithTheOneTimePasswordAsTheSameBytes()
+        public async Task ABackupPutIsRestoredWithTheOneTimePasswordToTheSameBytes()
         {
             await MedApi.GetUserToken();
             var api = MedApi.Instance();
             var phone = "+316" + new Random().Next(10000000, 99999999);
-            var password = Backup.GenerateHashedPassword("Geheim123");
+            const string password = "Geheim123";
 
             await api.RequestBackupOTP(new BackupInformation { PhoneNumber = phone });
-            await api.EnableBackup(new BackupInformationOTP { PhoneNumber = phone, Password = password, OneTimePassword = _server.TakeCode(phone) });
-            var encrypted = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
-            await api.PutBackup(new ByteArrayContent(encrypted));
+            await api.EnableBackup(new BackupInformationOTP { PhoneNumber = phone, Password = Backup.GenerateHashedPassword(password), OneTimePassword = _server.TakeCode(phone) });
+            var database = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
+            var encrypted = new MemoryStream();
+            Encryption.EncryptStream(new MemoryStream(database), encrypted, Backup.GenerateHashedKey(phone, password));
+            await api.PutBackup(new ByteArrayContent(encrypted.ToArray()));
 
             await api.RequestBackupOTP(new BackupInformation { PhoneNumber = phone });
             var otp = _server.TakeCode(phone);
-            var wrong = await Assert.ThrowsAsync<Refit.ApiException>(() => api.GetBackup(otp == "000000" ? "000001" : "000000", password, phone));
+            var wrong = await Assert.ThrowsAsync<Refit.ApiException>(() => Backup.RestoreBackup(new MemoryStream(), phone, password, otp == "000000" ? "000001" : "000000", p => { }));
             Assert.Equal(HttpStatusCode.NotAcceptable, wrong.StatusCode);
-            var fetched = await api.GetBackup(otp, password, phone);
-            Assert.Equal(encrypted, await fetched.ReadAsByteArrayAsync());
+            var restored = new MemoryStream();
+            await Backup.RestoreBackup(restored, phone, password, otp, p => { });
+            Assert.Equal(database, restored.ToArray());
         }
 
         [Fact]
