@@ -12,12 +12,6 @@ namespace SelmeTia.Server
 {
     public static class AccountEndpoints
     {
-        public static string Query(HttpContext context, string name)
-        {
-            var value = context.Request.Query[name].ToString();
-            return value.Length == 0 ? null : value;
-        }
-
         private static bool Same(string a, string b) => a != null && string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
         private static bool EmailVerified(AccountRecord account, string email) => Same(account.Email, email) || account.VerifiedEmails.Any(e => Same(e, email));
@@ -155,7 +149,7 @@ namespace SelmeTia.Server
 
             b.MapUser(app, "POST", "/account/verify/email", (context, body, account) =>
             {
-                var email = Query(context, "email");
+                var email = Backend.Query(context, "email");
                 if (email == null || !email.Contains('@'))
                     return Results.BadRequest();
                 if (data.Accounts.Values.Any(a => a != account && Same(a.Email, email)))
@@ -171,8 +165,8 @@ namespace SelmeTia.Server
             // With a code: the link in the verification mail. Without: the app asks whether the address is verified yet.
             app.MapGet("/account/verify/email", (HttpContext context) => b.Locked(() =>
             {
-                var email = Query(context, "email");
-                var code = Query(context, "code");
+                var email = Backend.Query(context, "email");
+                var code = Backend.Query(context, "code");
                 if (code != null)
                 {
                     var used = b.UseCode("email", null, email, code);
@@ -189,7 +183,7 @@ namespace SelmeTia.Server
 
             b.MapUser(app, "POST", "/account/verify/phone", (context, body, account) =>
             {
-                var phone = Query(context, "phone_number");
+                var phone = Backend.Query(context, "phone_number");
                 if (phone == null)
                     return Results.BadRequest();
                 if (b.TooManyCodes("phone", account.Guid))
@@ -200,8 +194,8 @@ namespace SelmeTia.Server
 
             b.MapUser(app, "PUT", "/account/verify/phone", (context, body, account) =>
             {
-                var phone = Query(context, "phone_number");
-                if (b.UseCode("phone", account.Guid, phone, Query(context, "otp")) == null)
+                var phone = Backend.Query(context, "phone_number");
+                if (b.UseCode("phone", account.Guid, phone, Backend.Query(context, "otp")) == null)
                     return Backend.Status(406, new { error = "invalid_otp" });
                 account.VerifiedPhoneNumbers.Add(phone);
                 return Results.Ok();
@@ -209,7 +203,7 @@ namespace SelmeTia.Server
 
             b.MapUser(app, "POST", "/account/qrlogin", (context, body, account) =>
             {
-                var secret = Query(context, "secret");
+                var secret = Backend.Query(context, "secret");
                 if (secret == null)
                     return Results.BadRequest();
                 data.QrLogins[secret] = account.Guid;

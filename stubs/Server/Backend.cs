@@ -83,6 +83,13 @@ namespace SelmeTia.Server
             return text.Trim().Length == 0 ? new JsonObject() : JsonNode.Parse(text) as JsonObject ?? new JsonObject();
         }
 
+        // A query string parameter, or null when it is absent or empty.
+        public static string Query(HttpContext context, string name)
+        {
+            var value = context.Request.Query[name].ToString();
+            return value.Length == 0 ? null : value;
+        }
+
         public static DateTime Now => new DateTime(DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond * TimeSpan.TicksPerMillisecond, DateTimeKind.Utc);
 
         public static string Iso(DateTime time) => time.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");

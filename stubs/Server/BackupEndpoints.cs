@@ -17,7 +17,7 @@ namespace SelmeTia.Server
             var data = b.Store.Data;
 
             // Parameters come in the JSON body or, where the client sends none, in the query string.
-            string Field(JsonObject body, HttpContext context, string name) => (string)body[name] ?? AccountEndpoints.Query(context, name);
+            string Field(JsonObject body, HttpContext context, string name) => (string)body[name] ?? Backend.Query(context, name);
 
             // The account whose backup the phone number and one-time password open, after the password check; or an error.
             (AccountRecord, IResult) Owner(HttpContext context, JsonObject body, AccountRecord account)
@@ -85,7 +85,7 @@ namespace SelmeTia.Server
 
             b.MapUser(app, "GET", "/backup", (context, body, account) =>
             {
-                if (AccountEndpoints.Query(context, "oneTimePassword") == null)
+                if (Backend.Query(context, "oneTimePassword") == null)
                     return account.Backup.HasBlob ? Blob(account) : Results.NotFound();
                 var (owner, error) = Owner(context, body, account);
                 return owner == null ? error : Blob(owner);

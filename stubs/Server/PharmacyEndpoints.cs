@@ -101,7 +101,7 @@ namespace SelmeTia.Server
 
             b.MapUser(app, "GET", "/healthcare-providers", (context, body, account) =>
             {
-                string name = AccountEndpoints.Query(context, "name"), city = AccountEndpoints.Query(context, "city"), agb = AccountEndpoints.Query(context, "agbcode");
+                string name = Backend.Query(context, "name"), city = Backend.Query(context, "city"), agb = Backend.Query(context, "agbcode");
                 var found = b.Seed.HealthcareProviders.Where(p => Matches(p, "name", name, false) && Matches(p, "city", city, false) && Matches(p, "agbcode", agb, true));
                 return Backend.Ok(new JsonArray(found.Select(p => p.DeepClone()).ToArray()));
             });

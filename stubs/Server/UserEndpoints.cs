@@ -70,7 +70,7 @@ namespace SelmeTia.Server
                             ["has_history_order"] = true, ["order_guid"] = order.Guid, ["kind"] = "OrderStatus"
                         });
                     }
-                var start = Query(context, "start_guid");
+                var start = Backend.Query(context, "start_guid");
                 var after = messages.ToList().FindIndex(m => (string)m["guid"] == start);
                 return Backend.Ok(new JsonArray(messages.Skip(after + 1).Select(m => m.DeepClone()).ToArray()));
             });
@@ -81,13 +81,11 @@ namespace SelmeTia.Server
             // The Firebase function: a customer of a pharmacy once the user chose one; unknown users get no status.
             app.MapGet("/Maintenance-httpsGetCustomerStatus", (HttpContext context) => b.Locked(() =>
             {
-                var account = data.Accounts.GetValueOrDefault(Query(context, "userId") ?? "");
+                var account = data.Accounts.GetValueOrDefault(Backend.Query(context, "userId") ?? "");
                 if (account == null)
                     return Backend.Ok(new JsonObject());
                 return Backend.Ok(new JsonObject { ["status"] = account.UserInfo?["pharmacy"] != null ? "customer" : "prospect" });
             }));
         }
-
-        private static string Query(HttpContext context, string name) => AccountEndpoints.Query(context, name);
     }
 }
