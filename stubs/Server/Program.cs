@@ -40,7 +40,7 @@ namespace SelmeTia.Server
 
             app.Start();
             var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
-            backend.BaseUrl = address.Replace("//[::1]", "//127.0.0.1").TrimEnd('/') + "/";
+            backend.BaseUrl = address.TrimEnd('/') + "/";
             Console.WriteLine("SelmeTia server stand-in listening on " + backend.BaseUrl + " (data: " + Path.GetFullPath(settings.DataFolder) + ")");
             app.WaitForShutdown();
         }
