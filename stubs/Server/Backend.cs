@@ -2,6 +2,7 @@
 // as HS256 JWTs whose `sub` is the account guid, one-time codes sent by the mail/SMS gateway stand-in).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -92,7 +93,7 @@ namespace SelmeTia.Server
 
         public static DateTime Now => new DateTime(DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond * TimeSpan.TicksPerMillisecond, DateTimeKind.Utc);
 
-        public static string Iso(DateTime time) => time.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+        public static string Iso(DateTime time) => time.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", CultureInfo.InvariantCulture);
 
         public static IResult Ok(object value) => Results.Json(value, Json);
 
