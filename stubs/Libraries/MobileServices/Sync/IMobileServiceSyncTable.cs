@@ -79,7 +79,11 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
 
         public IMobileServiceTableQuery<T> CreateQuery()
         {
-            return new MobileServiceTableQuery<T>(() => client.SyncContext.Store.Query($"select * from [{tableName}]", null).Select(row => row.ToObject<T>(client.Serializer)));
+            return new MobileServiceTableQuery<T>(() =>
+            {
+                var serializer = client.Serializer;
+                return client.SyncContext.Store.Query($"select * from [{tableName}]", null).Select(row => row.ToObject<T>(serializer));
+            });
         }
 
         public IMobileServiceTableQuery<T> Where(Expression<Func<T, bool>> predicate)
