@@ -9,7 +9,5 @@ namespace SQLiteNetExtensions.Attributes
         public CascadeOperation CascadeOperations { get; set; }
 
         internal bool IsCascadeRead => (CascadeOperations & CascadeOperation.CascadeRead) != 0;
-
-        internal bool IsCascadeInsert => (CascadeOperations & CascadeOperation.CascadeInsert) != 0;
     }
 }

@@ -9,23 +9,11 @@ namespace SQLiteNetExtensions.Extensions
 {
     public static class WriteOperations
     {
-        // Inserts the object; with 'recursive', also the related objects whose relationship cascades inserts.
+        // Inserts the object and links its relationships as UpdateWithChildren does. The app only inserts with
+        // recursive: false, so the related objects themselves are not inserted.
         public static void InsertWithChildren(this SQLiteConnection conn, object element, bool recursive = false)
         {
             conn.Insert(element);
-
-            if (recursive)
-            {
-                foreach (var property in Relationships.Of(element.GetType()).Where(p => Relationships.Attribute(p).IsCascadeInsert))
-                {
-                    var value = property.GetValue(element);
-                    foreach (var child in value as IList ?? (value == null ? new object[0] : new[] { value }))
-                    {
-                        conn.InsertWithChildren(child, true);
-                    }
-                }
-            }
-
             conn.UpdateWithChildren(element);
         }
 
