@@ -86,7 +86,7 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
                 }
                 else if (operation.Value<int>("kind") == (int)MobileServiceTableOperationKind.Insert && kind == MobileServiceTableOperationKind.Delete)
                 {
-                    Store.Query("delete from __operations where id = @id", Parameters("@id", operation.Value<string>("id")));
+                    Store.Delete("__operations", operation.Value<string>("id"));
                 }
                 else
                 {
@@ -227,14 +227,14 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
         {
             Store.RunInTransaction(() =>
             {
-                var current = Store.Query("select version from __operations where id = @id", Parameters("@id", operation.Value<string>("id"))).FirstOrDefault();
+                var current = Store.Lookup("__operations", operation.Value<string>("id"));
                 if (current == null)
                 {
                     return;
                 }
                 if (current.Value<long>("version") == operation.Value<long>("version"))
                 {
-                    Store.Query("delete from __operations where id = @id", Parameters("@id", operation.Value<string>("id")));
+                    Store.Delete("__operations", operation.Value<string>("id"));
                     if (result != null)
                     {
                         Store.Upsert(operation.Value<string>("tableName"), new[] { result });

@@ -67,7 +67,7 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
         {
             store.RunInTransaction(() =>
             {
-                Cancel();
+                store.Delete("__operations", operationId);
                 store.Upsert(TableName, new[] { item });
             });
             Handled = true;
@@ -79,16 +79,11 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
         {
             store.RunInTransaction(() =>
             {
-                Cancel();
+                store.Delete("__operations", operationId);
                 store.Delete(TableName, Item.Value<string>("id"));
             });
             Handled = true;
             return Task.CompletedTask;
-        }
-
-        private void Cancel()
-        {
-            store.Query("delete from __operations where id = @id", new Dictionary<string, object> { ["@id"] = operationId });
         }
     }
 }
