@@ -16,8 +16,6 @@ namespace SelmeTia.Models.UserDB.Schedule
     /// </summary>
     public class Prescription : PrescriptionTable, ILocalPrescription
     {
-        private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
         private Calendar _calendar;
 
         public Prescription()
@@ -29,8 +27,8 @@ namespace SelmeTia.Models.UserDB.Schedule
         [JsonIgnore]
         public Date StartDate
         {
-            get => Epoch.AddMilliseconds(_startDateMillis);
-            set => _startDateMillis = (long)(value.ToDateTime() - Epoch).TotalMilliseconds;
+            get => SelmeTiaExtensions.Epoch.AddMilliseconds(_startDateMillis);
+            set => _startDateMillis = value.ToDateTime().MillisecondsSince1970();
         }
 
         /// <summary>
@@ -39,8 +37,8 @@ namespace SelmeTia.Models.UserDB.Schedule
         [JsonIgnore]
         public Date EndDate
         {
-            get => Epoch.AddMilliseconds(_endDateMillis);
-            set => _endDateMillis = (long)(value.ToDateTime() - Epoch).TotalMilliseconds;
+            get => SelmeTiaExtensions.Epoch.AddMilliseconds(_endDateMillis);
+            set => _endDateMillis = value.ToDateTime().MillisecondsSince1970();
         }
 
         [JsonIgnore]
@@ -141,8 +139,7 @@ namespace SelmeTia.Models.UserDB.Schedule
 
         public string GetPrescriptionTitle()
         {
-            var period = GetPeriodString(StartDate, EndDate);
-            return char.ToUpper(period[0]) + period.Substring(1);
+            return Statics.UppercaseFirst(GetPeriodString(StartDate, EndDate));
         }
 
         public string GetScheduleString()
