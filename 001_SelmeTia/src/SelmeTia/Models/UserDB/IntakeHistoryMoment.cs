@@ -111,15 +111,15 @@ namespace SelmeTia.Models.UserDB
             }
         }
 
-        public void LoadIntakeHistoryDay(bool forceReload = false)
+        public void LoadIntakeHistoryDay()
         {
-            if ((IntakeHistoryDay == null || forceReload) && HistoryDayId != null)
+            if (IntakeHistoryDay == null && HistoryDayId != null)
                 IntakeHistoryDay = IntakeHistoryDay.Get(HistoryDayId);
         }
 
-        public void LoadIntakeHistoryMedicines(bool forceReload = false)
+        public void LoadIntakeHistoryMedicines()
         {
-            if (IntakeHistoryMedicinesLoaded && !forceReload)
+            if (IntakeHistoryMedicinesLoaded)
                 return;
 
             if (Id == null)
