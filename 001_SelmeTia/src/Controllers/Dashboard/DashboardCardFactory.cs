@@ -241,11 +241,11 @@ namespace SelmeTia.Controllers.Dashboard
             if (warningDate == null)
                 return;
 
-            var card = NewCard(DashboardCardType.Warning, "Houdbaarheidsdatum", Origin, warningDate, 0);
+            var card = NewCard(DashboardCardType.Warning, string.Format(MedicineResources.ExpirationReminderTitle, userProduct.NicknameAdaptedTitle), Origin, warningDate, 0);
             card.ShowAt = warningDate;
             card.ObjectGuid = userProduct.Id;
             card.Add(NewHeaderContent());
-            card.Add(NewTextContent(string.Format("{0} is houdbaar tot {1:d MMMM yyyy}. Controleer of u op tijd een nieuwe verpakking heeft.", userProduct.NicknameAdaptedTitle, userProduct.ExpirationDate)));
+            card.Add(NewTextContent(string.Format(MedicineResources.ExpirationReminderMessageNotification, userProduct.NicknameAdaptedTitle)));
             card.Add(new DashboardCardButton(DashboardResources.DashboardButtonView, AppUri.EnumToPath(PathOptions.MedicineDetail) + "/" + userProduct.Id));
             Dashboard.AddCard(card);
         }
