@@ -100,7 +100,7 @@ namespace SelmeTia.Models.UserDB
         public static IntakeHistoryDay GetHistoryDay(Date date)
         {
             var start = date.ToDateTime();
-            return FirstOrDefault("Date >= ? and Date < ?", start.AddTicks(-1).SecondsSince1970(), start.AddDays(1).SecondsSince1970());
+            return FirstOrDefault("Date >= ? and Date < ?", start.SecondsSince1970(), start.AddDays(1).SecondsSince1970());
         }
 
         public static IntakeHistoryDay GetHistoryDayForToday()
@@ -121,7 +121,7 @@ namespace SelmeTia.Models.UserDB
         /// </summary>
         public static bool PercentageMedicineOfDaysTaken(DateTime start, DateTime end, out int percentage)
         {
-            var from = ((Date)start).ToDateTime().AddTicks(-1).SecondsSince1970();
+            var from = ((Date)start).ToDateTime().SecondsSince1970();
             var until = ((Date)end).ToDateTime().AddDays(1).SecondsSince1970();
             const string query = "SELECT COUNT(*) FROM HistoryMedicine m " +
                 "INNER JOIN HistoryMoment mo ON m.HistoryMomentId = mo.ID " +
