@@ -1,5 +1,6 @@
 using System;
 using SelmeTia.Models.UserDB;
+using SelmeTia.ViewModels.Schedule;
 using Xunit;
 
 namespace SelmeTia.Tests
@@ -15,16 +16,15 @@ namespace SelmeTia.Tests
             SaveDay(13, 1.5, ("Omeprazol", false));
         }
 
-        // A day with one moment at 8:00 whose medicines were filled in the given hours late, saved as IntakeHistoryController saves them.
+        // A day with one moment at 8:00 whose medicines were filled in the given hours late, saved as IntakeHistoryController and SetTaken save them (the day as its date, FilledInDate in local time).
         private static void SaveDay(int daysAgo, double hoursLate, params (string name, bool taken)[] medicines)
         {
-            var date = DateTime.Today.AddDays(-daysAgo);
-            var day = new IntakeHistoryDay { Date = date, ElementCount = 2 };
+            var day = new IntakeHistoryDay { Date = Date.Today.AddDays(-daysAgo), ElementCount = 2 };
             day.Save();
             var moment = new IntakeHistoryMoment { HistoryDayId = day.Id, Name = "Ontbijt", Hour = 8, Minute = 0, ElementCount = 1 + medicines.Length };
             moment.Save();
             foreach (var (name, taken) in medicines)
-                new IntakeHistoryProduct { HistoryMomentId = moment.Id, Name = name, Amount = 1, Taken = taken, NotTaken = !taken, FilledInDate = date.AddHours(8 + hoursLate) }.Save();
+                new IntakeHistoryProduct { HistoryMomentId = moment.Id, Name = name, Amount = 1, Taken = taken, NotTaken = !taken, FilledInDate = DateTime.Today.AddDays(-daysAgo).AddHours(8 + hoursLate) }.Save();
         }
 
         [Fact]

@@ -11,6 +11,6 @@ namespace SelmeTia.Models.UserDB
         public DateTime Date { get; set; }
 
         // Seconds between the moment's time and filling in; negative when filled in early
-        public int Diff => (int)(FilledInDate - Date.Date.AddHours(Hour).AddMinutes(Minute)).TotalSeconds;
+        public int Diff => (int)(FilledInDate.ToLocalTime() - Date.Date.AddHours(Hour).AddMinutes(Minute)).TotalSeconds;
     }
 }
