@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net.Http;
+using System.Threading;
 using SelmeTia.Api;
 using SelmeTia.Database;
 using SelmeTia.Models;
@@ -13,12 +14,17 @@ namespace SelmeTia.Tests
     /// <summary>
     /// Starts the app's database the way the app does (AppState.Initialize, UpdateApp, LoadApp) for an anonymous
     /// user whose guid is known, with the user databases in a temporary folder. The database state is static,
-    /// so every test that uses it runs in this one collection.
+    /// so every test that uses it runs in this one collection. Its tests plan, take and count the moments of today
+    /// (0:00 to 23:59) and of the days around it: a run close to midnight waits for the new day.
     /// </summary>
     public class AnonymousUserDatabase : IDisposable, IAppStateHelper, IAccountStateHelper, IDatabaseConnectionHelper
     {
         public AnonymousUserDatabase()
         {
+            var leftToday = DateTime.Today.AddDays(1) - DateTime.Now;
+            if (leftToday < TimeSpan.FromMinutes(5))
+                Thread.Sleep(leftToday + TimeSpan.FromSeconds(1));
+
             DatabaseFolderPath = Path.Combine(Path.GetTempPath(), "selmetia-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DatabaseFolderPath);
             LastUserGuid = Guid.NewGuid().ToString();
