@@ -115,7 +115,7 @@ namespace SelmeTia.Tests
         }
 
         [Fact]
-        public async Task ABackupPutIsRestoredWithTheOneTimePasswordToTheSameBytes()
+        public async Task ABackupMadeIsRestoredWithTheOneTimePasswordToTheSameBytes()
         {
             await MedApi.GetUserToken();
             var api = MedApi.Instance();
@@ -124,10 +124,9 @@ namespace SelmeTia.Tests
 
             await api.RequestBackupOTP(new BackupInformation { PhoneNumber = phone });
             await api.EnableBackup(new BackupInformationOTP { PhoneNumber = phone, Password = Backup.GenerateHashedPassword(password), OneTimePassword = _server.TakeCode(phone) });
-            var database = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
-            var encrypted = new MemoryStream();
-            Encryption.EncryptStream(new MemoryStream(database), encrypted, Backup.GenerateHashedKey(phone, password));
-            await api.PutBackup(new ByteArrayContent(encrypted.ToArray()));
+            // More than two of the encryption's 16 kB blocks, the last one partly filled.
+            var database = Enumerable.Range(0, 40000).Select(i => (byte)(i * 7 % 251)).ToArray();
+            await Backup.MakeBackup(new MemoryStream(database), database.Length, Backup.GenerateHashedKey(phone, password), p => { });
 
             await api.RequestBackupOTP(new BackupInformation { PhoneNumber = phone });
             var otp = _server.TakeCode(phone);
