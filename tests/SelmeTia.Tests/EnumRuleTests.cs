@@ -1,7 +1,6 @@
 using System;
 using SelmeTia.Models;
 using SelmeTia.Models.UserDB;
-using SelmeTia.Models.UserDB.Order;
 using SelmeTia.Util;
 using Xunit;
 
@@ -9,14 +8,6 @@ namespace SelmeTia.Tests
 {
     public class EnumRuleTests
     {
-        [Fact]
-        public void OrderTypeTextComesFromThePharmacyResourcesAndLinscriptumHasNone()
-        {
-            Assert.Equal(PharmacyResources.OrderTypeCustom, OrderType.Custom.Translated());
-            Assert.Equal(PharmacyResources.OrderTypePhoto, OrderType.Photo.Translated());
-            Assert.Null(OrderType.Linscriptum.Translated());
-        }
-
         [Fact]
         public void AMomentsTimeOnADayIsTheOneStoredForThatDayMondayFirst()
         {

@@ -11,13 +11,6 @@ namespace SelmeTia.Tests
     public class ExtensionRuleTests
     {
         [Fact]
-        public void AUserIsLoggedInOnlyWithAnEmailAddressAsUsername()
-        {
-            Assert.True(new AccountService(null, new CurrentApiUser { Username = "anna@example.nl" }).IsLoggedIn());
-            Assert.False(new AccountService(null, new CurrentApiUser { Username = "5f0c2a9e-7d1b-4c3e-9a8f-2b6d4e1c0a7f" }).IsLoggedIn());
-        }
-
-        [Fact]
         public void APharmacyOrderNeedsABsnThatPassesTheElevenProof()
         {
             var contact = new ContactInfo(OrderFor("anna@example.nl"), ContactInfoType.Person, ViewModelOrderType.SelmeTia);
@@ -33,8 +26,13 @@ namespace SelmeTia.Tests
         }
 
         [Fact]
-        public void AnEmailOrderRefusesAnAddressWithoutDomain()
+        public void AnEmailAddressNeedsADomain()
         {
+            // A user is logged in only with an e-mail address as username (the anonymous account's is a guid).
+            Assert.True(new AccountService(null, new CurrentApiUser { Username = "anna@example.nl" }).IsLoggedIn());
+            Assert.False(new AccountService(null, new CurrentApiUser { Username = "5f0c2a9e-7d1b-4c3e-9a8f-2b6d4e1c0a7f" }).IsLoggedIn());
+
+            // An order by e-mail.
             var contact = new ContactInfo(OrderFor("anna@example"), ContactInfoType.Person, ViewModelOrderType.Email);
 
             Assert.True(contact.IsInEditMode);
