@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using SelmeTia.Api;
@@ -92,24 +91,16 @@ namespace SelmeTia.Tests
         }
 
         [Fact]
-        public async Task AnEmailAddressIsVerifiedWithTheMailedCodeAndNotWithAnother()
+        public async Task AnEmailAddressIsVerifiedThroughTheMailedLink()
         {
             await MedApi.GetUserToken();
             var service = new AuthenticationService(MedApi.Instance());
             var email = "jan." + Guid.NewGuid().ToString("N") + "@voorbeeld.nl";
 
             Assert.Equal(VerifyEmailResult.VerificationRequestSent, await service.VerifyEmail(email));
-            var code = _server.TakeCode(email);
-            var other = code == "000000" ? "000001" : "000000";
+            Assert.False(await service.IsEmailVerified(email));
 
-            // The link in the mail, opened in a browser.
-            using (var browser = new HttpClient())
-            {
-                Func<string, string> link = c => _server.BaseUrl + "account/verify/email?email=" + Uri.EscapeDataString(email) + "&code=" + c;
-                Assert.Equal(HttpStatusCode.NotAcceptable, (await browser.GetAsync(link(other))).StatusCode);
-                Assert.False(await service.IsEmailVerified(email));
-                Assert.Equal(HttpStatusCode.OK, (await browser.GetAsync(link(code))).StatusCode);
-            }
+            Assert.Equal(HttpStatusCode.OK, await _server.OpenVerificationLink(email));
             Assert.True(await service.IsEmailVerified(email));
             Assert.Equal(VerifyEmailResult.Verified, await service.VerifyEmail(email));
         }

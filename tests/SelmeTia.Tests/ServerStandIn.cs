@@ -3,10 +3,13 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace SelmeTia.Tests
 {
@@ -82,6 +85,13 @@ namespace SelmeTia.Tests
                 return null;
             _codesTaken.Add(code.Value);
             return code.Groups[2].Value;
+        }
+
+        // The link in the mail the stand-in sent to email, opened in a browser.
+        public async Task<HttpStatusCode> OpenVerificationLink(string email)
+        {
+            using (var browser = new HttpClient())
+                return (await browser.GetAsync(BaseUrl + "account/verify/email?email=" + Uri.EscapeDataString(email) + "&code=" + TakeCode(email))).StatusCode;
         }
 
         private Match WaitForLine(Regex pattern, TimeSpan timeout, HashSet<string> skip = null)

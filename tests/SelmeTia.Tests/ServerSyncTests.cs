@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
 using SelmeTia.Api;
 using SelmeTia.Database;
@@ -62,8 +61,7 @@ namespace SelmeTia.Tests
             var email = "an." + Guid.NewGuid().ToString("N") + "@voorbeeld.nl";
             var phone = "+316" + new Random().Next(10000000, 99999999);
             Assert.Equal(VerifyEmailResult.VerificationRequestSent, await auth.VerifyEmail(email));
-            using (var browser = new HttpClient())
-                await browser.GetAsync(_server.BaseUrl + "account/verify/email?email=" + Uri.EscapeDataString(email) + "&code=" + _server.TakeCode(email));
+            await _server.OpenVerificationLink(email);
             Assert.Equal(PhoneNumberVerificationResult.RequestSent, await auth.VerifyPhoneNumber(phone));
             Assert.Equal(OtpVerificationResult.Valid, await auth.VerifyOtp(phone, _server.TakeCode(phone)));
             Assert.Equal(UpdateResult.Succeeded, await auth.UpdateAccount(email, "Geheim123", MedApi.CurrentApiUser.Password, phone));
