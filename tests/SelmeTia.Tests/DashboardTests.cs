@@ -44,8 +44,7 @@ namespace SelmeTia.Tests
             var setup = Container.Resolve<IPrescriptionSetupService>();
             setup.Reload(ConstructorType.UserProduct, product.Id);
             setup.AddMoment(moment, 2f);
-            await setup.Save();
-            await IntakeHistoryController.UpdateHistory();
+            Assert.Null(await setup.Save());
             await DashboardThreadDone();
 
             var card = DashboardController.Instance.Cards.Single(c => c.CardType == DashboardCardType.Intake && c.Title == "Nu");
