@@ -43,19 +43,17 @@ namespace SelmeTia.Tests
             return service;
         }
 
-        private static IntakeHistoryMoment[] TodaysMomentsOf(UserProduct product)
+        // The moments of a day (saved, or planned by the schedule) that hold the product.
+        private static IntakeHistoryMoment[] MomentsOf(UserProduct product, IntakeHistoryDay day)
         {
-            return IntakeHistoryDay.GetHistoryDayForToday().IntakeHistoryMoments
+            return day == null ? new IntakeHistoryMoment[0] : day.IntakeHistoryMoments
                 .Where(m => m.IntakeHistoryMedicines.Any(medicine => medicine.UserMedicineId == product.Id))
                 .ToArray();
         }
 
-        private static bool TomorrowHasAnIntakeOf(UserProduct product)
-        {
-            var tomorrow = ScheduleService.Instance.GetScheduleDay(DateTime.Today.AddDays(1));
-            return tomorrow != null && tomorrow.IntakeHistoryMoments
-                .Any(m => m.IntakeHistoryMedicines.Any(medicine => medicine.UserMedicineId == product.Id));
-        }
+        private static IntakeHistoryMoment[] TodaysMomentsOf(UserProduct product) => MomentsOf(product, IntakeHistoryDay.GetHistoryDayForToday());
+
+        private static IntakeHistoryMoment[] TomorrowsMomentsOf(UserProduct product) => MomentsOf(product, ScheduleService.Instance.GetScheduleDay(Date.Tomorrow));
 
         [Fact]
         public async Task APrescriptionPutsItsMomentsInTodaysHistory()
@@ -119,7 +117,7 @@ namespace SelmeTia.Tests
             Assert.Null(await service.Save());
 
             Assert.Empty(TodaysMomentsOf(product));
-            Assert.True(TomorrowHasAnIntakeOf(product));
+            Assert.NotEmpty(TomorrowsMomentsOf(product));
         }
 
         [Fact]
@@ -132,7 +130,7 @@ namespace SelmeTia.Tests
             Assert.Null(await service.Save());
 
             Assert.Single(TodaysMomentsOf(product));
-            Assert.False(TomorrowHasAnIntakeOf(product));
+            Assert.Empty(TomorrowsMomentsOf(product));
         }
     }
 }
