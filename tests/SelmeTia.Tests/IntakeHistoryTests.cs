@@ -90,6 +90,21 @@ namespace SelmeTia.Tests
         }
 
         [Fact]
+        public async Task TakingTheStockDownToTheWarningsDaysWarnsWithTheDaysLeft()
+        {
+            var product = NewProduct("Levothyroxine");
+            product.Stock = 3;
+            product.StockNotificationDays = 2;
+            product.Save();
+            await Prescribe(product, NewMoment("Nuchter", 0, 0));
+            string warning = null;
+
+            await TodaysMomentsOf(product).Single().TakeAllMedicine((p, title, message) => warning = message, null, null, null);
+
+            Assert.Equal("U heeft nog Levothyroxine voor 2 dagen.", warning);
+        }
+
+        [Fact]
         public async Task AChangedScheduleRenewsTheMomentsStillAheadAndKeepsThePast()
         {
             var product = NewProduct("Simvastatine");
