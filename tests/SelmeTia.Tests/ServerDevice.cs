@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net.Http;
 using System.Threading.Tasks;
 using SelmeTia.Api;
 using SelmeTia.Database;
-using SelmeTia.Models;
 using SelmeTia.Models.UserDB;
 using SelmeTia.State.Account;
 using SelmeTia.State.App;
@@ -17,17 +15,15 @@ namespace SelmeTia.Tests
     /// tokens), started the way the app starts, with the developer options' custom API and the sync tables
     /// pointed at the server stand-in.
     /// </summary>
-    public class ServerDevice : IAppStateHelper, IAccountStateHelper, IDatabaseConnectionHelper, IDisposable
+    public class ServerDevice : AppInstall, IDisposable
     {
         private readonly ServerStandIn _server;
         private readonly Dictionary<string, UserCredentials> _credentials = new Dictionary<string, UserCredentials>();
         private string _refreshTokens;
 
-        public ServerDevice(ServerStandIn server)
+        public ServerDevice(ServerStandIn server) : base("selmetia-device")
         {
             _server = server;
-            DatabaseFolderPath = Path.Combine(Path.GetTempPath(), "selmetia-device-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(DatabaseFolderPath);
         }
 
         // The developer options, set on an earlier run for the user of this guid (null: no user yet): the custom
@@ -67,20 +63,8 @@ namespace SelmeTia.Tests
             Directory.Delete(DatabaseFolderPath, true);
         }
 
-        public string DatabaseFolderPath { get; }
-        public string Pre0_31DatabaseFolderPath => DatabaseFolderPath;
-        public bool DidMigrateToAzure { get; set; } = true;
-        public Platform Platform => Platform.Android;
-        public void InitCurrentPlatform() { }
-
-        public string LastUserGuid { get; set; }
-
-        public string InstalledAppVersion => "1.0.0";
-        public void HandlerModifier(HttpClientHandler handler) { }
-        public void CheckApiStatus(Features features) { }
-
         // Hands MedApi the credentials stored for the host, if any.
-        public void RequestUserCredentials(string host)
+        public override void RequestUserCredentials(string host)
         {
             if (!_credentials.TryGetValue(host, out var credentials))
                 return;
@@ -88,14 +72,14 @@ namespace SelmeTia.Tests
             MedApi.CurrentApiUser.Password = credentials.Password;
         }
 
-        public void StoreUserCredentials(string username, string password, string host)
+        public override void StoreUserCredentials(string username, string password, string host)
         {
             SetUserCredentials(new UserCredentials { Username = username, Password = password }, host);
         }
 
-        public void StoreRefreshToken(string refreshTokenJson) { _refreshTokens = refreshTokenJson; }
-        public string RequestRefreshToken() => _refreshTokens;
-        public void SetUserCredentials(UserCredentials userCredentials, string host) { _credentials[host] = userCredentials; }
-        public UserCredentials GetUserCredentials(string host) => _credentials.TryGetValue(host, out var credentials) ? credentials : default;
+        public override void StoreRefreshToken(string refreshTokenJson) { _refreshTokens = refreshTokenJson; }
+        public override string RequestRefreshToken() => _refreshTokens;
+        public override void SetUserCredentials(UserCredentials userCredentials, string host) { _credentials[host] = userCredentials; }
+        public override UserCredentials GetUserCredentials(string host) => _credentials.TryGetValue(host, out var credentials) ? credentials : default;
     }
 }
