@@ -23,7 +23,7 @@ namespace SelmeTia.Tests
     {
         private readonly ServerStandIn _server;
 
-        public ServerApiTests(AnonymousUserDatabase database, ServerStandIn server)
+        public ServerApiTests(ServerStandIn server)
         {
             _server = server;
             UseCustomApi(true);
