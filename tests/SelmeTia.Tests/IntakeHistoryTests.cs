@@ -43,19 +43,17 @@ namespace SelmeTia.Tests
             return service;
         }
 
-        private static IntakeHistoryMoment[] TodaysMomentsOf(UserProduct product)
+        // The moments of a day (saved, or planned by the schedule) that hold the product.
+        private static IntakeHistoryMoment[] MomentsOf(UserProduct product, IntakeHistoryDay day)
         {
-            return IntakeHistoryDay.GetHistoryDayForToday().IntakeHistoryMoments
+            return day == null ? new IntakeHistoryMoment[0] : day.IntakeHistoryMoments
                 .Where(m => m.IntakeHistoryMedicines.Any(medicine => medicine.UserMedicineId == product.Id))
                 .ToArray();
         }
 
-        private static bool TomorrowHasAnIntakeOf(UserProduct product)
-        {
-            var tomorrow = ScheduleService.Instance.GetScheduleDay(DateTime.Today.AddDays(1));
-            return tomorrow != null && tomorrow.IntakeHistoryMoments
-                .Any(m => m.IntakeHistoryMedicines.Any(medicine => medicine.UserMedicineId == product.Id));
-        }
+        private static IntakeHistoryMoment[] TodaysMomentsOf(UserProduct product) => MomentsOf(product, IntakeHistoryDay.GetHistoryDayForToday());
+
+        private static IntakeHistoryMoment[] TomorrowsMomentsOf(UserProduct product) => MomentsOf(product, ScheduleService.Instance.GetScheduleDay(Date.Tomorrow));
 
         [Fact]
         public async Task APrescriptionPutsItsMomentsInTodaysHistory()
@@ -92,6 +90,21 @@ namespace SelmeTia.Tests
         }
 
         [Fact]
+        public async Task TakingTheStockDownToTheWarningsDaysWarnsWithTheDaysLeft()
+        {
+            var product = NewProduct("Levothyroxine");
+            product.Stock = 3;
+            product.StockNotificationDays = 2;
+            product.Save();
+            await Prescribe(product, NewMoment("Nuchter", 0, 0));
+            string warning = null;
+
+            await TodaysMomentsOf(product).Single().TakeAllMedicine((p, title, message) => warning = message, null, null, null);
+
+            Assert.Equal("U heeft nog Levothyroxine voor 2 dagen.", warning);
+        }
+
+        [Fact]
         public async Task AChangedScheduleRenewsTheMomentsStillAheadAndKeepsThePast()
         {
             var product = NewProduct("Simvastatine");
@@ -119,7 +132,7 @@ namespace SelmeTia.Tests
             Assert.Null(await service.Save());
 
             Assert.Empty(TodaysMomentsOf(product));
-            Assert.True(TomorrowHasAnIntakeOf(product));
+            Assert.NotEmpty(TomorrowsMomentsOf(product));
         }
 
         [Fact]
@@ -132,7 +145,7 @@ namespace SelmeTia.Tests
             Assert.Null(await service.Save());
 
             Assert.Single(TodaysMomentsOf(product));
-            Assert.False(TomorrowHasAnIntakeOf(product));
+            Assert.Empty(TomorrowsMomentsOf(product));
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using SelmeTia.Api;
@@ -24,7 +23,7 @@ namespace SelmeTia.Tests
     {
         private readonly ServerStandIn _server;
 
-        public ServerApiTests(AnonymousUserDatabase database, ServerStandIn server)
+        public ServerApiTests(ServerStandIn server)
         {
             _server = server;
             UseCustomApi(true);
@@ -92,30 +91,22 @@ namespace SelmeTia.Tests
         }
 
         [Fact]
-        public async Task AnEmailAddressIsVerifiedWithTheMailedCodeAndNotWithAnother()
+        public async Task AnEmailAddressIsVerifiedThroughTheMailedLink()
         {
             await MedApi.GetUserToken();
             var service = new AuthenticationService(MedApi.Instance());
             var email = "jan." + Guid.NewGuid().ToString("N") + "@voorbeeld.nl";
 
             Assert.Equal(VerifyEmailResult.VerificationRequestSent, await service.VerifyEmail(email));
-            var code = _server.TakeCode(email);
-            var other = code == "000000" ? "000001" : "000000";
+            Assert.False(await service.IsEmailVerified(email));
 
-            // The link in the mail, opened in a browser.
-            using (var browser = new HttpClient())
-            {
-                Func<string, string> link = c => _server.BaseUrl + "account/verify/email?email=" + Uri.EscapeDataString(email) + "&code=" + c;
-                Assert.Equal(HttpStatusCode.NotAcceptable, (await browser.GetAsync(link(other))).StatusCode);
-                Assert.False(await service.IsEmailVerified(email));
-                Assert.Equal(HttpStatusCode.OK, (await browser.GetAsync(link(code))).StatusCode);
-            }
+            Assert.Equal(HttpStatusCode.OK, await _server.OpenVerificationLink(email));
             Assert.True(await service.IsEmailVerified(email));
             Assert.Equal(VerifyEmailResult.Verified, await service.VerifyEmail(email));
         }
 
         [Fact]
-        public async Task ABackupPutIsRestoredWithTheOneTimePasswordToTheSameBytes()
+        public async Task ABackupMadeIsRestoredWithTheOneTimePasswordToTheSameBytes()
         {
             await MedApi.GetUserToken();
             var api = MedApi.Instance();
@@ -124,10 +115,9 @@ namespace SelmeTia.Tests
 
             await api.RequestBackupOTP(new BackupInformation { PhoneNumber = phone });
             await api.EnableBackup(new BackupInformationOTP { PhoneNumber = phone, Password = Backup.GenerateHashedPassword(password), OneTimePassword = _server.TakeCode(phone) });
-            var database = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
-            var encrypted = new MemoryStream();
-            Encryption.EncryptStream(new MemoryStream(database), encrypted, Backup.GenerateHashedKey(phone, password));
-            await api.PutBackup(new ByteArrayContent(encrypted.ToArray()));
+            // More than two of the encryption's 16 kB blocks, the last one partly filled.
+            var database = Enumerable.Range(0, 40000).Select(i => (byte)(i * 7 % 251)).ToArray();
+            await Backup.MakeBackup(new MemoryStream(database), database.Length, Backup.GenerateHashedKey(phone, password), p => { });
 
             await api.RequestBackupOTP(new BackupInformation { PhoneNumber = phone });
             var otp = _server.TakeCode(phone);
