@@ -91,7 +91,7 @@ namespace SelmeTia.Tests
         }
 
         [Fact]
-        public async Task AnEmailAddressIsVerifiedThroughTheMailedLink()
+        public async Task AnEmailAddressIsVerifiedThroughTheMailedLinkAndNotWithAnotherCode()
         {
             await MedApi.GetUserToken();
             var service = new AuthenticationService(MedApi.Instance());
@@ -100,7 +100,11 @@ namespace SelmeTia.Tests
             Assert.Equal(VerifyEmailResult.VerificationRequestSent, await service.VerifyEmail(email));
             Assert.False(await service.IsEmailVerified(email));
 
-            Assert.Equal(HttpStatusCode.OK, await _server.OpenVerificationLink(email));
+            var code = _server.TakeCode(email);
+            Assert.NotEqual(HttpStatusCode.OK, await _server.OpenVerificationLink(email, code == "000000" ? "000001" : "000000"));
+            Assert.False(await service.IsEmailVerified(email));
+
+            Assert.Equal(HttpStatusCode.OK, await _server.OpenVerificationLink(email, code));
             Assert.True(await service.IsEmailVerified(email));
             Assert.Equal(VerifyEmailResult.Verified, await service.VerifyEmail(email));
         }

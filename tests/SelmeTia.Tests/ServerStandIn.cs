@@ -88,10 +88,10 @@ namespace SelmeTia.Tests
         }
 
         // The link in the mail the stand-in sent to email, opened in a browser.
-        public async Task<HttpStatusCode> OpenVerificationLink(string email)
+        public async Task<HttpStatusCode> OpenVerificationLink(string email, string code = null)
         {
             using (var browser = new HttpClient())
-                return (await browser.GetAsync(BaseUrl + "account/verify/email?email=" + Uri.EscapeDataString(email) + "&code=" + TakeCode(email))).StatusCode;
+                return (await browser.GetAsync(BaseUrl + "account/verify/email?email=" + Uri.EscapeDataString(email) + "&code=" + (code ?? TakeCode(email)))).StatusCode;
         }
 
         private Match WaitForLine(Regex pattern, TimeSpan timeout, HashSet<string> skip = null)
