@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using SelmeTia.Models.UserDB;
+using SelmeTia.ViewModels;
 using SmartFormat;
 
 namespace SelmeTia
@@ -14,6 +15,16 @@ namespace SelmeTia
 
         private static readonly string[] DayNames = { "maandag", "dinsdag", "woensdag", "donderdag", "vrijdag", "zaterdag", "zondag" };
         private static readonly string[] MonthNames = { "januari", "februari", "maart", "april", "mei", "juni", "juli", "augustus", "september", "oktober", "november", "december" };
+
+        // In the order of SelmeTiaColor
+        private static readonly string[] ColorHex =
+        {
+            "#9E9E9E", "#212121", "#00897B", "#E0E0E0", "#FFFFFF",
+            "#00695C", "#80CBC4", "#7E57C2", "#FF7F6E", "#FFCCBC",
+            "#FFB2A8", "#000000", "#616161", "#FF5252", "#69F0AE",
+            "#FFD740", "#F5F5F5", "#EFEFF4", "#FFEB3B",
+            "#E9967A", "#FAFAFA", "#283593"
+        };
 
         // string
 
@@ -107,6 +118,13 @@ namespace SelmeTia
         public static DayOfWeek WeekDayConvert(this Day day) => (DayOfWeek)(((int)day + 1) % 7);
 
         public static string ToLocalString(this Day day) => DayNames[(int)day];
+
+        // SelmeTiaColor
+
+        /// <summary>
+        ///     The colour as "#RRGGBB".
+        /// </summary>
+        public static string ToHex(this SelmeTiaColor color) => ColorHex[(int)color];
 
         // Task
 

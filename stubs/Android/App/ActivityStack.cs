@@ -180,16 +180,17 @@ namespace AndroidStandIn
             }
             finally
             {
-                if (activity.IsFinishing)
-                {
-                    Remove(activity, true);
-                }
                 if (replace != null)
                 {
                     foreach (Activity old in replace)
                     {
                         Destroy(old);
                     }
+                }
+                if (activity.IsFinishing)
+                {
+                    // finished in OnCreate/OnStart/OnResume: it leaves as any finishing top does (the one below is resumed)
+                    Leave(activity);
                 }
                 if (previous != null && !previous.IsDestroyed && Top != previous)
                 {
@@ -274,10 +275,10 @@ namespace AndroidStandIn
             {
                 activity.PerformStop();
             }
-            Remove(activity, false);
+            Remove(activity);
         }
 
-        static void Remove(Activity activity, bool fromCreate)
+        static void Remove(Activity activity)
         {
             lock (Stack)
             {

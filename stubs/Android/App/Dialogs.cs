@@ -336,125 +336,34 @@ namespace Android.App
         }
     }
 
-    public partial class AlertDialog : Dialog, IAlertDialog
+    public partial class AlertDialog : AlertDialogBase
     {
-        readonly AlertParts parts;
-
         protected AlertDialog(Context context) : base(context)
         {
-            parts = new AlertParts(this, context);
         }
 
         protected AlertDialog(Context context, int themeResId) : base(context, themeResId)
         {
-            parts = new AlertParts(this, context);
         }
 
         protected AlertDialog(Context context, bool cancelable, IDialogInterfaceOnCancelListener cancelListener) : base(context, cancelable, cancelListener)
         {
-            parts = new AlertParts(this, context);
         }
 
-        public AlertParts Parts => parts;
-
-        public string Title => parts.Title;
-        public string Message => parts.Message;
-        public IList<string> Items => parts.Items;
-        public View CustomView => parts.CustomView;
-        public ListView ListView => parts.ListView;
-
-        public override void SetTitle(int titleId) { base.SetTitle(titleId); parts.Title = TitleText; }
-        public override void SetTitle(Java.Lang.ICharSequence title) { base.SetTitle(title); parts.Title = TitleText; }
-        public new void SetTitle(string title) { base.SetTitle(title); parts.Title = title; }
-        public void SetMessage(string message) => parts.Message = message;
-        public void SetMessage(Java.Lang.ICharSequence message) => parts.Message = message?.ToString();
-        public void SetView(View view) => parts.CustomView = view;
-        public void SetIcon(int iconId) => parts.Icon = iconId;
         public void SetIcon(Android.Graphics.Drawables.Drawable icon) { }
-        public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) => parts.SetButton(whichButton, text, handler);
-        public void SetButton(int whichButton, Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) => parts.SetButton(whichButton, text?.ToString(), handler);
-        public void SetButton(int whichButton, string text, IDialogInterfaceOnClickListener listener) => parts.SetButton(whichButton, text, listener == null ? null : (EventHandler<DialogClickEventArgs>)((s, e) => listener.OnClick(this, e.Which)));
+        public void SetButton(int whichButton, string text, IDialogInterfaceOnClickListener listener) => Parts.SetButton(whichButton, text, listener == null ? null : (EventHandler<DialogClickEventArgs>)((s, e) => listener.OnClick(this, e.Which)));
 
-        public Button GetButton(int whichButton)
+        public partial class Builder : AlertBuilderBase<Builder, AlertDialog>
         {
-            EnsureCreated();
-            return parts.ButtonView(whichButton);
-        }
-
-        protected override void OnCreate(Bundle savedInstanceState)
-        {
-            base.OnCreate(savedInstanceState);
-            parts.Install();
-        }
-
-        public bool ClickButton(DialogButtonType which) => parts.Click((int)which);
-        public bool ClickItem(int position) => parts.ClickItem(position);
-
-        public partial class Builder : Java.Lang.Object
-        {
-            readonly Context context;
-            readonly AlertParts.Spec spec = new AlertParts.Spec();
-
-            public Builder(Context context)
+            public Builder(Context context) : base(context)
             {
-                this.context = context;
             }
 
-            public Builder(Context context, int themeResId)
+            public Builder(Context context, int themeResId) : base(context)
             {
-                this.context = context;
             }
 
-            public Context Context => context;
-
-            public Builder SetTitle(string title) { spec.Title = title; return this; }
-            public Builder SetTitle(int titleId) { spec.Title = Res.GetString(titleId); return this; }
-            public Builder SetTitle(Java.Lang.ICharSequence title) { spec.Title = title?.ToString(); return this; }
-            public Builder SetCustomTitle(View view) { spec.CustomTitle = view; return this; }
-            public Builder SetMessage(string message) { spec.Message = message; return this; }
-            public Builder SetMessage(int messageId) { spec.Message = Res.GetString(messageId); return this; }
-            public Builder SetMessage(Java.Lang.ICharSequence message) { spec.Message = message?.ToString(); return this; }
-            public Builder SetIcon(int iconId) { spec.Icon = iconId; return this; }
-            public Builder SetIcon(Android.Graphics.Drawables.Drawable icon) { return this; }
-            public Builder SetView(View view) { spec.View = view; return this; }
-            public Builder SetView(int layoutResId) { spec.ViewLayout = layoutResId; return this; }
-            public Builder SetCancelable(bool cancelable) { spec.Cancelable = cancelable; return this; }
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(items, handler); return this; }
-            public Builder SetItems(Java.Lang.ICharSequence[] items, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(items?.Select(i => i?.ToString()).ToArray(), handler); return this; }
-            public Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(Res.GetStringArray(itemsId), handler); return this; }
-            public Builder SetItems(string[] items, IDialogInterfaceOnClickListener listener) { spec.SetItems(items, spec.Wrap(listener)); return this; }
-            public Builder SetAdapter(IListAdapter adapter, EventHandler<DialogClickEventArgs> handler) { spec.Adapter = adapter; spec.ItemHandler = handler; return this; }
-            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(items, handler); spec.CheckedItem = checkedItem; return this; }
-            public Builder SetSingleChoiceItems(int itemsId, int checkedItem, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(Res.GetStringArray(itemsId), handler); spec.CheckedItem = checkedItem; return this; }
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Positive, text, handler); return this; }
-            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Positive, Res.GetString(textId), handler); return this; }
-            public Builder SetPositiveButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Positive, text?.ToString(), handler); return this; }
-            public Builder SetPositiveButton(string text, IDialogInterfaceOnClickListener listener) { spec.Button(DialogButtonType.Positive, text, spec.Wrap(listener)); return this; }
-            public Builder SetPositiveButton(int textId, IDialogInterfaceOnClickListener listener) { spec.Button(DialogButtonType.Positive, Res.GetString(textId), spec.Wrap(listener)); return this; }
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Negative, text, handler); return this; }
-            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Negative, Res.GetString(textId), handler); return this; }
-            public Builder SetNegativeButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Negative, text?.ToString(), handler); return this; }
-            public Builder SetNegativeButton(string text, IDialogInterfaceOnClickListener listener) { spec.Button(DialogButtonType.Negative, text, spec.Wrap(listener)); return this; }
-            public Builder SetNegativeButton(int textId, IDialogInterfaceOnClickListener listener) { spec.Button(DialogButtonType.Negative, Res.GetString(textId), spec.Wrap(listener)); return this; }
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Neutral, text, handler); return this; }
-            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Neutral, Res.GetString(textId), handler); return this; }
-            public Builder SetNeutralButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Neutral, text?.ToString(), handler); return this; }
-            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { spec.CancelListener = listener; return this; }
-            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { spec.DismissListener = listener; return this; }
-
-            public AlertDialog Create()
-            {
-                var dialog = new AlertDialog(context);
-                spec.ApplyTo(dialog, dialog.parts);
-                return dialog;
-            }
-
-            public AlertDialog Show()
-            {
-                AlertDialog dialog = Create();
-                dialog.Show();
-                return dialog;
-            }
+            internal override AlertDialog NewDialog() => new AlertDialog(Context);
         }
     }
 
@@ -686,17 +595,50 @@ namespace Android.App
 
 namespace Android.Support.V7.App
 {
-    /// <summary>The support library's AlertDialog: the same as the framework's, in its own namespace.</summary>
-    public partial class AlertDialog : Android.App.Dialog, IAlertDialog
+    /// <summary>The support library's AlertDialog: the same as the framework's (AlertDialogBase), in its own namespace.</summary>
+    public partial class AlertDialog : AlertDialogBase
+    {
+        protected AlertDialog(Context context) : base(context)
+        {
+        }
+
+        protected AlertDialog(Context context, int themeResId) : base(context, themeResId)
+        {
+        }
+
+        public partial class Builder : AlertBuilderBase<Builder, AlertDialog>
+        {
+            public Builder(Context context) : base(context)
+            {
+            }
+
+            public Builder(Context context, int themeResId) : base(context)
+            {
+            }
+
+            internal override AlertDialog NewDialog() => new AlertDialog(Context);
+        }
+    }
+}
+
+namespace AndroidStandIn
+{
+    /// <summary>The framework and the support (v7) AlertDialog: their parts (AlertParts) as the app sets and the device reads them.</summary>
+    public abstract partial class AlertDialogBase : Android.App.Dialog, IAlertDialog
     {
         readonly AlertParts parts;
 
-        protected AlertDialog(Context context) : base(context)
+        protected AlertDialogBase(Context context) : base(context)
         {
             parts = new AlertParts(this, context);
         }
 
-        protected AlertDialog(Context context, int themeResId) : base(context, themeResId)
+        protected AlertDialogBase(Context context, int themeResId) : base(context, themeResId)
+        {
+            parts = new AlertParts(this, context);
+        }
+
+        protected AlertDialogBase(Context context, bool cancelable, IDialogInterfaceOnCancelListener cancelListener) : base(context, cancelable, cancelListener)
         {
             parts = new AlertParts(this, context);
         }
@@ -733,78 +675,78 @@ namespace Android.Support.V7.App
 
         public bool ClickButton(DialogButtonType which) => parts.Click((int)which);
         public bool ClickItem(int position) => parts.ClickItem(position);
+    }
 
-        public partial class Builder : Java.Lang.Object
+    /// <summary>The framework and the support (v7) AlertDialog.Builder: collects an AlertParts.Spec, applies it to a new dialog.</summary>
+    public abstract partial class AlertBuilderBase<TBuilder, TDialog> : Java.Lang.Object
+        where TBuilder : AlertBuilderBase<TBuilder, TDialog>
+        where TDialog : AlertDialogBase
+    {
+        readonly Context context;
+        readonly AlertParts.Spec spec = new AlertParts.Spec();
+
+        internal AlertBuilderBase(Context context)
         {
-            readonly Context context;
-            readonly AlertParts.Spec spec = new AlertParts.Spec();
+            this.context = context;
+        }
 
-            public Builder(Context context)
-            {
-                this.context = context;
-            }
+        internal abstract TDialog NewDialog();
 
-            public Builder(Context context, int themeResId)
-            {
-                this.context = context;
-            }
+        public Context Context => context;
 
-            public Context Context => context;
+        TBuilder Self => (TBuilder)this;
 
-            public Builder SetTitle(string title) { spec.Title = title; return this; }
-            public Builder SetTitle(int titleId) { spec.Title = Res.GetString(titleId); return this; }
-            public Builder SetTitle(Java.Lang.ICharSequence title) { spec.Title = title?.ToString(); return this; }
-            public Builder SetCustomTitle(View view) { spec.CustomTitle = view; return this; }
-            public Builder SetMessage(string message) { spec.Message = message; return this; }
-            public Builder SetMessage(int messageId) { spec.Message = Res.GetString(messageId); return this; }
-            public Builder SetMessage(Java.Lang.ICharSequence message) { spec.Message = message?.ToString(); return this; }
-            public Builder SetIcon(int iconId) { spec.Icon = iconId; return this; }
-            public Builder SetIcon(Android.Graphics.Drawables.Drawable icon) { return this; }
-            public Builder SetView(View view) { spec.View = view; return this; }
-            public Builder SetView(int layoutResId) { spec.ViewLayout = layoutResId; return this; }
-            public Builder SetCancelable(bool cancelable) { spec.Cancelable = cancelable; return this; }
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(items, handler); return this; }
-            public Builder SetItems(Java.Lang.ICharSequence[] items, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(items?.Select(i => i?.ToString()).ToArray(), handler); return this; }
-            public Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(Res.GetStringArray(itemsId), handler); return this; }
-            public Builder SetItems(string[] items, IDialogInterfaceOnClickListener listener) { spec.SetItems(items, spec.Wrap(listener)); return this; }
-            public Builder SetAdapter(IListAdapter adapter, EventHandler<DialogClickEventArgs> handler) { spec.Adapter = adapter; spec.ItemHandler = handler; return this; }
-            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(items, handler); spec.CheckedItem = checkedItem; return this; }
-            public Builder SetSingleChoiceItems(int itemsId, int checkedItem, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(Res.GetStringArray(itemsId), handler); spec.CheckedItem = checkedItem; return this; }
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Positive, text, handler); return this; }
-            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Positive, Res.GetString(textId), handler); return this; }
-            public Builder SetPositiveButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Positive, text?.ToString(), handler); return this; }
-            public Builder SetPositiveButton(string text, IDialogInterfaceOnClickListener listener) { spec.Button(DialogButtonType.Positive, text, spec.Wrap(listener)); return this; }
-            public Builder SetPositiveButton(int textId, IDialogInterfaceOnClickListener listener) { spec.Button(DialogButtonType.Positive, Res.GetString(textId), spec.Wrap(listener)); return this; }
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Negative, text, handler); return this; }
-            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Negative, Res.GetString(textId), handler); return this; }
-            public Builder SetNegativeButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Negative, text?.ToString(), handler); return this; }
-            public Builder SetNegativeButton(string text, IDialogInterfaceOnClickListener listener) { spec.Button(DialogButtonType.Negative, text, spec.Wrap(listener)); return this; }
-            public Builder SetNegativeButton(int textId, IDialogInterfaceOnClickListener listener) { spec.Button(DialogButtonType.Negative, Res.GetString(textId), spec.Wrap(listener)); return this; }
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Neutral, text, handler); return this; }
-            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Neutral, Res.GetString(textId), handler); return this; }
-            public Builder SetNeutralButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) { spec.Button(DialogButtonType.Neutral, text?.ToString(), handler); return this; }
-            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { spec.CancelListener = listener; return this; }
-            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { spec.DismissListener = listener; return this; }
+        TBuilder Button(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler) { spec.Button(which, text, handler); return Self; }
 
-            public AlertDialog Create()
-            {
-                var dialog = new AlertDialog(context);
-                spec.ApplyTo(dialog, dialog.parts);
-                return dialog;
-            }
+        public TBuilder SetTitle(string title) { spec.Title = title; return Self; }
+        public TBuilder SetTitle(int titleId) { spec.Title = Res.GetString(titleId); return Self; }
+        public TBuilder SetTitle(Java.Lang.ICharSequence title) { spec.Title = title?.ToString(); return Self; }
+        public TBuilder SetCustomTitle(View view) { spec.CustomTitle = view; return Self; }
+        public TBuilder SetMessage(string message) { spec.Message = message; return Self; }
+        public TBuilder SetMessage(int messageId) { spec.Message = Res.GetString(messageId); return Self; }
+        public TBuilder SetMessage(Java.Lang.ICharSequence message) { spec.Message = message?.ToString(); return Self; }
+        public TBuilder SetIcon(int iconId) { spec.Icon = iconId; return Self; }
+        public TBuilder SetIcon(Android.Graphics.Drawables.Drawable icon) { return Self; }
+        public TBuilder SetView(View view) { spec.View = view; return Self; }
+        public TBuilder SetView(int layoutResId) { spec.ViewLayout = layoutResId; return Self; }
+        public TBuilder SetCancelable(bool cancelable) { spec.Cancelable = cancelable; return Self; }
+        public TBuilder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(items, handler); return Self; }
+        public TBuilder SetItems(Java.Lang.ICharSequence[] items, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(items?.Select(i => i?.ToString()).ToArray(), handler); return Self; }
+        public TBuilder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(Res.GetStringArray(itemsId), handler); return Self; }
+        public TBuilder SetItems(string[] items, IDialogInterfaceOnClickListener listener) { spec.SetItems(items, spec.Wrap(listener)); return Self; }
+        public TBuilder SetAdapter(IListAdapter adapter, EventHandler<DialogClickEventArgs> handler) { spec.Adapter = adapter; spec.ItemHandler = handler; return Self; }
+        public TBuilder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(items, handler); spec.CheckedItem = checkedItem; return Self; }
+        public TBuilder SetSingleChoiceItems(int itemsId, int checkedItem, EventHandler<DialogClickEventArgs> handler) { spec.SetItems(Res.GetStringArray(itemsId), handler); spec.CheckedItem = checkedItem; return Self; }
+        public TBuilder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Positive, text, handler);
+        public TBuilder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Positive, Res.GetString(textId), handler);
+        public TBuilder SetPositiveButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Positive, text?.ToString(), handler);
+        public TBuilder SetPositiveButton(string text, IDialogInterfaceOnClickListener listener) => Button(DialogButtonType.Positive, text, spec.Wrap(listener));
+        public TBuilder SetPositiveButton(int textId, IDialogInterfaceOnClickListener listener) => Button(DialogButtonType.Positive, Res.GetString(textId), spec.Wrap(listener));
+        public TBuilder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Negative, text, handler);
+        public TBuilder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Negative, Res.GetString(textId), handler);
+        public TBuilder SetNegativeButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Negative, text?.ToString(), handler);
+        public TBuilder SetNegativeButton(string text, IDialogInterfaceOnClickListener listener) => Button(DialogButtonType.Negative, text, spec.Wrap(listener));
+        public TBuilder SetNegativeButton(int textId, IDialogInterfaceOnClickListener listener) => Button(DialogButtonType.Negative, Res.GetString(textId), spec.Wrap(listener));
+        public TBuilder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Neutral, text, handler);
+        public TBuilder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Neutral, Res.GetString(textId), handler);
+        public TBuilder SetNeutralButton(Java.Lang.ICharSequence text, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Neutral, text?.ToString(), handler);
+        public TBuilder SetOnCancelListener(IDialogInterfaceOnCancelListener listener) { spec.CancelListener = listener; return Self; }
+        public TBuilder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { spec.DismissListener = listener; return Self; }
 
-            public AlertDialog Show()
-            {
-                AlertDialog dialog = Create();
-                dialog.Show();
-                return dialog;
-            }
+        public TDialog Create()
+        {
+            var dialog = NewDialog();
+            spec.ApplyTo(dialog, dialog.Parts);
+            return dialog;
+        }
+
+        public TDialog Show()
+        {
+            TDialog dialog = Create();
+            dialog.Show();
+            return dialog;
         }
     }
-}
-
-namespace AndroidStandIn
-{
     /// <summary>What the device reads and taps on an alert dialog (framework or support).</summary>
     public partial interface IAlertDialog
     {

@@ -372,3 +372,11 @@ namespace Android.Support.V4.Hardware.Fingerprint
         }
     }
 }
+
+namespace Android.Support.V4.OS
+{
+    // The namespace the app imports; the cancellation signal it uses is the framework's (Android.OS).
+    internal static partial class OperationCanceled
+    {
+    }
+}

@@ -98,6 +98,20 @@ namespace Android.Support.V7.App
             Toolbar = toolbar;
             DisplayOptions = DisplayShowTitle | DisplayShowHome;
             IsShowing = true;
+            // as ToolbarWidgetWrapper: the toolbar's navigation (up) button is the home item of the options menu
+            toolbar?.SetNavigationOnClickListener(new HomeClickListener(this));
+        }
+
+        private sealed class HomeClickListener : Java.Lang.Object, View.IOnClickListener
+        {
+            private readonly ActionBar _bar;
+
+            public HomeClickListener(ActionBar bar)
+            {
+                _bar = bar;
+            }
+
+            public void OnClick(View v) => _bar.PerformHomeClick();
         }
 
         /// <summary>The toolbar standing as this action bar (null for the window's own).</summary>

@@ -66,17 +66,7 @@ namespace Android.Preferences
         }
 
         /// <summary>Sets the initial value as Android does when the preference joins a screen.</summary>
-        public void DispatchSetInitialValue()
-        {
-            if (ShouldPersist && SharedPreferences.Contains(Key))
-            {
-                OnSetInitialValue(true, null);
-            }
-            else if (DefaultValue != null)
-            {
-                OnSetInitialValue(false, DefaultValue);
-            }
-        }
+        public void DispatchSetInitialValue() => PreferenceStore.SetInitialValue(ShouldPersist && SharedPreferences.Contains(Key), DefaultValue, OnSetInitialValue);
 
         public void BindView(View view)
         {
@@ -128,50 +118,17 @@ namespace Android.Preferences
         {
         }
 
-        protected bool PersistFloat(float value)
-        {
-            if (!ShouldPersist)
-            {
-                return false;
-            }
-            SharedPreferences.Edit().PutFloat(Key, value).Apply();
-            return true;
-        }
+        protected bool PersistFloat(float value) => PreferenceStore.Put(ShouldPersist ? SharedPreferences : null, e => e.PutFloat(Key, value));
 
-        protected float GetPersistedFloat(float defaultReturnValue)
-        {
-            return ShouldPersist ? SharedPreferences.GetFloat(Key, defaultReturnValue) : defaultReturnValue;
-        }
+        protected float GetPersistedFloat(float defaultReturnValue) => ShouldPersist ? SharedPreferences.GetFloat(Key, defaultReturnValue) : defaultReturnValue;
 
-        protected bool PersistString(string value)
-        {
-            if (!ShouldPersist)
-            {
-                return false;
-            }
-            SharedPreferences.Edit().PutString(Key, value).Apply();
-            return true;
-        }
+        protected bool PersistString(string value) => PreferenceStore.Put(ShouldPersist ? SharedPreferences : null, e => e.PutString(Key, value));
 
-        protected string GetPersistedString(string defaultReturnValue)
-        {
-            return ShouldPersist ? SharedPreferences.GetString(Key, defaultReturnValue) : defaultReturnValue;
-        }
+        protected string GetPersistedString(string defaultReturnValue) => ShouldPersist ? SharedPreferences.GetString(Key, defaultReturnValue) : defaultReturnValue;
 
-        protected bool PersistInt(int value)
-        {
-            if (!ShouldPersist)
-            {
-                return false;
-            }
-            SharedPreferences.Edit().PutInt(Key, value).Apply();
-            return true;
-        }
+        protected bool PersistInt(int value) => PreferenceStore.Put(ShouldPersist ? SharedPreferences : null, e => e.PutInt(Key, value));
 
-        protected int GetPersistedInt(int defaultReturnValue)
-        {
-            return ShouldPersist ? SharedPreferences.GetInt(Key, defaultReturnValue) : defaultReturnValue;
-        }
+        protected int GetPersistedInt(int defaultReturnValue) => ShouldPersist ? SharedPreferences.GetInt(Key, defaultReturnValue) : defaultReturnValue;
 
         /// <summary>A preference's saved state wrapping its parent class's.</summary>
         public partial class BaseSavedState : Java.Lang.Object, IParcelable

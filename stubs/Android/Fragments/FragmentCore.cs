@@ -521,41 +521,23 @@ namespace AndroidStandIn
 
         // ---- lookups ----
 
-        public IHostedFragment FindById(int id)
-        {
-            for (int i = Added.Count - 1; i >= 0; i--)
-            {
-                if (Added[i].Record.Id == id)
-                {
-                    return Added[i];
-                }
-            }
-            for (int i = Active.Count - 1; i >= 0; i--)
-            {
-                if (Active[i].Record.Id == id && Active[i].Record.State > FragState.Initializing)
-                {
-                    return Active[i];
-                }
-            }
-            return null;
-        }
+        public IHostedFragment FindById(int id) => Find(r => r.Id == id);
 
-        public IHostedFragment FindByTag(string tag)
+        public IHostedFragment FindByTag(string tag) => tag == null ? null : Find(r => r.Tag == tag);
+
+        /// <summary>The last added fragment that matches, else the last active one not yet torn down (as FragmentManagerImpl looks).</summary>
+        private IHostedFragment Find(Func<FragmentRecord, bool> match)
         {
-            if (tag == null)
-            {
-                return null;
-            }
             for (int i = Added.Count - 1; i >= 0; i--)
             {
-                if (Added[i].Record.Tag == tag)
+                if (match(Added[i].Record))
                 {
                     return Added[i];
                 }
             }
             for (int i = Active.Count - 1; i >= 0; i--)
             {
-                if (Active[i].Record.Tag == tag && Active[i].Record.State > FragState.Initializing)
+                if (match(Active[i].Record) && Active[i].Record.State > FragState.Initializing)
                 {
                     return Active[i];
                 }
@@ -792,39 +774,24 @@ namespace AndroidStandIn
 
         public void DispatchCreateOptionsMenu(IMenu menu, MenuInflater inflater)
         {
-            foreach (var f in Added.ToArray())
-            {
-                var r = f.Record;
-                if (r.Hidden || r.State < FragState.Created)
-                {
-                    continue;
-                }
-                if (r.HasOptionsMenu && r.MenuVisible)
-                {
-                    f.PerformCreateOptionsMenu(menu, inflater);
-                }
-                r.ChildCore?.DispatchCreateOptionsMenu(menu, inflater);
-            }
+            DispatchMenu(f => { f.PerformCreateOptionsMenu(menu, inflater); return false; }, c => { c.DispatchCreateOptionsMenu(menu, inflater); return false; });
         }
 
         public void DispatchPrepareOptionsMenu(IMenu menu)
         {
-            foreach (var f in Added.ToArray())
-            {
-                var r = f.Record;
-                if (r.Hidden || r.State < FragState.Created)
-                {
-                    continue;
-                }
-                if (r.HasOptionsMenu && r.MenuVisible)
-                {
-                    f.PerformPrepareOptionsMenu(menu);
-                }
-                r.ChildCore?.DispatchPrepareOptionsMenu(menu);
-            }
+            DispatchMenu(f => { f.PerformPrepareOptionsMenu(menu); return false; }, c => { c.DispatchPrepareOptionsMenu(menu); return false; });
         }
 
         public bool DispatchOptionsItemSelected(IMenuItem item)
+        {
+            return DispatchMenu(f => f.PerformOptionsItemSelected(item), c => c.DispatchOptionsItemSelected(item));
+        }
+
+        /// <summary>
+        /// Offers a menu call to the shown, created fragments in order: those with a visible options menu (own), then
+        /// their children (child); stops at the first that returns true.
+        /// </summary>
+        private bool DispatchMenu(Func<IHostedFragment, bool> own, Func<FragmentManagerCore, bool> child)
         {
             foreach (var f in Added.ToArray())
             {
@@ -833,11 +800,11 @@ namespace AndroidStandIn
                 {
                     continue;
                 }
-                if (r.HasOptionsMenu && r.MenuVisible && f.PerformOptionsItemSelected(item))
+                if (r.HasOptionsMenu && r.MenuVisible && own(f))
                 {
                     return true;
                 }
-                if (r.ChildCore != null && r.ChildCore.DispatchOptionsItemSelected(item))
+                if (r.ChildCore != null && child(r.ChildCore))
                 {
                     return true;
                 }

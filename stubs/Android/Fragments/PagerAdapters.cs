@@ -2,28 +2,21 @@
 using System;
 using System.Collections.Generic;
 using Android.Runtime;
+using Android.Support.V4.App;
 using Android.Views;
 
 namespace Android.Support.V4.App
 {
-    using View = Android.Views.View;
-
     /// <summary>Keeps every page's fragment in the manager (detached when off screen), tagged "android:switcher:{pager id}:{item id}".</summary>
-    public abstract partial class FragmentPagerAdapter : Android.Support.V4.View.PagerAdapter
+    public abstract partial class FragmentPagerAdapter : AndroidStandIn.FragmentPagerAdapterBase
     {
-        private readonly FragmentManager _fragmentManager;
-        private Fragment _currentPrimaryItem;
-
-        protected FragmentPagerAdapter(FragmentManager fm)
+        protected FragmentPagerAdapter(FragmentManager fm) : base(fm)
         {
-            _fragmentManager = fm;
         }
 
         protected FragmentPagerAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
-
-        public abstract Fragment GetItem(int position);
 
         public virtual long GetItemId(int position)
         {
@@ -37,7 +30,7 @@ namespace Android.Support.V4.App
 
         public override void StartUpdate(ViewGroup container)
         {
-            if (container.Id == View.NoId)
+            if (container.Id == Android.Views.View.NoId)
             {
                 throw new Java.Lang.IllegalStateException("ViewPager with adapter " + this + " requires a view id");
             }
@@ -47,8 +40,8 @@ namespace Android.Support.V4.App
         {
             long itemId = GetItemId(position);
             string name = MakeFragmentName(container.Id, itemId);
-            var transaction = _fragmentManager.BeginTransaction();
-            var fragment = _fragmentManager.FindFragmentByTag(name);
+            var transaction = StandInManager.BeginTransaction();
+            var fragment = StandInManager.FindFragmentByTag(name);
             if (fragment != null)
             {
                 transaction.Attach(fragment);
@@ -58,14 +51,7 @@ namespace Android.Support.V4.App
                 fragment = GetItem(position);
                 transaction.AddInto(container, fragment, name);
             }
-            bool primary = fragment == _currentPrimaryItem
-                || (_currentPrimaryItem == null && container is Android.Support.V4.View.ViewPager pager && pager.CurrentItem == position);
-            fragment.SetMenuVisibility(primary);
-            fragment.UserVisibleHint = primary;
-            if (primary)
-            {
-                _currentPrimaryItem = fragment;
-            }
+            MarkPrimary(fragment, fragment == StandInPrimary || (StandInPrimary == null && IsCurrent(container, position)));
             transaction.CommitNowAllowingStateLoss();
             return fragment;
         }
@@ -74,61 +60,27 @@ namespace Android.Support.V4.App
         {
             if (@object is Fragment fragment)
             {
-                _fragmentManager.BeginTransaction().Detach(fragment).CommitNowAllowingStateLoss();
-                if (fragment == _currentPrimaryItem)
+                StandInManager.BeginTransaction().Detach(fragment).CommitNowAllowingStateLoss();
+                if (fragment == StandInPrimary)
                 {
-                    _currentPrimaryItem = null;
+                    StandInPrimary = null;
                 }
             }
-        }
-
-        public override void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object @object)
-        {
-            var fragment = @object as Fragment;
-            if (fragment != _currentPrimaryItem)
-            {
-                if (_currentPrimaryItem != null)
-                {
-                    _currentPrimaryItem.SetMenuVisibility(false);
-                    _currentPrimaryItem.UserVisibleHint = false;
-                }
-                if (fragment != null)
-                {
-                    fragment.SetMenuVisibility(true);
-                    fragment.UserVisibleHint = true;
-                }
-                _currentPrimaryItem = fragment;
-            }
-        }
-
-        public override void FinishUpdate(ViewGroup container)
-        {
-            _fragmentManager.ExecutePendingTransactions();
-        }
-
-        public override bool IsViewFromObject(View view, Java.Lang.Object @object)
-        {
-            return @object is Fragment fragment && fragment.View == view;
         }
     }
 
     /// <summary>Keeps only the pages on screen: a page's fragment is removed when the pager destroys it and made again by GetItem.</summary>
-    public abstract partial class FragmentStatePagerAdapter : Android.Support.V4.View.PagerAdapter
+    public abstract partial class FragmentStatePagerAdapter : AndroidStandIn.FragmentPagerAdapterBase
     {
-        private readonly FragmentManager _fragmentManager;
         private readonly List<Fragment> _fragments = new List<Fragment>();
-        private Fragment _currentPrimaryItem;
 
-        protected FragmentStatePagerAdapter(FragmentManager fm)
+        protected FragmentStatePagerAdapter(FragmentManager fm) : base(fm)
         {
-            _fragmentManager = fm;
         }
 
         protected FragmentStatePagerAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
-
-        public abstract Fragment GetItem(int position);
 
         public override Java.Lang.Object InstantiateItem(ViewGroup container, int position)
         {
@@ -137,19 +89,13 @@ namespace Android.Support.V4.App
                 return _fragments[position];
             }
             var fragment = GetItem(position);
-            bool primary = container is Android.Support.V4.View.ViewPager pager && pager.CurrentItem == position && _currentPrimaryItem == null;
-            fragment.SetMenuVisibility(primary);
-            fragment.UserVisibleHint = primary;
-            if (primary)
-            {
-                _currentPrimaryItem = fragment;
-            }
+            MarkPrimary(fragment, IsCurrent(container, position) && StandInPrimary == null);
             while (_fragments.Count <= position)
             {
                 _fragments.Add(null);
             }
             _fragments[position] = fragment;
-            _fragmentManager.BeginTransaction().AddInto(container, fragment, null).CommitNowAllowingStateLoss();
+            StandInManager.BeginTransaction().AddInto(container, fragment, null).CommitNowAllowingStateLoss();
             return fragment;
         }
 
@@ -161,39 +107,76 @@ namespace Android.Support.V4.App
                 {
                     _fragments[position] = null;
                 }
-                if (fragment == _currentPrimaryItem)
+                if (fragment == StandInPrimary)
                 {
-                    _currentPrimaryItem = null;
+                    StandInPrimary = null;
                 }
-                _fragmentManager.BeginTransaction().Remove(fragment).CommitNowAllowingStateLoss();
+                StandInManager.BeginTransaction().Remove(fragment).CommitNowAllowingStateLoss();
+            }
+        }
+    }
+}
+
+namespace AndroidStandIn
+{
+    /// <summary>What both fragment pager adapters share: the manager, the primary page (its menu shown, visible hint set).</summary>
+    public abstract partial class FragmentPagerAdapterBase : Android.Support.V4.View.PagerAdapter
+    {
+        internal readonly FragmentManager StandInManager;
+        internal Fragment StandInPrimary;
+
+        internal FragmentPagerAdapterBase(FragmentManager fm)
+        {
+            StandInManager = fm;
+        }
+
+        internal FragmentPagerAdapterBase(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
+        public abstract Fragment GetItem(int position);
+
+        internal static bool IsCurrent(ViewGroup container, int position)
+        {
+            return container is Android.Support.V4.View.ViewPager pager && pager.CurrentItem == position;
+        }
+
+        /// <summary>A new page: its menu and visible hint as primary or not; the primary one is kept.</summary>
+        internal void MarkPrimary(Fragment fragment, bool primary)
+        {
+            fragment.SetMenuVisibility(primary);
+            fragment.UserVisibleHint = primary;
+            if (primary)
+            {
+                StandInPrimary = fragment;
             }
         }
 
         public override void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object @object)
         {
             var fragment = @object as Fragment;
-            if (fragment != _currentPrimaryItem)
+            if (fragment != StandInPrimary)
             {
-                if (_currentPrimaryItem != null)
+                if (StandInPrimary != null)
                 {
-                    _currentPrimaryItem.SetMenuVisibility(false);
-                    _currentPrimaryItem.UserVisibleHint = false;
+                    StandInPrimary.SetMenuVisibility(false);
+                    StandInPrimary.UserVisibleHint = false;
                 }
                 if (fragment != null)
                 {
                     fragment.SetMenuVisibility(true);
                     fragment.UserVisibleHint = true;
                 }
-                _currentPrimaryItem = fragment;
+                StandInPrimary = fragment;
             }
         }
 
         public override void FinishUpdate(ViewGroup container)
         {
-            _fragmentManager.ExecutePendingTransactions();
+            StandInManager.ExecutePendingTransactions();
         }
 
-        public override bool IsViewFromObject(View view, Java.Lang.Object @object)
+        public override bool IsViewFromObject(Android.Views.View view, Java.Lang.Object @object)
         {
             return @object is Fragment fragment && fragment.View == view;
         }

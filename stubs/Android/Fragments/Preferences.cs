@@ -321,78 +321,23 @@ namespace Android.Support.V7.Preferences
             OnSetInitialValue(ShouldPersist && SharedPreferences.Contains(Key), defaultValue);
         }
 
-        internal void DispatchSetInitialValue()
-        {
-            bool persisted = ShouldPersist && SharedPreferences.Contains(Key);
-            if (persisted)
-            {
-                OnSetInitialValue(true, null);
-            }
-            else if (DefaultValue != null)
-            {
-                OnSetInitialValue(false, DefaultValue);
-            }
-        }
+        internal void DispatchSetInitialValue() => PreferenceStore.SetInitialValue(ShouldPersist && SharedPreferences.Contains(Key), DefaultValue, OnSetInitialValue);
 
-        protected bool PersistString(string value)
-        {
-            if (!ShouldPersist)
-            {
-                return false;
-            }
-            SharedPreferences.Edit().PutString(Key, value).Apply();
-            return true;
-        }
+        protected bool PersistString(string value) => PreferenceStore.Put(ShouldPersist ? SharedPreferences : null, e => e.PutString(Key, value));
 
-        protected string GetPersistedString(string defaultReturnValue)
-        {
-            return ShouldPersist ? SharedPreferences.GetString(Key, defaultReturnValue) : defaultReturnValue;
-        }
+        protected string GetPersistedString(string defaultReturnValue) => ShouldPersist ? SharedPreferences.GetString(Key, defaultReturnValue) : defaultReturnValue;
 
-        protected bool PersistInt(int value)
-        {
-            if (!ShouldPersist)
-            {
-                return false;
-            }
-            SharedPreferences.Edit().PutInt(Key, value).Apply();
-            return true;
-        }
+        protected bool PersistInt(int value) => PreferenceStore.Put(ShouldPersist ? SharedPreferences : null, e => e.PutInt(Key, value));
 
-        protected int GetPersistedInt(int defaultReturnValue)
-        {
-            return ShouldPersist ? SharedPreferences.GetInt(Key, defaultReturnValue) : defaultReturnValue;
-        }
+        protected int GetPersistedInt(int defaultReturnValue) => ShouldPersist ? SharedPreferences.GetInt(Key, defaultReturnValue) : defaultReturnValue;
 
-        protected bool PersistBoolean(bool value)
-        {
-            if (!ShouldPersist)
-            {
-                return false;
-            }
-            SharedPreferences.Edit().PutBoolean(Key, value).Apply();
-            return true;
-        }
+        protected bool PersistBoolean(bool value) => PreferenceStore.Put(ShouldPersist ? SharedPreferences : null, e => e.PutBoolean(Key, value));
 
-        protected bool GetPersistedBoolean(bool defaultReturnValue)
-        {
-            return ShouldPersist ? SharedPreferences.GetBoolean(Key, defaultReturnValue) : defaultReturnValue;
-        }
+        protected bool GetPersistedBoolean(bool defaultReturnValue) => ShouldPersist ? SharedPreferences.GetBoolean(Key, defaultReturnValue) : defaultReturnValue;
 
-        protected bool PersistFloat(float value)
-        {
-            if (!ShouldPersist)
-            {
-                return false;
-            }
-            SharedPreferences.Edit().PutFloat(Key, value).Apply();
-            return true;
-        }
+        protected bool PersistFloat(float value) => PreferenceStore.Put(ShouldPersist ? SharedPreferences : null, e => e.PutFloat(Key, value));
 
-        protected float GetPersistedFloat(float defaultReturnValue)
-        {
-            return ShouldPersist ? SharedPreferences.GetFloat(Key, defaultReturnValue) : defaultReturnValue;
-        }
+        protected float GetPersistedFloat(float defaultReturnValue) => ShouldPersist ? SharedPreferences.GetFloat(Key, defaultReturnValue) : defaultReturnValue;
 
         // ---- hierarchy and views ----
 
@@ -1330,6 +1275,37 @@ namespace Android.Support.V7.Preferences
                     && Jni.JavaNameOf(t).Replace('/', '.') == name);
             }
             return type != null && typeof(Preference).IsAssignableFrom(type) ? type : null;
+        }
+    }
+}
+
+namespace AndroidStandIn
+{
+    /// <summary>What the framework and the support Preference share: keeping their value under their key, their initial value.</summary>
+    internal static class PreferenceStore
+    {
+        /// <summary>Writes a value with the editor (put); false when the preference does not persist (prefs null).</summary>
+        internal static bool Put(ISharedPreferences prefs, Func<ISharedPreferencesEditor, ISharedPreferencesEditor> put)
+        {
+            if (prefs == null)
+            {
+                return false;
+            }
+            put(prefs.Edit()).Apply();
+            return true;
+        }
+
+        /// <summary>As Android when a preference joins a screen: the persisted value if there is one, else the default.</summary>
+        internal static void SetInitialValue(bool persisted, Java.Lang.Object defaultValue, Action<bool, Java.Lang.Object> onSetInitialValue)
+        {
+            if (persisted)
+            {
+                onSetInitialValue(true, null);
+            }
+            else if (defaultValue != null)
+            {
+                onSetInitialValue(false, defaultValue);
+            }
         }
     }
 }

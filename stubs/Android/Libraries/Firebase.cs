@@ -68,7 +68,7 @@ namespace Firebase.AppIndexing
         public IndexableBuilder SetName(string name) { _values["name"] = name; return this; }
         public IndexableBuilder SetDescription(string description) { _values["description"] = description; return this; }
         public IndexableBuilder SetUrl(string url) { _values["url"] = url; return this; }
-        public IndexableBuilder Put(string key, string value) { _values[key] = value; return this; }
+        public IndexableBuilder Put(string key, params string[] values) { _values[key] = string.Join(", ", values); return this; }
         public IndexableBuilder SetMetadata(IndexableMetadataBuilder metadata) { _values["worksOffline"] = metadata.WorksOffline.ToString(); return this; }
 
         public IIndexable Build()

@@ -55,7 +55,8 @@ namespace Android.Gms.Common.Apis
         public string Name { get; }
     }
 
-    public partial class Statuses : Java.Lang.Object
+    // Parcelable, as Play services' Status: it travels in an intent's extras.
+    public partial class Statuses : Java.Lang.Object, Android.OS.IParcelable
     {
         public Statuses(int statusCode)
         {
@@ -64,6 +65,16 @@ namespace Android.Gms.Common.Apis
 
         public int StatusCode { get; }
         public bool IsSuccess => StatusCode == CommonStatusCodes.Success;
+
+        public int DescribeContents()
+        {
+            return 0;
+        }
+
+        public void WriteToParcel(Android.OS.Parcel dest, Android.OS.ParcelableWriteFlags flags)
+        {
+            dest.WriteInt(StatusCode);
+        }
     }
 
     public static partial class CommonStatusCodes

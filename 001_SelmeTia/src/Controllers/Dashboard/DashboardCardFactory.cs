@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using SelmeTia.Api;
 using SelmeTia.Models.Dashboard;
 using SelmeTia.Models.Helpers;
@@ -102,6 +103,66 @@ namespace SelmeTia.Controllers.Dashboard
         public static DashboardCard GeneratePrefillCard(DashboardCardType type, string title, string origin, string message, string iconUrl, string imageUrl, int delayInMinutes, DashboardCardButton button1, DashboardCardButton button2)
         {
             return GenerateBasicCard(type, title, origin, message, iconUrl, imageUrl, delayInMinutes, button1, button2);
+        }
+
+        /// <summary>
+        /// The card of a Firebase message: its image, video (a YouTube code), text, attachment (shown in a web view) and button
+        /// </summary>
+        public static DashboardCard GenerateFireBaseDefaultCard(string title, string message, string origin, string buttonTitle, string buttonAction, string imageUrl, string videoCode, string attachmentUrl)
+        {
+            var card = NewCard(DashboardCardType.SelmetiaPush, title, origin ?? Origin, DateTime.Now, 0);
+            card.ShowAt = card.Timestamp;
+            card.Add(NewHeaderContent());
+            if (!string.IsNullOrEmpty(imageUrl))
+                card.Add(NewImageContent(imageUrl));
+            if (!string.IsNullOrEmpty(videoCode))
+                card.Add(new DashboardCardContent { ContentType = DashboardCardContentType.Youtube, Text = videoCode });
+            if (!string.IsNullOrEmpty(message))
+                card.Add(NewTextContent(message));
+            if (!string.IsNullOrEmpty(attachmentUrl))
+                card.Add(new DashboardCardContent { ContentType = DashboardCardContentType.Webview, Text = attachmentUrl });
+            if (!string.IsNullOrEmpty(buttonTitle) && !string.IsNullOrEmpty(buttonAction))
+                card.Add(new DashboardCardButton(buttonTitle, buttonAction));
+            Dashboard.AddCard(card);
+            return card;
+        }
+
+        /// <summary>
+        /// Adds a card for each message of the message center that is new since the last one shown (a SelmetiaPush card
+        /// whose ObjectGuid is the message's, which a link to the message scrolls to), and removes the cards of the
+        /// messages deleted there. Only for a logged in user.
+        /// </summary>
+        public static async Task UpdateNotificationCards()
+        {
+            if (!MedApi.Username.IsValidEmail())
+                return;
+
+            var defaults = SyncedDefaults.Instance;
+            var messages = await MedApi.Instance().GetNewNotifications(defaults.LastNotificationGuid);
+            foreach (var message in messages)
+            {
+                var orderGuid = message.OrderGuid;
+                var order = message.HasOrder ? OrderHistoryItem.Where(o => o.Guid == orderGuid).FirstOrDefault() : null;
+                var card = NewCard(DashboardCardType.SelmetiaPush, message.Title, message.Originator ?? Origin, message.CreatedDate, 0);
+                card.ObjectGuid = message.Guid;
+                card.Icon = message.IconUrl;
+                card.Add(NewHeaderContent());
+                card.Add(NewTextContent(message.Content));
+                if (!string.IsNullOrEmpty(message.Url))
+                    card.Add(new DashboardCardButton(message.UrlButtonTitle ?? DashboardResources.DashboardButtonView, message.Url));
+                if (order != null)
+                    card.Add(new DashboardCardButton(DashboardResources.DashboardButtonView, AppUri.EnumToPath(PathOptions.PharmacyOrder) + "/" + order.ID));
+                Dashboard.AddCard(card);
+            }
+            if (messages.Count > 0)
+            {
+                defaults.LastNotificationGuid = messages.Last().Guid;
+                defaults.Save();
+            }
+
+            var deleted = await MedApi.Instance().GetDeletedNotificationGuids();
+            foreach (var card in Dashboard.CardsWhere(c => c.ObjectGuid != null && deleted.Contains(c.ObjectGuid)))
+                Dashboard.DeleteCard(card);
         }
 
         #endregion Generic cards
@@ -273,5 +334,27 @@ namespace SelmeTia.Controllers.Dashboard
         }
 
         #endregion Medicines and orders
+
+        #region What's new
+
+        public static DashboardCard GenerateWhatsNewCard(string title, string message, params DashboardCardButton[] buttons)
+        {
+            return GenerateBasicCard(DashboardCardType.Changelog, title, Origin, message, null, null, 0, buttons);
+        }
+
+        public static void GenerateWhatsNewExtendedAlarm()
+        {
+            GenerateWhatsNewCard("Nieuw: uitgebreid alarm", "Vergeet u weleens een herinnering? Met het uitgebreid alarm gaat uw telefoon af als een wekker, " +
+                "tot u de inname invult of het alarm uitzet. Zet het aan bij de instellingen van uw meldingen.",
+                new DashboardCardButton("Instellingen", AppUri.EnumToPath(PathOptions.Settings)));
+        }
+
+        public static void GenerateWhatsNewProfilePage()
+        {
+            GenerateWhatsNewCard("Nieuw: uw profiel", "Uw persoonlijke gegevens, uw medisch dossier en uw account staan nu samen op uw profielpagina.",
+                new DashboardCardButton(DashboardResources.DashboardButtonView, AppUri.EnumToPath(PathOptions.Profile)));
+        }
+
+        #endregion What's new
     }
 }

@@ -15,6 +15,7 @@ using Android.Widget;
 using SelmeTia.Controllers;
 using SelmeTia.Droid.Helpers;
 using SelmeTia.Droid.Helpers.Camera;
+using SelmeTia.Droid.Components.Generic.Activities;
 using SelmeTia.Models;
 using SelmeTia.Models.MedicineDB;
 using SelmeTia.Models.UserDB;

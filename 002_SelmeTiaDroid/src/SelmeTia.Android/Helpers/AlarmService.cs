@@ -7,6 +7,7 @@ using Android.Graphics;
 using Android.Media;
 using Android.OS;
 using Android.Preferences;
+using Android.Runtime;
 using Android.Support.V4.App;
 using Android.Util;
 using SelmeTia.Droid.Components.Intake.Activities;
@@ -49,7 +50,7 @@ namespace SelmeTia.Droid.Helpers
                 return true;
 
             // safety net mechanism, shouldn't happen
-            Logger.Log(LogLevel.ERROR, new Util.CustomException("Intrusive alarm is off", Environment.StackTrace), null);
+            Logger.Log(LogLevel.ERROR, new Util.CustomException("Intrusive alarm is off", System.Environment.StackTrace), null);
             Notifications.AlarmAlertWakeLock.ReleaseCpuLock();
             return false;
         }

@@ -31,7 +31,7 @@ namespace SelmeTia.Droid.Helpers
             }
         }
 
-        public static bool StartActivityForResult(Fragment fragment, string uriString, int requestCode, string title)
+        public static bool StartActivityForResult(Fragment fragment, string uriString, int requestCode, string title = null)
         {
             if (uriString.StartsWith("https://selmetia-n"))
             {

@@ -1,24 +1,17 @@
 using Android.Content;
 using Android.App;
 using Android.Support.V4.App;
-using SelmeTia.STOA.Calculators;
-using SelmeTia.Core;
 using SelmeTia.Droid.Services;
 using Newtonsoft.Json;
 using Java.Lang;
 using SelmeTia.Models.UserDB;
-using SelmeTia.Models.AppDB;
-using SelmeTia.Models.UserDB.Agenda;
-using SelmeTia.Droid.Receivers;
 using Android.Media;
 using SelmeTia.Droid.Helpers;
 using System.Linq;
-using SelmeTia.Assets;
 using Java.IO;
 using SelmeTia.Droid.Components.Generic;
 using SelmeTia.Droid.Components.Generic.Activities;
 using SelmeTia.Droid.Components.Generic.Fragments;
-using SelmeTia.Droid.Components.Feeling.Activities;
 using SelmeTia.Droid.Helpers.Notifications;
 
 namespace SelmeTia.Droid.BroadcastReceivers

@@ -8,7 +8,6 @@ using Android.Preferences;
 using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using Android.Widget;
-using SelmeTia.LocalCodeDelegates.Logging;
 using AlertDialog = Android.Support.V7.App.AlertDialog;
 
 namespace SelmeTia.Droid.Helpers

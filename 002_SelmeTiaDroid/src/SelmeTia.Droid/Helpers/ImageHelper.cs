@@ -9,7 +9,6 @@ using SimpleImageLoadingListener = Com.Nostra13.Universalimageloader.Core.Listen
 using Com.Nostra13.Universalimageloader.Core.Assist;
 using Android.Views;
 using Com.Nostra13.Universalimageloader.Core;
-using SelmeTia.LocalCodeDelegates.Formatting;
 
 namespace SelmeTia.Droid.Helpers
 {
@@ -82,7 +81,7 @@ namespace SelmeTia.Droid.Helpers
             }
         }
 
-        private static Bitmap ScaleBitmap(string filePath, int reqWidth, int reqHeight)
+        internal static Bitmap ScaleBitmap(string filePath, int reqWidth, int reqHeight)
         {
             int orientation = 10;
 

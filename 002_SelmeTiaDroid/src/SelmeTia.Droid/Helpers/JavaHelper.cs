@@ -3,9 +3,9 @@ using Java.Util;
 
 namespace SelmeTia.Droid.Helpers
 {
-	public class JavaHelper
+	public static class JavaHelper
 	{
-		public static Calendar DateTimeToCal(DateTime datetime)
+		public static Calendar DateTimeToCal(this DateTime datetime)
 		{
 			Calendar cal = Calendar.Instance;
 			cal.Set(CalendarField.Year, datetime.Year);

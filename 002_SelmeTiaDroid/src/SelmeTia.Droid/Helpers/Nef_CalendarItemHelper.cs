@@ -3,15 +3,12 @@ using Android.Text;
 using Android.Text.Style;
 using Android.Util;
 using Android.Widget;
-using SelmeTia.Droid.Components.Drugcheck;
 using SelmeTia.Models.UserDB;
 using System;
 using System.Collections.Generic;
 using Android.Content.Res;
 using Android.Support.V4.Content;
-using Widget.Decorations;
 using Android.Graphics;
-using SelmeTia.Droid.Components.Goalstack.Activities;
 
 
 namespace SelmeTia.Droid.Helpers

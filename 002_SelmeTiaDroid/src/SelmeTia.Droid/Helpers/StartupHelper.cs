@@ -7,10 +7,8 @@ using Android.Content;
 using Android.Content.PM;
 using SelmeTia.Api;
 using SelmeTia.Droid.Helpers;
-using SelmeTia.Droid.ThirdParty;
 using Android.App;
 using SelmeTia;
-using SelmeTia.Migration;
 
 namespace SelmeTia.Droid.Helpers
 {

@@ -3,7 +3,6 @@ using SelmeTia.Droid.App;
 using SelmeTia.Droid.Components.Generic.Activities;
 using SelmeTia.Droid.Components.Intake.Fragments;
 using SelmeTia.Droid.Components.Medicine.Activities;
-using SelmeTia.Logic;
 using SelmeTia.Models.UserDB;
 using SelmeTia.Util;
 using AlertDialog = Android.App.AlertDialog;
@@ -16,7 +15,7 @@ namespace SelmeTia.Droid.Helpers
 		{
 			applicationContext?.ActiveActivity?.RunOnUiThread(() =>
 				{
-					if(applicationContext.ActiveActivity is SelmeTiaActivity selmeTiaActivity &&  selmeTiaActivity.SupportFragmentManager.FindFragmentById(Resource.Id.mainViewpager) is HomeFragment)
+					if(applicationContext.ActiveActivity is SelmeTiaActivity selmeTiaActivity &&  selmeTiaActivity.SupportFragmentManager.FindFragmentById(Resource.Id.content_frame) is HomeFragment)
 					{
 						return;
 					}

@@ -14,7 +14,6 @@ using Microsoft.AppCenter.Analytics;
 using SelmeTia.Droid.BroadcastReceivers;
 using SelmeTia.Droid.Components.Generic;
 using SelmeTia.Droid.Helpers;
-using SelmeTia.Droid.Helpers.Migrations;
 using SelmeTia.Droid.Helpers.Notifications;
 using SelmeTia.Droid.App;
 using SelmeTia.Controllers;

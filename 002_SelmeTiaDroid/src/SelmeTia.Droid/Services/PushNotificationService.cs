@@ -22,7 +22,6 @@ using JobIntentService = Android.Support.V4.App.JobIntentService;
 using SelmeTia.Controllers.Dashboard;
 using SelmeTia.Models.UserDB;
 using Java.Net;
-using SelmeTia.Devices;
 using System;
 using SelmeTia.Controllers;
 

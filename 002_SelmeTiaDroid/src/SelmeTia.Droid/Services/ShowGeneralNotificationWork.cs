@@ -10,22 +10,18 @@ using Android.OS;
 using Android.Preferences;
 using Android.Support.V4.App;
 using SelmeTia.Controllers;
-using SelmeTia.Controllers.Settings;
 using SelmeTia.Droid.BroadcastReceivers;
 using SelmeTia.Droid.Components.Generic;
 using SelmeTia.Droid.Components.Generic.Activities;
 using SelmeTia.Droid.Components.Intake.Activities;
 using SelmeTia.Droid.Helpers;
 using SelmeTia.Droid.Helpers.Notifications;
-using SelmeTia.Interfaces;
 using SelmeTia.Models;
 using SelmeTia.Models.Helpers;
 using SelmeTia.Models.MedicineDB;
-using SelmeTia.Models.Support;
 using SelmeTia.Models.UserDB;
 using Newtonsoft.Json;
 using SharedResources;
-using SpinnerDatePicker;
 
 namespace SelmeTia.Droid.Services
 {
@@ -526,7 +522,7 @@ namespace SelmeTia.Droid.Services
             List<string> medicineList = new List<string>();
             foreach (var pamount in intakeMoment.MedicineAmounts)
             {
-                pamount.LoadChild(ProductAmountTable.Child.Product);
+                pamount.LoadChild(ProductAmountTable.Child.UserProduct);
                 if (pamount.Product is object && pamount.shouldScheduleInWeek(DateTime.Now))
                 {
                     string eigenInvoer = "";

@@ -3,7 +3,7 @@ using Android.Runtime;
 using Android.Util;
 using Android.Widget;
 using SelmeTia.Droid.Helpers;
-using SelmeTia.Models.UserDB.DashboardCardContentMedicine;
+using static SelmeTia.Models.UserDB.DashboardCardContentMedicine;
 using System;
 namespace SelmeTia.Droid.Views
 {

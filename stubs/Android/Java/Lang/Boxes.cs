@@ -82,163 +82,74 @@ namespace Java.Lang
         }
     }
 
-    public sealed partial class Boolean : Object
+    public sealed partial class Boolean : AndroidStandIn.JavaBox<bool>
     {
-        readonly bool value;
-
-        public Boolean(bool value)
+        public Boolean(bool value) : base(value)
         {
-            this.value = value;
         }
 
-        public bool BooleanValue()
-        {
-            return value;
-        }
+        public bool BooleanValue() => value;
 
-        public override string ToString()
-        {
-            return value ? "true" : "false";
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Boolean b && b.value == value;
-        }
-
-        public override int GetHashCode()
-        {
-            return value.GetHashCode();
-        }
+        public override string ToString() => value ? "true" : "false";
     }
 
-    public sealed partial class Integer : Object
+    public sealed partial class Integer : AndroidStandIn.JavaBox<int>
     {
-        readonly int value;
-
-        public Integer(int value)
+        public Integer(int value) : base(value)
         {
-            this.value = value;
         }
 
-        public static Class Type
-        {
-            get { return Class.FromType(typeof(int)); }
-        }
+        public static Class Type => Class.FromType(typeof(int));
 
-        public int IntValue()
-        {
-            return value;
-        }
-
-        public override string ToString()
-        {
-            return value.ToString(CultureInfo.InvariantCulture);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Integer i && i.value == value;
-        }
-
-        public override int GetHashCode()
-        {
-            return value;
-        }
+        public int IntValue() => value;
     }
 
-    public sealed partial class Long : Object
+    public sealed partial class Long : AndroidStandIn.JavaBox<long>
     {
-        readonly long value;
-
-        public Long(long value)
+        public Long(long value) : base(value)
         {
-            this.value = value;
         }
 
-        public long LongValue()
-        {
-            return value;
-        }
-
-        public override string ToString()
-        {
-            return value.ToString(CultureInfo.InvariantCulture);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Long l && l.value == value;
-        }
-
-        public override int GetHashCode()
-        {
-            return value.GetHashCode();
-        }
+        public long LongValue() => value;
     }
 
-    public sealed partial class Float : Object
+    public sealed partial class Float : AndroidStandIn.JavaBox<float>
     {
-        readonly float value;
-
-        public Float(float value)
+        public Float(float value) : base(value)
         {
-            this.value = value;
         }
 
-        public static Class Type
-        {
-            get { return Class.FromType(typeof(float)); }
-        }
+        public static Class Type => Class.FromType(typeof(float));
 
-        public float FloatValue()
-        {
-            return value;
-        }
-
-        public override string ToString()
-        {
-            return value.ToString("R", CultureInfo.InvariantCulture);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Float f && f.value.Equals(value);
-        }
-
-        public override int GetHashCode()
-        {
-            return value.GetHashCode();
-        }
+        public float FloatValue() => value;
     }
 
-    public sealed partial class Double : Object
+    public sealed partial class Double : AndroidStandIn.JavaBox<double>
     {
-        readonly double value;
+        public Double(double value) : base(value)
+        {
+        }
 
-        public Double(double value)
+        public double DoubleValue() => value;
+    }
+}
+
+namespace AndroidStandIn
+{
+    /// <summary>What Java's boxed numbers and Boolean share: the value, equal when of the same type and value, Java's text of it.</summary>
+    public abstract partial class JavaBox<T> : Java.Lang.Object where T : IEquatable<T>
+    {
+        internal readonly T value;
+
+        internal JavaBox(T value)
         {
             this.value = value;
         }
 
-        public double DoubleValue()
-        {
-            return value;
-        }
+        public override string ToString() => Convert.ToString(value, CultureInfo.InvariantCulture);
 
-        public override string ToString()
-        {
-            return value.ToString("R", CultureInfo.InvariantCulture);
-        }
+        public override bool Equals(object obj) => obj is JavaBox<T> box && box.GetType() == GetType() && box.value.Equals(value);
 
-        public override bool Equals(object obj)
-        {
-            return obj is Double d && d.value.Equals(value);
-        }
-
-        public override int GetHashCode()
-        {
-            return value.GetHashCode();
-        }
+        public override int GetHashCode() => value.GetHashCode();
     }
 }

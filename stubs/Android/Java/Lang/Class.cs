@@ -59,5 +59,68 @@ namespace Java.Lang
         {
             return (type.IsInterface ? "interface " : "class ") + Name;
         }
+
+        // A field of the class by its name; the stand-in's classes have their managed fields.
+        public Java.Lang.Reflect.Field GetDeclaredField(string name)
+        {
+            var field = type.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            if (field == null)
+            {
+                throw new NoSuchFieldException(name);
+            }
+            return new Java.Lang.Reflect.Field(field);
+        }
+    }
+
+    public partial class IllegalAccessException : Exception
+    {
+        public IllegalAccessException(string message) : base(message)
+        {
+        }
+    }
+
+    public partial class NoSuchFieldException : Exception
+    {
+        public NoSuchFieldException(string message) : base(message)
+        {
+        }
+    }
+}
+
+namespace Java.Lang.Reflect
+{
+    public partial class Field : Java.Lang.Object
+    {
+        readonly System.Reflection.FieldInfo field;
+
+        internal Field(System.Reflection.FieldInfo field)
+        {
+            this.field = field;
+        }
+
+        public bool Accessible { get; set; }
+
+        public void SetBoolean(Java.Lang.Object obj, bool value)
+        {
+            if (!Accessible && !field.IsPublic)
+            {
+                throw new IllegalAccessException(field.Name);
+            }
+            field.SetValue(obj, value);
+        }
+    }
+}
+
+namespace Java.Lang
+{
+    // A Java object array behind a Java.Lang.Object, as a managed array converted to one.
+    internal sealed partial class ObjectArray : Object
+    {
+        internal ObjectArray(Object[] items)
+        {
+            Items = items;
+        }
+
+        internal Object[] Items { get; }
     }
 }

@@ -117,6 +117,12 @@ namespace Java.Lang
             return new Double(value);
         }
 
+        // A Java array of objects, as Xamarin converts a managed one.
+        public static implicit operator Object(Object[] value)
+        {
+            return value == null ? null : new ObjectArray(value);
+        }
+
         public static implicit operator Object(string value)
         {
             return value == null ? null : new String(value);

@@ -600,42 +600,14 @@ namespace Android.Support.Design.Widget
 
         public event EventHandler<NavigationItemSelectedEventArgs> NavigationItemSelected
         {
-            add
-            {
-                if (!(selectedListener is SelectedForwarder f))
-                {
-                    f = new SelectedForwarder(this);
-                    selectedListener = f;
-                }
-                f.Handler += value;
-            }
-            remove
-            {
-                if (selectedListener is SelectedForwarder f)
-                {
-                    f.Handler -= value;
-                }
-            }
+            add => AndroidStandIn.EventForwarder.Add(ref selectedListener, () => new SelectedForwarder(this), value);
+            remove => AndroidStandIn.EventForwarder.Remove<SelectedForwarder, NavigationItemSelectedEventArgs>(selectedListener, value);
         }
 
         public event EventHandler<NavigationItemReselectedEventArgs> NavigationItemReselected
         {
-            add
-            {
-                if (!(reselectedListener is ReselectedForwarder f))
-                {
-                    f = new ReselectedForwarder(this);
-                    reselectedListener = f;
-                }
-                f.Handler += value;
-            }
-            remove
-            {
-                if (reselectedListener is ReselectedForwarder f)
-                {
-                    f.Handler -= value;
-                }
-            }
+            add => AndroidStandIn.EventForwarder.Add(ref reselectedListener, () => new ReselectedForwarder(this), value);
+            remove => AndroidStandIn.EventForwarder.Remove<ReselectedForwarder, NavigationItemReselectedEventArgs>(reselectedListener, value);
         }
 
         // A tap on an item: reselect, or ask the listener; true means "handled, do not check the item" (the menu's callback contract).
@@ -701,40 +673,22 @@ namespace Android.Support.Design.Widget
             public IMenuItem Item { get; }
         }
 
-        sealed class SelectedForwarder : Java.Lang.Object, IOnNavigationItemSelectedListener
+        sealed class SelectedForwarder : AndroidStandIn.EventForwarder<NavigationItemSelectedEventArgs>, IOnNavigationItemSelectedListener
         {
-            readonly BottomNavigationView owner;
-
-            public SelectedForwarder(BottomNavigationView owner)
+            public SelectedForwarder(BottomNavigationView owner) : base(owner)
             {
-                this.owner = owner;
             }
 
-            public EventHandler<NavigationItemSelectedEventArgs> Handler;
-
-            public bool OnNavigationItemSelected(IMenuItem item)
-            {
-                var args = new NavigationItemSelectedEventArgs(true, item);
-                Handler?.Invoke(owner, args);
-                return args.Handled;
-            }
+            public bool OnNavigationItemSelected(IMenuItem item) => Raise(new NavigationItemSelectedEventArgs(true, item)).Handled;
         }
 
-        sealed class ReselectedForwarder : Java.Lang.Object, IOnNavigationItemReselectedListener
+        sealed class ReselectedForwarder : AndroidStandIn.EventForwarder<NavigationItemReselectedEventArgs>, IOnNavigationItemReselectedListener
         {
-            readonly BottomNavigationView owner;
-
-            public ReselectedForwarder(BottomNavigationView owner)
+            public ReselectedForwarder(BottomNavigationView owner) : base(owner)
             {
-                this.owner = owner;
             }
 
-            public EventHandler<NavigationItemReselectedEventArgs> Handler;
-
-            public void OnNavigationItemReselected(IMenuItem item)
-            {
-                Handler?.Invoke(owner, new NavigationItemReselectedEventArgs(item));
-            }
+            public void OnNavigationItemReselected(IMenuItem item) => Raise(new NavigationItemReselectedEventArgs(item));
         }
     }
 

@@ -161,22 +161,8 @@ namespace Android.Support.V7.Widget
 
         public event EventHandler<NavigationClickEventArgs> NavigationClick
         {
-            add
-            {
-                if (!(navigationListener is NavigationClickForwarder forwarder))
-                {
-                    forwarder = new NavigationClickForwarder(this);
-                    navigationListener = forwarder;
-                }
-                forwarder.Handler += value;
-            }
-            remove
-            {
-                if (navigationListener is NavigationClickForwarder forwarder)
-                {
-                    forwarder.Handler -= value;
-                }
-            }
+            add => AndroidStandIn.EventForwarder.Add(ref navigationListener, () => new NavigationClickForwarder(this), value);
+            remove => AndroidStandIn.EventForwarder.Remove<NavigationClickForwarder, NavigationClickEventArgs>(navigationListener, value);
         }
 
         public bool HasNavigationListener => navigationListener != null;
@@ -200,22 +186,8 @@ namespace Android.Support.V7.Widget
 
         public event EventHandler<MenuItemClickEventArgs> MenuItemClick
         {
-            add
-            {
-                if (!(menuItemClickListener is MenuItemClickForwarder forwarder))
-                {
-                    forwarder = new MenuItemClickForwarder(this);
-                    menuItemClickListener = forwarder;
-                }
-                forwarder.Handler += value;
-            }
-            remove
-            {
-                if (menuItemClickListener is MenuItemClickForwarder forwarder)
-                {
-                    forwarder.Handler -= value;
-                }
-            }
+            add => AndroidStandIn.EventForwarder.Add(ref menuItemClickListener, () => new MenuItemClickForwarder(this), value);
+            remove => AndroidStandIn.EventForwarder.Remove<MenuItemClickForwarder, MenuItemClickEventArgs>(menuItemClickListener, value);
         }
 
         /// <summary>The device taps an item of the toolbar's own menu.</summary>
@@ -279,39 +251,68 @@ namespace Android.Support.V7.Widget
             public IMenuItem Item { get; }
         }
 
-        sealed class NavigationClickForwarder : Java.Lang.Object, View.IOnClickListener
+        sealed class NavigationClickForwarder : AndroidStandIn.EventForwarder<NavigationClickEventArgs>, View.IOnClickListener
         {
-            readonly Toolbar owner;
-
-            public NavigationClickForwarder(Toolbar owner)
+            public NavigationClickForwarder(Toolbar owner) : base(owner)
             {
-                this.owner = owner;
             }
 
-            public EventHandler<NavigationClickEventArgs> Handler;
-
-            public void OnClick(View v)
-            {
-                Handler?.Invoke(owner, new NavigationClickEventArgs(v));
-            }
+            public void OnClick(View v) => Raise(new NavigationClickEventArgs(v));
         }
 
-        sealed class MenuItemClickForwarder : Java.Lang.Object, IOnMenuItemClickListener
+        sealed class MenuItemClickForwarder : AndroidStandIn.EventForwarder<MenuItemClickEventArgs>, IOnMenuItemClickListener
         {
-            readonly Toolbar owner;
-
-            public MenuItemClickForwarder(Toolbar owner)
+            public MenuItemClickForwarder(Toolbar owner) : base(owner)
             {
-                this.owner = owner;
             }
 
-            public EventHandler<MenuItemClickEventArgs> Handler;
+            public bool OnMenuItemClick(IMenuItem item) => Raise(new MenuItemClickEventArgs(true, item)).Handled;
+        }
+    }
+}
 
-            public bool OnMenuItemClick(IMenuItem item)
+namespace AndroidStandIn
+{
+    /// <summary>
+    /// A C# event over a Java listener slot (Toolbar, BottomNavigationView): the event's handlers live in a forwarder that
+    /// the first handler sets as the listener (replacing one set before, as Xamarin's events do).
+    /// </summary>
+    internal abstract class EventForwarder<TArgs> : Java.Lang.Object where TArgs : EventArgs
+    {
+        private readonly object _owner;
+        internal EventHandler<TArgs> Handler;
+
+        protected EventForwarder(object owner)
+        {
+            _owner = owner;
+        }
+
+        protected TArgs Raise(TArgs args)
+        {
+            Handler?.Invoke(_owner, args);
+            return args;
+        }
+    }
+
+    internal static class EventForwarder
+    {
+        internal static void Add<TListener, TForwarder, TArgs>(ref TListener slot, Func<TForwarder> make, EventHandler<TArgs> handler)
+            where TForwarder : EventForwarder<TArgs>, TListener where TArgs : EventArgs
+        {
+            if (!(slot is TForwarder forwarder))
             {
-                var args = new MenuItemClickEventArgs(true, item);
-                Handler?.Invoke(owner, args);
-                return args.Handled;
+                forwarder = make();
+                slot = forwarder;
+            }
+            forwarder.Handler += handler;
+        }
+
+        internal static void Remove<TForwarder, TArgs>(object slot, EventHandler<TArgs> handler)
+            where TForwarder : EventForwarder<TArgs> where TArgs : EventArgs
+        {
+            if (slot is TForwarder forwarder)
+            {
+                forwarder.Handler -= handler;
             }
         }
     }

@@ -62,6 +62,40 @@ namespace SelmeTia.Models.UserDB
             }
         }
 
+        /// <summary>
+        /// The day as a list header: "Vandaag", "Gisteren", "Morgen" or the date (with its weekday when asked), in the history
+        /// followed by the percentage of its medicines taken, rounded to the given decimals
+        /// </summary>
+        public string DateString(bool withPercentageTaken, bool withWeekday, int decimals)
+        {
+            var date = withWeekday ? Date.ToReadableLongString() : Date.ToReadableString();
+            if (!withPercentageTaken || !AnyHistory)
+                return date;
+            return $"{date} ({Math.Round(NumMedicineTaken * 100.0 / Medicines.Count(), decimals)}%)";
+        }
+
+        /// <summary>
+        /// The day, a moment or a medicine at the given place of the list of this day (<see cref="IntakeHistoryDayTable.ElementCount"/>
+        /// places: the day, then each moment followed by its medicines). A saved day is loaded with its medicines first when asked.
+        /// </summary>
+        public object GetElementAt(int index, bool loadMedicines)
+        {
+            if (index == 0)
+                return this;
+            if (loadMedicines)
+                LoadIntakeHistoryMoments(true);
+            index--;
+            foreach (var moment in IntakeHistoryMoments)
+            {
+                if (index == 0)
+                    return moment;
+                if (index <= moment.IntakeHistoryMedicines.Count)
+                    return moment.IntakeHistoryMedicines[index - 1];
+                index -= 1 + moment.IntakeHistoryMedicines.Count;
+            }
+            return null;
+        }
+
         protected override void LoadChild(Child child, bool selfIsSaved)
         {
             if (child == Child.IntakeHistoryMoments)

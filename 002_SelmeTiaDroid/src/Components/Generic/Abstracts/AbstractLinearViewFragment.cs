@@ -16,7 +16,7 @@ using SelmeTia.ViewModels.ViewModelItems;
 
 namespace SelmeTia.Droid.Components.Generic.Abstracts
 {
-    public abstract class AbstractLinearViewFragment : AbstractListViewFragment
+    public abstract partial class AbstractLinearViewFragment : AbstractListViewFragment
     {
         LinearLayoutCompat llView;
         private List<AbstractViewHolder> _viewHolders;

@@ -4,7 +4,6 @@ using System.Linq;
 using Android.App;
 using Android.Views;
 using Android.Widget;
-using SelmeTia.Helpers;
 using SelmeTia.Models.UserDB.PersonalInfo;
 
 namespace SelmeTia.Droid.Components.MedicalFile.Adapters

@@ -5,7 +5,6 @@ using Android.App;
 using Android.Views;
 using Android.Widget;
 using SelmeTia.Droid.Helpers;
-using SelmeTia.Helpers;
 
 namespace SelmeTia.Droid.Components.Intake.Adapters
 {

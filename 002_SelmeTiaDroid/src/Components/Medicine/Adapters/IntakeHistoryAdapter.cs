@@ -6,7 +6,6 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using SelmeTia.Droid.Helpers;
-using SelmeTia.Helpers;
 using SelmeTia.Models.MedicineDB;
 using SelmeTia.Models.UserDB;
 

@@ -6,7 +6,6 @@ using Android.Views;
 
 using DialogFragment = Android.Support.V4.App.DialogFragment;
 using Fragment = Android.Support.V4.App.Fragment;
-using SelmeTia.Droid.Components.Intake.Helpers;
 using SelmeTia.Models.UserDB.Schedule;
 using SelmeTia.Droid.Helpers;
 

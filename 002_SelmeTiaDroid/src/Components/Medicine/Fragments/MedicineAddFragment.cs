@@ -12,7 +12,6 @@ using Android.Widget;
 using SelmeTia.Droid.Components.Generic.Activities;
 using SelmeTia.Droid.Components.Medicine.Medipedia;
 using SelmeTia.Droid.Helpers;
-using SelmeTia.Helpers;
 using SelmeTia.Models.UserDB;
 using SelmeTia.Models.UserDB.PersonalInfo;
 using System.Collections.Generic;
@@ -20,7 +19,6 @@ using System.Linq;
 
 using Fragment = Android.App.Fragment;
 using SelmeTia.Droid.Components.Medicine.Adapters;
-using SelmeTia.Droid.Extensions;
 
 namespace SelmeTia.Droid.Components.Medicine.Fragments
 {

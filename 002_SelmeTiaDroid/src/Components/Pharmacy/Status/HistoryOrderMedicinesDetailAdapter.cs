@@ -11,7 +11,6 @@ using SelmeTia.Droid.Components.Generic.Adapters;
 using SelmeTia.Droid.Components.Medicine.Adapters;
 using SelmeTia.Droid.Helpers;
 using SelmeTia.Models;
-using SelmeTia.Models.Medicines;
 using SelmeTia.Models.UserDB.Order;
 
 namespace SelmeTia.Droid.Components.Pharmacy.Status

@@ -9,7 +9,6 @@ using SelmeTia.Droid.Components.Generic.Activities;
 using SelmeTia.Droid.Components.Generic.Fragments;
 using SelmeTia.Droid.Helpers;
 using SelmeTia.ViewModels.Interfaces;
-using SelmeTia.ViewModels.Messages;
 
 namespace SelmeTia.Droid.Components.Dashboard
 {

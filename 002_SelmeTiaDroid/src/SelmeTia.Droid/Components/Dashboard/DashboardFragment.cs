@@ -26,7 +26,6 @@ using SelmeTia.Models.UserDB;
 using SelmeTia.Services;
 using SelmeTia.Util;
 using SelmeTia.ViewModels.Dashboard;
-using SelmeTia.EventsUtils;
 
 namespace SelmeTia.Droid.Components.Dashboard
 {
@@ -398,7 +397,7 @@ namespace SelmeTia.Droid.Components.Dashboard
                 }
             }
 
-            var card = DashboardCard.FirstOrDefault(c => c.CardType == CardType.AppMessage && c.ObjectGuid == messageGuid);
+            var card = DashboardCard.FirstOrDefault(c => c.CardType == global::SelmeTia.Models.Dashboard.DashboardCardType.SelmetiaPush && c.ObjectGuid == messageGuid);
             if (card == null)
             {
                 return;

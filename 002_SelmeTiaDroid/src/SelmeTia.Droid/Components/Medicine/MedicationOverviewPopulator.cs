@@ -17,7 +17,6 @@ using SelmeTia.ViewModels.MedicationOverview;
 using SelmeTia.Services;
 using SelmeTia.Droid.Helpers;
 using SelmeTia.Droid.Components.Intake.Activities;
-using SelmeTia.Droid.Components.MedicationPrescription.Activities;
 using Xamarin.Essentials;
 using Refit;
 
@@ -36,7 +35,7 @@ namespace SelmeTia.Droid.Components.Medicine
         private bool _selector;
         private string _intakeId;
 
-        public Action<(int position, bool newState)> MedicineToggled;
+        public Action<(int Id, bool Toggled)> MedicineToggled;
         public Action<int> MedicineClicked;
 
         public class MedicineItemViewHolder : RecyclerView.ViewHolder
@@ -202,7 +201,7 @@ namespace SelmeTia.Droid.Components.Medicine
             }
         }
 
-        public MedicationOverviewPopulator(List<SelectMedicineViewModel> model, FragmentActivity activity, int resourceId, bool selector, string intakeId)
+        public MedicationOverviewPopulator(List<SelectMedicineViewModel> model, FragmentActivity activity, int resourceId, bool selector, string intakeId = null)
         {
             medicines = model;
             _activity = activity;

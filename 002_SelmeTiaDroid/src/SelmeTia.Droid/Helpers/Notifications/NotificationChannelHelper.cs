@@ -20,6 +20,8 @@ namespace SelmeTia.Droid.Helpers.Notifications
 		public const string ForegroundServiceId = "notification_service";
 		public const string SelmeTiaMessagesImportant = "selmetia_messages_important";
 		public const string SelmeTiaMessagesOrder = "selmetia_messages_order";
+		public const string MEDICINE_ALARMS_NORMAL = AlarmId;
+		public const string SELMETIA_MESSAGES = SelmeTiaMessages;
 
 		public static bool HasNotificationChannels => Build.VERSION.SdkInt >= BuildVersionCodes.O;
 

@@ -1,6 +1,5 @@
 using System;
 using Android.App;
-using Android.App.Job;
 using Android.Content;
 using SelmeTia.Droid.Components.Generic;
 using SelmeTia.Droid.Helpers;

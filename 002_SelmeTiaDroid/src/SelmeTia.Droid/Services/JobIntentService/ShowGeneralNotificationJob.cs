@@ -1,6 +1,5 @@
 using Android.App;
 using Android.Content;
-using Android.App.Job;
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Media;

@@ -69,6 +69,12 @@ namespace SelmeTia.Models.UserDB.Schedule
         [JsonIgnore]
         public int Interval => Rule?.Interval ?? 1;
 
+        /// <summary>
+        /// Today lies in the period of the prescription
+        /// </summary>
+        [JsonIgnore]
+        public bool IsActive => StartDate <= Date.Today && EndDate >= Date.Today;
+
         protected override void LoadChild(Child child, bool selfIsSaved)
         {
             switch (child)

@@ -10,8 +10,6 @@ using Android.Widget;
 using SelmeTia.Droid.Components.Generic.Activities;
 using SelmeTia.Droid.Components.Generic.Adapters;
 using SelmeTia.Droid.Helpers;
-using SelmeTia.Droid.Npo.Activities;
-using SelmeTia.Droid.Npo.Fragments;
 using SelmeTia.Services;
 
 namespace SelmeTia.Droid.Components.Generic.Fragments

@@ -6,7 +6,6 @@ using Android.App;
 
 using SelmeTia.Droid.Components.Generic.Abstracts;
 using SelmeTia.Models.UserDB;
-using SelmeTia.ViewModels.UserModel;
 using SelmeTia.Droid.Components.Intake.Activities;
 using SelmeTia.Droid.Components.Generic.Activities;
 using Android.Content;

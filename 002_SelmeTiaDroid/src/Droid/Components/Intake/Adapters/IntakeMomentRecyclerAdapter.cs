@@ -33,7 +33,7 @@ namespace SelmeTia.Droid.Components.Intake.Adapters
             _medicineCountsPerItem.Clear();
             foreach (var item in _model)
             {
-                item.LoadChild(MomentTable.Child.Doses);
+                item.LoadChild(MomentTable.Child.MomentDoses);
                 var medicineCount = 0;
                 foreach (var userProduct in item.DosesOnMoment)
                 {

@@ -70,7 +70,7 @@ namespace SelmeTia.Droid.Components.Intake.PrescriptionFragments
 
         public void Bind(MomentData data)
         {
-            imgIcon.SetIcon(data.Icon);
+            ResourceHelper.SetIcon(imgIcon, data.Icon);
             txtAmount.Visibility = data.VariableAmounts != null ? ViewStates.Visible : ViewStates.Gone;
             etAmount.Visibility = data.VariableAmounts != null ? ViewStates.Gone : ViewStates.Visible;
 
@@ -144,7 +144,7 @@ namespace SelmeTia.Droid.Components.Intake.PrescriptionFragments
             if (moment.DosesInputType == DosesInputType.Variable)
             {
                 var m = moment.MomentData[position];
-                var dialog = DayAmountDialogFragment.NewInstance(m.Name, ViewModel.FrequencySection.Content.FrequencyType == Services.IntakeFrequencyType.Customized ? moment.SelectedDays : new[] { true, true, true, true, true, true, true }, m.Amounts);
+                var dialog = DayAmountDialogFragment.NewInstance(m.Name, ViewModel.FrequencySection.Content.FrequencyType == SelmeTia.Services.IntakeFrequencyType.Customized ? moment.SelectedDays : new[] { true, true, true, true, true, true, true }, m.Amounts);
                 dialog.SetTargetFragment(this, position);
                 dialog.Show(FragmentManager, "dayAmountDialog");
             }

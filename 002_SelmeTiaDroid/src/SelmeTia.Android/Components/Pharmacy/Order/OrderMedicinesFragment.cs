@@ -115,7 +115,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Order
             var medicinesPage = ViewModel.MedicineSelectionPage;
             if (medicinesPage.Medicines.Count > 0)
             {
-                _medicijnenAdapter = new GeneralItemAdapter(new MedicationOverviewPopulator(medicinesPage.Medicines, Activity, Resource.Layout.medicatieoverview_item, optionSelected: false));
+                _medicijnenAdapter = new GeneralItemAdapter(new MedicationOverviewPopulator(medicinesPage.Medicines, Activity, Resource.Layout.medicatieoverview_item, selector: false, intakeId: null));
                 _medicineLv.SetAdapter(_medicijnenAdapter);
             }
         }

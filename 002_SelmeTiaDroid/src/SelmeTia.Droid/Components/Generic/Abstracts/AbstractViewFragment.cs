@@ -18,14 +18,12 @@ using Android.Widget;
 using SelmeTia.Droid.Components.Generic.Adapters;
 using SelmeTia.Droid.Components.Generic.Fragments;
 using SelmeTia.Droid.Components.Generic.ViewHolders;
-using SelmeTia.Droid.Components.Generic.ViewHolders.TextViews;
 using SelmeTia.Droid.Components.Medicine.Fragments;
 using SelmeTia.Droid.Helpers;
 using SelmeTia.Models.UserDB.Schedule;
 using SelmeTia.Util;
 using SelmeTia.ViewModels;
 using SelmeTia.ViewModels.Interfaces;
-using SelmeTia.ViewModels.Interfaces.Push;
 using SelmeTia.ViewModels.ViewModelItems;
 using static Android.Gms.Auth.Api.Credentials.HintRequest;
 using Uri = Android.Net.Uri;
@@ -191,9 +189,9 @@ namespace SelmeTia.Droid.Components.Generic.Abstracts
             {
                 var items = dialogDialogOptions.Select(d => new ViewItem(ViewTypes.StyledIconText,
                     new IconText(
-                        text: d.ButtonCaption,
-                        imgSrc: d.ButtonImage,
-                        tappedAction: () =>
+                        title: d.ButtonCaption,
+                        titleImageId: d.ButtonImage,
+                        onTap: () =>
                         {
                             _dialog?.Dismiss();
                             d.ButtonAction?.Invoke();

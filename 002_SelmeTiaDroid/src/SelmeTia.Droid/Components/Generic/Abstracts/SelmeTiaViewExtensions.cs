@@ -9,7 +9,6 @@ using Android.Text.Method;
 using Android.Text.Style;
 using Android.Views;
 using Android.Widget;
-using SelmeTia.Droid.Components.Generic.ViewHolders.Buttons;
 using SelmeTia.Droid.Helpers;
 using SelmeTia.ViewModels;
 using SelmeTia.ViewModels.ViewModelItems;

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Android.App;
 using Android.OS;
+using Android.Content;
 using Android.Support.Design.Widget;
 using Android.Views;
 using Android.Text;

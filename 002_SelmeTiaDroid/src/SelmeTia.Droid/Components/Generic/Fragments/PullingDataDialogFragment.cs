@@ -8,7 +8,6 @@ using Android.Widget;
 using SelmeTia.Database;
 using SelmeTia.Droid.Components.Generic.Activities;
 using SelmeTia.Droid.Components.Generic.Adapters;
-using SelmeTia.Helpers;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Support.V4.App;
 using Android.Support.V7.App;
 using Android.Views;
-using SelmeTia.Droid.Insurances.Activities;
 using Android.Net;
 
 namespace SelmeTia.Droid.Components.Generic.Interface

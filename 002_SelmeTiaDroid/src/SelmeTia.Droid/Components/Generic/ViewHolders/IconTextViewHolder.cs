@@ -5,7 +5,6 @@ using Android.Widget;
 using SelmeTia.Droid.Components.Generic.Abstracts;
 using SelmeTia.Droid.Components.Generic.Adapters;
 using SelmeTia.Droid.Components.Generic.Interface;
-using SelmeTia.Droid.Components.Generic.ListItems;
 using SelmeTia.Droid.Helpers;
 using SelmeTia.ViewModels.ViewModelItems;
 

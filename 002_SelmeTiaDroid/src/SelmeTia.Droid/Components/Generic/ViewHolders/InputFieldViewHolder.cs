@@ -9,10 +9,7 @@ using Android.Widget;
 using Java.Interop;
 using SelmeTia.Droid.Components.Generic.Adapters;
 using SelmeTia.Droid.Components.Generic.Interface;
-using SelmeTia.Droid.Components.Generic.ListItems;
 using SelmeTia.Droid.Helpers;
-using SelmeTia.Droid.Insurances.ListItems;
-using SelmeTia.Droid.MyMed.Is.Zorgmail;
 using SelmeTia.ViewModels.ViewModelItems;
 
 namespace SelmeTia.Droid.Components.Generic.ViewHolders

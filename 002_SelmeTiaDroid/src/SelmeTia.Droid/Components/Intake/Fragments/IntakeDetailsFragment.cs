@@ -16,7 +16,6 @@ using Android.Widget;
 using SelmeTia.Models.Intakes;
 using SelmeTia.Models.UserDB;
 using SelmeTia.Models.UserDB.Schedule;
-using SelmeTia.Models.UserDB.Settings;
 using SelmeTia.Services;
 using SelmeTia.Droid.Components.Generic.Fragments;
 using SelmeTia.Droid.Components.Intake.Adapters;
@@ -493,7 +492,7 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
 
 		void InitMedicines()
 		{
-			intake.LoadChild(MomentTable.Child.DosesOnMoment);
+			intake.LoadChild(MomentTable.Child.MomentDoses);
 			_Medicines = intake.DosesOnMoment;
 			_Medicines.Sort(new MomentDoses.MomentDosesComparer());
 

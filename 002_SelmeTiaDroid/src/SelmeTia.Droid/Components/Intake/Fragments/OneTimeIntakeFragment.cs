@@ -10,7 +10,6 @@ using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using Logging;
 using SelmeTia.Droid.Components.Generic.Interface;
 using SelmeTia.Droid.Helpers;
 using SelmeTia.Models.UserDB;

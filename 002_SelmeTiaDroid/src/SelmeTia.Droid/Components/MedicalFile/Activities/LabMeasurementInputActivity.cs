@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Support.V7.Widget;
 using Android.Support.V7.Widget.Helper;
 using System; 
-using SelmeTia.Droid.Components.Generic.Decorations;
 using SelmeTia.Droid.Fragments;
 using SelmeTia.Models.UserDB.PersonalInfo;
 using SelmeTia.Droid.Components.Generic.Activities;

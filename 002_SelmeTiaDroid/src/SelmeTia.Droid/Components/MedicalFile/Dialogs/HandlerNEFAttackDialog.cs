@@ -10,7 +10,6 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using SelmeTia.Droid.Components.MedicalFile.Diary.Fragments;
-using SelmeTia.Helpers;
 using SelmeTia.Models.UserDB;
 using SelmeTia.Models.UserDB.PersonalInfo;
 

@@ -14,14 +14,13 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using SelmeTia.Api;
-using SelmeTia.Droid.Components.Diary.Fragments;
 using SelmeTia.Droid.Components.Generic.Fragments;
 using SelmeTia.Droid.Components.MedicalFile.Diary.Adapters;
 using SelmeTia.Droid.Helpers;
 using SelmeTia.Models.UserDB;
 using Xamarin.Essentials;
 using Environment = System.Environment;
-using static SelmeTia.Droid.Components.Constants;
+using Android;
 
 namespace SelmeTia.Droid.Components.MedicalFile.Fragments
 {

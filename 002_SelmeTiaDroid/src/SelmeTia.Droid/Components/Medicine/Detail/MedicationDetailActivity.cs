@@ -9,7 +9,6 @@ using Android.Support.V7.Widget;
 using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
-using AutoFitTextView;
 using SelmeTia.Droid.Components.Generic.Activities;
 using SelmeTia.Droid.Components.Generic.Interface;
 using SelmeTia.Droid.Components.Intake.Activities;
@@ -30,7 +29,7 @@ namespace SelmeTia.Droid.Components.Medicine.Detail
     [IntentFilter(new[] { Android.Content.Intent.ActionView }, DataHost = "links.example", DataPathPrefix = "/medicine/", DataScheme = "http", Categories = new[] { Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable })]
     [IntentFilter(new[] { Android.Content.Intent.ActionView }, DataHost = "links.example", DataPathPrefix = "/medicine/", DataScheme = "https", Categories = new[] { Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable })]
     [IntentFilter(new[] { Android.Content.Intent.ActionView }, DataHost = "medication", DataPathPrefix = "/detail/", DataScheme = "selmetia", Categories = new[] { Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable })]
-    public class MedicationDetailActivity : SelmeTiaSecureActivity, PersonalSettingsFragment.IChangedListener, PrescriptionsFragment.IFragmentInterface
+    public partial class MedicationDetailActivity : SelmeTiaSecureActivity, PersonalSettingsFragment.IChangedListener, PrescriptionsFragment.IFragmentInterface
     {
         private MedicationDetailViewModel viewModel;
         private Android.Support.V4.App.Fragment[] fragments;
@@ -326,7 +325,7 @@ namespace SelmeTia.Droid.Components.Medicine.Detail
             var action = (ChangeMedDialog.ReturnType)data["action"];
             switch (action)
             {
-                case ChangeMedDialog.ReturnType.EditProduct:
+                case ChangeMedDialog.ReturnType.EDIT:
                     ReloadViewModel();
                     break;
                 default: break;

@@ -124,7 +124,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Order
                             address.SetSectionData(ViewModel.AddressSection);
                         break;
                     case OrderOverViewSection.Medicines:
-                        if (fragment is ISectionFragment<List<Medicine>> medicines)
+                        if (fragment is ISectionFragment<List<SelmeTia.ViewModels.OrderStatus.Medicine>> medicines)
                             medicines.SetSectionData(ViewModel.MedicineSection);
                         break;
                     case OrderOverViewSection.Comments:

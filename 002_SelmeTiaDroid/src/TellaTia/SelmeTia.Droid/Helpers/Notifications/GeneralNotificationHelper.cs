@@ -1,27 +1,24 @@
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using SelmeTia.Models.Materialisedview;
 using SelmeTia.Controllers;
 using SelmeTia.Models.Helpers;
 using SelmeTia.Util;
 using Newtonsoft.Json;
-using AlarmScheduleReason = global::AlarmScheduleReason;
 using Notification = SelmeTia.Models.Helpers.Notification;
 using Build = Android.OS.Build;
 using BuildVersionCodes = Android.OS.BuildVersionCodes;
 using Android.Content;
 using Android.Preferences;
 using Android.Support.V4.App;
+using Android.Support.V4.Content;
 using Android.App;
 using SelmeTia.ViewModels.Schedule;
 using Microsoft.AppCenter.Analytics;
 using SelmeTia.Models;
 using SelmeTia.Droid.Components.Generic.Activities;
-using SelmeTia.Manager;
 using SelmeTia.Droid.Components.Generic;
 using SelmeTia.Droid.Services;
-using SelmeTia.Droid.Components.Intake.Helpers;
 using Android.Util;
 
 namespace SelmeTia.Droid.Helpers.Notifications

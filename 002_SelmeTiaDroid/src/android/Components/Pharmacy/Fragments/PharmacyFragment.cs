@@ -7,7 +7,6 @@ using Android.Support.Design.Widget;
 using Android.Views;
 using Android.Widget;
 using SelmeTia.Api;
-using SelmeTia.Config;
 using SelmeTia.Droid.Components.Generic.Activities;
 using SelmeTia.Droid.Components.Generic.Adapters;
 using SelmeTia.Droid.Components.Generic.Fragments;

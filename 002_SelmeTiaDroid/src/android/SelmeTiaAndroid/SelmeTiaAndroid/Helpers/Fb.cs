@@ -7,7 +7,6 @@ using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
 using Java.Lang;
-using SelmeTia.Hybrid.Logger;
 using Debug = System.Diagnostics.Debug;
 using Exception = System.Exception;
 
@@ -22,7 +21,7 @@ namespace SelmeTia.Droid.Helpers
 				tag = tag.Substring(0, 40);
             }
 
-			SelmeTia.Util.Analytics.AnalyticsSDkHelper.Instance.LogEvent(tag, valueToSum, extraParameters);
+			AnalyticsSDkHelper.Instance.LogEvent(tag, valueToSum, extraParameters);
         }
     }
 }

@@ -4,7 +4,6 @@ using Android.Util;
 using Android.Widget;
 using SelmeTia.Droid.Components.More.MoreMenu;
 using SelmeTia.Models.Helpers;
-using SelmeTia.Models.Synchronization;
 using SelmeTia.Util;
 
 namespace SelmeTia.Droid.Helpers

@@ -22,6 +22,7 @@ namespace SelmeTia.Models.UserDB
         string NicknameAdaptedTitle { get; }
         string NicknameAdaptedSubTitle { get; }
         string BrandLabelText { get; }
+        string NameAtIntakeText { get; }
         string Strength { get; }
         string Form { get; }
         string Color { get; set; }
@@ -40,6 +41,7 @@ namespace SelmeTia.Models.UserDB
         PersonalInfoPractitioner Practitioner { get; set; }
         List<ILocalPrescription> Prescriptions { get; set; }
 
+        void AddProduct(string productOrArticleGuid, UserProductType type);
         void LoadChild(UserProductTable.Child child);
         void LoadChildren();
         string Save();

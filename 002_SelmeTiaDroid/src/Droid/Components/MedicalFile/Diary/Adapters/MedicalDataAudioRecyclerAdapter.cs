@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using SelmeTia.Droid.Components.Customs;
 using SelmeTia.Droid.Helpers;
 using SelmeTia.Droid.Views;
 using SelmeTia.Models.UserDB;

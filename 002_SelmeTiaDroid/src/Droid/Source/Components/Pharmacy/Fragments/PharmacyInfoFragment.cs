@@ -11,7 +11,6 @@ using Android.Views;
 using Android.Widget;
 using SelmeTia.ViewModels.InfoBubble;
 using SelmeTia.Api;
-using SelmeTia.Definitions.TipPopUps;
 using SelmeTia.Droid.Components.Generic;
 using SelmeTia.Droid.Components.Generic.Fragments;
 using SelmeTia.Droid.Components.Generic.Interface;

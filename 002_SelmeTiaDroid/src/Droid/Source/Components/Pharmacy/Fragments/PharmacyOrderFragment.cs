@@ -11,7 +11,6 @@ using Android.Widget;
 using Clans.Fab;
 using SelmeTia.ViewModels.InfoBubble;
 using SelmeTia.Api;
-using SelmeTia.Droid.Addresses;
 using SelmeTia.Droid.Components.GettingStarted;
 using SelmeTia.Droid.Components.Generic;
 using SelmeTia.Droid.Components.Generic.Adapters;
@@ -20,7 +19,6 @@ using SelmeTia.Droid.Components.Generic.Interface;
 using SelmeTia.Droid.Components.Pharmacy.Adapters;
 using SelmeTia.Droid.Helpers;
 using SelmeTia.Droid.Components.Pharmacy.Order;
-using SelmeTia.Models.UserDB.Provider;
 
 namespace SelmeTia.Droid.Components.Pharmacy.Fragments
 {
@@ -111,7 +109,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
                 var pharmacyServicesEnabled = Models.UserDB.PersonalInfo.PersonalInfo.Instance.PharmacyServicesEnabled;
                 pharmacyServicesEnabled[Models.UserDB.PersonalInfo.PersonalInfo.Instance.SelectedPharmacy.Guid] = value;
                 Models.UserDB.PersonalInfo.PersonalInfo.Instance.PharmacyServicesEnabled = pharmacyServicesEnabled;
-                Models.UserDB.PersonalInfo.PersonalInfo.Instance.Save(sync: true);
+                Models.UserDB.PersonalInfo.PersonalInfo.Instance.Save(true);
             }
         }
 
@@ -124,7 +122,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
             set
             {
                 Models.UserDB.PersonalInfo.PersonalInfo.Instance.SelectedPharmacy = value;
-                Models.UserDB.PersonalInfo.PersonalInfo.Instance.Save(sync: true);
+                Models.UserDB.PersonalInfo.PersonalInfo.Instance.Save(true);
             }
         }
 

@@ -7,7 +7,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using SelmeTia.Droid.Components.Generic.Adapters;
-using SelmeTia.Droid.Util;
 using SelmeTia.Models.UserDB.FeelingScore;
 using SelmeTia.Util;
 

@@ -4,7 +4,6 @@ using SelmeTia.Droid.Components.Generic.Activities;
 using SelmeTia.Droid.Components.MedicalFile.Diary.Fragments;
 using SelmeTia.Droid.Components.Medicine.Fragments;
 using Android.Support.V7.Widget;
-using SelmeTia.Droid.Components.MedicalNotifications.Models;
 
 namespace SelmeTia.Droid.Components.MedicalFile.Diary.Activities
 {

@@ -21,7 +21,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.FeelingScore
             View view = inflater.Inflate(Resource.Layout.fragment_recycler, container, false);
 
             FeelingScoreType type = FeelingScoreType.Get(Arguments.GetString(FeelingScoreEntrieDetailActivity.KEY_ENTRY_TYPE));
-            type.LoadChild(FeelingScoreTypeTable.Child.ALL);
+            type.LoadChild(FeelingScoreTypeTable.Child.Entries);
             RecyclerView = view.FindViewById<RecyclerView>(Resource.Id.recyclerView);
 
             TxtEmpty = view.FindViewById<TextView>(Resource.Id.txtEmpty);

@@ -98,7 +98,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.FeelingScore
                     entry.TypeId = entry.Type.Id;
                     entry.Date = System.DateTime.UtcNow;
                     entry.Save();
-                    entry.Type.LoadChild(FeelingScoreTypeTable.Child.ALL);
+                    entry.Type.LoadChild(FeelingScoreTypeTable.Child.Entries);
                     entry.Type.Entries.Add(entry);
                 }
 

@@ -3,13 +3,9 @@ using System;
 using Android.Views;
 using Android.Widget;
 
-using SelmeTia.Droid.Components.More.Modules.DementiaTest;
 using Android.Support.V7.Widget;
 using SQLite;
-using SelmeTia.Droid.Model;
 using Android.Graphics;
-using SelmeTia.Core;
-using SelmeTia.Core.Activities;
 using Java.Lang;
 using Android.Support.V4.Content;
 using Android.Support.V4.Graphics.Drawable;

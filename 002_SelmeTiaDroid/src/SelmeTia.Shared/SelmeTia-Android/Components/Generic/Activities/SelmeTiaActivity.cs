@@ -33,13 +33,10 @@ using SelmeTia.Droid.Components.Pharmacy.Order;
 using Firebase.Messaging;
 using SelmeTia.Droid.Components.Medicine.Fragments;
 using SelmeTia.Droid.App;
-using SelmeTia.Models.Medicine;
 using SelmeTia.Droid.Components.Intake.Activities;
 using SelmeTia.Droid.Components.MedicalFile.FeelingScore;
 using SelmeTia.Droid.Components.GettingStarted;
 using SelmeTia.Droid.Components.Generic.Fragments;
-using SelmeTia.Droid.Components.Pharmacy.Activities;
-using SelmeTia.Droid.Components.Debug.Logcat;
 using SelmeTia.Models.Helpers;
 using SelmeTia.Util;
 

@@ -6,7 +6,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using SelmeTia.Models.Helpers;
-using SelmeTia.Util.Analytics.Interfaces;
 
 namespace SelmeTia.Droid.Helpers
 {

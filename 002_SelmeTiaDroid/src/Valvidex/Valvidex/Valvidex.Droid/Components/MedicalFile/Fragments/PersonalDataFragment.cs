@@ -9,10 +9,8 @@ using Android.Views;
 using Android.Widget;
 
 using SelmeTia.Models;
-using SelmeTia.Droid.Adapters.MedicalFile;
 using SelmeTia.Droid.Components.Generic.Fragments;
 using SelmeTia.Droid.Components.MedicalFile.Activities;
-using SelmeTia.Models.SelmeTiaCore;
 using SelmeTia.Models.UserDB.PersonalInfo;
 using FR.Ganfra.Materialspinner;
 using Dramero.SpinnerDatePicker;

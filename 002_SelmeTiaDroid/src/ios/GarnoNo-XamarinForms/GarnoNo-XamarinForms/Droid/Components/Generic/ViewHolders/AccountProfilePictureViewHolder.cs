@@ -8,6 +8,7 @@ using SelmeTia.Droid.Helpers;
 using Android.Graphics.Drawables;
 using Android.Support.V4.Content;
 using Android.Graphics;
+using Button = Android.Widget.Button;
 
 namespace SelmeTia.Droid.Components.Generic.ViewHolders
 {

@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using SelmeTia.Api;
+using SelmeTia.Database;
+using SelmeTia.Droid.App;
+using SelmeTia.State.App;
+using SelmeTia.State.Database;
+
+namespace SelmeTia.Droid.Components.Generic
+{
+    /// <summary>
+    /// Connects the app's databases: the medicine database and, through the core's app and database states, the
+    /// user databases of the current account. The core asks it where the databases live.
+    /// BaseActivity follows the database state it drives (DatabaseState.UpdateListeners).
+    /// </summary>
+    public class DatabaseConnectionHelper : IDatabaseConnectionHelper
+    {
+        private const string KeyDidMigrateToAzure = "DidMigrateToAzure";
+
+        private static readonly DatabaseConnectionHelper _instance = new DatabaseConnectionHelper();
+        private readonly object _connectLock = new object();
+        private Task _connecting;
+
+        private DatabaseConnectionHelper()
+        {
+        }
+
+        public static DatabaseConnectionHelper Instance => _instance;
+
+        /// <summary>
+        /// True once the user databases are connected (the database state left its disconnected state).
+        /// </summary>
+        public static bool IsConnected => DatabaseManager.State != null && !(DatabaseManager.State is DisconnectedState);
+
+        /// <summary>
+        /// Opens the medicine database and connects the user databases; loads the app (account and database states)
+        /// when that has not happened yet. Calls made while connecting share the same task.
+        /// </summary>
+        public Task Connect()
+        {
+            lock (_connectLock)
+            {
+                if (_connecting == null || _connecting.IsFaulted || (_connecting.IsCompleted && !IsConnected))
+                {
+                    _connecting = Task.Run(ConnectDatabases);
+                }
+
+                return _connecting;
+            }
+        }
+
+        private async Task ConnectDatabases()
+        {
+            MedApplication.DatabaseConnectionEstablished();
+
+            if (AppState.Current is LoadingState)
+            {
+                await AppState.Current.UpdateApp();
+                await AppState.Current.LoadApp();
+            }
+            else if (!IsConnected)
+            {
+                DatabaseManager.State.ConnectDatabase();
+            }
+        }
+
+        private static ISharedPreferences Preferences => Application.Context.GetSharedPreferences("MyApp", FileCreationMode.Private);
+
+        public string DatabaseFolderPath => System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+
+        public string Pre0_31DatabaseFolderPath => System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+
+        public bool DidMigrateToAzure
+        {
+            get => Preferences.GetBoolean(KeyDidMigrateToAzure, false);
+            set => Preferences.Edit().PutBoolean(KeyDidMigrateToAzure, value).Commit();
+        }
+
+        public Platform Platform => Platform.Android;
+
+        /// <summary>
+        /// Makes sure the folders of the databases exist (sqlite itself is set up by sqlite-net).
+        /// </summary>
+        public void InitCurrentPlatform()
+        {
+            Directory.CreateDirectory(DatabaseFolderPath);
+            Directory.CreateDirectory(Pre0_31DatabaseFolderPath);
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
+using Xunit;
+
+namespace SelmeTia.Tests
+{
+    // Tests that drive the app through the device run one at a time, after the others: the device points HOME at its
+    // data folder, and the app's main thread is one per phone.
+    [CollectionDefinition("Phone", DisableParallelization = true)]
+    public class PhoneCollection
+    {
+    }
+
+    // One start of the app on the device (stubs/Device) in this test process, as a user starts it on a phone: the app,
+    // the core and the Android stand-in are loaded afresh in a load context of their own (their statics are a new
+    // process's), on a data folder that a later start may take over.
+    public sealed class PhoneSession
+    {
+        private static readonly string BinFolder = AppContext.BaseDirectory;
+        private readonly object _phone;
+        private readonly MethodInfo _do;
+
+        public string DataFolder { get; }
+
+        // What the device printed last: the screen after the start or after the last command.
+        public string Screen { get; private set; }
+
+        public PhoneSession(string dataFolder = null)
+        {
+            DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "selmetia-phone-" + Guid.NewGuid().ToString("N"));
+            var device = new PhoneLoadContext().LoadFromAssemblyPath(Path.Combine(BinFolder, "SelmeTia.Device.dll"));
+            var type = device.GetType("SelmeTia.Device.Phone", true);
+            _phone = Activator.CreateInstance(type);
+            type.GetMethod("Start", new[] { typeof(string) }).Invoke(_phone, new object[] { DataFolder });
+            _do = type.GetMethod("Do");
+            Screen = (string)type.GetMethod("Screen").Invoke(_phone, null);
+        }
+
+        public string Do(string command)
+        {
+            Screen = (string)_do.Invoke(_phone, new object[] { command });
+            return Screen;
+        }
+
+        private sealed class PhoneLoadContext : AssemblyLoadContext
+        {
+            public PhoneLoadContext() : base("phone")
+            {
+            }
+
+            protected override Assembly Load(AssemblyName name)
+            {
+                var path = Path.Combine(BinFolder, name.Name + ".dll");
+                return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+    }
+}
