@@ -195,7 +195,7 @@ namespace SelmeTia.Device
                     TypeText(Arg(words, 1), RestAfterFirstWord(rest));
                     break;
                 case "item":
-                    Item(Arg(words, 1), words.Count > 2 ? Number(words[2]) : -1);
+                    Item(Arg(words, 1), words.Count > 2 ? Number(words[2]) : -1, words.Count > 3 ? words[3] : null);
                     break;
                 case "swipe":
                     Swipe(Arg(words, 1), Number(Arg(words, 2)));
@@ -282,6 +282,11 @@ namespace SelmeTia.Device
         // a finger on a view: the view or its nearest ancestor that listens for clicks, a list item's click for an item of a list
         static void Click(View view)
         {
+            // a finger on a text field gives it the focus (what a focus listener, such as a date field's, waits for)
+            if (view is EditText && !view.IsFocused)
+            {
+                view.RequestFocus();
+            }
             for (View v = view; v != null; v = v.Parent as View)
             {
                 if (v.HasOnClickListeners || v is ICheckable)
@@ -324,6 +329,28 @@ namespace SelmeTia.Device
         static void TypeText(string idName, string text)
         {
             View view = SelmeTia.Device.Screen.FindById(idName) ?? SelmeTia.Device.Screen.FindByText(idName);
+            // type LIST N CHILD text: the field CHILD in a recycler's item N
+            List<string> words = Split(text);
+            if (view is RecyclerView recycler && words.Count > 2 && int.TryParse(words[0], out int n))
+            {
+                recycler.ExecutePendingLayout();
+                var holder = recycler.FindViewHolderForAdapterPosition(n);
+                if (holder == null)
+                {
+                    throw new ArgumentException(idName + " has no item " + n);
+                }
+                view = ChildOf(holder.ItemView, words[1]);
+                text = RestAfterFirstWord(RestAfterFirstWord(text));
+            }
+            // a finger on a text input layout types into its field
+            if (view is Android.Support.Design.Widget.TextInputLayout layout)
+            {
+                view = layout.EditText;
+            }
+            if (!(view is EditText))
+            {
+                view = SelmeTia.Device.Screen.FindField(idName) ?? view;
+            }
             if (!(view is EditText edit))
             {
                 throw new ArgumentException("no text field " + idName);
@@ -333,8 +360,8 @@ namespace SelmeTia.Device
         }
 
         // item ID N: a list's item N (a recycler's item view, a list's item click, a spinner's selection, a pager's page);
-        // item N alone: the shown dialog's list item
-        void Item(string idName, int n)
+        // item N alone: the shown dialog's list item; item ID N CHILD: a finger on the view CHILD (id name or text) in item N
+        void Item(string idName, int n, string child = null)
         {
             if (n < 0 && Host.TopDialog is IAlertDialog alert && int.TryParse(idName, out int dialogItem))
             {
@@ -355,6 +382,11 @@ namespace SelmeTia.Device
                     {
                         throw new ArgumentException(idName + " has no item " + n);
                     }
+                    if (child != null)
+                    {
+                        Click(ChildOf(holder.ItemView, child));
+                        break;
+                    }
                     holder.ItemView.PerformClick();
                     break;
                 case AbsSpinner spinner:
@@ -369,6 +401,17 @@ namespace SelmeTia.Device
                 default:
                     throw new ArgumentException(idName + " is no list");
             }
+        }
+
+        static View ChildOf(View item, string child)
+        {
+            List<View> views = SelmeTia.Device.Screen.VisibleViews(item);
+            View match = views.Find(v => SelmeTia.Device.Screen.IdName(v) == child) ?? views.Find(v => SelmeTia.Device.Screen.TextOf(v) == child);
+            if (match == null)
+            {
+                throw new ArgumentException("no visible view " + child + " in that item");
+            }
+            return match;
         }
 
         static void Swipe(string idName, int n)

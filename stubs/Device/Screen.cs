@@ -161,9 +161,9 @@ namespace SelmeTia.Device
             {
                 parts.Add("\"" + text + "\"");
             }
-            if (v is EditText edit && !string.IsNullOrEmpty(edit.Hint))
+            if (v is EditText edit && !string.IsNullOrEmpty(HintOf(edit)))
             {
-                parts.Add("hint \"" + edit.Hint + "\"");
+                parts.Add("hint \"" + HintOf(edit) + "\"");
             }
             bool state = false;
             if (v is ICheckable checkable)
@@ -309,7 +309,29 @@ namespace SelmeTia.Device
             {
                 match = views.Find(v => string.Equals(TextOf(v)?.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase));
             }
-            return match ?? views.Find(v => v is EditText e && e.Hint == text);
+            return match ?? views.Find(v => v is EditText e && HintOf(e) == text);
+        }
+
+        /// <summary>The visible text field that shows this hint (or text), for a dialog's field without an id beside a title of the same words.</summary>
+        public static EditText FindField(string text)
+        {
+            View root = TopWindowRoot();
+            if (root == null)
+            {
+                return null;
+            }
+            List<View> views = VisibleViews(root);
+            return (EditText)(views.Find(v => v is EditText e && HintOf(e) == text) ?? views.Find(v => v is EditText && TextOf(v) == text));
+        }
+
+        /// <summary>The hint a field shows: its own, or the one its TextInputLayout took over from it.</summary>
+        static string HintOf(EditText edit)
+        {
+            if (!string.IsNullOrEmpty(edit.Hint))
+            {
+                return edit.Hint;
+            }
+            return (edit.Parent as TextInputLayout)?.Hint;
         }
 
         /// <summary>The bottom navigation of the top window that has a menu item with this id or title, and its item id.</summary>

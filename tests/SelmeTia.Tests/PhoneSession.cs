@@ -44,6 +44,30 @@ namespace SelmeTia.Tests
             return Screen;
         }
 
+        // A new user's first start, as far as the main screen: through getting started (accept the conditions, skip the
+        // account, set up the alarms).
+        public string PassGettingStarted()
+        {
+            WaitFor("getStartedButton");
+            foreach (var tap in new[] { "getStartedButton", "cb_policy", "btn_agree", "btn_skip", "btn_agree" })
+            {
+                Do("tap " + tap);
+            }
+            return WaitFor("navView BottomNavigationView");
+        }
+
+        // Shows the screen again until it holds the text (what the app does after the device saw it idle); at most 20 s.
+        public string WaitFor(string text)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!Screen.Contains(text) && watch.Elapsed < TimeSpan.FromSeconds(20))
+            {
+                System.Threading.Thread.Sleep(100);
+                Do("screen");
+            }
+            return Screen;
+        }
+
         private sealed class PhoneLoadContext : AssemblyLoadContext
         {
             public PhoneLoadContext() : base("phone")

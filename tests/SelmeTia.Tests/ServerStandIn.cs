@@ -36,11 +36,14 @@ namespace SelmeTia.Tests
         {
             get
             {
+                var output = new DirectoryInfo(AppContext.BaseDirectory);
+                // built with --artifacts-path: artifacts/bin/SelmeTia.Tests/debug beside artifacts/bin/SelmeTia.Server/debug
+                if (output.Parent.Name == "SelmeTia.Tests")
+                    return Path.Combine(output.Parent.Parent.FullName, "SelmeTia.Server", output.Name);
                 var root = new DirectoryInfo(AppContext.BaseDirectory);
                 while (!File.Exists(Path.Combine(root.FullName, "SelmeTia.sln")))
                     root = root.Parent;
-                var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
-                return Path.Combine(root.FullName, "stubs", "Server", "bin", configuration, "net10.0");
+                return Path.Combine(root.FullName, "stubs", "Server", "bin", output.Parent.Name, "net10.0");
             }
         }
 

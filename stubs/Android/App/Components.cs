@@ -372,7 +372,7 @@ namespace AndroidStandIn
             return action == Intent.ActionSend || action == Intent.ActionSendto || action == Intent.ActionSendMultiple || action == Intent.ActionDial
                 || action == Intent.ActionCall || action == Intent.ActionGetContent || action == Intent.ActionPick || action == Intent.ActionOpenDocument
                 || action == Intent.ActionChooser || action == Intent.ActionMediaScannerScanFile || action.StartsWith("android.media.action.", StringComparison.Ordinal)
-                || action.StartsWith("android.settings.", StringComparison.Ordinal);
+                || action.StartsWith("android.settings.", StringComparison.Ordinal) || action.StartsWith("com.google.android.gms.", StringComparison.Ordinal);
         }
 
         /// <summary>Who answers an activity intent: the app's activity, an outside app's ("android.outside"), or none.</summary>

@@ -78,6 +78,7 @@ namespace AndroidStandIn
             }
             AppManifest.Load(Path.Combine(AppDir, "Properties", "AndroidManifest.xml"));
             Components.Load(app);
+            poolWorkBefore = PoolWork();
             queue.Start();
             Run(() =>
             {
@@ -200,9 +201,10 @@ namespace AndroidStandIn
         }
 
         /// <summary>
-        /// Waits until the main queue has nothing due within a second and no worker runs, and the async void work begun on
+        /// Waits until the main queue has nothing due within a second and no worker runs, the async void work begun on
         /// the main thread has finished (or, when some waits on something that never comes, such as a dialog answer, the
-        /// queue has been quiet for AsyncQuietMs).
+        /// queue has been quiet for AsyncQuietMs), and the thread pool runs no more than before the app started (the app's
+        /// Task.Run work, such as connecting the databases at start, is done; or the queue has been quiet for PoolQuietMs).
         /// </summary>
         public static void WaitIdle()
         {
@@ -211,6 +213,9 @@ namespace AndroidStandIn
 
         /// <summary>How long the queue must be quiet before unfinished async void work no longer counts as busy.</summary>
         public static int AsyncQuietMs { get; set; } = 1500;
+
+        /// <summary>How long the queue must be quiet before thread-pool work still running no longer counts as busy.</summary>
+        public static int PoolQuietMs { get; set; } = 3000;
 
         /// <summary>As WaitIdle(); false when still busy after timeoutMs.</summary>
         public static bool WaitIdle(int timeoutMs)
@@ -224,7 +229,8 @@ namespace AndroidStandIn
             while (watch.ElapsedMilliseconds < timeoutMs)
             {
                 bool idle = queue.IsIdle(1000, false) && Workers == 0
-                    && (queue.PendingAsyncOperations <= 0 || queue.Now - queue.LastActivity > AsyncQuietMs);
+                    && (queue.PendingAsyncOperations <= 0 || queue.Now - queue.LastActivity > AsyncQuietMs)
+                    && (PoolWork() <= poolWorkBefore || queue.Now - queue.LastActivity > PoolQuietMs);
                 if (idle)
                 {
                     // idle a few times in a row, a little apart, so a continuation about to be posted from the thread pool is seen
@@ -242,6 +248,18 @@ namespace AndroidStandIn
                 }
             }
             return false;
+        }
+
+        // Thread-pool work of the process before the app started (a test runner's own): not the app's.
+        static int poolWorkBefore;
+
+        // Work items the thread pool runs or has queued, the waiting caller's own not counted.
+        static int PoolWork()
+        {
+            ThreadPool.GetMaxThreads(out int max, out _);
+            ThreadPool.GetAvailableThreads(out int available, out _);
+            int running = max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+            return Math.Max(running, 0) + (int)ThreadPool.PendingWorkItemCount;
         }
 
         public static int Workers
@@ -494,8 +512,10 @@ namespace AndroidStandIn
                     var output = Intent.GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput) as Android.Net.Uri;
                     if (output != null && output.Path != null && File.Exists(full))
                     {
-                        Directory.CreateDirectory(Path.GetDirectoryName(output.Path));
-                        File.Copy(full, output.Path, true);
+                        // a FileProvider content:// uri names a file in the data folder
+                        string target = Android.Content.ContentResolver.FileOf(output);
+                        Directory.CreateDirectory(Path.GetDirectoryName(target));
+                        File.Copy(full, target, true);
                         data.SetData(output);
                     }
                     else

@@ -945,7 +945,11 @@ namespace AndroidStandIn
         /// <summary>Starts an IntentSender for a fragment: the result comes back like one of StartActivityForResult.</summary>
         internal static void StartIntentSenderForResult(Activity activity, IHostedFragment fragment, Android.Content.IntentSender sender, int requestCode, Intent fillInIntent)
         {
-            var intent = fillInIntent ?? new Intent();
+            var intent = new Intent(sender.PendingIntent.Intent);
+            if (fillInIntent != null)
+            {
+                intent.PutExtras(fillInIntent);
+            }
             StartActivityForResult(activity, fragment, intent, requestCode, null);
         }
 

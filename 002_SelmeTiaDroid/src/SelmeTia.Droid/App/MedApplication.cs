@@ -70,6 +70,7 @@ namespace SelmeTia.Droid.App
                 }
             };
             FirebaseAnalyticsHelper.BindDelegate(this);
+            SelmeTia.Controllers.NotificationController.NativePlaner = new Helpers.Notifications.LocalNotificationsPlanner(this);
 
             StartupHelper.InitCrashReporting(this);
             RemoteconfigHelper.SetDefaultSharedPreferencesConfigs();

@@ -707,6 +707,7 @@ namespace SelmeTia.Droid.Components.Dashboard
         {
             messageQueueThread = new Thread(new ThreadStart(() =>
             {
+                try {
                 foreach (var message in DashboardController.Instance.CallbackMessageQueue.GetConsumingEnumerable())
                 {
                     // Lets not process updates while we are removing a card
@@ -717,13 +718,14 @@ namespace SelmeTia.Droid.Components.Dashboard
 
                     (Activity as Activity)?.RunOnUiThread(() => ProcessUpdateMessage(message));
                 }
+                } catch (ThreadInterruptedException) { }
             }));
             messageQueueThread.Start();
         }
 
         void StopGettingUpdates()
         {
-            messageQueueThread?.Abort();
+            messageQueueThread?.Interrupt();
             messageQueueThread = null;
         }
 

@@ -8,15 +8,18 @@ using SelmeTia.Database;
 using SelmeTia.Droid.App;
 using SelmeTia.State.App;
 using SelmeTia.State.Database;
+using SelmeTia.Util;
 
 namespace SelmeTia.Droid.Components.Generic
 {
     /// <summary>
     /// Connects the app's databases: the medicine database and, through the core's app and database states, the
     /// user databases of the current account. The core asks it where the databases live.
-    /// BaseActivity follows the database state it drives (DatabaseState.UpdateListeners).
+    /// BaseActivity follows the database state it drives (DatabaseState.UpdateListeners). The synced store of a
+    /// registered account goes online once connected, and when an account was set up or logged in on this phone
+    /// (AccountChanged): its changes are pushed to the backend (the backup) and those of its other phones pulled.
     /// </summary>
-    public class DatabaseConnectionHelper : IDatabaseConnectionHelper
+    public class DatabaseConnectionHelper : IDatabaseConnectionHelper, IMessageBusListener<AccountChanged>
     {
         private const string KeyDidMigrateToAzure = "DidMigrateToAzure";
 
@@ -65,6 +68,23 @@ namespace SelmeTia.Droid.Components.Generic
             {
                 DatabaseManager.State.ConnectDatabase();
             }
+
+            MessageBus.Instance.Register(this);
+            await GoOnlineIfRegistered();
+        }
+
+        // A registered account's user name is its e-mail address (as NoAccountState decides); an anonymous one stays offline.
+        private static async Task GoOnlineIfRegistered()
+        {
+            if (MedApi.Username?.IsValidEmail() == true && IsConnected)
+            {
+                await DatabaseConnectionController.LoginIfNeeded();
+            }
+        }
+
+        public void Notify<T>()
+        {
+            Task.Run(GoOnlineIfRegistered);
         }
 
         private static ISharedPreferences Preferences => Application.Context.GetSharedPreferences("MyApp", FileCreationMode.Private);

@@ -100,11 +100,29 @@ namespace SelmeTia.Droid.Components.MedicalFile.Activities
             SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer)?.OnActivityResult(requestCode, (int)resultCode, data);
         }
 
+        public override bool OnCreateOptionsMenu(IMenu menu)
+        {
+            // the personal and medical data are kept when the user saves them (their fragments' StoreData, which closes the page)
+            if (Content != CONTENT_LAB_RESULTS)
+            {
+                MenuInflater.Inflate(Resource.Menu.save_simple_attributes_menu, menu);
+            }
+            return base.OnCreateOptionsMenu(menu);
+        }
+
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
             if (item.ItemId == Android.Resource.Id.Home)
             {
                 Finish();
+                return true;
+            }
+
+            if (item.ItemId == Resource.Id.item_save)
+            {
+                var fragment = SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer);
+                (fragment as GenericDataFragment)?.StoreData();
+                (fragment as MedicalDataFragment)?.StoreData();
                 return true;
             }
 

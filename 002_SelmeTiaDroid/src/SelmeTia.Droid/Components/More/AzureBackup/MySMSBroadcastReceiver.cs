@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using Android.App;
 using Android.Content;
 using Android.Gms.Auth.Api.Phone;
@@ -7,8 +8,8 @@ using Android.Gms.Common.Apis;
 namespace SelmeTia.Droid.Components.More.AzureBackup
 {
     /// <summary>
-    /// Receives the text the SMS retriever picked up while the login screen waits for its code, and hands it on to
-    /// whoever listens.
+    /// Receives the text the SMS retriever picked up while the login screen waits for its code, and hands the code in
+    /// it (six digits) on to whoever listens.
     /// </summary>
     [BroadcastReceiver(Enabled = true, Exported = true, Permission = "com.google.android.gms.auth.api.phone.permission.SEND")]
     [IntentFilter(new[] { SmsRetriever.SmsRetrievedAction })]
@@ -31,9 +32,10 @@ namespace SelmeTia.Droid.Components.More.AzureBackup
             }
 
             var message = intent.Extras.GetString(SmsRetriever.ExtraSmsMessage);
-            if (message != null)
+            var code = message == null ? null : Regex.Match(message, @"\b\d{6}\b");
+            if (code != null && code.Success)
             {
-                SmsRetrieved?.Invoke(message);
+                SmsRetrieved?.Invoke(code.Value);
             }
         }
     }

@@ -295,7 +295,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
                     {
                         var serviceCard = Activity.LayoutInflater.Inflate(Resource.Layout.pharmacy_info_card, cardsContainer, false);
                         var serviceCardTitle = serviceCard.FindViewById<TextView>(Resource.Id.txtCardTitle);
-                        var serviceCardIcon = serviceCard.FindViewById<LinearLayout>(Resource.Id.imgCard);
+                        var serviceCardIcon = serviceCard.FindViewById<ImageView>(Resource.Id.imgCard);
                         var serviceCardContent = serviceCard.FindViewById<TextView>(Resource.Id.txtCardContent);
 
                         if (serviceCardTitle != null && details.Label != null)

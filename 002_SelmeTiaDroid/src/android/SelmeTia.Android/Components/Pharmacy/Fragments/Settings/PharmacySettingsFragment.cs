@@ -326,7 +326,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
         {
             if (newPharmacy)
             {
-                PharmacyController.LoadTemporaryServices(selectedPharmacy.Guid, null, null);
+                PharmacyController.LoadTemporaryServices(selectedPharmacy.Guid, TemporaryServicesLoaded, null);
             }
             else
             {

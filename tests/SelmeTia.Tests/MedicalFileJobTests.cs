@@ -1,0 +1,153 @@
+using System;
+using System.IO;
+using SQLite;
+using Xunit;
+
+namespace SelmeTia.Tests
+{
+    // The medical file on the profile tab, as a user keeps it through the phone: the diary, its photos, the feeling
+    // scores, the lab values, the personal and medical data.
+    [Collection("Phone")]
+    public class MedicalFileJobTests
+    {
+        [Fact]
+        public void BloodPressureWrittenInTheDiaryIsListedUnderItsMonth()
+        {
+            var phone = OnProfile();
+            phone.Do("tap \"Dagboek\"");
+            phone.Do("tap fab");
+            Assert.Contains("DiaryInputActivity", phone.Do("tap \"Bloeddruk\""));
+            phone.Do("type etDiaryTitle 125/82");
+            phone.Do("type etDiaryDescription Na het wandelen");
+
+            var screen = phone.Do("menu item_save");
+
+            Assert.Contains("diary_title TextView \"125/82\"", screen);
+            Assert.Contains("diary_text TextView \"Na het wandelen\"", screen);
+            Assert.Contains("month_text TextView \"" + DateTime.Now.ToString("MMMM yyyy", new System.Globalization.CultureInfo("nl-NL")) + "\"", screen);
+            Assert.Equal("BLOODPRESSURE", Scalar<string>(phone, "select Type from TimeLineEntry"));
+            Assert.Contains("\"title\":\"125/82\"", Scalar<string>(phone, "select typeData from TimeLineEntry"));
+        }
+
+        [Fact]
+        public void PhotoTakenWithTheCameraIsKeptWithTheDiaryImages()
+        {
+            var phone = OnProfile();
+            phone.Do("tap \"Dagboek\"");
+            phone.Do("tap fab");
+            phone.Do("tap \"Foto\"");
+            phone.Do("item rv_main_images 0");
+            Assert.Contains("outside app: Intent { act=android.media.action.IMAGE_CAPTURE", phone.Do("tap \"Foto maken\""));
+            var photo = Path.Combine(phone.DataFolder, "camera.jpg");
+            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 0xFF, 0xD9 });
+
+            var screen = phone.Do("answer ok " + photo);
+
+            Assert.Contains("rv_main_images RecyclerView (2 items)", screen);
+            Assert.Contains("img_item_img ImageView", screen);
+            Assert.Equal("PHOTO", Scalar<string>(phone, "select TimeLineEntryMediaType from TimeLineEntryMedia"));
+            var stored = new Uri(Scalar<string>(phone, "select FileName from TimeLineEntryMedia")).LocalPath;
+            Assert.StartsWith(phone.DataFolder, stored);
+            Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(stored));
+        }
+
+        [Fact]
+        public void FeelingScoredAndItsDailyEveningReminderSet()
+        {
+            var phone = OnProfile();
+            phone.Do("tap \"Klachten\"");
+            phone.Do("tap btnEditFeelingScore");
+            phone.Do("menu action_add");
+            phone.Do("type editText Hoofdpijn");
+            Assert.Contains("txtTitle TextView \"Hoofdpijn\"", phone.Do("tap \"Toevoegen\""));
+            phone.Do("back");
+            Assert.Contains("txtName TextView \"Hoofdpijn\"", phone.Do("tap btnAddFeelingsScore"));
+            phone.Do("tap setSmiley2");
+
+            Assert.Contains("wvGraphs WebView", phone.Do("menu action_save"));
+            Assert.Equal(2, Scalar<int>(phone, "select score from FeelingScoreEntry where TypeId = (select id from FeelingScoreType where name = 'Hoofdpijn')"));
+
+            phone.Do("tap btnFeelingsSettings");
+            phone.Do("tap lyt_dailyAt");
+            Assert.Contains("txtDailyTiming TextView \"Avond\"", phone.Do("tap \"Avond\""));
+            Assert.Equal("EveryDay", Scalar<string>(phone, "select Value from KeyValueStore where Key = 'FeelingScoreNotificationOptions_Value'"));
+            Assert.Matches("18:00:00 set -> .*GeneralNotificationReceiver.*Geef uw klachten een score", phone.Do("alarms"));
+        }
+
+        [Fact]
+        public void LabMeasurementIsListedWithItsLatestValue()
+        {
+            var phone = OnProfile();
+            phone.Do("tap \"Labwaarden\"");
+            phone.Do("menu menu_add");
+            phone.Do("tap \"Glucose\"");
+            phone.Do("item lm_list 0");
+            Assert.Contains("input_labvalue", phone.Do("menu action_add"));
+            phone.Do("type input_labvalue 5.4");
+            Assert.Contains("TxtValue TextView \"5.4 mmol/l\"", phone.Do("menu action_savedata"));
+
+            var screen = phone.Do("back");
+
+            Assert.Contains("TxtTitle TextView \"Glucose\"", screen);
+            Assert.Contains("TxtValueUnit TextView \"5.4 mmol/l\"", screen);
+            Assert.Contains("\"Value\":5.4", Scalar<string>(phone, "select _results from PersonalInfoLabResult where Name = 'Glucose'"));
+        }
+
+        [Fact]
+        public void PersonalDataWithTheBirthDateFromThePickerAreKept()
+        {
+            var phone = OnProfile();
+            phone.Do("tap \"Algemene gegevens\"");
+            phone.Do("type txtGenericFirstname Anna");
+            phone.Do("type txtGenericLastname Jansen");
+            Assert.Contains("dialog DatePickerDialog", phone.Do("tap txtGenericDateOfBirth"));
+            phone.Do("date 1970-03-15");
+            phone.Do("menu item_save");
+
+            var screen = phone.Do("tap \"Algemene gegevens\"");
+
+            Assert.Contains("txtGenericLastname EditText \"Jansen\"", screen);
+            Assert.Contains("txtGenericDateOfBirth EditText \"15 Mar 1970\"", screen);
+            Assert.Equal("Anna", Scalar<string>(phone, "select FirstName from PersonalInfo"));
+            Assert.Equal(new DateTimeOffset(1970, 3, 15, 0, 0, 0, TimeSpan.Zero).ToUnixTimeSeconds(), Scalar<long>(phone, "select BirthDate from PersonalInfo"));
+        }
+
+        [Fact]
+        public void AllergyAndIllnessAreListedInTheMedicalData()
+        {
+            var phone = OnProfile();
+            phone.Do("tap \"Medische gegevens\"");
+            phone.Do("tap btn_dl_add_allergy");
+            phone.Do("type Allergie Penicilline");
+            phone.Do("tap \"Voeg toe\"");
+            phone.Do("tap btn_dl_add_illness");
+            phone.Do("type Aandoening Astma");
+
+            var screen = phone.Do("tap \"Voeg toe\"");
+
+            Assert.Matches("ll_dl_allergies LinearLayout\\s+(.*\\n)*?.*\"Penicilline\"", screen);
+            Assert.Matches("ll_dl_illnesses LinearLayout\\s+(.*\\n)*?.*\"Astma\"", screen);
+            Assert.Equal("Penicilline", Scalar<string>(phone, "select Description from PersonalInfoAllergy"));
+            Assert.Equal("Astma", Scalar<string>(phone, "select Description from PersonalInfoIllness"));
+        }
+
+        // A new user on the profile tab's account page, whose links open the medical file.
+        private static PhoneSession OnProfile()
+        {
+            var phone = new PhoneSession();
+            phone.PassGettingStarted();
+            Assert.Contains("\"Medische gegevens\"", phone.Do("menu action_profile"));
+            return phone;
+        }
+
+        // A value of the user's synced database, where the medical file is kept.
+        private static T Scalar<T>(PhoneSession phone, string sql)
+        {
+            var path = Path.Combine(phone.DataFolder, "Documents", "User_offline_synched.sqlite");
+            using (var db = new SQLiteConnection(path, SQLiteOpenFlags.ReadOnly))
+            {
+                return db.ExecuteScalar<T>(sql);
+            }
+        }
+    }
+}
