@@ -282,10 +282,16 @@ namespace SelmeTia.Device
         // a finger on a view: the view or its nearest ancestor that listens for clicks, a list item's click for an item of a list
         static void Click(View view)
         {
-            // a finger on a text field gives it the focus (what a focus listener, such as a date field's, waits for)
+            // a finger on a text field gives it the focus (what a focus listener, such as a date field's, waits for);
+            // as on Android, a tap that took the focus to open something is no click besides
             if (view is EditText && !view.IsFocused)
             {
+                var shown = Host.TopDialog;
                 view.RequestFocus();
+                if (Host.TopDialog != shown)
+                {
+                    return;
+                }
             }
             for (View v = view; v != null; v = v.Parent as View)
             {

@@ -165,6 +165,17 @@ namespace SelmeTia.Device
             {
                 parts.Add("hint \"" + HintOf(edit) + "\"");
             }
+            // the error line under a field (a TextView's own or its TextInputLayout's), as the user reads it
+            string error = v is TextInputLayout layout ? layout.Error : (v as TextView)?.Error;
+            if (!string.IsNullOrEmpty(error))
+            {
+                parts.Add("error \"" + error + "\"");
+            }
+            // the page a web view shows
+            if (v is Android.Webkit.WebView web && !string.IsNullOrEmpty(web.Url))
+            {
+                parts.Add("url " + web.Url);
+            }
             bool state = false;
             if (v is ICheckable checkable)
             {
@@ -304,12 +315,15 @@ namespace SelmeTia.Device
                 return null;
             }
             List<View> views = VisibleViews(root);
-            View match = views.Find(v => TextOf(v) == text);
+            // of a title and a button with the same text, the finger goes to the one that answers a tap
+            View match = views.Find(v => TextOf(v) == text && v.HasOnClickListeners) ?? views.Find(v => TextOf(v) == text);
             if (match == null)
             {
                 match = views.Find(v => string.Equals(TextOf(v)?.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase));
             }
-            return match ?? views.Find(v => v is EditText e && HintOf(e) == text);
+            match = match ?? views.Find(v => v is EditText e && HintOf(e) == text);
+            // a preference shows its title over its summary: the title alone names it
+            return match ?? views.Find(v => TextOf(v) is string shown && shown.StartsWith(text + "\n", StringComparison.Ordinal));
         }
 
         /// <summary>The visible text field that shows this hint (or text), for a dialog's field without an id beside a title of the same words.</summary>

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using SQLite;
 using Xunit;
 
@@ -131,6 +133,95 @@ namespace SelmeTia.Tests
             Assert.Equal("Astma", Scalar<string>(phone, "select Description from PersonalInfoIllness"));
         }
 
+        [Fact]
+        public void PractitionerFoundAmongTheHealthcareProvidersIsAdded()
+        {
+            OnServer(phone =>
+            {
+                phone.Do("menu action_profile");
+                phone.Do("tap \"Medische gegevens\"");
+                phone.Do("tap btn_dl_add_practitioner");
+                var found = phone.Do("type et_name Jansen");
+                Assert.Contains("txtTitle TextView \"Dr. B. Jansen\"", found);
+                Assert.DoesNotContain("De Vries", found);
+                Assert.Contains("dialog AlertDialog \"Behandelaar\"", phone.Do("item rv_practitioner_results 0"));
+                phone.Do("type \"Tel. nummer\" 0301234567");
+
+                var screen = phone.Do("tap \"Voeg toe\"");
+
+                Assert.Contains("txt_de_title TextView \"Dr. B. Jansen (Huisarts)\"", screen);
+                Assert.Equal("01023456", Scalar<string>(phone, "select AgbCode from PersonalInfoPractitioner where Name = 'Dr. B. Jansen'"));
+                Assert.Equal("0301234567", Scalar<string>(phone, "select Phonenumber from PersonalInfoPractitioner"));
+            });
+        }
+
+        [Fact]
+        public void EpilepsyAttackRecordedInTheDiaryOnceItsModuleIsOn()
+        {
+            OnServer(phone =>
+            {
+                // the modules come from the server after the start: the More tab shows them once they are in
+                for (int i = 0; i < 20 && !phone.Do("menu action_more").Contains("\"Epilepsie\""); i++)
+                {
+                    phone.Do("menu action_home");
+                    Thread.Sleep(500);
+                }
+                phone.Do("tap \"Epilepsie\"");
+                Assert.Contains("swModuleOn Switch \"Module gebruiken\" [x]", phone.Do("tap swModuleOn"));
+                phone.Do("back");
+                phone.Do("menu action_profile");
+                phone.Do("tap \"Dagboek\"");
+                phone.Do("tap fab");
+                phone.Do("tap \"Epilepsieaanval\"");
+                phone.Do("tap tvAddAttack");
+                phone.Do("type durationMinuteField 2");
+                phone.Do("type durationSecondField 30");
+                phone.Do("tap txtAanvalsType");
+                phone.Do("tap \"Absence\"");
+                phone.Do("type etNote Na het opstaan");
+                Assert.Contains("txtNefType TextView \"Absence\"", phone.Do("tap \"OK\""));
+
+                var screen = phone.Do("menu item_save");
+
+                Assert.Contains("diary_type TextView \"Aanval\"", screen);
+                Assert.Matches("diary_text TextView \".* - Absence\"", screen);
+                Assert.Equal(150, Scalar<int>(phone, "select NEF_Attack_DurationSeconds from TimeLineEntryNEF_Attack where NEF_Attack_GeneralType = 'Absence'"));
+                Assert.Equal("Na het opstaan", Scalar<string>(phone, "select NEF_Attack_Note from TimeLineEntryNEF_Attack"));
+            });
+        }
+
+        // A job of a new user whose app the developer options point at the server stand-in (the app then asks to be
+        // started again); the sync tables' address is the test process's for as long as the job runs.
+        private static void OnServer(Action<PhoneSession> job)
+        {
+            var syncUrl = Environment.GetEnvironmentVariable("SELMETIA_SYNC_URL");
+            using (var server = new ServerStandIn())
+            {
+                try
+                {
+                    Environment.SetEnvironmentVariable("SELMETIA_SYNC_URL", server.BaseUrl);
+                    var phone = new PhoneSession();
+                    phone.PassGettingStarted();
+                    phone.Do("menu action_more");
+                    for (int i = 0; i < 16; i++)
+                    {
+                        phone.Do("tap \"Versie\"");
+                    }
+                    phone.Do("tap \"Ja\"");
+                    phone.Do("tap \"Server wisselen\"");
+                    phone.Do("type devOpOnlineApi " + server.Host);
+                    phone.Do("type devOpOnlineId " + ServerStandIn.ClientId);
+                    phone.Do("type devOpOnlieSecret " + ServerStandIn.ClientSecret);
+                    Assert.Contains("kill it", phone.Do("tap \"OK\""));
+                    job(new PhoneSession(phone.DataFolder));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("SELMETIA_SYNC_URL", syncUrl);
+                }
+            }
+        }
+
         // A new user on the profile tab's account page, whose links open the medical file.
         private static PhoneSession OnProfile()
         {
@@ -143,7 +234,9 @@ namespace SelmeTia.Tests
         // A value of the user's synced database, where the medical file is kept.
         private static T Scalar<T>(PhoneSession phone, string sql)
         {
-            var path = Path.Combine(phone.DataFolder, "Documents", "User_offline_synched.sqlite");
+            // the anonymous user's, or (with an account on the server) the one named by the user's guid
+            var path = Directory.GetFiles(Path.Combine(phone.DataFolder, "Documents"), "User_*_synched.sqlite")
+                .OrderByDescending(File.GetLastWriteTimeUtc).First();
             using (var db = new SQLiteConnection(path, SQLiteOpenFlags.ReadOnly))
             {
                 return db.ExecuteScalar<T>(sql);

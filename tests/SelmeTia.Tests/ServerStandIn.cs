@@ -57,13 +57,28 @@ namespace SelmeTia.Tests
             setenv("SSL_CERT_FILE", certificate, 1);
         }
 
-        public ServerStandIn()
+        public ServerStandIn() : this(0)
+        {
+        }
+
+        // A stand-in whose pharmacy takes orderStepSeconds per order status step (the settings' default is a minute).
+        public static ServerStandIn WithOrderStepSeconds(int orderStepSeconds) => new ServerStandIn(orderStepSeconds);
+
+        private ServerStandIn(int orderStepSeconds)
         {
             var server = ServerFolder;
             DataFolder = Path.Combine(Path.GetTempPath(), "selmetia-server-" + Guid.NewGuid().ToString("N"));
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             foreach (var argument in new[] { Path.Combine(server, "SelmeTia.Server.dll"), "--port", "0", "--data", DataFolder, "--client-id", ClientId, "--client-secret", ClientSecret })
                 start.ArgumentList.Add(argument);
+            if (orderStepSeconds > 0)
+            {
+                Directory.CreateDirectory(DataFolder);
+                var settings = Path.Combine(DataFolder, "settings.json");
+                File.WriteAllText(settings, "{ \"orderStepSeconds\": " + orderStepSeconds + " }");
+                start.ArgumentList.Add("--settings");
+                start.ArgumentList.Add(settings);
+            }
             _process = new Process { StartInfo = start };
             _process.OutputDataReceived += (sender, e) => { lock (_output) if (e.Data != null) _output.Add(e.Data); };
             _process.ErrorDataReceived += (sender, e) => { lock (_output) if (e.Data != null) _output.Add(e.Data); };

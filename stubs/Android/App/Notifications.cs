@@ -404,6 +404,12 @@ namespace Android.App
                     Host.Notifications.Add(posted);
                 }
             }
+            // the phone nobody looks at is locked: a full-screen notification (an alarm, a call) starts its activity
+            PendingIntent fullScreen = notification.FullScreenIntent;
+            if (fullScreen != null && !fullScreen.IsCanceled)
+            {
+                Host.Post(() => fullScreen.Send());
+            }
         }
 
         internal static void Remove(string tag, int id)

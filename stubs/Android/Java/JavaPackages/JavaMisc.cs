@@ -33,7 +33,8 @@ namespace Java.Net
             get { return address.ToString(); }
         }
 
-        /// <summary>Resolves a host name through the system's resolver (a literal address is taken as is).</summary>
+        /// <summary>Resolves a host name through the phone's hosts file (DataDir/hosts, as Android's /system/etc/hosts: "ADDRESS NAME...")
+        /// and then the system's resolver (a literal address is taken as is).</summary>
         public static InetAddress GetByName(string host)
         {
             if (string.IsNullOrEmpty(host))
@@ -43,6 +44,18 @@ namespace Java.Net
             if (IPAddress.TryParse(host, out IPAddress literal))
             {
                 return new InetAddress(host, literal);
+            }
+            string hosts = AndroidStandIn.Host.DataDir == null ? null : System.IO.Path.Combine(AndroidStandIn.Host.DataDir, "hosts");
+            if (hosts != null && System.IO.File.Exists(hosts))
+            {
+                foreach (string line in System.IO.File.ReadAllLines(hosts))
+                {
+                    string[] fields = line.Split('#')[0].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (fields.Length > 1 && IPAddress.TryParse(fields[0], out IPAddress listed) && fields.Skip(1).Contains(host, StringComparer.OrdinalIgnoreCase))
+                    {
+                        return new InetAddress(host, listed);
+                    }
+                }
             }
             try
             {

@@ -5,7 +5,10 @@ using Android.App;
 using Android.Content;
 using SelmeTia.Api;
 using SelmeTia.Database;
+using SelmeTia.DI;
 using SelmeTia.Droid.App;
+using SelmeTia.Models.UserDB;
+using SelmeTia.State.Account;
 using SelmeTia.State.App;
 using SelmeTia.State.Database;
 using SelmeTia.Util;
@@ -27,8 +30,13 @@ namespace SelmeTia.Droid.Components.Generic
         private readonly object _connectLock = new object();
         private Task _connecting;
 
+        // The developer options' custom API of the account whose databases were connected last (LocalDefaults lives
+        // in each account's local database): the phone keeps pointing at that backend when another account logs in.
+        private (string Url, string Id, string Secret)? _developerOptions;
+
         private DatabaseConnectionHelper()
         {
+            Container.ResetAndroidConnection = KeepDeveloperOptions;
         }
 
         public static DatabaseConnectionHelper Instance => _instance;
@@ -69,8 +77,44 @@ namespace SelmeTia.Droid.Components.Generic
                 DatabaseManager.State.ConnectDatabase();
             }
 
+            var defaults = LocalDefaults.Instance;
+            if (defaults != null && defaults.CustomApiEnabled)
+            {
+                _developerOptions = (defaults.CustomApiUrl, defaults.CustomApiId, defaults.CustomApiSecret);
+            }
+
             MessageBus.Instance.Register(this);
             await GoOnlineIfRegistered();
+        }
+
+        // Container.SetNewUser, once the new account is the current one and before the app loads again: that account's
+        // local database gets the developer options this phone used so far, so its logging in and pulling go to the same backend.
+        private void KeepDeveloperOptions()
+        {
+            if (_developerOptions == null || AccountState.Current.UserGuid.IsNullOrEmpty())
+            {
+                return;
+            }
+
+            DatabaseConnectionController.PreConnectLocalDatabase(this);
+            var defaults = LocalDefaults.Instance;
+            if (defaults == null)
+            {
+                return;
+            }
+
+            if (!defaults.CustomApiEnabled)
+            {
+                defaults.CustomApiUrl = _developerOptions.Value.Url;
+                defaults.CustomApiId = _developerOptions.Value.Id;
+                defaults.CustomApiSecret = _developerOptions.Value.Secret;
+                defaults.CustomApiEnabled = true;
+                defaults.Save();
+            }
+
+            // MedApi.SetNewUser stored the account's credentials while no database, so no custom API, was open: under
+            // the default host. The app reads them back under the host it uses.
+            MedApi.UserStorer?.Invoke(MedApi.Username, MedApi.CurrentApiUser.Password, MedApi.API_BASE_HOST);
         }
 
         // A registered account's user name is its e-mail address (as NoAccountState decides); an anonymous one stays offline.

@@ -108,7 +108,7 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
             long momentTimeTicks = Arguments.GetLong("momentTimeTicks");
             var scheduleMoment = SelmeTia.Models.UserDB.Schedule.Moment.GetScheduleForMomentOrHistory(momentId, historyMomentId, momentTimeTicks);
 
-            ScheduleMoment day = scheduleMoment.Count > 0 ? scheduleMoment[0].Item2 : null;
+            ScheduleMoment day = scheduleMoment.Count > 1 ? scheduleMoment[1].Item2 : null;
 
             if(day == null)
             {

@@ -115,10 +115,14 @@ namespace SelmeTia.Droid.Components.Pharmacy.Adapters
                 itemView.FindViewById(Resource.Id.imgIcon).Visibility = ViewStates.Gone;
             }
 
+            // The title names what was ordered; the subtitle when, and the status the pharmacy reached last.
             public void OnBind(OrderHistoryItem order)
             {
+                order.LoadChild(OrderHistoryItem.Child.Products);
+                order.LoadChild(OrderHistoryItem.Child.Statuses);
                 _txtTitle.Text = order.Title;
-                _txtSubtitle.Text = order.Date.ToLocalTime().ToString("d MMMM yyyy HH:mm", Dutch);
+                var date = order.Date.ToLocalTime().ToString("d MMMM yyyy HH:mm", Dutch);
+                _txtSubtitle.Text = order.CurrentStatus == null ? date : date + " - " + order.CurrentStatus;
             }
         }
     }

@@ -6,7 +6,8 @@ using SelmeTia.ViewModels.MedicationDetail;
 namespace SelmeTia.Droid.Components.Medicine.Detail.ViewHolders
 {
     /// <summary>
-    /// The media of one category of a medicine (leaflet, videos, links), one row each; a tap opens it.
+    /// The media of one category of a medicine (leaflet, videos, links), one row each; a tap opens it: a leaflet (PDF)
+    /// in the app's WebActivity, a link or video in the browser.
     /// </summary>
     public class MedicationMediaSimpleRecyclerAdapter : RecyclerView.Adapter
     {
@@ -49,6 +50,17 @@ namespace SelmeTia.Droid.Components.Medicine.Detail.ViewHolders
             var content = item.Media?.Content;
             if (string.IsNullOrEmpty(content))
             {
+                return;
+            }
+
+            // a leaflet (a PDF) opens in the app's own viewer
+            if (content.StartsWith("http") && content.EndsWith(".pdf", System.StringComparison.OrdinalIgnoreCase))
+            {
+                var leafletIntent = new Intent(_context, typeof(Generic.Activities.WebActivity));
+                leafletIntent.PutExtra(Generic.Activities.WebActivity.FRAGMENT_TYPE, (int)Generic.Activities.WebActivity.Type.PDF);
+                leafletIntent.PutExtra(Generic.Activities.WebActivity.MEDIA_CONTENT, content);
+                leafletIntent.PutExtra(Generic.Activities.WebActivity.MEDIA_LABEL, item.Title);
+                _context.StartActivity(leafletIntent);
                 return;
             }
 

@@ -1,0 +1,132 @@
+using System;
+using System.IO;
+using SQLite;
+using Xunit;
+
+namespace SelmeTia.Tests
+{
+    // The account on the phone against the server stand-in: registering (the mailed link, the SMS code), the backup
+    // the synced store makes of it and its restore on another phone, the password.
+    [Collection("Phone")]
+    public class AccountJobTests : IClassFixture<ServerStandIn>
+    {
+        private const string PhoneNumber = "+31612345678";
+        private readonly ServerStandIn _server;
+
+        public AccountJobTests(ServerStandIn server)
+        {
+            _server = server;
+            Environment.SetEnvironmentVariable("SELMETIA_SYNC_URL", _server.BaseUrl);
+        }
+
+        private static string NewEmail() => "an." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@voorbeeld.nl";
+
+        // A new user on a new data folder whose developer options point MedApi at the stand-in (the app asks to be
+        // restarted after they change).
+        private PhoneSession PhonePointedAtServer()
+        {
+            var phone = new PhoneSession();
+            phone.PassGettingStarted();
+            phone.Do("menu action_more");
+            for (int i = 0; i < 16; i++)
+            {
+                phone.Do("tap \"Versie\"");
+            }
+            phone.Do("tap \"Ja\"");
+            phone.Do("tap \"Server wisselen\"");
+            phone.Do("type devOpOnlineApi " + _server.Host);
+            phone.Do("type devOpOnlineId " + ServerStandIn.ClientId);
+            phone.Do("type devOpOnlieSecret " + ServerStandIn.ClientSecret);
+            Assert.Contains("\"kill it\"", phone.Do("tap \"OK\""));
+            var again = new PhoneSession(phone.DataFolder);
+            again.WaitFor("navView BottomNavigationView");
+            return again;
+        }
+
+        // The account screen's login, as far as the e-mail address: the field first offers the phone's addresses (declined).
+        private static string EnterEmail(PhoneSession phone, string email)
+        {
+            phone.Do("menu action_profile");
+            phone.Do("tap accountProfile_picture_item_btnDynamicLink");
+            phone.Do("tap input_text");
+            phone.Do("answer cancel");
+            phone.Do("type input_text " + email);
+            return phone.Do("tap \"Doorgaan\"");
+        }
+
+        // The SMS the stand-in sent to the number, as the phone receives it.
+        private string Sms() => "sms uw SelmeTia-code is " + _server.TakeCode(PhoneNumber);
+
+        private void Register(PhoneSession phone, string email, string password)
+        {
+            Assert.Contains("\"Bevestig uw e-mailadres\"", EnterEmail(phone, email));
+            _server.OpenVerificationLink(email).Wait();
+            Assert.Contains("\"Uw telefoonnummer\"", phone.WaitFor("\"Uw telefoonnummer\""));
+            phone.Do("tap input_text");
+            phone.Do("answer cancel");
+            phone.Do("type input_text 0612345678");
+            Assert.Contains("\"Bevestig uw nummer\"", phone.Do("tap \"Volgende\""));
+            Assert.Contains("\"Kies een wachtwoord\"", phone.Do(Sms()));
+            phone.Do("type \"Wachtwoord\" " + password);
+            phone.Do("type \"Herhaal wachtwoord\" " + password);
+            string screen = phone.Do("tap \"Account aanmaken\"");
+            Assert.True(screen.Contains("account_profile_picture_item_txtSubtitle TextView \"" + email + "\""), screen);
+        }
+
+        private static string LoginPassword(PhoneSession phone, string email, string password)
+        {
+            Assert.Contains("\"In gebruik op een ander toestel\"", EnterEmail(phone, email));
+            phone.Do("tap \"Op dit toestel inloggen\"");
+            phone.Do("type input_text selmetia");
+            Assert.Contains("\"Vul het wachtwoord van uw account in.\"", phone.Do("tap \"Doorgaan\""));
+            phone.Do("type input_text " + password);
+            return phone.Do("tap \"Inloggen\"");
+        }
+
+        [Fact]
+        public void ARegisteredPhonesMedicineIsBackedUpAndRestoredOnANewPhoneWithPasswordAndSmsCode()
+        {
+            var first = PhonePointedAtServer();
+            first.Do("menu action_intake");
+            first.Do("tap \"Medicijnen\"");
+            first.Do("tap fabMenu");
+            first.Do("tap \"Zoeken op naam\"");
+            first.Do("type searchInput paracetamol");
+            first.Do("item list 1");
+            first.Do("tap \"Panadol - Paracetamol 500 mg tablet\"");
+            first.Do("back");
+            Assert.Contains("txtMedName TextView \"Panadol\"", first.Do("back"));
+
+            var email = NewEmail();
+            Register(first, email, "Geheim123");
+            // the synced store goes online and pushes: the profile, opened again, shows when the backup was made
+            string screen = first.Screen;
+            for (int i = 0; i < 20 && !screen.Contains("tv_subtitle TextView \"Vandaag"); i++)
+            {
+                System.Threading.Thread.Sleep(1000);
+                first.Do("menu action_home");
+                screen = first.Do("menu action_profile");
+            }
+            Assert.Matches("tv_title TextView \"Back-up\"\\s+tv_subtitle TextView \"Vandaag \\d\\d:\\d\\d\"", screen);
+
+            var second = PhonePointedAtServer();
+            Assert.Contains("\"Bevestig uw nummer\"", LoginPassword(second, email, "Geheim123"));
+            second.Do(Sms());
+            screen = second.WaitFor("navView BottomNavigationView");
+            Assert.StartsWith("== SelmeTiaActivity", screen);
+            second.Do("menu action_intake");
+            Assert.Contains("txtMedName TextView \"Panadol\"", second.Do("tap \"Medicijnen\""));
+            // the account's synced database on the new phone holds the medicine (its anonymous one beside it does not)
+            var synched = Directory.GetFiles(Path.Combine(second.DataFolder, "Documents"), "User_*_synched.sqlite");
+            int restored = 0;
+            foreach (var path in synched)
+            {
+                using (var db = new SQLiteConnection(path, SQLiteOpenFlags.ReadOnly))
+                {
+                    restored += db.ExecuteScalar<int>("select count(*) from UserMedicine where productGuid = 'a9279637-9d37-3839-461c-5929a91fd841'");
+                }
+            }
+            Assert.Equal(1, restored);
+        }
+    }
+}
