@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net.Http;
+using System.Text;
 using SQLite;
 using Xunit;
 
@@ -10,7 +12,6 @@ namespace SelmeTia.Tests
     [Collection("Phone")]
     public class AccountJobTests : IClassFixture<ServerStandIn>
     {
-        private const string PhoneNumber = "+31612345678";
         private readonly ServerStandIn _server;
 
         public AccountJobTests(ServerStandIn server)
@@ -20,6 +21,11 @@ namespace SelmeTia.Tests
         }
 
         private static string NewEmail() => "an." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@voorbeeld.nl";
+
+        // A mobile number of the user's own, as typed ("06…"); the stand-in texts it as "+316…".
+        private static string NewMobile() => "06" + new Random().Next(10000000, 99999999);
+
+        private static string Texted(string mobile) => "+31" + mobile.Substring(1);
 
         // A new user on a new data folder whose developer options point MedApi at the stand-in (the app asks to be
         // restarted after they change).
@@ -55,18 +61,18 @@ namespace SelmeTia.Tests
         }
 
         // The SMS the stand-in sent to the number, as the phone receives it.
-        private string Sms() => "sms uw SelmeTia-code is " + _server.TakeCode(PhoneNumber);
+        private string Sms(string mobile) => "sms uw SelmeTia-code is " + _server.TakeCode(Texted(mobile));
 
-        private void Register(PhoneSession phone, string email, string password)
+        private void Register(PhoneSession phone, string email, string mobile, string password)
         {
             Assert.Contains("\"Bevestig uw e-mailadres\"", EnterEmail(phone, email));
             _server.OpenVerificationLink(email).Wait();
             Assert.Contains("\"Uw telefoonnummer\"", phone.WaitFor("\"Uw telefoonnummer\""));
             phone.Do("tap input_text");
             phone.Do("answer cancel");
-            phone.Do("type input_text 0612345678");
+            phone.Do("type input_text " + mobile);
             Assert.Contains("\"Bevestig uw nummer\"", phone.Do("tap \"Volgende\""));
-            Assert.Contains("\"Kies een wachtwoord\"", phone.Do(Sms()));
+            Assert.Contains("\"Kies een wachtwoord\"", phone.Do(Sms(mobile)));
             phone.Do("type \"Wachtwoord\" " + password);
             phone.Do("type \"Herhaal wachtwoord\" " + password);
             string screen = phone.Do("tap \"Account aanmaken\"");
@@ -98,7 +104,8 @@ namespace SelmeTia.Tests
             Assert.Contains("txtMedName TextView \"Panadol\"", first.Do("back"));
 
             var email = NewEmail();
-            Register(first, email, "Geheim123");
+            var mobile = NewMobile();
+            Register(first, email, mobile, "Geheim123");
             // the synced store goes online and pushes: the profile, opened again, shows when the backup was made
             string screen = first.Screen;
             for (int i = 0; i < 20 && !screen.Contains("tv_subtitle TextView \"Vandaag"); i++)
@@ -111,12 +118,12 @@ namespace SelmeTia.Tests
 
             var second = PhonePointedAtServer();
             Assert.Contains("\"Bevestig uw nummer\"", LoginPassword(second, email, "Geheim123"));
-            second.Do(Sms());
+            second.Do(Sms(mobile));
             screen = second.WaitFor("navView BottomNavigationView");
-            Assert.StartsWith("== SelmeTiaActivity", screen);
+            Assert.True(screen.StartsWith("== SelmeTiaActivity", StringComparison.Ordinal), screen);
             second.Do("menu action_intake");
             Assert.Contains("txtMedName TextView \"Panadol\"", second.Do("tap \"Medicijnen\""));
-            // the account's synced database on the new phone holds the medicine (its anonymous one beside it does not)
+            // the account's synced database on the new phone holds the medicine
             var synched = Directory.GetFiles(Path.Combine(second.DataFolder, "Documents"), "User_*_synched.sqlite");
             int restored = 0;
             foreach (var path in synched)
@@ -127,6 +134,49 @@ namespace SelmeTia.Tests
                 }
             }
             Assert.Equal(1, restored);
+        }
+
+        // The stand-in's password grant (what the app's login sends first): 406 and a code sent for a right password, 401 for a wrong one.
+        private int PasswordLogin(string email, string password)
+        {
+            var body = "{\"grant_type\":\"password\",\"client_id\":\"" + ServerStandIn.ClientId + "\",\"client_secret\":\"" + ServerStandIn.ClientSecret
+                + "\",\"username\":\"" + email + "\",\"password\":\"" + password + "\"}";
+            using (var client = new HttpClient())
+            {
+                return (int)client.PostAsync(_server.BaseUrl + "oauth/credentials", new StringContent(body, Encoding.UTF8, "application/json")).Result.StatusCode;
+            }
+        }
+
+        [Fact]
+        public void ChangingThePasswordOnThePhoneChangesItOnTheServer()
+        {
+            var phone = PhonePointedAtServer();
+            var email = NewEmail();
+            Register(phone, email, NewMobile(), "Geheim123");
+
+            Assert.StartsWith("== EditPasswordActivity \"Wachtwoord wijzigen\"", phone.Do("tap \"Wachtwoord wijzigen\""));
+            phone.Do("type edit_password Geheim123");
+            phone.Do("type edit_current_password Geheim456");
+            phone.Do("type edit_current_password_again Geheim456");
+            Assert.Contains("TextView \"Uw wachtwoord is gewijzigd.\"", phone.Do("tap positive"));
+            Assert.StartsWith("== SelmeTiaActivity", phone.Do("tap \"OK\""));
+
+            Assert.Equal(401, PasswordLogin(email, "Geheim123"));
+            Assert.Equal(406, PasswordLogin(email, "Geheim456"));
+        }
+
+        [Fact]
+        public void LoggingInWithAWrongPasswordIsRefusedWithTheAppsMessage()
+        {
+            var email = NewEmail();
+            var mobile = NewMobile();
+            Register(PhonePointedAtServer(), email, mobile, "Geheim123");
+
+            var second = PhonePointedAtServer();
+            string screen = LoginPassword(second, email, "Geheim124");
+            Assert.Contains("text_input_layout TextInputLayout error \"Onjuist wachtwoord.\"", screen);
+            Assert.Contains("\"Vul het wachtwoord van uw account in.\"", screen);
+            Assert.Null(_server.TakeCode(Texted(mobile)));
         }
     }
 }

@@ -190,8 +190,8 @@ namespace SelmeTia.Tests
             });
         }
 
-        // A job of a new user whose app the developer options point at the server stand-in (the app then asks to be
-        // started again); the sync tables' address is the test process's for as long as the job runs.
+        // A job of a new user whose app points at the server stand-in (PhoneSession.PointedAt); the sync tables' address
+        // is the test process's for as long as the job runs.
         private static void OnServer(Action<PhoneSession> job)
         {
             var syncUrl = Environment.GetEnvironmentVariable("SELMETIA_SYNC_URL");
@@ -199,21 +199,7 @@ namespace SelmeTia.Tests
             {
                 try
                 {
-                    Environment.SetEnvironmentVariable("SELMETIA_SYNC_URL", server.BaseUrl);
-                    var phone = new PhoneSession();
-                    phone.PassGettingStarted();
-                    phone.Do("menu action_more");
-                    for (int i = 0; i < 16; i++)
-                    {
-                        phone.Do("tap \"Versie\"");
-                    }
-                    phone.Do("tap \"Ja\"");
-                    phone.Do("tap \"Server wisselen\"");
-                    phone.Do("type devOpOnlineApi " + server.Host);
-                    phone.Do("type devOpOnlineId " + ServerStandIn.ClientId);
-                    phone.Do("type devOpOnlieSecret " + ServerStandIn.ClientSecret);
-                    Assert.Contains("kill it", phone.Do("tap \"OK\""));
-                    job(new PhoneSession(phone.DataFolder));
+                    job(PhoneSession.PointedAt(server));
                 }
                 finally
                 {

@@ -29,7 +29,7 @@ namespace SelmeTia.Tests
         [Fact]
         public void AChosenPharmacyShowsWhatItOffersAndTheServerKnowsIt()
         {
-            var phone = PhonePointedAtServer();
+            var phone = PhoneSession.PointedAt(_server);
 
             var screen = ChooseLinde(phone);
 
@@ -44,7 +44,7 @@ namespace SelmeTia.Tests
         [Fact]
         public void AnOrderedMedicineReachesThePharmacyAndItsStatusIsFollowedToDelivered()
         {
-            var phone = PhonePointedAtServer();
+            var phone = PhoneSession.PointedAt(_server);
             ChooseLinde(phone);
             var email = "bestel." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@voorbeeld.nl";
             StartOrderWithAccount(phone, email);
@@ -93,7 +93,7 @@ namespace SelmeTia.Tests
         [Fact]
         public void AnOrderWithoutMedicinesIsNotSent()
         {
-            var phone = PhonePointedAtServer();
+            var phone = PhoneSession.PointedAt(_server);
             ChooseLinde(phone);
             StartOrderWithAccount(phone, "leeg." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@voorbeeld.nl");
 
@@ -102,31 +102,6 @@ namespace SelmeTia.Tests
             Assert.Contains("TextView \"Selecteer ten minste één medicijn om te bestellen.\"", screen);
             Assert.Contains("HeaderType TextView \"Eigen invoer\"", phone.Do("tap \"OK\""));
             Assert.Empty(State()["Orders"].AsArray());
-        }
-
-        // A new user on a new data folder whose developer options point MedApi at the stand-in (the app asks to be
-        // restarted after they change). The phone's network is the stand-in's: its hosts file names google.com, which
-        // the app looks up to see whether it is online.
-        private PhoneSession PhonePointedAtServer()
-        {
-            Environment.SetEnvironmentVariable("SELMETIA_SYNC_URL", _server.BaseUrl);
-            var phone = new PhoneSession();
-            phone.PassGettingStarted();
-            phone.Do("menu action_more");
-            for (int i = 0; i < 16; i++)
-            {
-                phone.Do("tap \"Versie\"");
-            }
-            phone.Do("tap \"Ja\"");
-            phone.Do("tap \"Server wisselen\"");
-            phone.Do("type devOpOnlineApi " + _server.Host);
-            phone.Do("type devOpOnlineId " + ServerStandIn.ClientId);
-            phone.Do("type devOpOnlieSecret " + ServerStandIn.ClientSecret);
-            Assert.Contains("\"kill it\"", phone.Do("tap \"OK\""));
-            File.WriteAllText(Path.Combine(phone.DataFolder, "hosts"), "127.0.0.1 google.com\n");
-            var again = new PhoneSession(phone.DataFolder);
-            again.WaitFor("navView BottomNavigationView");
-            return again;
         }
 
         // The pharmacy tab's chooser: the list from the server, searched, Apotheek De Linde set up; back on the tab.

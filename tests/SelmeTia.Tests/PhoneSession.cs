@@ -56,6 +56,32 @@ namespace SelmeTia.Tests
             return WaitFor("navView BottomNavigationView");
         }
 
+        // A new user on a new data folder whose developer options (the More menu: "Versie" tapped 16 times, then
+        // "Server wisselen") point MedApi at the server stand-in, started again as the app then asks; the sync tables'
+        // address is the stand-in's too, and so is the phone's network: its hosts file names google.com, which the
+        // app looks up to see whether it is online.
+        public static PhoneSession PointedAt(ServerStandIn server)
+        {
+            Environment.SetEnvironmentVariable("SELMETIA_SYNC_URL", server.BaseUrl);
+            var phone = new PhoneSession();
+            phone.PassGettingStarted();
+            phone.Do("menu action_more");
+            for (int i = 0; i < 16; i++)
+            {
+                phone.Do("tap \"Versie\"");
+            }
+            phone.Do("tap \"Ja\"");
+            phone.Do("tap \"Server wisselen\"");
+            phone.Do("type devOpOnlineApi " + server.Host);
+            phone.Do("type devOpOnlineId " + ServerStandIn.ClientId);
+            phone.Do("type devOpOnlieSecret " + ServerStandIn.ClientSecret);
+            Assert.Contains("\"kill it\"", phone.Do("tap \"OK\""));
+            File.WriteAllText(Path.Combine(phone.DataFolder, "hosts"), "127.0.0.1 google.com\n");
+            var again = new PhoneSession(phone.DataFolder);
+            again.WaitFor("navView BottomNavigationView");
+            return again;
+        }
+
         // Shows the screen again until it holds the text (what the app does after the device saw it idle); at most 20 s.
         public string WaitFor(string text)
         {

@@ -177,6 +177,7 @@ namespace SelmeTia.Util
 				case PathOptions.AccountMedicalData: return "selmetia://account/medicalData";
 				case PathOptions.AccountLabResults: return "selmetia://account/labResults";
 				case PathOptions.AccountMedicalComplaints: return "selmetia://account/medicalComplaints";
+				case PathOptions.AccountChangePassword: return "selmetia://account/changePassword";
 				case PathOptions.PicturesTakePicture: return "selmetia://pictures/take";
 				case PathOptions.PicturesGetPicture: return "selmetia://pictures/get";
 				case PathOptions.PicturesRemovePicture: return "selmetia://pictures/remove";

@@ -96,6 +96,16 @@ namespace SelmeTia.Droid.Components.Generic
                 return;
             }
 
+            // MedApi.SetNewUser stored the account's credentials while no database, so no custom API, was open: under
+            // the default host. The app reads them back under the host it uses.
+            var appStateHelper = Container.Resolve<IAppStateHelper>();
+            var credentials = appStateHelper.GetUserCredentials(MedApi.API_BASE_HOST);
+            if (credentials.Username?.IsValidEmail() != true)
+            {
+                // the database was opened again meanwhile: the default host is the live one
+                credentials = appStateHelper.GetUserCredentials(MedApi.UrlLive);
+            }
+
             DatabaseConnectionController.PreConnectLocalDatabase(this);
             var defaults = LocalDefaults.Instance;
             if (defaults == null)
@@ -112,9 +122,10 @@ namespace SelmeTia.Droid.Components.Generic
                 defaults.Save();
             }
 
-            // MedApi.SetNewUser stored the account's credentials while no database, so no custom API, was open: under
-            // the default host. The app reads them back under the host it uses.
-            MedApi.UserStorer?.Invoke(MedApi.Username, MedApi.CurrentApiUser.Password, MedApi.API_BASE_HOST);
+            if (credentials.Username?.IsValidEmail() == true)
+            {
+                appStateHelper.SetUserCredentials(credentials, MedApi.API_BASE_HOST);
+            }
         }
 
         // A registered account's user name is its e-mail address (as NoAccountState decides); an anonymous one stays offline.

@@ -52,6 +52,20 @@ namespace SelmeTia.Droid.Components.Generic.Abstracts
         public abstract string GetStringValue(string identifier);
         public abstract Task<View> GetView(string identifier);
 
+        // The view model the fragment showed since it was resumed, kept as long as the fragment: the core's listener
+        // collections (DatabaseManager.SyncingUpdateListeners, …) hold it weakly, and after a login the container
+        // hands out a new one while this one is still at work (pulling the account's data).
+        private IBaseViewModel _shownViewModel;
+
+        public override void OnResume()
+        {
+            base.OnResume();
+            if (IsDatabaseConnected)
+            {
+                _shownViewModel = BaseViewModel;
+            }
+        }
+
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
