@@ -71,6 +71,10 @@ namespace SelmeTia.Server
                         if (b.UseCode("login", account.Guid, account.PhoneNumber, otp) == null)
                             return Backend.Status(401, new { error = "invalid_otp" });
                     }
+                    // Logging in (on a new phone) logs the account's earlier phones out: their refresh and access tokens are revoked.
+                    foreach (var token in data.RefreshTokens.Where(t => t.Value.Account == account.Guid).Select(t => t.Key).ToList())
+                        data.RefreshTokens.Remove(token);
+                    account.TokenGeneration++;
                     return UserTokens(account, b.Settings.ClientId, (string)body["scopes"]);
                 });
             });

@@ -119,6 +119,9 @@ namespace SelmeTia.Server
                 ["sub"] = subject, ["typ"] = type, ["scopes"] = scopes, ["jti"] = NewGuid(),
                 ["iat"] = now, ["exp"] = now + Settings.AccessTokenSeconds
             };
+            var account = type == "user" ? Store.Data.Accounts.GetValueOrDefault(subject) : null;
+            if (account != null)
+                payload["gen"] = account.TokenGeneration;
             var head = Base64Url(Encoding.UTF8.GetBytes("{\"alg\":\"HS256\",\"typ\":\"JWT\"}")) + "." + Base64Url(Encoding.UTF8.GetBytes(payload.ToJsonString()));
             return head + "." + Base64Url(Sign(head));
         }
@@ -134,7 +137,11 @@ namespace SelmeTia.Server
                 if (!CryptographicOperations.FixedTimeEquals(FromBase64Url(parts[2]), Sign(parts[0] + "." + parts[1])))
                     return null;
                 var payload = JsonNode.Parse(FromBase64Url(parts[1])).AsObject();
-                return (long)payload["exp"] > DateTimeOffset.UtcNow.ToUnixTimeSeconds() ? payload : null;
+                if ((long)payload["exp"] <= DateTimeOffset.UtcNow.ToUnixTimeSeconds())
+                    return null;
+                // A user token from before the account's last login (on another phone) is revoked.
+                var account = (string)payload["typ"] == "user" ? Store.Data.Accounts.GetValueOrDefault((string)payload["sub"] ?? "") : null;
+                return account != null && (int?)payload["gen"] != account.TokenGeneration ? null : payload;
             }
             catch (FormatException)
             {

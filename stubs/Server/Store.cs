@@ -18,6 +18,8 @@ namespace SelmeTia.Server
         public DateTime CreatedAt { get; set; }
         public DateTime UpdatedAt { get; set; }
         public bool EnrolledForForum { get; set; }
+        // Raised by each password login: user tokens issued before it (another phone's) are refused.
+        public int TokenGeneration { get; set; }
         public List<string> VerifiedEmails { get; set; } = new List<string>();
         public List<string> VerifiedPhoneNumbers { get; set; } = new List<string>();
         public JsonNode UserInfo { get; set; }

@@ -27,28 +27,6 @@ namespace SelmeTia.Tests
 
         private static string Texted(string mobile) => "+31" + mobile.Substring(1);
 
-        // A new user on a new data folder whose developer options point MedApi at the stand-in (the app asks to be
-        // restarted after they change).
-        private PhoneSession PhonePointedAtServer()
-        {
-            var phone = new PhoneSession();
-            phone.PassGettingStarted();
-            phone.Do("menu action_more");
-            for (int i = 0; i < 16; i++)
-            {
-                phone.Do("tap \"Versie\"");
-            }
-            phone.Do("tap \"Ja\"");
-            phone.Do("tap \"Server wisselen\"");
-            phone.Do("type devOpOnlineApi " + _server.Host);
-            phone.Do("type devOpOnlineId " + ServerStandIn.ClientId);
-            phone.Do("type devOpOnlieSecret " + ServerStandIn.ClientSecret);
-            Assert.Contains("\"kill it\"", phone.Do("tap \"OK\""));
-            var again = new PhoneSession(phone.DataFolder);
-            again.WaitFor("navView BottomNavigationView");
-            return again;
-        }
-
         // The account screen's login, as far as the e-mail address: the field first offers the phone's addresses (declined).
         private static string EnterEmail(PhoneSession phone, string email)
         {
@@ -92,7 +70,7 @@ namespace SelmeTia.Tests
         [Fact]
         public void ARegisteredPhonesMedicineIsBackedUpAndRestoredOnANewPhoneWithPasswordAndSmsCode()
         {
-            var first = PhonePointedAtServer();
+            var first = PhoneSession.PointedAt(_server);
             first.Do("menu action_intake");
             first.Do("tap \"Medicijnen\"");
             first.Do("tap fabMenu");
@@ -116,7 +94,7 @@ namespace SelmeTia.Tests
             }
             Assert.Matches("tv_title TextView \"Back-up\"\\s+tv_subtitle TextView \"Vandaag \\d\\d:\\d\\d\"", screen);
 
-            var second = PhonePointedAtServer();
+            var second = PhoneSession.PointedAt(_server);
             Assert.Contains("\"Bevestig uw nummer\"", LoginPassword(second, email, "Geheim123"));
             second.Do(Sms(mobile));
             screen = second.WaitFor("navView BottomNavigationView");
@@ -150,7 +128,7 @@ namespace SelmeTia.Tests
         [Fact]
         public void ChangingThePasswordOnThePhoneChangesItOnTheServer()
         {
-            var phone = PhonePointedAtServer();
+            var phone = PhoneSession.PointedAt(_server);
             var email = NewEmail();
             Register(phone, email, NewMobile(), "Geheim123");
 
@@ -170,13 +148,38 @@ namespace SelmeTia.Tests
         {
             var email = NewEmail();
             var mobile = NewMobile();
-            Register(PhonePointedAtServer(), email, mobile, "Geheim123");
+            Register(PhoneSession.PointedAt(_server), email, mobile, "Geheim123");
 
-            var second = PhonePointedAtServer();
+            var second = PhoneSession.PointedAt(_server);
             string screen = LoginPassword(second, email, "Geheim124");
             Assert.Contains("text_input_layout TextInputLayout error \"Onjuist wachtwoord.\"", screen);
             Assert.Contains("\"Vul het wachtwoord van uw account in.\"", screen);
             Assert.Null(_server.TakeCode(Texted(mobile)));
+        }
+
+        [Fact]
+        public void LoggingInOnAnotherPhoneLogsTheFirstPhoneOut()
+        {
+            var first = PhoneSession.PointedAt(_server);
+            var email = NewEmail();
+            var mobile = NewMobile();
+            Register(first, email, mobile, "Geheim123");
+
+            var second = PhoneSession.PointedAt(_server);
+            Assert.Contains("\"Bevestig uw nummer\"", LoginPassword(second, email, "Geheim123"));
+            second.Do(Sms(mobile));
+            second.WaitFor("navView BottomNavigationView");
+
+            // the first phone, started again, is refused by the server: it shows it is logged out
+            first = new PhoneSession(first.DataFolder);
+            string screen = first.WaitFor("U bent uitgelogd");
+            Assert.True(screen.StartsWith("== AppLockedActivity", StringComparison.Ordinal), screen);
+            Assert.Contains("\"App leegmaken?\"", first.Do("tap \"Verder zonder account\""));
+            // the app is emptied and starts anew, without the account
+            Assert.Contains("getStartedButton", first.Do("tap \"Leegmaken\""));
+            screen = first.PassGettingStarted();
+            Assert.True(screen.StartsWith("== SelmeTiaActivity", StringComparison.Ordinal), screen);
+            Assert.DoesNotContain(email, first.Do("menu action_profile"));
         }
     }
 }
