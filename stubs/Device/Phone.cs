@@ -181,6 +181,12 @@ namespace SelmeTia.Device
                 messages.Add("error: " + (ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex).Message);
             }
             Host.WaitIdle();
+            // a spinner shown: the user waits it out (work it stands for, such as a call to the server, can look quiet on a busy machine)
+            for (int wait = 0; wait < 300 && Host.Run(() => Host.TopDialog is ProgressDialog dialog && dialog.IsShowing); wait++)
+            {
+                System.Threading.Thread.Sleep(100);
+                Host.WaitIdle();
+            }
             return Screen();
         }
 

@@ -36,7 +36,8 @@ namespace SelmeTia.Tests
 
             // the options menu's "delete all": an empty feed, no intake card left
             Assert.Contains("btnDeleteAllCards", phone.Do("menu action_remove_all"));
-            screen = phone.Do("tap btnDeleteAllCards");
+            phone.Do("tap btnDeleteAllCards");
+            screen = phone.WaitFor("txtFooter TextView \"Geen berichten\"");
             Assert.Contains("txtFooter TextView \"Geen berichten\"", screen);
             Assert.DoesNotContain("\"Opstaan\"", screen);
             Assert.Equal(0, ScalarOnceSettled<int>(phone, "select count(*) from DashboardCard where CardType = 'Intake'", 0));
