@@ -78,15 +78,16 @@ namespace SelmeTia.Tests
             Assert.Contains("\"kill it\"", phone.Do("tap \"OK\""));
             File.WriteAllText(Path.Combine(phone.DataFolder, "hosts"), "127.0.0.1 google.com\n");
             var again = new PhoneSession(phone.DataFolder);
-            again.WaitFor("navView BottomNavigationView");
+            // the feed's cards show once the databases are connected
+            again.WaitFor("\"Welkom bij SelmeTia\"");
             return again;
         }
 
-        // Shows the screen again until it holds the text (what the app does after the device saw it idle); at most 20 s.
+        // Shows the screen again until it holds the text (what the app does after the device saw it idle); at most a minute.
         public string WaitFor(string text)
         {
             var watch = System.Diagnostics.Stopwatch.StartNew();
-            while (!Screen.Contains(text) && watch.Elapsed < TimeSpan.FromSeconds(20))
+            while (!Screen.Contains(text) && watch.Elapsed < TimeSpan.FromSeconds(60))
             {
                 System.Threading.Thread.Sleep(100);
                 Do("screen");

@@ -79,7 +79,11 @@ namespace AndroidStandIn
             AppManifest.Load(Path.Combine(AppDir, "Properties", "AndroidManifest.xml"));
             Components.Load(app);
             poolWorkBefore = PoolWork();
+            ListenToRequests();
+            // the app's threads, and the work they start, carry the mark by which the app's own requests are known
+            ofThisApp.Value = true;
             queue.Start();
+            ofThisApp.Value = false;
             Run(() =>
             {
                 Res.Load(app, ResourcesDir);
@@ -201,7 +205,8 @@ namespace AndroidStandIn
         }
 
         /// <summary>
-        /// Waits until the main queue has nothing due within a second and no worker runs, the async void work begun on
+        /// Waits until the main queue has nothing due within a second, no worker runs, no HTTP request of the app is in
+        /// flight (the quiet windows below count from its answer), the async void work begun on
         /// the main thread has finished (or, when some waits on something that never comes, such as a dialog answer, the
         /// queue has been quiet for AsyncQuietMs), and the thread pool runs no more than before the app started (the app's
         /// Task.Run work, such as connecting the databases at start, is done; or the queue has been quiet for PoolQuietMs).
@@ -212,10 +217,10 @@ namespace AndroidStandIn
         }
 
         /// <summary>How long the queue must be quiet before unfinished async void work no longer counts as busy.</summary>
-        public static int AsyncQuietMs { get; set; } = 1500;
+        public static int AsyncQuietMs { get; set; } = 5000;
 
         /// <summary>How long the queue must be quiet before thread-pool work still running no longer counts as busy.</summary>
-        public static int PoolQuietMs { get; set; } = 3000;
+        public static int PoolQuietMs { get; set; } = 10000;
 
         /// <summary>As WaitIdle(); false when still busy after timeoutMs.</summary>
         public static bool WaitIdle(int timeoutMs)
@@ -228,7 +233,7 @@ namespace AndroidStandIn
             int quiet = 0;
             while (watch.ElapsedMilliseconds < timeoutMs)
             {
-                bool idle = queue.IsIdle(1000, false) && Workers == 0
+                bool idle = queue.IsIdle(1000, false) && Workers == 0 && requests.IsEmpty
                     && (queue.PendingAsyncOperations <= 0 || queue.Now - queue.LastActivity > AsyncQuietMs)
                     && (PoolWork() <= poolWorkBefore || queue.Now - queue.LastActivity > PoolQuietMs);
                 if (idle)
@@ -248,6 +253,35 @@ namespace AndroidStandIn
                 }
             }
             return false;
+        }
+
+        static readonly AsyncLocal<bool> ofThisApp = new AsyncLocal<bool>();
+        // The app's HTTP requests in flight: a user waits for their answers, however quiet the phone is meanwhile.
+        static readonly System.Collections.Concurrent.ConcurrentDictionary<System.Diagnostics.Activity, bool> requests =
+            new System.Collections.Concurrent.ConcurrentDictionary<System.Diagnostics.Activity, bool>();
+
+        static void ListenToRequests()
+        {
+            System.Diagnostics.ActivitySource.AddActivityListener(new System.Diagnostics.ActivityListener
+            {
+                ShouldListenTo = source => source.Name == "System.Net.Http",
+                Sample = (ref System.Diagnostics.ActivityCreationOptions<System.Diagnostics.ActivityContext> options) =>
+                    ofThisApp.Value ? System.Diagnostics.ActivitySamplingResult.AllData : System.Diagnostics.ActivitySamplingResult.None,
+                ActivityStarted = request =>
+                {
+                    if (ofThisApp.Value)
+                    {
+                        requests[request] = true;
+                    }
+                },
+                ActivityStopped = request =>
+                {
+                    if (requests.TryRemove(request, out _))
+                    {
+                        queue.Touch();
+                    }
+                },
+            });
         }
 
         // Thread-pool work of the process before the app started (a test runner's own): not the app's.

@@ -159,6 +159,16 @@ namespace AndroidStandIn
             }
         }
 
+        /// <summary>Counts as the queue's last activity (an answer came that the app's work waited for).</summary>
+        public void Touch()
+        {
+            lock (gate)
+            {
+                LastActivity = Now;
+                Monitor.PulseAll(gate);
+            }
+        }
+
         public void Pulse()
         {
             lock (gate)

@@ -1,5 +1,4 @@
 // Stands in for Android.Preferences.Preference and DialogPreference (framework preferences; the app's WeightPreference derives from it).
-// Cross addition: Android.Preferences belongs to the app helper; these two types were not there.
 using System;
 using Android.App;
 using Android.Content;
