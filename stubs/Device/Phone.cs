@@ -94,6 +94,12 @@ namespace SelmeTia.Device
             Host.WaitIdle();
         }
 
+        /// <summary>Switches the phone off: the app's main thread stops.</summary>
+        public void Stop()
+        {
+            Host.Stop();
+        }
+
         /// <summary>The screen and what came since the last print (messages, toasts, snackbars, crashes, outside apps).</summary>
         public string Screen()
         {

@@ -9,7 +9,7 @@ namespace SelmeTia.Tests
 {
     // The account on the phone against the server stand-in: registering (the mailed link, the SMS code), the backup
     // the synced store makes of it and its restore on another phone, the password.
-    [Collection("Phone")]
+    [Collection("Phone"), SwitchOffPhones]
     public class AccountJobTests : IClassFixture<ServerStandIn>
     {
         private readonly ServerStandIn _server;

@@ -13,7 +13,7 @@ namespace SelmeTia.Tests
 {
     // The home tab's jobs on the phone: the dashboard feed, the deep links into the tabs, the settings (with the developer
     // options' custom API) and the medical file exported as PDF to the share sheet.
-    [Collection("Phone")]
+    [Collection("Phone"), SwitchOffPhones]
     public class HomeJobTests
     {
         [Fact]

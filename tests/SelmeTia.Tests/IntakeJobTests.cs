@@ -10,7 +10,7 @@ namespace SelmeTia.Tests
 {
     // The intake jobs on the phone: taking and skipping intakes, the reminders, the stock and the history of a
     // medicine that a new user added by search and put on the moment "Opstaan" (07:00, one tablet a day).
-    [Collection("Phone")]
+    [Collection("Phone"), SwitchOffPhones]
     public class IntakeJobTests
     {
         // What the user database holds of one medicine intake of today's moment at this time: taken, skipped.
@@ -115,7 +115,8 @@ namespace SelmeTia.Tests
         [Fact]
         public void TheWeekScheduleAndTheDaysSummaryShowTheIntakesTakenAndMissed()
         {
-            var phone = WithPanadolOnOpstaan();
+            // the summary of the day comes a quarter of an hour after the day's last moment, and stays on today
+            var phone = WithPanadolOnOpstaan(minutesBeforeMidnight: 22);
             // this morning's intake stays in the history, missed (before 07:00 the moment first moves to midnight, so
             // that it is past); the moment's intake later today is taken
             string missed = "07:00";
@@ -157,11 +158,11 @@ namespace SelmeTia.Tests
         }
 
         // A new user past getting started who added Panadol (search "par") to take on "Opstaan" every day, back on the main screen.
-        private static PhoneSession WithPanadolOnOpstaan()
+        private static PhoneSession WithPanadolOnOpstaan(int minutesBeforeMidnight = 7)
         {
             // a moment moved to five minutes from now stays on today: close to midnight, the test waits for the new day
             TimeSpan toMidnight = DateTime.Today.AddDays(1) - DateTime.Now;
-            if (toMidnight < TimeSpan.FromMinutes(7))
+            if (toMidnight < TimeSpan.FromMinutes(minutesBeforeMidnight))
             {
                 Thread.Sleep(toMidnight + TimeSpan.FromMinutes(1));
             }

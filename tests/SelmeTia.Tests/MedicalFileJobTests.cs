@@ -9,7 +9,7 @@ namespace SelmeTia.Tests
 {
     // The medical file on the profile tab, as a user keeps it through the phone: the diary, its photos, the feeling
     // scores, the lab values, the personal and medical data.
-    [Collection("Phone")]
+    [Collection("Phone"), SwitchOffPhones]
     public class MedicalFileJobTests
     {
         [Fact]

@@ -8,7 +8,7 @@ namespace SelmeTia.Tests
     // The medicine jobs on the phone: adding a medicine (search, barcode, own medicine) from the medicine list's add
     // button (the medicine setup), setting up its schedule, its detail and leaflet, and the search's minimum of three
     // letters. The medicines are those of Medicine-initial.sqlite (README "Medicine database").
-    [Collection("Phone")]
+    [Collection("Phone"), SwitchOffPhones]
     public class MedicineJobTests
     {
         [Fact]

@@ -11,7 +11,7 @@ namespace SelmeTia.Tests
     // The pharmacy on the phone against the server stand-in: choosing one and seeing what it offers, ordering medicines
     // through the wizard (the account it asks for registered on the way), the order's status up to delivered, and an
     // order without medicines refused.
-    [Collection("Phone")]
+    [Collection("Phone"), SwitchOffPhones]
     public class PharmacyJobTests : IDisposable
     {
         private const string Linde = "5f1c2a3e-8d41-4b7a-9c21-0a6f3e1d2b01";

@@ -13,12 +13,23 @@ namespace SelmeTia.Tests
     {
     }
 
+    // After a phone test its phones are switched off: the app would otherwise go on working in HOME, which the next
+    // test's phone points at its own data folder.
+    public sealed class SwitchOffPhonesAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+    {
+        public override void After(MethodInfo methodUnderTest)
+        {
+            PhoneSession.SwitchOffAll();
+        }
+    }
+
     // One start of the app on the device (stubs/Device) in this test process, as a user starts it on a phone: the app,
     // the core and the Android stand-in are loaded afresh in a load context of their own (their statics are a new
     // process's), on a data folder that a later start may take over.
     public sealed class PhoneSession
     {
         private static readonly string BinFolder = AppContext.BaseDirectory;
+        private static readonly System.Collections.Generic.List<object> Started = new System.Collections.Generic.List<object>();
         private readonly object _phone;
         private readonly MethodInfo _do;
 
@@ -34,8 +45,18 @@ namespace SelmeTia.Tests
             var type = device.GetType("SelmeTia.Device.Phone", true);
             _phone = Activator.CreateInstance(type);
             type.GetMethod("Start", new[] { typeof(string) }).Invoke(_phone, new object[] { DataFolder });
+            Started.Add(_phone);
             _do = type.GetMethod("Do");
             Screen = (string)type.GetMethod("Screen").Invoke(_phone, null);
+        }
+
+        public static void SwitchOffAll()
+        {
+            foreach (var phone in Started)
+            {
+                phone.GetType().GetMethod("Stop").Invoke(phone, null);
+            }
+            Started.Clear();
         }
 
         public string Do(string command)

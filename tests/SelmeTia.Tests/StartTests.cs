@@ -5,7 +5,7 @@ using Xunit;
 namespace SelmeTia.Tests
 {
     // The app's start on the phone: getting started for a new user, the main screen afterwards, the pincode lock.
-    [Collection("Phone")]
+    [Collection("Phone"), SwitchOffPhones]
     public class StartTests
     {
         [Fact]

@@ -121,6 +121,12 @@ namespace AndroidStandIn
             });
         }
 
+        /// <summary>Ends the app's process, as Android does to an app in the background: its main thread stops and nothing posted to it runs any more.</summary>
+        public static void Stop()
+        {
+            queue.Stop();
+        }
+
         /// <summary>Opens a URI as another app would (a tapped link): ACTION_VIEW matched against the app's intent filters.</summary>
         public static void OpenUri(string uri)
         {
@@ -169,6 +175,10 @@ namespace AndroidStandIn
             if (IsMainThread || queue.Thread == null)
             {
                 action();
+                return;
+            }
+            if (queue.IsStopped)
+            {
                 return;
             }
             Exception error = null;

@@ -22,6 +22,7 @@ namespace AndroidStandIn
         long seq;
         bool running;
         int asyncOperations;
+        bool stopped;
         Thread thread;
 
         public Thread Thread => thread;
@@ -52,6 +53,10 @@ namespace AndroidStandIn
             }
             lock (gate)
             {
+                if (stopped)
+                {
+                    return;
+                }
                 var entry = new Entry { Due = Now + Math.Max(0, delayMs), Seq = seq++, Action = action, Token = token };
                 int i = entries.Count;
                 while (i > 0 && (entries[i - 1].Due > entry.Due))
@@ -67,6 +72,10 @@ namespace AndroidStandIn
         {
             lock (gate)
             {
+                if (stopped)
+                {
+                    return;
+                }
                 entries.Insert(0, new Entry { Due = Now, Seq = seq++, Action = action });
                 Monitor.PulseAll(gate);
             }
@@ -159,6 +168,19 @@ namespace AndroidStandIn
             }
         }
 
+        public bool IsStopped => stopped;
+
+        /// <summary>Ends the loop once the running action returns; what is posted from then on is dropped (the process is gone).</summary>
+        public void Stop()
+        {
+            lock (gate)
+            {
+                stopped = true;
+                entries.Clear();
+                Monitor.PulseAll(gate);
+            }
+        }
+
         /// <summary>Counts as the queue's last activity (an answer came that the app's work waited for).</summary>
         public void Touch()
         {
@@ -187,6 +209,10 @@ namespace AndroidStandIn
                 {
                     while (next == null)
                     {
+                        if (stopped)
+                        {
+                            return;
+                        }
                         if (entries.Count == 0)
                         {
                             Monitor.Wait(gate);
