@@ -10,14 +10,20 @@ namespace SelmeTia.Tests
     // The account on the phone against the server stand-in: registering (the mailed link, the SMS code), the backup
     // the synced store makes of it and its restore on another phone, the password.
     [Collection("Phone"), SwitchOffPhones]
-    public class AccountJobTests : IClassFixture<ServerStandIn>
+    // A server of its own for each test: an earlier test's phones, switched off, may still have background work that
+    // talks to theirs.
+    public class AccountJobTests : IDisposable
     {
-        private readonly ServerStandIn _server;
+        private readonly ServerStandIn _server = new ServerStandIn();
 
-        public AccountJobTests(ServerStandIn server)
+        public AccountJobTests()
         {
-            _server = server;
             Environment.SetEnvironmentVariable("SELMETIA_SYNC_URL", _server.BaseUrl);
+        }
+
+        public void Dispose()
+        {
+            _server.Dispose();
         }
 
         private static string NewEmail() => "an." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@voorbeeld.nl";
@@ -94,6 +100,9 @@ namespace SelmeTia.Tests
             }
             Assert.Matches("tv_title TextView \"Back-up\"\\s+tv_subtitle TextView \"Vandaag \\d\\d:\\d\\d\"", screen);
 
+            // the first phone is put away: the login on the new phone logs it out, and its app would do that in HOME,
+            // which is then the new phone's data folder
+            PhoneSession.SwitchOffAll();
             var second = PhoneSession.PointedAt(_server);
             Assert.Contains("\"Bevestig uw nummer\"", LoginPassword(second, email, "Geheim123"));
             second.Do(Sms(mobile));
