@@ -98,6 +98,9 @@ namespace SelmeTia.Tests
             phone.Do("type devOpOnlieSecret " + ServerStandIn.ClientSecret);
             Assert.Contains("\"kill it\"", phone.Do("tap \"OK\""));
             File.WriteAllText(Path.Combine(phone.DataFolder, "hosts"), "127.0.0.1 google.com\n");
+            // the app asked to be killed: this start ends before the next one on its folder
+            phone._phone.GetType().GetMethod("Stop").Invoke(phone._phone, null);
+            Started.Remove(phone._phone);
             var again = new PhoneSession(phone.DataFolder);
             // the feed's cards show once the databases are connected
             again.WaitFor("\"Welkom bij SelmeTia\"");
