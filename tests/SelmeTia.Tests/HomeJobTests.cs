@@ -1,11 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using iTextSharp.text.pdf;
 using SQLite;
 using Xunit;
 
@@ -154,30 +151,10 @@ namespace SelmeTia.Tests
             string pdf = shared.Groups[1].Value;
             Assert.StartsWith(phone.DataFolder, pdf);
             // the diary section holds the entry (the exporter writes its type, date and description)
-            string text = TextOf(pdf);
+            string text = MedicalFileExporterTests.TextOf(pdf);
             Assert.Contains("Dagboek", text);
             Assert.DoesNotContain("Er zijn geen geregistreerde dagboekitems", text);
             Assert.Matches("Beschrijving\\s+Na het wandelen", text);
-        }
-
-        // The strings the PDF's pages show (its Tj and TJ operators).
-        private static string TextOf(string pdf)
-        {
-            var reader = new PdfReader(pdf);
-            var text = new StringBuilder();
-            for (var page = 1; page <= reader.NumberOfPages; page++)
-            {
-                var parser = new PdfContentParser(new PrTokeniser(reader.GetPageContent(page)));
-                var operands = new List<PdfObject>();
-                while (parser.Parse(operands).Count > 0)
-                {
-                    var strings = operands[0] is PdfArray array ? array.ArrayList : operands;
-                    if (operands.Last().ToString() is "Tj" or "TJ")
-                        text.AppendLine(string.Concat(strings.OfType<PdfString>().Select(s => s.ToUnicodeString())));
-                }
-            }
-            reader.Close();
-            return text.ToString();
         }
 
         // Panadol (search "par") on the moment "Opstaan" every day, the moment then moved to five minutes from now.

@@ -23,7 +23,7 @@ namespace SelmeTia.Tests
         }
 
         // The strings the pages show (the Tj and TJ operators); this iTextSharp has no PdfTextExtractor.
-        private static string TextOf(string pdf)
+        internal static string TextOf(string pdf)
         {
             var reader = new PdfReader(pdf);
             var text = new StringBuilder();

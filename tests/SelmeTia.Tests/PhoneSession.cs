@@ -29,7 +29,7 @@ namespace SelmeTia.Tests
     public sealed class PhoneSession
     {
         private static readonly string BinFolder = AppContext.BaseDirectory;
-        private static readonly System.Collections.Generic.List<object> Started = new System.Collections.Generic.List<object>();
+        private static readonly System.Collections.Generic.List<PhoneSession> Started = new System.Collections.Generic.List<PhoneSession>();
         private readonly object _phone;
         private readonly MethodInfo _do;
 
@@ -45,18 +45,23 @@ namespace SelmeTia.Tests
             var type = device.GetType("SelmeTia.Device.Phone", true);
             _phone = Activator.CreateInstance(type);
             type.GetMethod("Start", new[] { typeof(string) }).Invoke(_phone, new object[] { DataFolder });
-            Started.Add(_phone);
+            Started.Add(this);
             _do = type.GetMethod("Do");
             Screen = (string)type.GetMethod("Screen").Invoke(_phone, null);
         }
 
         public static void SwitchOffAll()
         {
-            foreach (var phone in Started)
+            foreach (var phone in Started.ToArray())
             {
-                phone.GetType().GetMethod("Stop").Invoke(phone, null);
+                phone.SwitchOff();
             }
-            Started.Clear();
+        }
+
+        private void SwitchOff()
+        {
+            _phone.GetType().GetMethod("Stop").Invoke(_phone, null);
+            Started.Remove(this);
         }
 
         public string Do(string command)
@@ -99,8 +104,7 @@ namespace SelmeTia.Tests
             Assert.Contains("\"kill it\"", phone.Do("tap \"OK\""));
             File.WriteAllText(Path.Combine(phone.DataFolder, "hosts"), "127.0.0.1 google.com\n");
             // the app asked to be killed: this start ends before the next one on its folder
-            phone._phone.GetType().GetMethod("Stop").Invoke(phone._phone, null);
-            Started.Remove(phone._phone);
+            phone.SwitchOff();
             var again = new PhoneSession(phone.DataFolder);
             // the feed's cards show once the databases are connected
             again.WaitFor("\"Welkom bij SelmeTia\"");
