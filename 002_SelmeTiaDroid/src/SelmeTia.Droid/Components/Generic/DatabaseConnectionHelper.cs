@@ -22,7 +22,7 @@ namespace SelmeTia.Droid.Components.Generic
     /// registered account goes online once connected, and when an account was set up or logged in on this phone
     /// (AccountChanged): its changes are pushed to the backend (the backup) and those of its other phones pulled.
     /// </summary>
-    public class DatabaseConnectionHelper : IDatabaseConnectionHelper, IMessageBusListener<AccountChanged>
+    public class DatabaseConnectionHelper : IDatabaseConnectionHelper, IMessageBusListener<AccountChanged>, IAppStateUpdateListener
     {
         private const string KeyDidMigrateToAzure = "DidMigrateToAzure";
 
@@ -36,7 +36,7 @@ namespace SelmeTia.Droid.Components.Generic
 
         private DatabaseConnectionHelper()
         {
-            Container.ResetAndroidConnection = KeepDeveloperOptions;
+            AppState.UpdateListeners += this;
         }
 
         public static DatabaseConnectionHelper Instance => _instance;
@@ -87,8 +87,18 @@ namespace SelmeTia.Droid.Components.Generic
             await GoOnlineIfRegistered();
         }
 
-        // Container.SetNewUser, once the new account is the current one and before the app loads again: that account's
-        // local database gets the developer options this phone used so far, so its logging in and pulling go to the same backend.
+        // Container.SetNewUser reloads the app (LoadingState) once the new account is the current one and its API user in
+        // place, before the app loads again: that account's local database gets the developer options this phone used so
+        // far, so its logging in and pulling go to the same backend. Not earlier: the account state that MedApi.SetNewUser
+        // loads beside it would read the API user that SetNewUser is about to replace.
+        public void AppStateChanged(AppState newState)
+        {
+            if (newState is LoadingState)
+            {
+                KeepDeveloperOptions();
+            }
+        }
+
         private void KeepDeveloperOptions()
         {
             if (_developerOptions == null || AccountState.Current.UserGuid.IsNullOrEmpty())
@@ -106,6 +116,13 @@ namespace SelmeTia.Droid.Components.Generic
                 credentials = appStateHelper.GetUserCredentials(MedApi.UrlLive);
             }
 
+            // NoAccountState.LoadUser, started by MedApi.SetNewUser, reads them under the custom host as soon as the database
+            // is open: they are there before it opens
+            if (credentials.Username?.IsValidEmail() == true)
+            {
+                appStateHelper.SetUserCredentials(credentials, _developerOptions.Value.Url);
+            }
+
             DatabaseConnectionController.PreConnectLocalDatabase(this);
             var defaults = LocalDefaults.Instance;
             if (defaults == null)
@@ -120,11 +137,6 @@ namespace SelmeTia.Droid.Components.Generic
                 defaults.CustomApiSecret = _developerOptions.Value.Secret;
                 defaults.CustomApiEnabled = true;
                 defaults.Save();
-            }
-
-            if (credentials.Username?.IsValidEmail() == true)
-            {
-                appStateHelper.SetUserCredentials(credentials, MedApi.API_BASE_HOST);
             }
         }
 
