@@ -336,7 +336,7 @@ namespace SelmeTia.Device
 
         static View Find(string idName)
         {
-            View view = SelmeTia.Device.Screen.FindById(idName);
+            View view = SelmeTia.Device.Screen.FindById(idName) ?? SelmeTia.Device.Screen.FindByText(idName);
             if (view == null)
             {
                 throw new ArgumentException("no visible view " + idName);
@@ -377,7 +377,7 @@ namespace SelmeTia.Device
             edit.Text = Unquote(text);
         }
 
-        // item ID N: a list's item N (a recycler's item view, a list's item click, a spinner's selection, a pager's page);
+        // item ID N: a list's item N (a recycler's item view, a list's item click, a spinner's selection, a wheel's value, a pager's page);
         // item N alone: the shown dialog's list item; item ID N CHILD: a finger on the view CHILD (id name or text) in item N
         void Item(string idName, int n, string child = null)
         {
@@ -412,6 +412,9 @@ namespace SelmeTia.Device
                     break;
                 case AbsListView list:
                     list.PerformItemClick(list.GetChildAt(n), n, list.GetItemIdAtPosition(n));
+                    break;
+                case NumberPicker wheel:
+                    wheel.UserSetValue(wheel.MinValue + n);
                     break;
                 case ViewPager pager:
                     pager.CurrentItem = n;

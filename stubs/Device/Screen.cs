@@ -51,6 +51,10 @@ namespace SelmeTia.Device
             {
                 return toolbar.Title;
             }
+            if (v is NumberPicker wheel)
+            {
+                return wheel.DisplayedText;
+            }
             return null;
         }
 
@@ -198,6 +202,9 @@ namespace SelmeTia.Device
                     break;
                 case AdapterView adapterView:
                     parts.Add("(" + adapterView.Count + " items)");
+                    break;
+                case NumberPicker wheel when wheel.GetDisplayedValues() != null:
+                    parts.Add("of: " + string.Join(" | ", wheel.GetDisplayedValues()));
                     break;
                 case ViewPager pager:
                     parts.Add("page " + pager.CurrentItem + " of " + (pager.Adapter?.Count ?? 0));

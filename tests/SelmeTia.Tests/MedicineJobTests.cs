@@ -53,11 +53,16 @@ namespace SelmeTia.Tests
             screen = phone.Do("tap btn_emptyview");
             Assert.Contains("== dialog AlertDialog \"Eigen medicijn toevoegen\"", screen);
             Assert.Contains("EditText \"Kruidenthee\" hint \"Naam\"", screen);
+            // without a name the dialog stays, with its error
+            phone.Do("type Naam \"\"");
+            Assert.Contains("EditText hint \"Naam\" error \"Vul de naam van het medicijn in\"", phone.Do("tap \"Opslaan\""));
+            phone.Do("type Naam Kruidenthee");
             phone.Do("type \"Sterkte, bijvoorbeeld 500 mg\" 1 zakje");
+            phone.Do("item spForm 6");
             screen = phone.Do("tap \"Opslaan\"");
             Assert.Contains("app_bar_item_txtTitle TextView \"KRUIDENTHEE\"", screen);
 
-            Assert.Equal("Kruidenthee|1 zakje", UserDb<string>(phone, "select OwnName || '|' || OwnStrength from UserMedicine where Type = 'Own' and productGuid is null"));
+            Assert.Equal("Kruidenthee|1 zakje|drank", UserDb<string>(phone, "select OwnName || '|' || OwnStrength || '|' || OwnForm from UserMedicine where Type = 'Own' and productGuid is null"));
         }
 
         [Fact]
@@ -94,6 +99,33 @@ namespace SelmeTia.Tests
             // stopped after 5 days: the fifth day, today included, is the last
             Assert.Equal(DateTime.Today.AddDays(4), DateTimeOffset.FromUnixTimeMilliseconds(end).LocalDateTime.Date);
             Assert.Contains("RRULE:FREQ=DAILY;INTERVAL=2;", UserDb<string>(phone, "select _serializedCalendar from Prescription"));
+        }
+
+        [Fact]
+        public void TheSetupFlowAddsANewMomentAndAScheduleOfEveryTwoWeeks()
+        {
+            var phone = StartMedicineSetup();
+            phone.Do("tap \"Streepjescode scannen\"");
+            phone.Do("scan 8714200296003");
+            // step 2: a new moment "Koffie" at 15:30, chosen
+            Assert.Contains("== dialog AlertDialog \"Nieuw innamemoment\"", phone.Do("tap \"Nieuw moment\""));
+            phone.Do("type etIntakeName Koffie");
+            phone.Do("tap txtIntakeTime");
+            phone.Do("time 15:30");
+            Assert.Matches("\"Koffie\"\\s+TimeTextView LinearLayout\\s+textview TextView \"15:30 uur\"", phone.Do("tap \"Opslaan\""));
+            phone.Do("item rvBody 5 CheckBox");
+            phone.Do("tap \"Stap 3\"");
+            // step 4: every 2 weeks, on the wheels of "Hoe vaak"
+            Assert.Contains("NumberPicker \"dag\" of: dag | week | maand", phone.Do("tap \"Stap 4\""));
+            phone.Do("item dag 1");
+            Assert.Contains("\"Losec is ingesteld voor gebruik elke 2 weken", phone.Do("item 1 1"));
+            phone.Do("tap \"Stap 5\"");
+            phone.Do("tap \"Stap 6\"");
+            Assert.Contains("txtMedName TextView \"Losec\"", phone.Do("tap \"Klaar\""));
+
+            Assert.Contains("RRULE:FREQ=WEEKLY;INTERVAL=2;", UserDb<string>(phone, "select _serializedCalendar from Prescription"));
+            Assert.Equal("Koffie [1.0] [930,930,930,930,930,930,930]", UserDb<string>(phone, "select m.Name || ' ' || i._serializedAmounts || ' ' || " +
+                "m._serializedTimeOfDayInMinutes from MomentDoses i join Moment m on i.MomentId = m.id"));
         }
 
         [Fact]

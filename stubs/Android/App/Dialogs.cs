@@ -760,7 +760,7 @@ namespace AndroidStandIn
     }
 
     /// <summary>An alert dialog's title, message, items, custom view and three buttons, laid out as views in the dialog's window.</summary>
-    public partial class AlertParts
+    public partial class AlertParts : Java.Lang.Object, View.IOnClickListener
     {
         readonly Android.App.Dialog dialog;
         readonly Context context;
@@ -914,9 +914,15 @@ namespace AndroidStandIn
         {
             var button = new Button(context) { Text = buttonTexts[which] };
             button.Id = which == (int)DialogButtonType.Positive ? 0x01020019 : which == (int)DialogButtonType.Negative ? 0x0102001a : 0x0102001b;
-            button.Click += (s, e) => RunButton(which);
+            // as AlertController's button handler: a listener, which the app's own Click, once set, replaces
+            button.SetOnClickListener(this);
             buttons[which] = button;
             (root ?? buttonsRoot)?.AddView(button);
+        }
+
+        public void OnClick(View v)
+        {
+            RunButton(buttons.First(b => b.Value == v).Key);
         }
 
         static void Detach(View view)

@@ -68,7 +68,7 @@ namespace SelmeTia.Util
         Pharmacy = PharmacyHome,
         EditAlarm = MomentEdit,
         MedicalComplaints = AccountMedicalComplaints,
-        MedicineMoment = MedicineMomentSelectSetup,
+        MedicineMoment = MomentEdit,
         open = DashboardMessage,
     }
 }

@@ -78,6 +78,7 @@ namespace SelmeTia.Droid.Components.Medicine.Medipedia
             var etStrength = new EditText(activity) { Hint = "Sterkte, bijvoorbeeld 500 mg", Text = strength ?? string.Empty };
             var spForm = new Spinner(activity)
             {
+                Id = Resource.Id.spForm,
                 Adapter = new ArrayAdapter<string>(activity, global::Android.Resource.Layout.SimpleSpinnerItem, forms.Select(f => f.Form).ToArray())
             };
             var formIndex = Array.FindIndex(forms, f => f.Form == form);
