@@ -76,6 +76,9 @@ namespace SelmeTia.Device
             // before anything reads them: the app's databases and files live in the data folder, as on a phone
             Environment.SetEnvironmentVariable("HOME", DataDir);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataDir);
+            // a phone set to Dutch: the app's threads format dates and numbers in nl-NL (the stand-in's Java formats follow)
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.GetCultureInfo("nl-NL");
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentCulture;
             // what an earlier start in this process left is not news to this one
             toastsShown = Host.Toasts.Count;
             snackbarsShown = Host.Snackbars.Count;

@@ -134,6 +134,16 @@ namespace SelmeTia.Tests
             Assert.Contains("diary_title TextView \"125/82\"", phone.Do("menu item_save"));
             phone.Do("tap Account");
 
+            // the diary section holds the entry (the exporter writes its type, date and description)
+            string text = ExportedPdf(phone);
+            Assert.Contains("Dagboek", text);
+            Assert.DoesNotContain("Er zijn geen geregistreerde dagboekitems", text);
+            Assert.Matches("Beschrijving\\s+Na het wandelen", text);
+        }
+
+        // The text of the medical file's PDF copy made on the account page, as the share sheet got it.
+        internal static string ExportedPdf(PhoneSession phone)
+        {
             // the share sheet's stand-in prints what it was handed
             var console = Console.Out;
             var printed = new StringWriter();
@@ -150,11 +160,7 @@ namespace SelmeTia.Tests
             Assert.True(shared.Success, printed.ToString());
             string pdf = shared.Groups[1].Value;
             Assert.StartsWith(phone.DataFolder, pdf);
-            // the diary section holds the entry (the exporter writes its type, date and description)
-            string text = MedicalFileExporterTests.TextOf(pdf);
-            Assert.Contains("Dagboek", text);
-            Assert.DoesNotContain("Er zijn geen geregistreerde dagboekitems", text);
-            Assert.Matches("Beschrijving\\s+Na het wandelen", text);
+            return MedicalFileExporterTests.TextOf(pdf);
         }
 
         // Panadol (search "par") on the moment "Opstaan" every day, the moment then moved to five minutes from now.

@@ -85,18 +85,18 @@ namespace SelmeTia.Tests
             phone.Do("tap \"Glucose\"");
             phone.Do("item lm_list 0");
             Assert.Contains("input_labvalue", phone.Do("menu action_add"));
-            phone.Do("type input_labvalue 5.4");
-            Assert.Contains("TxtValue TextView \"5.4 mmol/l\"", phone.Do("menu action_savedata"));
+            phone.Do("type input_labvalue 5,4");
+            Assert.Contains("TxtValue TextView \"5,4 mmol/l\"", phone.Do("menu action_savedata"));
 
             var screen = phone.Do("back");
 
             Assert.Contains("TxtTitle TextView \"Glucose\"", screen);
-            Assert.Contains("TxtValueUnit TextView \"5.4 mmol/l\"", screen);
+            Assert.Contains("TxtValueUnit TextView \"5,4 mmol/l\"", screen);
             Assert.Contains("\"Value\":5.4", Scalar<string>(phone, "select _results from PersonalInfoLabResult where Name = 'Glucose'"));
         }
 
         [Fact]
-        public void PersonalDataWithTheBirthDateFromThePickerAreKept()
+        public void PersonalDataWithTheBirthDateFromThePickerAndTheGenderAreKeptAndExported()
         {
             var phone = OnProfile();
             phone.Do("tap \"Algemene gegevens\"");
@@ -104,14 +104,41 @@ namespace SelmeTia.Tests
             phone.Do("type txtGenericLastname Jansen");
             Assert.Contains("dialog DatePickerDialog", phone.Do("tap txtGenericDateOfBirth"));
             phone.Do("date 1970-03-15");
+            Assert.Contains("txtGenericGender MaterialSpinner selected 2 of: Geslacht | Man | Vrouw", phone.Do("item txtGenericGender 2"));
             phone.Do("menu item_save");
 
+            phone = new PhoneSession(phone.DataFolder);
+            phone.Do("menu action_profile");
             var screen = phone.Do("tap \"Algemene gegevens\"");
 
             Assert.Contains("txtGenericLastname EditText \"Jansen\"", screen);
-            Assert.Contains("txtGenericDateOfBirth EditText \"15 Mar 1970\"", screen);
+            Assert.Contains("txtGenericDateOfBirth EditText \"15 mrt 1970\"", screen);
+            Assert.Contains("selected 2 of: Geslacht | Man | Vrouw\n    android:text1 TextView \"Vrouw\"", screen);
             Assert.Equal("Anna", Scalar<string>(phone, "select FirstName from PersonalInfo"));
             Assert.Equal(new DateTimeOffset(1970, 3, 15, 0, 0, 0, TimeSpan.Zero).ToUnixTimeSeconds(), Scalar<long>(phone, "select BirthDate from PersonalInfo"));
+            Assert.Equal("Female", Scalar<string>(phone, "select Gender from PersonalInfo"));
+
+            // the PDF copy of the medical file, in Dutch as the phone is
+            phone.Do("back");
+            var pdf = HomeJobTests.ExportedPdf(phone);
+            Assert.Matches("Geslacht\\s+Vrouw", pdf);
+            Assert.Matches("Geboortedatum\\s+15-03-1970", pdf);
+            Assert.Contains("Gemaakt op " + DateTime.Now.ToString("D", new System.Globalization.CultureInfo("nl-NL")), pdf);
+        }
+
+        [Fact]
+        public void BloodTypeIsShownAgainAndKeptWhenTheMedicalDataAreSavedAgain()
+        {
+            var phone = OnProfile();
+            phone.Do("tap \"Medische gegevens\"");
+            Assert.Contains("selected 5 of: Bloedgroep | Onbekend | O- | O+ | A- | A+ |", phone.Do("item sp_dl_blood_type 5"));
+            phone.Do("menu item_save");
+            Assert.Equal("A+", Scalar<string>(phone, "select BloodType from PersonalInfo"));
+
+            Assert.Contains("android:text1 TextView \"A+\"", phone.Do("tap \"Medische gegevens\""));
+            phone.Do("menu item_save");
+
+            Assert.Equal("A+", Scalar<string>(phone, "select BloodType from PersonalInfo"));
         }
 
         [Fact]

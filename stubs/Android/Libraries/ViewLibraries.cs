@@ -141,6 +141,8 @@ namespace De.Hdodenhof.CircleImageView
 
 namespace FR.Ganfra.Materialspinner
 {
+    // With a hint (app:ms_hint, or Hint) the spinner shows the hint at position 0 and the adapter's items from position 1,
+    // as the library's HintAdapter does: SelectedItem at position p is the adapter's item p-1.
     [AndroidStandIn.JavaName("fr.ganfra.materialspinner.MaterialSpinner")]
     public partial class MaterialSpinner : Spinner
     {
@@ -150,6 +152,52 @@ namespace FR.Ganfra.Materialspinner
 
         public MaterialSpinner(Context context, IAttributeSet attrs) : base(context, attrs)
         {
+            Hint = AttrText(attrs as AndroidStandIn.XmlAttributeSet, "ms_hint");
+        }
+
+        public string Hint { get; set; }
+
+        public override ISpinnerAdapter Adapter
+        {
+            set => base.Adapter = value == null ? null : new HintAdapter(this, value);
+        }
+
+        class HintAdapter : BaseAdapter
+        {
+            readonly MaterialSpinner spinner;
+            readonly ISpinnerAdapter items;
+
+            public HintAdapter(MaterialSpinner spinner, ISpinnerAdapter items)
+            {
+                this.spinner = spinner;
+                this.items = items;
+            }
+
+            int HintRows => spinner.Hint == null ? 0 : 1;
+
+            public override int Count => items.Count + HintRows;
+
+            public override Java.Lang.Object GetItem(int position)
+            {
+                return position < HintRows ? new Java.Lang.String(spinner.Hint) : items.GetItem(position - HintRows);
+            }
+
+            public override long GetItemId(int position)
+            {
+                return position < HintRows ? AdapterView.InvalidRowId : items.GetItemId(position - HintRows);
+            }
+
+            // the hint row: a spinner item showing the hint
+            public override View GetView(int position, View convertView, ViewGroup parent)
+            {
+                if (position >= HintRows)
+                {
+                    return items.GetView(position - HintRows, convertView, parent);
+                }
+                var hint = (TextView)AndroidStandIn.FrameworkLayouts.Inflate(spinner.Context, Android.Resource.Layout.SimpleSpinnerItem, parent);
+                hint.Text = spinner.Hint;
+                return hint;
+            }
         }
     }
 }
