@@ -309,17 +309,28 @@ namespace SelmeTia.Device
             {
                 if (v.HasOnClickListeners || v is ICheckable)
                 {
-                    v.PerformClick();
+                    Enabled(v).PerformClick();
                     return;
                 }
                 if (v.Parent is AbsListView list)
                 {
+                    Enabled(v);
                     int position = IndexOf(list, v);
                     list.PerformItemClick(v, position, list.GetItemIdAtPosition(position));
                     return;
                 }
             }
-            view.PerformClick();
+            Enabled(view).PerformClick();
+        }
+
+        // as on Android, a disabled view takes no click
+        static View Enabled(View view)
+        {
+            if (!view.Enabled)
+            {
+                throw new ArgumentException((SelmeTia.Device.Screen.IdName(view) ?? "\"" + SelmeTia.Device.Screen.TextOf(view) + "\"") + " is disabled");
+            }
+            return view;
         }
 
         static int IndexOf(ViewGroup parent, View child)

@@ -55,6 +55,10 @@ namespace SelmeTia.Device
                 Console.Write(phone.Do(line));
                 Console.Out.Flush();
             }
+            // quit or the end of the input switches the phone off and ends the program, whatever threads the app left running
+            phone.Stop();
+            Console.Out.Flush();
+            Environment.Exit(0);
             return 0;
         }
     }

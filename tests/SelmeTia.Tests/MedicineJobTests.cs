@@ -81,7 +81,10 @@ namespace SelmeTia.Tests
             Assert.Contains("txtMedName TextView \"Losec\"", phone.Do("tap \"Klaar\""));
             // the frequency: every other day, in the schedule opened from the medicine's detail
             phone.Do("tap \"Losec\"");
-            Assert.StartsWith("== PrescriptionSetupActivity", phone.Do("item rvChips 0"));
+            screen = phone.Do("item rvChips 0");
+            Assert.StartsWith("== PrescriptionSetupActivity", screen);
+            Assert.Contains("btn_delete Button \"Verwijderen\"", screen);
+            Assert.Contains("btn_save Button \"Opslaan\"", screen);
             Assert.Contains("txtFooter TextView \"Inname vindt plaats elke 2 dagen\"", phone.Do("type etFrequency 2"));
             Assert.Contains("\"Het schema is opgeslagen\"", phone.Do("tap btn_save"));
 

@@ -15,16 +15,21 @@ namespace SelmeTia.Tests
             string screen = phone.WaitFor("getStartedButton");
             Assert.StartsWith("== GettingStartedActivity", screen);
             Assert.Contains("title TextView \"Welkom bij SelmeTia\"", screen);
+            Assert.Contains("getStartedButton Button \"Aan de slag\"", screen);
 
-            screen = phone.Do("tap getStartedButton");
-            Assert.Contains("btn_agree Button (disabled)", screen);
+            phone.Do("tap getStartedButton");
+            // as on a phone, "Akkoord" takes no tap until the conditions are ticked
+            screen = phone.Do("tap btn_agree");
+            Assert.Contains("btn_agree Button \"Akkoord\" (disabled)", screen);
             Assert.Contains("cb_policy CheckBox [ ]", screen);
+            Assert.Contains("error: btn_agree is disabled", screen);
             phone.Do("tap cb_policy");
             screen = phone.Do("tap btn_agree");
-            Assert.Contains("btn_skip Button", screen);
+            Assert.Contains("btn_skip Button \"Later\"", screen);
             screen = phone.Do("tap btn_skip");
             Assert.DoesNotContain("btn_skip", screen);
             Assert.StartsWith("== GettingStartedActivity", screen);
+            Assert.Contains("btn_agree Button \"Herinneringen instellen\"", screen);
             screen = phone.Do("tap btn_agree");
 
             Assert.StartsWith("== SelmeTiaActivity", screen);
@@ -33,6 +38,9 @@ namespace SelmeTia.Tests
             Assert.Contains("RvDashboardCards RecyclerView", screen);
             Assert.DoesNotContain("crash:", screen);
             Assert.Contains("DailyAlarmSchedulerReceiver", phone.Do("alarms"));
+            screen = phone.Do("menu action_pharmacy");
+            Assert.Contains("btnChooseSubscribeSelmeTiaPharmacy Button \"Kies de SelmeTia Apotheek\"", screen);
+            Assert.Contains("btnChooseChooseOtherSelmeTiaPharmacyFromFeatureDescription Button \"Andere apotheek kiezen\"", screen);
             using (var db = new SQLiteConnection(Path.Combine(phone.DataFolder, "Documents", "User_offline_synched.sqlite")))
             {
                 Assert.Equal(4, db.ExecuteScalar<int>("select AcceptedPrivacyVersion from SyncedDefaults"));

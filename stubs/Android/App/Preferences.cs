@@ -88,6 +88,7 @@ namespace AndroidStandIn
     public sealed partial class SharedPreferencesImpl : Java.Lang.Object, ISharedPreferences
     {
         static readonly Dictionary<string, SharedPreferencesImpl> open = new Dictionary<string, SharedPreferencesImpl>();
+        static readonly System.Collections.Concurrent.ConcurrentDictionary<string, object> fileLocks = new System.Collections.Concurrent.ConcurrentDictionary<string, object>();
 
         readonly string name;
         readonly string path;
@@ -164,26 +165,30 @@ namespace AndroidStandIn
 
         void Save()
         {
-            var map = new XElement("map");
-            lock (values)
+            // one save of a file at a time (Apply and Commit come from the main thread and from workers), each through a temp file of its own
+            lock (fileLocks.GetOrAdd(path, p => new object()))
             {
-                foreach (var pair in values.OrderBy(p => p.Key, StringComparer.Ordinal))
+                var map = new XElement("map");
+                lock (values)
                 {
-                    switch (pair.Value)
+                    foreach (var pair in values.OrderBy(p => p.Key, StringComparer.Ordinal))
                     {
-                        case string s: map.Add(new XElement("string", new XAttribute("name", pair.Key), s)); break;
-                        case bool b: map.Add(new XElement("boolean", new XAttribute("name", pair.Key), new XAttribute("value", b ? "true" : "false"))); break;
-                        case int i: map.Add(new XElement("int", new XAttribute("name", pair.Key), new XAttribute("value", i.ToString(CultureInfo.InvariantCulture)))); break;
-                        case long l: map.Add(new XElement("long", new XAttribute("name", pair.Key), new XAttribute("value", l.ToString(CultureInfo.InvariantCulture)))); break;
-                        case float f: map.Add(new XElement("float", new XAttribute("name", pair.Key), new XAttribute("value", f.ToString("R", CultureInfo.InvariantCulture)))); break;
-                        case HashSet<string> set: map.Add(new XElement("set", new XAttribute("name", pair.Key), set.Select(v => new XElement("string", v)))); break;
+                        switch (pair.Value)
+                        {
+                            case string s: map.Add(new XElement("string", new XAttribute("name", pair.Key), s)); break;
+                            case bool b: map.Add(new XElement("boolean", new XAttribute("name", pair.Key), new XAttribute("value", b ? "true" : "false"))); break;
+                            case int i: map.Add(new XElement("int", new XAttribute("name", pair.Key), new XAttribute("value", i.ToString(CultureInfo.InvariantCulture)))); break;
+                            case long l: map.Add(new XElement("long", new XAttribute("name", pair.Key), new XAttribute("value", l.ToString(CultureInfo.InvariantCulture)))); break;
+                            case float f: map.Add(new XElement("float", new XAttribute("name", pair.Key), new XAttribute("value", f.ToString("R", CultureInfo.InvariantCulture)))); break;
+                            case HashSet<string> set: map.Add(new XElement("set", new XAttribute("name", pair.Key), set.Select(v => new XElement("string", v)))); break;
+                        }
                     }
                 }
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                string temp = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
+                new XDocument(new XDeclaration("1.0", "utf-8", "yes"), map).Save(temp);
+                File.Move(temp, path, true);
             }
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            string temp = path + ".tmp";
-            new XDocument(new XDeclaration("1.0", "utf-8", "yes"), map).Save(temp);
-            File.Move(temp, path, true);
         }
 
         public IDictionary<string, object> All

@@ -427,8 +427,8 @@ namespace AndroidStandIn
                 string content = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" + xml + "\n";
                 if (!File.Exists(path) || File.ReadAllText(path) != content)
                 {
-                    // Written aside and moved, so that processes reading it at the same time see a whole file.
-                    string temp = path + "." + Environment.ProcessId + ".tmp";
+                    // Written aside under a name of its own and moved, so that processes and phones reading or writing it at the same time see a whole file.
+                    string temp = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
                     File.WriteAllText(temp, content);
                     File.Move(temp, path, true);
                 }
