@@ -76,6 +76,9 @@ namespace SelmeTia.Device
             // before anything reads them: the app's databases and files live in the data folder, as on a phone
             Environment.SetEnvironmentVariable("HOME", DataDir);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataDir);
+            // a phone set to Dutch: the app's threads format dates and numbers in nl-NL (the stand-in's Java formats follow)
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.GetCultureInfo("nl-NL");
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentCulture;
             // what an earlier start in this process left is not news to this one
             toastsShown = Host.Toasts.Count;
             snackbarsShown = Host.Snackbars.Count;
@@ -309,17 +312,28 @@ namespace SelmeTia.Device
             {
                 if (v.HasOnClickListeners || v is ICheckable)
                 {
-                    v.PerformClick();
+                    Enabled(v).PerformClick();
                     return;
                 }
                 if (v.Parent is AbsListView list)
                 {
+                    Enabled(v);
                     int position = IndexOf(list, v);
                     list.PerformItemClick(v, position, list.GetItemIdAtPosition(position));
                     return;
                 }
             }
-            view.PerformClick();
+            Enabled(view).PerformClick();
+        }
+
+        // as on Android, a disabled view takes no click
+        static View Enabled(View view)
+        {
+            if (!view.Enabled)
+            {
+                throw new ArgumentException((SelmeTia.Device.Screen.IdName(view) ?? "\"" + SelmeTia.Device.Screen.TextOf(view) + "\"") + " is disabled");
+            }
+            return view;
         }
 
         static int IndexOf(ViewGroup parent, View child)
@@ -336,7 +350,7 @@ namespace SelmeTia.Device
 
         static View Find(string idName)
         {
-            View view = SelmeTia.Device.Screen.FindById(idName);
+            View view = SelmeTia.Device.Screen.FindById(idName) ?? SelmeTia.Device.Screen.FindByText(idName);
             if (view == null)
             {
                 throw new ArgumentException("no visible view " + idName);
@@ -377,7 +391,7 @@ namespace SelmeTia.Device
             edit.Text = Unquote(text);
         }
 
-        // item ID N: a list's item N (a recycler's item view, a list's item click, a spinner's selection, a pager's page);
+        // item ID N: a list's item N (a recycler's item view, a list's item click, a spinner's selection, a wheel's value, a pager's page);
         // item N alone: the shown dialog's list item; item ID N CHILD: a finger on the view CHILD (id name or text) in item N
         void Item(string idName, int n, string child = null)
         {
@@ -412,6 +426,9 @@ namespace SelmeTia.Device
                     break;
                 case AbsListView list:
                     list.PerformItemClick(list.GetChildAt(n), n, list.GetItemIdAtPosition(n));
+                    break;
+                case NumberPicker wheel:
+                    wheel.UserSetValue(wheel.MinValue + n);
                     break;
                 case ViewPager pager:
                     pager.CurrentItem = n;
