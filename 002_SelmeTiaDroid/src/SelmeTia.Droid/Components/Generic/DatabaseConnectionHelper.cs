@@ -116,6 +116,13 @@ namespace SelmeTia.Droid.Components.Generic
                 credentials = appStateHelper.GetUserCredentials(MedApi.UrlLive);
             }
 
+            // The account state that MedApi.SetNewUser loads in the background may have read the API user that
+            // Container.SetNewUser has replaced since, and found it anonymous: the new API user gets the credentials, and
+            // the app's load that follows decides the account state again.
+            MedApi.CurrentApiUser.Username = credentials.Username;
+            MedApi.CurrentApiUser.Password = credentials.Password;
+            AccountState.Current = new NoAccountState();
+
             // NoAccountState.LoadUser, started by MedApi.SetNewUser, reads them under the custom host as soon as the database
             // is open: they are there before it opens
             if (credentials.Username?.IsValidEmail() == true)
