@@ -182,6 +182,12 @@ namespace SelmeTia.Device
                 parts.Add(checkable.Checked ? "[x]" : "[ ]");
                 state = true;
             }
+            // a medicine's intake state as its button draws it (open, taken, skipped)
+            if (v is SelmeTia.Droid.Views.MedicineIntakeStateButton intake)
+            {
+                parts.Add("state " + intake.State);
+                state = true;
+            }
             if (!v.Enabled)
             {
                 parts.Add("(disabled)");

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using SQLite;
 using Xunit;
 
@@ -27,15 +28,24 @@ namespace SelmeTia.Tests
 
             // the moment's check box: all its medicines taken
             screen = phone.Do("tap cbTaken");
-            Assert.Matches("\"07:00\"(.*\\n)*?\\s+cbTaken CheckBox \\[x\\](.*\\n)*?.*\"Panadol\"(.*\\n)*?\\s+cbTaken CheckBox \\[x\\]", screen);
+            Assert.Matches("\"07:00\"(.*\\n)*?\\s+cbTaken CheckBox \\[x\\](.*\\n)*?.*\"Panadol\"(.*\\n)*?\\s+btnTakenState MedicineIntakeStateButton state Taken", screen);
             Assert.Equal(1, Scalar<int>(phone, string.Format(TodaysIntake, "m.Taken", 7, 0)));
             Assert.Equal(0, Scalar<int>(phone, string.Format(TodaysIntake, "m.NotTaken", 7, 0)));
 
-            // unchecked again: the moment's medicines skipped
+            // unchecked again: the moment's medicines skipped, shown as skipped
             screen = phone.Do("tap cbTaken");
-            Assert.Matches("\"07:00\"(.*\\n)*?\\s+cbTaken CheckBox \\[ \\]", screen);
+            Assert.Matches("\"07:00\"(.*\\n)*?\\s+cbTaken CheckBox \\[ \\](.*\\n)*?.*\"Panadol\"(.*\\n)*?\\s+btnTakenState MedicineIntakeStateButton state Canceled", screen);
             Assert.Equal(0, Scalar<int>(phone, string.Format(TodaysIntake, "m.Taken", 7, 0)));
             Assert.Equal(1, Scalar<int>(phone, string.Format(TodaysIntake, "m.NotTaken", 7, 0)));
+
+            // a one-time intake from the medicine's "Nu innemen": saved (the app doesn't hang), back on the overview, taken
+            phone.Do("item pager 1");
+            phone.Do("tap \"Panadol\"");
+            phone.Do("tap btnIntakeNow");
+            var save = Task.Run(() => phone.Do("menu action_save"));
+            Assert.True(save.Wait(TimeSpan.FromMinutes(2)), "the save hangs");
+            Assert.StartsWith("== SelmeTiaActivity", save.Result);
+            Assert.Matches("\"Eenmalige inname\"(.*\\n)*?.*\"Panadol\"(.*\\n)*?\\s+btnTakenState MedicineIntakeStateButton state Taken", phone.Do("item pager 0"));
         }
 
         [Fact]
@@ -118,7 +128,8 @@ namespace SelmeTia.Tests
             // the summary of the day comes a quarter of an hour after the day's last moment, and stays on today
             var phone = WithPanadolOnOpstaan(minutesBeforeMidnight: 22);
             // this morning's intake stays in the history, missed (before 07:00 the moment first moves to midnight, so
-            // that it is past); the moment's intake later today is taken
+            // that it is past); the moment's intake later today is taken with its card's "Ingenomen" on the feed (the
+            // newest card, on top), and the card shows it
             string missed = "07:00";
             if (DateTime.Now.Hour < 7)
             {
@@ -126,9 +137,11 @@ namespace SelmeTia.Tests
                 MoveOpstaan(phone, missed);
             }
             DateTime at = MoveOpstaanToSoon(phone);
-            string screen = phone.Do("item recyclerView 4");
-            Assert.Matches("txtTitle TextView \"Vandaag\"(.*\\n)*?.*\"" + missed + "\"(.*\\n)*?\\s+cbTaken CheckBox \\[ \\](.*\\n)*?.*\"Panadol\"(.*\\n)*?\\s+cbTaken CheckBox \\[ \\]" +
-                "(.*\\n)*?.*\"" + at.ToString("HH:mm") + "\"(.*\\n)*?\\s+cbTaken CheckBox \\[x\\](.*\\n)*?.*\"Panadol\"(.*\\n)*?\\s+cbTaken CheckBox \\[x\\](.*\\n)*?.*\"Morgen\"", screen);
+            phone.Do("menu action_home");
+            Assert.Matches("\"" + at.ToString("HH:mm") + "\"(.*\\n)*?\\s+btnTakenState MedicineIntakeStateButton state Taken", phone.Do("tap \"Ingenomen\""));
+            string screen = phone.Do("menu action_intake");
+            Assert.Matches("txtTitle TextView \"Vandaag\"(.*\\n)*?.*\"" + missed + "\"(.*\\n)*?\\s+cbTaken CheckBox \\[ \\](.*\\n)*?.*\"Panadol\"(.*\\n)*?\\s+btnTakenState MedicineIntakeStateButton state Default" +
+                "(.*\\n)*?.*\"" + at.ToString("HH:mm") + "\"(.*\\n)*?\\s+cbTaken CheckBox \\[x\\](.*\\n)*?.*\"Panadol\"(.*\\n)*?\\s+btnTakenState MedicineIntakeStateButton state Taken(.*\\n)*?.*\"Morgen\"", screen);
             Assert.Equal(0, Scalar<int>(phone, string.Format(TodaysIntake, "m.Taken + m.NotTaken", missed == "07:00" ? 7 : 0, 0)));
             Assert.Equal(1, Scalar<int>(phone, string.Format(TodaysIntake, "m.Taken", at.Hour, at.Minute)));
 
@@ -137,6 +150,11 @@ namespace SelmeTia.Tests
             Assert.True(summary.Success, "no summary of the day planned");
             phone.Do("alarm " + summary.Groups[1].Value);
             Assert.Matches("\\[selmetia_messages\\] Uw dag in het kort: .*50%", phone.Do("notifications"));
+
+            // the missed intake skipped with its card's "Overslaan"
+            phone.Do("menu action_home");
+            phone.Do("tap \"Overslaan\"");
+            Assert.Equal(1, Scalar<int>(phone, string.Format(TodaysIntake, "m.NotTaken", missed == "07:00" ? 7 : 0, 0)));
         }
 
         // Moves the moment "Opstaan" in its intake details (opened from the intake overview) to a few minutes from now,

@@ -150,7 +150,7 @@ namespace SelmeTia.Models.UserDB
                 await intakeService.RequestTakenAmount(askAmount, takenAmountRequester, stockDaysLeftDelegate);
 
             foreach (var medicine in notTaken.Except(askAmount))
-                await medicine.SetTaken(true, stockDaysLeftDelegate, true);
+                await medicine.SetTaken(true, stockDaysLeftDelegate, true).ConfigureAwait(false);
 
             CheckAllMedicineFilledIn();
             allTaskCompleted?.SetResult(true);

@@ -5,12 +5,14 @@ using Android.Views;
 using Android.Widget;
 using SelmeTia.Droid.App;
 using SelmeTia.Droid.Helpers;
+using SelmeTia.Droid.Views;
 using SelmeTia.Models.UserDB;
+using static SelmeTia.Models.UserDB.DashboardCardContentMedicine;
 
 namespace SelmeTia.Droid.Components.Dashboard.ViewHolders
 {
     /// <summary>
-    /// A medicine of an intake: its name and whether it was taken; a tap marks it taken or not taken,
+    /// A medicine of an intake: its name and whether it was taken, skipped or is still open; a tap marks it taken or not taken,
     /// a long tap removes it (where the list allows).
     /// </summary>
     public class MedicineViewHolder : RecyclerView.ViewHolder
@@ -34,10 +36,9 @@ namespace SelmeTia.Droid.Components.Dashboard.ViewHolders
 
         private readonly TextView _txtTitle;
         private readonly TextView _txtSubtitle;
-        private readonly CheckBox _cbTaken;
+        private readonly MedicineIntakeStateButton _btnTakenState;
 
         private DashboardCardContentMedicine _medicine;
-        private bool _binding;
 
         public MedicineViewHolder(AppCompatActivity activity, View itemView, Action<int> updateHeader, EventHandler<int> removeItem, Action medicineToggled) : base(itemView)
         {
@@ -48,16 +49,10 @@ namespace SelmeTia.Droid.Components.Dashboard.ViewHolders
 
             _txtTitle = itemView.FindViewById<TextView>(Resource.Id.txtTitle);
             _txtSubtitle = itemView.FindViewById<TextView>(Resource.Id.txtSubtitle);
-            _cbTaken = itemView.FindViewById<CheckBox>(Resource.Id.cbTaken);
+            _btnTakenState = itemView.FindViewById<MedicineIntakeStateButton>(Resource.Id.btnTakenState);
 
             itemView.Click += (sender, args) => ToggleTaken();
-            _cbTaken.CheckedChange += (sender, args) =>
-            {
-                if (!_binding && args.IsChecked != IsTaken(_medicine))
-                {
-                    ToggleTaken();
-                }
-            };
+            _btnTakenState.Click += (sender, args) => ToggleTaken();
 
             if (_removeItem != null)
             {
@@ -81,24 +76,21 @@ namespace SelmeTia.Droid.Components.Dashboard.ViewHolders
                 return;
             }
 
-            _binding = true;
             _txtTitle.Text = medicine.Title;
             _txtSubtitle.Text = medicine.Subtitle;
             _txtSubtitle.Visibility = string.IsNullOrEmpty(medicine.Subtitle) ? ViewStates.Gone : ViewStates.Visible;
-            _cbTaken.Checked = IsTaken(medicine);
-            _cbTaken.Enabled = medicine.CanChangeTaken;
-            _binding = false;
+            _btnTakenState.State = StateOf(medicine);
+            _btnTakenState.Enabled = medicine.CanChangeTaken;
         }
 
-        private static bool IsTaken(DashboardCardContentMedicine medicine)
+        /// <summary>
+        /// The state the button draws: a skipped medicine (not taken) as canceled.
+        /// </summary>
+        private static MedicineTakenState StateOf(DashboardCardContentMedicine medicine)
         {
-            if (medicine == null)
-            {
-                return false;
-            }
-
             var product = medicine.IntakeHistoryProduct;
-            return product != null ? product.Taken : medicine.TakenState == DashboardCardContentMedicine.MedicineTakenState.Taken;
+            var state = product == null ? medicine.TakenState : product.Taken ? MedicineTakenState.Taken : product.NotTaken ? MedicineTakenState.NotTaken : MedicineTakenState.Default;
+            return state == MedicineTakenState.NotTaken ? MedicineTakenState.Canceled : state;
         }
 
         private async void ToggleTaken()

@@ -3,8 +3,10 @@ using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
+using SelmeTia.Droid.App;
 using SelmeTia.Droid.Helpers;
 using SelmeTia.Models.UserDB;
+using SelmeTia.Util;
 
 namespace SelmeTia.Droid.Components.Dashboard.ViewHolders
 {
@@ -83,8 +85,33 @@ namespace SelmeTia.Droid.Components.Dashboard.ViewHolders
                 {
                     Text = cardButton.Title
                 };
-                button.Click += (sender, args) => AppUriHandler.StartActivity(_activity, cardButton.ClickURI, cardButton.Title);
+                button.Click += (sender, args) => ButtonClicked(cardButton);
                 _llCardButtons.AddView(button);
+            }
+        }
+
+        /// <summary>
+        /// The intake card's buttons take or skip all medicines of their history moment; other links open what they name.
+        /// </summary>
+        private async void ButtonClicked(DashboardCardButton cardButton)
+        {
+            var option = AppUri.UriToEnum(cardButton.ClickURI);
+            var moment = option == PathOptions.SetAllTakenOfHistoryMoment || option == PathOptions.SetAllNotTakenOfHistoryMoment
+                ? IntakeHistoryMoment.Get(Android.Net.Uri.Parse(cardButton.ClickURI).LastPathSegment) : null;
+            if (moment == null)
+            {
+                AppUriHandler.StartActivity(_activity, cardButton.ClickURI, cardButton.Title);
+                return;
+            }
+
+            StockDaysLeftDelegate stockLeft = (product, title, message) => StockHelper.StockLeft(_activity.Application as MedApplication, product, title, message);
+            try
+            {
+                await (option == PathOptions.SetAllTakenOfHistoryMoment ? moment.TakeAllMedicine(stockLeft, null, null, null) : moment.TakeNoMedicine(stockLeft));
+            }
+            catch (Exception e)
+            {
+                CrashReporting.Instance.Report(_activity, e);
             }
         }
     }
