@@ -755,12 +755,22 @@ namespace SelmeTia.Database.CloudSyncMigration
 		private static Task<Dictionary<int, int>> MigrateTypeLocal<TOld, TNew>(TableQuery<TOld> oldValues, string tableName, TableQuery<TableMigration> tableMigrations, SQLiteConnection userDb, Func<TOld, TNew> convertToNew) where TOld : OldModels.Base where TNew : Models.UserDB.Base<TNew>, new()
 		{
 			Dictionary<int, int> idMapping = new Dictionary<int, int>();
+			if (tableMigrations.Where(m => m.TableName == tableName).Count() != 0)
+			{
+				idMapping = GetIdMappingForTable(tableName, tableMigrations).ToDictionary(p => p.Key, p => int.Parse(p.Value));
+				return Task.FromResult(idMapping);
+			}
 			foreach (TOld old in oldValues)
 			{
 				var obj = convertToNew(old);
 				obj.Save();
 				idMapping.Add(old.ID, obj.ID);
 			}
+			userDb.Insert(new TableMigration
+			{
+				KeyMapping = idMapping.ToDictionary(p => p.Key, p => p.Value.ToString()),
+				TableName = tableName
+			});
 			return Task.FromResult(idMapping);
 		}
 
