@@ -1000,7 +1000,7 @@ namespace SelmeTia.Controllers
                         historyProduct.LoadChild(IntakeHistoryProductTable.Child.UserProduct);
                   
                         notTakenCount++;
-                        medicineList.Add($"{historyProduct.Amount} {historyProduct.Product.Form.ToLower()} {historyProduct.Name}");
+                        medicineList.Add($"{historyProduct.Amount} {historyProduct.Product?.Form?.ToLower()} {historyProduct.Name}");
                     }
                 }
 
