@@ -34,7 +34,9 @@ namespace SelmeTia
 				if (PersonalInfo.Instance.SelectedPharmacy?.Guid == null)
 					return null;
 
-				return PersonalInfo.Instance.PharmacyServicesNotSeenYet[PersonalInfo.Instance.SelectedPharmacy.Guid];
+				List<string> notSeenYet;
+				PersonalInfo.Instance.PharmacyServicesNotSeenYet.TryGetValue(PersonalInfo.Instance.SelectedPharmacy.Guid, out notSeenYet);
+				return notSeenYet;
 			}
 		}
 
