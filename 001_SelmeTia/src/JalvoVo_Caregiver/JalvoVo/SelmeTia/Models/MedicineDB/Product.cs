@@ -247,7 +247,7 @@ namespace SelmeTia.Models.MedicineDB
             }
             if (form.ToUpper().Equals(AppResources.ProductEarOintmentCaps))
             {
-                return FormType.Droplet;
+                return FormType.Ointment;
             }
             if (form.ToUpper().Equals(AppResources.ProductInfusionFusionCaps) ||
                 form.ToUpper().Equals(AppResources.ProductNA))
@@ -360,6 +360,10 @@ namespace SelmeTia.Models.MedicineDB
         [System.Obsolete]
         public static ProductUnitType StringToUnit(string type)
         {
+            if (type == null)
+            {
+                return ProductUnitType.Piece;
+            }
             if (type.Equals(AppResources.ProductLLower))
             {
                 return ProductUnitType.Liter;
