@@ -47,9 +47,17 @@ namespace SelmeTia.Tests
         // The SMS the stand-in sent to the number, as the phone receives it.
         private string Sms(string mobile) => "sms uw SelmeTia-code is " + _server.TakeCode(Texted(mobile));
 
-        private void Register(PhoneSession phone, string email, string mobile, string password)
+        private void Register(PhoneSession phone, string email, string mobile, string password, bool mailAgain = false)
         {
             Assert.Contains("\"Bevestig uw e-mailadres\"", EnterEmail(phone, email));
+            if (mailAgain)
+            {
+                // the mail can be sent again ten seconds after each mail, also after one sent again
+                System.Threading.Thread.Sleep(11000);
+                Assert.Contains("\"Opnieuw versturen\" (disabled)", phone.Do("tap \"Opnieuw versturen\""));
+                System.Threading.Thread.Sleep(11000);
+                Assert.Contains("\"Opnieuw versturen\"\n", phone.Do("screen").Replace("\r", ""));
+            }
             _server.OpenVerificationLink(email).Wait();
             Assert.Contains("\"Uw telefoonnummer\"", phone.WaitFor("\"Uw telefoonnummer\""));
             phone.Do("tap input_text");
@@ -89,7 +97,7 @@ namespace SelmeTia.Tests
 
             var email = NewEmail();
             var mobile = NewMobile();
-            Register(first, email, mobile, "Geheim123");
+            Register(first, email, mobile, "Geheim123", mailAgain: true);
             // the synced store goes online and pushes: the profile, opened again, shows when the backup was made
             string screen = first.Screen;
             for (int i = 0; i < 20 && !screen.Contains("tv_subtitle TextView \"Vandaag"); i++)

@@ -99,6 +99,7 @@ namespace SelmeTia.ViewModels.Authentication
                     AnalyticsLoggerDelegate.LogEvent?.Invoke("email_verification_send_again");
                     VerifyEmail(_email, false);
                     DataSource?.UpdateViewItem(CreateEmailResendButton(false));
+                    SetResendEmailTimer();
                 }, enabledButton), null),
             }), id: EmailResendButtonIdentifier);
         }
@@ -911,7 +912,8 @@ namespace SelmeTia.ViewModels.Authentication
                 
                 await DI.Container.SetNewUser(null,null);
                 await Task.Delay(1000);
-                DialogHandler?.DismissProgressDialog().ContinueWith(t => ViewState = ViewState.Completed);
+                await DismissProgressDialog();
+                ViewState = ViewState.Completed;
             }));
 
         #endregion
