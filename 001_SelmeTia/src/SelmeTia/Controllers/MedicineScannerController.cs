@@ -167,6 +167,8 @@ namespace SelmeTia.Controllers
             {
                 if (userProduct.Type == UserProductType.Own)
                     continue;
+                if (userProduct.Product?.Medicine?.Products == null)
+                    continue;
                 foreach (var siblingProduct in userProduct.Product.Medicine.Products)
                 {
                     if (siblingProduct.guid == productGuid)
