@@ -139,7 +139,7 @@ namespace SelmeTia.Api
         { 
             get
             {
-                _details.RemoveAll(d =>
+                _details?.RemoveAll(d =>
                 {
                     return d.Type == "html" && d.Label == "Openingstijden";
                 });
