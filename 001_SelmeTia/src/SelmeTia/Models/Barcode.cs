@@ -22,7 +22,8 @@ namespace SelmeTia.Models.MedicineDB
 
         public static Barcode GetByBarcode(string barcode)
         {
-            return db.Table<Barcode>().FirstOrDefault(m => m.barcode.Contains(barcode));
+            var padded = barcode.PadLeft(13, '0');
+            return db.Table<Barcode>().FirstOrDefault(m => m.barcode == barcode || m.barcode == padded);
         }
     }
 }
