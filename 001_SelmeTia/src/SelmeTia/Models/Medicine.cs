@@ -94,7 +94,7 @@ namespace SelmeTia.Models.MedicineDB
 
             foreach (var product in Products)
             {
-                if (product.Brand.Length > 0)
+                if (product.Brand != null && product.Brand.Length > 0)
                 {
                     var copy = (Medicine)MemberwiseClone();
                     copy.Name = product.Brand;
