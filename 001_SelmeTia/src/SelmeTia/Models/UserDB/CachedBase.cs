@@ -108,7 +108,8 @@ namespace SelmeTia.Models.UserDB
 		public virtual void Delete() {
 			lock (locker) {
 				db.Delete(this);
-				Cache.Remove(ID);
+				lock (AddToCacheLock)
+					Cache.Remove(ID);
 			}
 		}
 		#endregion
@@ -118,7 +119,8 @@ namespace SelmeTia.Models.UserDB
 		private static Dictionary<int, T> Cache = new Dictionary<int, T>();
 		private static object AddToCacheLock = new object();
 		public static T Get(int ID) {
-			if (!Cache.ContainsKey(ID)) {
+			var cached = TryGetCached(ID);
+			if (cached == null) {
 				try {
 					var result = db.Get<T>(ID);
 					return AddToCache(ID, result);
@@ -128,10 +130,11 @@ namespace SelmeTia.Models.UserDB
 				}
 			}
 			else
-				return Cache[ID];
+				return cached;
 		}
 		public static async Task<T> GetAsync(int ID) {
-			if (!Cache.ContainsKey(ID))
+			var cached = TryGetCached(ID);
+			if (cached == null)
 				return await Task.Run(() => {
 					try {
 						var result = db.Get<T>(ID);
@@ -142,7 +145,14 @@ namespace SelmeTia.Models.UserDB
 					}
 				});
 			else
-				return Cache[ID];
+				return cached;
+		}
+
+		private static T TryGetCached(int ID) {
+			lock (AddToCacheLock) {
+				T item;
+				return Cache.TryGetValue(ID, out item) ? item : null;
+			}
 		}
 
 		private static T AddToCache(int ID, T item) {
