@@ -496,7 +496,7 @@ namespace SelmeTia.Models.UserDB
         public static int GetLastHistoryWeekNumber()
         {
             IntakeHistoryDay lastIntakeHistoryDay = IntakeHistoryDayTable.Table.OrderByDescending(h => h.Date).ToEnumerableAsync().Result.FirstOrDefault();
-            return DateTimeFormatInfo.CurrentInfo.Calendar.GetWeekOfYear(lastIntakeHistoryDay.Date, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
+            return DateTimeFormatInfo.CurrentInfo.Calendar.GetWeekOfYear(lastIntakeHistoryDay?.Date ?? DateTime.Today, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
         }
 
         private static void AddMissingIntakeHistory(bool withFuture = false, int AdditionalDays = 2, bool keepTakenMedicine = false)
@@ -554,7 +554,7 @@ namespace SelmeTia.Models.UserDB
             historyDay.LoadChildren(false, false);
             historyDay.Save();
 
-            DateTime localHistoryDate = historyDay.Date.ToLocalTime();
+            DateTime localHistoryDate = historyDay.Date.Kind == DateTimeKind.Unspecified ? historyDay.Date : historyDay.Date.ToLocalTime();
             var momentForWeekday = FindIntakeMomentForDayOfWeek(localHistoryDate.DayOfWeek);
             if (momentForWeekday == null)
             {
