@@ -153,7 +153,7 @@ namespace SelmeTia.Models.UserDB
             return ExecuteScalar<int>("SELECT COUNT(*) FROM " +
                 "(HistoryMedicine m INNER JOIN HistoryMoment mo ON m.HistoryMomentId = mo.ID)" +
                 " INNER JOIN HistoryDay d ON mo.HistoryDayId = d.ID " +
-                "WHERE d.Date >= ? AND (d.Date + mo.Hour * 36000000000 + mo.Minute * 600000000) <= ?",
+                "WHERE d.Date >= ? AND (d.Date + mo.Hour * 3600 + mo.Minute * 60) <= ?",
                 new object[] { start.SecondsSince1970(), end.SecondsSince1970() });
         }
 
@@ -164,7 +164,7 @@ namespace SelmeTia.Models.UserDB
             return ExecuteScalar<int>("SELECT COUNT(*) FROM " +
                 "(HistoryMedicine m INNER JOIN HistoryMoment mo ON m.HistoryMomentId = mo.ID)" +
                 " INNER JOIN HistoryDay d ON mo.HistoryDayId = d.ID " +
-                "WHERE m.Taken = 1 AND d.Date >= ? AND (d.Date + mo.Hour * 36000000000 + mo.Minute * 600000000) <= ?",
+                "WHERE m.Taken = 1 AND d.Date >= ? AND (d.Date + mo.Hour * 3600 + mo.Minute * 60) <= ?",
                 new object[] { start.SecondsSince1970(), end.SecondsSince1970() });
         }
 
