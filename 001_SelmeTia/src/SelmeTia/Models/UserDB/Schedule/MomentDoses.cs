@@ -128,6 +128,7 @@ namespace SelmeTia.Models.UserDB.Schedule
 
         public bool HasEqualAmounts()
         {
+            if (Amounts.Length == 0) return true;
             var first = Amounts[0];
             return Amounts.All(m => Math.Abs(m - first) < 0.0001);
         }
@@ -179,9 +180,9 @@ namespace SelmeTia.Models.UserDB.Schedule
             LoadChildren();
 
             Moment?.DosesOnMoment?.Remove(this);
-            Prescription.LoadChild(PrescriptionTable.Child.Doses);
-            Prescription.Dosages.Remove(this);
-            if (Prescription.Dosages.Count == 0)
+            Prescription?.LoadChild(PrescriptionTable.Child.Doses);
+            Prescription?.Dosages.Remove(this);
+            if (Prescription?.Dosages.Count == 0)
             {
                 Prescription.LoadChild(PrescriptionTable.Child.UserProduct);
                 Prescription.UserProduct?.Prescriptions.Remove(Prescription);
@@ -193,6 +194,7 @@ namespace SelmeTia.Models.UserDB.Schedule
         public bool IsActivePrescription()
         {
             LoadChild(Child.Prescription);
+            if (Prescription == null) return false;
             Prescription.LoadChild(PrescriptionTable.Child.UserProduct);
             if (Prescription.UserProduct == null)
             {
