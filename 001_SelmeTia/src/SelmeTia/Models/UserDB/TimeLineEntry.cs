@@ -316,7 +316,7 @@ namespace SelmeTia.Models.UserDB
         {
             get
             {
-                List<string> ids = typeDataJson == null ? new List<string>() : typeDataJson.ContainsKey(MEDICATION_FIELD) ? JsonConvert.DeserializeObject<List<string>>(typeDataJson[MEDICATION_FIELD] as string) : new List<string>();
+                List<string> ids = typeDataJson == null ? new List<string>() : typeDataJson.ContainsKey(MEDICATION_FIELD) ? ((typeDataJson[MEDICATION_FIELD] as string) == null ? null : JsonConvert.DeserializeObject<List<string>>(typeDataJson[MEDICATION_FIELD] as string)) : new List<string>();
                 if (ids == null)
                     return null;
                 List<UserProduct> ret = new List<UserProduct>();
@@ -360,7 +360,7 @@ namespace SelmeTia.Models.UserDB
         {
             get
             {
-                List<string> ids = typeDataJson == null ? new List<string>() : typeDataJson.ContainsKey(MEDICATION_FIELD) ? JsonConvert.DeserializeObject<List<string>>(typeDataJson[MEDICATION_FIELD] as string) : new List<string>();
+                List<string> ids = typeDataJson == null ? new List<string>() : typeDataJson.ContainsKey(MEDICATION_FIELD) ? ((typeDataJson[MEDICATION_FIELD] as string) == null ? null : JsonConvert.DeserializeObject<List<string>>(typeDataJson[MEDICATION_FIELD] as string)) : new List<string>();
                 if (ids == null)
                     return null;
                 return ids;
