@@ -418,13 +418,13 @@ namespace SelmeTia.Models.UserDB
                 messages.Add(new SuggestedMessage { Message = String.Format(AppResources.HistoryStatsDifficultDayMessage, day), Weight = 200 });
             }
             var minMedicines = GetMinMedicineTaken(7, 0);
-            if (minMedicines.Percentage < adherence * 0.8)
+            if (minMedicines != null && minMedicines.Percentage < adherence * 0.8)
             {
                 messages.Add(new SuggestedMessage { Message = String.Format(AppResources.HistoryStatsDifficultMedicineMessage, minMedicines.Name), Weight = 100 });
             }
 
             var minMoment = GetMinIntakeTaken(7, 0);
-            if (minMoment.Percentage < adherence * 0.8 && minMoment.IntakeId != null)
+            if (minMoment != null && minMoment.Percentage < adherence * 0.8 && minMoment.IntakeId != null)
             {
                 messages.Add(new SuggestedMessage { Message = String.Format(AppResources.HistoryStatsDifficultMomentMessage, minMoment.Intake.Name), Weight = 150 });
             }
@@ -478,7 +478,7 @@ namespace SelmeTia.Models.UserDB
             {
                 messages.Add(new SuggestedMessage { Message = AppResources.HistoryStatsWayMoreTakenInMessage, Weight = 300 });
             }
-            if (newAdherence < adherence * 1.15)
+            if (newAdherence > adherence * 1.15)
             {
                 messages.Add(new SuggestedMessage { Message = AppResources.HistoryStatMoreAccuratelyTakenInMessage, Weight = 100 });
             }
@@ -487,11 +487,11 @@ namespace SelmeTia.Models.UserDB
             var newAverage = AverageIntakeDelay(3, 0);
             if (newAverage > avg * 1.15)
             {
-                messages.Add(new SuggestedMessage { Message = AppResources.HistoryStatMoreAccuratelyTakenInMessage, Weight = 200 });
+                messages.Add(new SuggestedMessage { Message = AppResources.HistoryStatLessAccuratelyTakenInMessage, Weight = 200 });
             }
             if (newAverage < avg * 1.15)
             {
-                messages.Add(new SuggestedMessage { Message = AppResources.HistoryStatLessAccuratelyTakenInMessage, Weight = 100 });
+                messages.Add(new SuggestedMessage { Message = AppResources.HistoryStatMoreAccuratelyTakenInMessage, Weight = 100 });
             }
 
             if (adherence < 0.5 && newAdherence > 0.7)
