@@ -251,7 +251,7 @@ namespace SelmeTia.ViewModels.Profile.Account
                 LocalKeyValueStore.SetProfilePictureUri(t.Result);
                 AnalyticsLogger.Log("profile_picture_added");
                 DataSource?.UpdateViewItem(this.CreateAccountHeader());
-            });
+            }, SynchronizationContext.Current != null ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Current);
         }
 
         private void RemovePhoto()
