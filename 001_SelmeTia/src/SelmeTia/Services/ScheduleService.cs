@@ -231,7 +231,7 @@ namespace SelmeTia.Services
 
         public IntakeHistoryMoment GetFirstMomentAfter(DateTime referenceDate)
         {
-            for (var date = (Date)referenceDate; date < LastDate; date = date.AddDays(1))
+            for (var date = (Date)referenceDate; date <= LastDate; date = date.AddDays(1))
             {
                 var day = GetScheduleDay(date);
                 if (day != null)
