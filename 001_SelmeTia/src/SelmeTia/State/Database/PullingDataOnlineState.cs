@@ -30,8 +30,8 @@ namespace SelmeTia.State.Database
             }, TaskContinuationOptions.OnlyOnRanToCompletion);
             syncTablesTask.ContinueWith((t) =>
             {
-                PullingCompletedSource.SetResult(false);
-            }, TaskContinuationOptions.OnlyOnFaulted);
+                PullingCompletedSource.TrySetResult(false);
+            }, TaskContinuationOptions.NotOnRanToCompletion);
         }
 
         public override void DisconnectDatabase()
