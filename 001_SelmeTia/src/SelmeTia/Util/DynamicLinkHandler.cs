@@ -70,6 +70,8 @@ namespace SelmeTia.Util
 
 		private static async void HandlePrefill(JToken prefill, JToken prefillObjects) //If prefill is null it will not break the code
 		{
+			try
+			{
 			if (prefill?["pharmacy_guid"] != null)
 			{
 				Pharmacy pharmacy = null;
@@ -107,6 +109,11 @@ namespace SelmeTia.Util
 				{
 					HandlePrefillCard(card);
 				}
+			}
+			}
+			catch (Exception ex)
+			{
+				Logger.Log(ex);
 			}
 		}
 
