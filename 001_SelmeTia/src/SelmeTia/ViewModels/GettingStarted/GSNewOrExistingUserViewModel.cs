@@ -58,7 +58,11 @@ namespace SelmeTia.ViewModels.GettingStarted
                     () =>
                     {
                         Router.OpenPath(Util.PathOptions.AccountLogin)
-                                .ContinueWith(t => CompletionSource?.TrySetResult(t.Result));
+                                .ContinueWith(t =>
+                                {
+                                    if (t.Status == TaskStatus.RanToCompletion)
+                                        CompletionSource?.TrySetResult(t.Result);
+                                });
                     })),
             };
             
