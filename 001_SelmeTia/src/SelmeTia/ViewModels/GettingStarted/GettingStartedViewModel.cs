@@ -116,7 +116,7 @@ namespace SelmeTia.ViewModels.GettingStarted
                         AnalyticsLogger.LogButtonTap("register");
 
                         Router.OpenPath(PathOptions.AccountRegister)
-                            .ContinueOnSameThread(t => { if (t.IsCompleted) CompletionSource.TrySetResult(t.Result); })
+                            .ContinueOnSameThread(t => { if (t.Status == TaskStatus.RanToCompletion) CompletionSource.TrySetResult(t.Result); })
                         ;
                     })),
                 new ViewItem(ViewTypes.ButtonFlatInverted, 
