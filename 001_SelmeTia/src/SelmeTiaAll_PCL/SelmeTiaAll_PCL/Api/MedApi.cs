@@ -792,7 +792,7 @@ namespace SelmeTia.Api
         public static JObject GetPayloadFromAccessToken()
         {
             string[] parts = CurrentApiUser.UserAccessToken.Token.Split('.');
-            string s = parts[1];
+            string s = parts[1].Replace('-', '+').Replace('_', '/');
             while (s.Length % 4 != 0)
                 s += "=";
             return JObject.Parse(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(s)));
@@ -853,7 +853,7 @@ namespace SelmeTia.Api
                 OauthTokenInfo tokenInfo = new OauthTokenInfo(user.AccessToken, user.ExpiresIn);
                 string accessToken = user.AccessToken;
                 string[] parts = accessToken.Split('.');
-                string s = parts[1];
+                string s = parts[1].Replace('-', '+').Replace('_', '/');
                 while (s.Length % 4 != 0)
                     s += "=";
                 var data = Convert.FromBase64String(s);
