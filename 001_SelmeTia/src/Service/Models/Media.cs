@@ -55,7 +55,7 @@ namespace SelmeTia.Models.MedicineDB
 
         public bool HasEqualLabels(Media otherMedia)
         {
-            return Label.ToLower().Equals(otherMedia.Label.ToLower()) && SubLabel.ToLower().Equals(otherMedia.SubLabel.ToLower());
+            return string.Equals(Label?.ToLower(), otherMedia.Label?.ToLower()) && string.Equals(SubLabel?.ToLower(), otherMedia.SubLabel?.ToLower());
 
         }
     }
