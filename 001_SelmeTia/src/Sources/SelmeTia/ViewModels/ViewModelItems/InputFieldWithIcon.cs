@@ -10,7 +10,7 @@ namespace SelmeTia.ViewModels.ViewModelItems
             : base(emptyText, initialText, inputFieldType, placeholder, errorText, updatedCallback, null, maxDigits)
         {
             Icon = icon;
-            TextStyle = style;
+            if (style != null) TextStyle = style;
         }
     }
 }
