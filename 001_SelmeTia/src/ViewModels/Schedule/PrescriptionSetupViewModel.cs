@@ -162,6 +162,7 @@ namespace SelmeTia.ViewModels.Schedule
 
             StartStopSection.Hidden = !enabled;
             StartStopUpdated?.Invoke();
+            Edited = true;
             SummaryUpdated?.Invoke();
             Listeners.NotifiyListeners(l =>
             {
