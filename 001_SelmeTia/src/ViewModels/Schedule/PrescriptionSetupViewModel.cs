@@ -439,7 +439,7 @@ namespace SelmeTia.ViewModels.Schedule
 
         public async Task Delete()
         {
-            await Task.Run(() => { _prescriptionSetupService.Delete(); });
+            await Task.Run(() => _prescriptionSetupService.Delete());
         }
     }
 }

@@ -43,6 +43,7 @@ namespace SelmeTia.Services
             {
                 case ConstructorType.UserProduct:
                     _userProductId = id;
+                    _prescriptionId = null;
                     break;
                 case ConstructorType.Prescription:
                     _prescriptionId = id;
@@ -176,11 +177,12 @@ namespace SelmeTia.Services
         }
 
         /// <inheritdoc />
-        public void Delete()
+        public async Task Delete()
         {
             _prescription.DeleteWithChildren();
             IntakeHistoryController.InvalidateFutureHistory();
-            IntakeHistoryController.UpdateHistory();
+            await IntakeHistoryController.UpdateHistory();
+            NotificationController.Reschedule(ScheduleType.Medicines, AlarmScheduleReason.IntakesChanged);
         }
 
         /// <inheritdoc />
@@ -559,6 +561,7 @@ namespace SelmeTia.Services
 
         private void CalculateFrequencyInfo()
         {
+            StopWeekCycles.Clear();
             _selectedDays = new bool[7];
             _selectedDays[StartDate.DayOfWeek().ToIntWithMondayAs0()] = true;
 
