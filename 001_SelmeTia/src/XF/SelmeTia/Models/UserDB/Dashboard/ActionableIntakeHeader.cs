@@ -101,8 +101,8 @@ namespace SelmeTia.Models.UserDB.Dashboard
 
             CurrentTakenState = new TakenState { TakenCount = numTaken, NotTakenCount = numNotTaken, TotalTakenStates = totalMedicine };
 
-            var all = numTaken >= totalMedicine;
-            var none = numNotTaken >= totalMedicine;
+            var all = totalMedicine > 0 && numTaken >= totalMedicine;
+            var none = totalMedicine > 0 && numNotTaken >= totalMedicine;
             var some = numTaken > 0;
 
             State = all ? DashboardResources.AllTakenCaps : none ? DashboardResources.NoneTakenCaps : some ? DashboardResources.SomeTakenCaps : DashboardResources.IntakeMomentCaps;
