@@ -273,7 +273,7 @@ namespace SelmeTia.Controllers.Dashboard
                         else
                         {
                             newDayCard = DashboardCardFactory.NewCard(
-                                DashboardCardType.FilledInStatus,
+                                DashboardCardType.AllFilledInStatus,
                                 DashboardResources.FilledInStatusCardNotAllFilledInTitle,
                                 "SelmeTia",
                                 null,
