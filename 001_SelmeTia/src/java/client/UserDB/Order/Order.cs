@@ -122,7 +122,9 @@ namespace SelmeTia.Models.UserDB.Order
 
                 foreach (var orderInfo in statuses)
                 {
-                    var doctorOrder = doctorOrders.FirstOrDefault(o => o.Guid == orderInfo.OrderGuid) ?? new OrderHistoryItem(orderInfo, OrderType.Custom);
+                    var doctorOrder = doctorOrders.FirstOrDefault(o => o.Guid == orderInfo.OrderGuid);
+                    if (doctorOrder == null)
+                        doctorOrders.Add(doctorOrder = new OrderHistoryItem(orderInfo, OrderType.Custom));
                     doctorOrder.LoadChildren(false, false);
                     if (orderInfo.UserInfo != null)
                         doctorOrder.CopyFrom(orderInfo.UserInfo);
@@ -160,7 +162,7 @@ namespace SelmeTia.Models.UserDB.Order
 
                         if (orderProduct.UserProductGuid != null)
                             userProduct = SynchedBase<UserDB.UserProduct, UserDB.UserProductTable, UserDB.UserProductTable.Child>.Get(orderProduct.UserProductGuid);
-                        if (userProduct == null)
+                        if (userProduct == null && orderProduct.ProductGuid != null)
                             userProduct = SynchedBase<UserDB.UserProduct, UserDB.UserProductTable, UserDB.UserProductTable.Child>.FirstOrDefault(u => u.productGuid == orderProduct.ProductGuid);
 
                         MedicineDB.Product medProd = null;
