@@ -293,6 +293,7 @@ namespace SelmeTia.Models.UserDB.PersonalInfo
                 if (string.IsNullOrEmpty(serializedGeneratedNotifications))
                 {
                     this.GeneratedNotifications = new List<Notification>();
+                    serializedGeneratedNotifications = KeyValueStore.SerializedGeneratedNotifications;
                 }
 
                 return JsonConvert.DeserializeObject<List<Notification>>(serializedGeneratedNotifications);
@@ -328,6 +329,7 @@ namespace SelmeTia.Models.UserDB.PersonalInfo
             set
             {
                 KeyValueStore.SerializedAllGeneratedNotifications = JsonConvert.SerializeObject(value);
+                this._allGeneratedNotifications = null;
             }
         }
 
@@ -395,7 +397,7 @@ namespace SelmeTia.Models.UserDB.PersonalInfo
                     SelmeTia.Models.UserDB.KeyValueStore.SerializedAllGeneratedNotifications = serialized;
 
                     return serialized;
-                });
+                }).Wait();
                 timer.Restart();
                 
                 this._allGeneratedNotifications = null;
