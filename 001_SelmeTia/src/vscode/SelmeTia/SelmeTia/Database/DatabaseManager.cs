@@ -139,6 +139,11 @@ namespace SelmeTia.Database {
             SynchedBase<ContentModule, ContentModuleTable, ContentModuleTable.Child>.DeleteAll();
 
             SynchedBase<Models.UserDB.FeelingScore.FeelingScoreType, Models.UserDB.FeelingScore.FeelingScoreTypeTable, Models.UserDB.FeelingScore.FeelingScoreTypeTable.Child>.DeleteAll();
+            SynchedBase<Models.UserDB.FeelingScore.FeelingScoreEntry, Models.UserDB.FeelingScore.FeelingScoreEntryTable, Models.UserDB.FeelingScore.FeelingScoreEntryTable.Child>.DeleteAll();
+
+            SynchedBase<Models.UserDB.Schedule.Prescription, Models.UserDB.Schedule.PrescriptionTable, Models.UserDB.Schedule.PrescriptionTable.Child>.DeleteAll();
+            SynchedBase<Models.UserDB.Schedule.Moment, Models.UserDB.Schedule.MomentTable, Models.UserDB.Schedule.MomentTable.Child>.DeleteAll();
+            SynchedBase<Models.UserDB.Schedule.MomentDoses, Models.UserDB.Schedule.MomentDosesTable, Models.UserDB.Schedule.MomentDosesTable.Child>.DeleteAll();
         }
 
         public static void SetJournalMode(SQLiteConnection conn) {
