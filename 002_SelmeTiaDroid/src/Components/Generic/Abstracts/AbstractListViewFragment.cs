@@ -40,6 +40,7 @@ namespace SelmeTia.Droid.Components.Generic.Abstracts
             int maxLevel = 3;
             int currentLevel = 0;
             var view = await GetView(identifier);
+            if (view == null) return;
 
             var drawable = view.Background;
             var parent = view;
