@@ -59,8 +59,8 @@ namespace SelmeTia.Droid.Components.Generic.Abstracts
             var index = rvAdapter.GetIndexFromId(identifier);
             var layoutManager = ((LinearLayoutManager)rvMenu.GetLayoutManager());
 
-            if (layoutManager.FindFirstVisibleItemPosition() >= index ||
-               layoutManager.FindLastVisibleItemPosition() <= index)
+            if (layoutManager.FindFirstVisibleItemPosition() > index ||
+               layoutManager.FindLastVisibleItemPosition() < index)
             {
                 TaskCompletionSource<bool> completionSource = new TaskCompletionSource<bool>();
                 var scroller = new SlowScroller(Context)
