@@ -29,6 +29,7 @@ namespace SelmeTia.Droid.Components.Generic.Activities
             InitToolBar();
 
             var fragment = SupportFragmentManager.FindFragmentById(Resource.Id.containView);
+            if (fragment != null) return;
             fragment = new PrivacyFragment();
 
             // add fragment to the activity
