@@ -73,9 +73,12 @@ namespace SelmeTia.Droid.Components.Generic.Activities
             SupportActionBar.SetHomeButtonEnabled(true);
             SupportActionBar.Title = Intent.GetStringExtra(MEDIA_LABEL);
 
-            FragmentTransaction transaction = SupportFragmentManager.BeginTransaction();
-            transaction.Add(Resource.Id.containView, fragment);
-            transaction.CommitAllowingStateLoss();
+            if (bundle == null)
+            {
+                FragmentTransaction transaction = SupportFragmentManager.BeginTransaction();
+                transaction.Add(Resource.Id.containView, fragment);
+                transaction.CommitAllowingStateLoss();
+            }
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)
