@@ -51,6 +51,8 @@ namespace SelmeTia.Droid.Components.Generic.ViewHolders
             if (viewModel.IsInverted)
                 _checkBox.SupportButtonTintList = ContextCompat.GetColorStateList(_checkBox.Context, Resource.Color.contrasting_primary_dark);
 
+            _checkBox.Checked = viewModel.IsChecked;
+
             _checkBoxModel = viewModel;
 
             return View;
