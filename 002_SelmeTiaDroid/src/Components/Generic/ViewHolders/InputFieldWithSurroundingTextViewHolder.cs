@@ -63,14 +63,16 @@ namespace SelmeTia.Droid.Components.Generic.ViewHolders
                         editText.InputType = InputTypes.ClassPhone;
                         break;
                     case InputFieldType.Email:
-                        editText.InputType = InputTypes.TextVariationEmailAddress;
+                        editText.InputType = InputTypes.ClassText | InputTypes.TextVariationEmailAddress;
                         break;
                     case InputFieldType.Password:
                         editText.InputType = InputTypes.ClassText | InputTypes.TextVariationPassword;
                         break;
                     case InputFieldType.Number:
-                    case InputFieldType.Decimal:
                         editText.InputType = InputTypes.ClassNumber;
+                        break;
+                    case InputFieldType.Decimal:
+                        editText.InputType = InputTypes.ClassNumber | InputTypes.NumberFlagDecimal;
                         break;
                     default:
                         editText.InputType = InputTypes.ClassText;
