@@ -166,7 +166,7 @@ namespace SelmeTia.Droid.Components.Medicine
             if (requestCode == ASK_PERMISSION_SCAN)
             {
                 _comesFromPermissionResult = true;
-                if (grantResults[0] != Permission.Granted)
+                if (grantResults.Length == 0 || grantResults[0] != Permission.Granted)
                 {
                     Snackbar.Make(FindViewById(Resource.Id.scanner_view), GetString(Resource.String.PermissionCamera), Snackbar.LengthIndefinite)
                         .SetAction(AppResources.DialogOk, v =>
