@@ -146,6 +146,17 @@ namespace SelmeTia.Droid.Components.Intake.Activities
                         ViewModel.Delete().ContinueWith(t =>
                         {
                             progressBar.Dismiss();
+                            if (t.IsFaulted)
+                            {
+                                var error = t.Exception.InnerExceptions.First();
+                                Logger.Log(error);
+                                CrashReporting.Instance.Report(this, error);
+                                new AlertDialog.Builder(this)
+                                    .SetMessage("Deze inname kon niet worden verwijderd")
+                                    .SetPositiveButton("Oke", (g, h) => { })
+                                    .Show();
+                                return;
+                            }
                             Finish();
                         }, TaskScheduler.FromCurrentSynchronizationContext());
                     })
