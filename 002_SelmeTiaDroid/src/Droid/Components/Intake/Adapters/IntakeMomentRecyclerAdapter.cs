@@ -74,6 +74,10 @@ namespace SelmeTia.Droid.Components.Intake.Adapters
 
         private void onLongClick(object sender, int position)
         {
+            if (position < 0)
+            {
+                return;
+            }
             var intake = _model.ElementAt(position);
             var builder = new AlertDialog.Builder(_context);
             builder.SetTitle(intake.Name);
