@@ -25,7 +25,15 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
         /// </summary>
         public DialogChooseAttackType()
         {
-            this.Dismiss();
+        }
+
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+
+            // Recreated by the system without a callback: close it.
+            if (_callBack == null)
+                DismissAllowingStateLoss();
         }
 
         /// <summary>
@@ -92,7 +100,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
         /// <param name="customType"></param>
         private void Onclick(NEF_Attack_MainType mainType, NEF_Attack_GeneralType generalType, NEF_Attack_PartialType partialType, string customType)
         {
-            _callBack(mainType, partialType, generalType, customType);
+            _callBack?.Invoke(mainType, partialType, generalType, customType);
             Dismiss();
         }
 
