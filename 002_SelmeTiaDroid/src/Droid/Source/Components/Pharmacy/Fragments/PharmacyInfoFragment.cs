@@ -216,12 +216,16 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
                         var imploded = string.Join(", ", servicesNotSeen);
                         Activity.RunOnUiThread(() =>
                         {
+                            if (tvPharmacyServicesNotSeen == null)
+                                return;
                             tvPharmacyServicesNotSeen.Text = String.Format(GetString(Resource.String.There_are_new_services_available), imploded);
                             tvPharmacyServicesNotSeen.Visibility = ViewStates.Visible;
                         });
                     }
                     else Activity.RunOnUiThread(() =>
                     {
+                        if (tvPharmacyServicesNotSeen == null)
+                            return;
                         tvPharmacyServicesNotSeen.Visibility = ViewStates.Gone;
                     });
                 }
