@@ -187,20 +187,20 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
             }
 
             bool b;
-            if (enabledPharmacyServices.TryGetValue("selmetia_repeat", out b) ||
-                enabledPharmacyServices.TryGetValue("email_repeat", out b) ||
-                enabledPharmacyServices.TryGetValue("ezorg_repeat", out b)
+            if ((enabledPharmacyServices.TryGetValue("selmetia_repeat", out b) && b) ||
+                (enabledPharmacyServices.TryGetValue("email_repeat", out b) && b) ||
+                (enabledPharmacyServices.TryGetValue("ezorg_repeat", out b) && b)
             )
             {
                 options.Add(_ownInputOrder);
             }
 
-            if (enabledPharmacyServices.TryGetValue("linscriptum", out b))
+            if (enabledPharmacyServices.TryGetValue("linscriptum", out b) && b)
             {
                 options.Add(_linscriptumOrder);
             }
 
-            if (enabledPharmacyServices.TryGetValue("photo_prescription", out b))
+            if (enabledPharmacyServices.TryGetValue("photo_prescription", out b) && b)
             {
                 options.Add(_photoOrder);
             }
