@@ -28,6 +28,17 @@ namespace SelmeTia.Tests
             Assert.Equal(brufen, UserDb<string>(phone, "select productGuid from UserMedicine where Type = 'Product'"));
             phone.Do("back");
             Assert.Contains("txtMedName TextView \"Brufen\"", phone.Do("back"));
+
+            // chosen again: the app asks whether to replace it; cancelled, the search stays and nothing is added
+            phone.Do("tap fabMenu");
+            phone.Do("tap \"Zoeken op naam\"");
+            phone.Do("type searchInput ibu");
+            phone.Do("item list 1");
+            Assert.Contains("== dialog AlertDialog \"Medicijn vervangen\"", phone.Do("tap \"Brufen - Ibuprofen 400 mg tablet\""));
+            screen = phone.Do("tap \"Annuleren\"");
+            Assert.StartsWith("== MediPediaActivity", screen);
+            Assert.DoesNotContain("error:", screen);
+            Assert.Equal(1, UserDb<int>(phone, "select count(*) from UserMedicine"));
         }
 
         [Fact]

@@ -256,7 +256,7 @@ namespace SelmeTia.Droid.Components.Medicine.Medipedia
                 Activity.SetResult(Result.Ok, data);
                 Activity.Finish();
             }
-            else
+            else if (!AddToIntake)
             {
                 var intent = new Intent(this.Context, typeof(MedicationDetailActivity));
                 intent.PutExtra("USERPRODUCT_ID", m.Id);
@@ -281,6 +281,8 @@ namespace SelmeTia.Droid.Components.Medicine.Medipedia
 
 		public void UserProductReplaced(bool success, UserProduct userProduct)
 		{
+		    if (!success)
+		        return;
 		    MyProductsFragment.newProduct = userProduct;
 			Activity.SetResult(Result.Ok);
 
