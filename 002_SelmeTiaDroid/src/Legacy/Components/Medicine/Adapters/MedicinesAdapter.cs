@@ -440,18 +440,25 @@ namespace SelmeTia.Droid.Components.Medicine.Adapters
                     LlDriving.Visibility = ViewStates.Gone;
                     break;
                 case 0:
+                    LlDriving.Visibility = ViewStates.Visible;
                     IvDriving.Visibility = ViewStates.Gone;
                     TxtDriving.SetText(Resource.String.Research_is_still_going_on);
+                    LlDriving.Click -= OnDrivingClick;
                     break;
                 default:
+                    LlDriving.Visibility = ViewStates.Visible;
+                    IvDriving.Visibility = ViewStates.Visible;
                     TxtDriving.SetTextColor(ResourceHelper.GetInstance.GetColor(TxtDriving.Context, Resource.Color.light_blue));
                     TxtDriving.SetText(Resource.String.Not_advisable_to_drive_with_this_drug);
-                    LlDriving.Click += (sender, args) =>
-                    {
-                        LlDriving.Context.StartActivity(WebActivity.NewIntent(LlDriving.Context, "Rijden zonder invloed", "http://rijdenzonderinvloed.nl"));
-                    };
+                    LlDriving.Click -= OnDrivingClick;
+                    LlDriving.Click += OnDrivingClick;
                     break;
             }
+        }
+
+        private void OnDrivingClick(object sender, EventArgs args)
+        {
+            LlDriving.Context.StartActivity(WebActivity.NewIntent(LlDriving.Context, "Rijden zonder invloed", "http://rijdenzonderinvloed.nl"));
         }
 
         public void OnBind(OrderProduct item)
