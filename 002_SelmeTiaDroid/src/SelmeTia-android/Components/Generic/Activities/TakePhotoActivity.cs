@@ -39,7 +39,16 @@ namespace SelmeTia.Droid.Components.Generic.Activities
 
             FindViewById<TextView>(Resource.Id.tv_loadingText).Text = "Foto maken";
 
-            if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.Camera) != Permission.Granted)
+            if (bundle != null)
+            {
+                _currentPhotoPath = bundle.GetString("currentPhotoPath");
+            }
+
+            if (_currentPhotoPath != null)
+            {
+                // Camera was already started, wait for its result
+            }
+            else if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.Camera) != Permission.Granted)
             {
                 RequestCameraPermission();
             }
@@ -47,6 +56,12 @@ namespace SelmeTia.Droid.Components.Generic.Activities
             {
                 StartCameraIntent();
             }
+        }
+
+        protected override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            outState.PutString("currentPhotoPath", _currentPhotoPath);
         }
 
         /// <summary>
