@@ -43,6 +43,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Order
         private readonly string[] DeliveryMethods = new string[] { PharmacyResources.Pharmacy, PharmacyResources.Home, PharmacyResources.RetirementHome };
 
         private const string KEY_EMAIL_COPY = "allow_email";
+        private const string KEY_FRAGMENT_TYPE = "fragment_type";
         private bool _AllowEmailCopy;
 
         private NawFragmentType _fragmentType;
@@ -60,6 +61,9 @@ namespace SelmeTia.Droid.Components.Pharmacy.Order
             base.OnCreate(savedInstanceState);
 
             _AllowEmailCopy = Arguments.GetBoolean(KEY_EMAIL_COPY, true);
+
+            if (Arguments.ContainsKey(KEY_FRAGMENT_TYPE))
+                _fragmentType = (NawFragmentType)Arguments.GetInt(KEY_FRAGMENT_TYPE);
         }
 
         #region Customizable behaviour based upon fragment type
@@ -88,6 +92,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Order
         {
             NawFragment instance = new NawFragment(originActivity, pharmacy, fragmentType) { Arguments = new Bundle() };
             instance.Arguments.PutBoolean(KEY_EMAIL_COPY, allowEmailCopy);
+            instance.Arguments.PutInt(KEY_FRAGMENT_TYPE, (int)fragmentType);
             return instance;
         }
 
