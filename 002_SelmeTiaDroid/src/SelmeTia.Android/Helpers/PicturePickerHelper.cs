@@ -316,6 +316,18 @@ namespace SelmeTia.Droid.Helpers
             ActivityCompat.RequestPermissions(_activity, permissions, action);
         }
 
+        private static bool IsDenied(string[] permissions, Permission[] grantResults, string permission)
+        {
+            for (int i = 0; i < permissions.Length && i < grantResults.Length; i++)
+            {
+                if (permissions[i] == permission && grantResults[i] != Permission.Granted)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         public void HandlePermissionResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
             bool AllPermissionsGranted = true;
@@ -336,16 +348,16 @@ namespace SelmeTia.Droid.Helpers
                     }
                     else
                     {
-                        if (grantResults[0] != Permission.Granted && grantResults[1] != Permission.Granted)
+                        if (IsDenied(permissions, grantResults, permissionCamera) && (IsDenied(permissions, grantResults, permissionRead) || IsDenied(permissions, grantResults, permissionWrite)))
                         {
                             Snackbar.Make(_view, _activity.GetString(Resource.String.permission_camera_read_write_not_granted), Snackbar.LengthShort).Show();
                         }
-                        if (grantResults[0] != Permission.Granted)
+                        if (IsDenied(permissions, grantResults, permissionCamera))
                         {
                             Snackbar.Make(_view, _activity.GetString(Resource.String.permission_camera_not_granted), Snackbar.LengthShort).Show();
 
                         }
-                        if (grantResults[1] != Permission.Granted)
+                        if (IsDenied(permissions, grantResults, permissionRead) || IsDenied(permissions, grantResults, permissionWrite))
                         {
                             Snackbar.Make(_view, _activity.GetString(Resource.String.permission_read_write_not_granted), Snackbar.LengthShort).Show();
                         }
@@ -379,7 +391,7 @@ namespace SelmeTia.Droid.Helpers
 
             MemoryStream ms = new MemoryStream();
             bm.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, compressionFactor, ms);
-            while (MemoryStreamToBase64(ms).Count() > BASE64_REP_JPG_CAP)
+            while (compressionFactor > 0 && MemoryStreamToBase64(ms).Count() > BASE64_REP_JPG_CAP)
             {
                 compressionFactor--;
                 ms = new MemoryStream();
