@@ -49,7 +49,7 @@ namespace SelmeTia.Droid.BroadcastReceivers
 
 				Intent closeIntent = new Intent(Intent.ActionCloseSystemDialogs);
 				SendBroadcast(closeIntent);
-			});
+			}).Wait();
 		}
 	}
 
