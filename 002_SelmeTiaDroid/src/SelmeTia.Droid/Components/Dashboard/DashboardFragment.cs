@@ -382,6 +382,7 @@ namespace SelmeTia.Droid.Components.Dashboard
         {
             if (!IsDatabaseConnected)
             {
+                _messageGuid = messageGuid;
                 if (Context is Components.Generic.Activities.BaseActivity activity)
                 {
                     activity.DatabaseConnectionChanged += ScrollToMessage;
