@@ -252,7 +252,7 @@ namespace SelmeTia.Droid.Components.Generic.Abstracts
 
         public void OpenMaps(string query, MapsRequest request = MapsRequest.Standard)
         {
-            string mapsUri = "https: //maps.google.com/?" +
+            string mapsUri = "https://maps.google.com/?" +
                              System.Web.HttpUtility.UrlEncode(MapsRequestExtensions.QueryParameter(request)) + "=" + query;
             OpenUri(mapsUri);
         }
@@ -278,6 +278,11 @@ namespace SelmeTia.Droid.Components.Generic.Abstracts
                 if (resultCode == (int)Result.Ok && data != null && data.HasExtra(KeyResultData))
                 {
                     _taskCompletionSource?.TrySetResult(data.GetStringExtra(KeyResultData));
+                    _taskCompletionSource = null;
+                }
+                else
+                {
+                    _taskCompletionSource?.TrySetCanceled();
                     _taskCompletionSource = null;
                 }
             }
