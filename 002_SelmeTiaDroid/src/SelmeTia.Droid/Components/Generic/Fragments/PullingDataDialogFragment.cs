@@ -77,7 +77,7 @@ namespace SelmeTia.Droid.Components.Generic.Fragments
                   .SetTitle("Er is iets mis gegaan")
                   .SetMessage(string.Format("Tijdens het synchroniseren lijkt er iets mis gegaan te zijn in {0} van de stappen.\nWilt u het opnieuw proberen?", failedTables.Count))
                   .SetPositiveButton("Opnieuw proberen", (senderAlert, args) => { tcs.TrySetResult(true); })
-                  .SetNeutralButton("Contact opnemen", (EventHandler<DialogClickEventArgs>)null)
+                  .SetNeutralButton("Contact opnemen", (senderAlert, args) => { tcs.TrySetResult(false); })
                   .SetCancelable(false)
                   .Create().Show();
             });
