@@ -903,7 +903,7 @@ namespace Android.Support.Design.Internal
     }
 
     // One item of the bottom navigation bar (its title as text; a tap selects it).
-    internal sealed partial class BottomNavigationItemView : FrameLayout
+    public sealed partial class BottomNavigationItemView : FrameLayout
     {
         readonly AndroidStandIn.MenuItemImpl item;
         readonly TextView label;
@@ -921,6 +921,17 @@ namespace Android.Support.Design.Internal
         public int ItemId => item?.ItemId ?? 0;
 
         public bool Checked => item != null && item.IsChecked;
+
+        public AndroidStandIn.MenuItemImpl ItemData => item;
+
+        // The shifting animation and the checked look are not shown; the checked state is the menu item's.
+        public void SetShiftingMode(bool enabled)
+        {
+        }
+
+        public void SetChecked(bool isChecked)
+        {
+        }
 
         internal void Refresh()
         {

@@ -28,6 +28,18 @@ namespace SelmeTia.Droid.Components.Generic.Interface
                 shiftingMode.Accessible = false;
                 shiftingMode.Dispose();
 
+                for (int i = 0; i < menuView.ChildCount; i++)
+                {
+                    var item = menuView.GetChildAt(i) as BottomNavigationItemView;
+                    if (item == null)
+                    {
+                        continue;
+                    }
+
+                    item.SetShiftingMode(enableItemShiftMode);
+                    item.SetChecked(item.ItemData.IsChecked);
+                }
+
                 menuView.UpdateMenuView();
 
             }
