@@ -133,7 +133,7 @@ namespace SelmeTia.Droid.Components.Generic.ViewHolders
                         editText.InputType = InputTypes.ClassPhone;
                         break;
                     case InputFieldType.Email:
-                        editText.InputType = InputTypes.TextVariationEmailAddress;
+                        editText.InputType = InputTypes.ClassText | InputTypes.TextVariationEmailAddress;
                         break;
 
                     case InputFieldType.Password:
