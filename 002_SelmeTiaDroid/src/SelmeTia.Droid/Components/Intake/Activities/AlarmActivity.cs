@@ -71,6 +71,9 @@ namespace SelmeTia.Droid.Components.Intake.Activities
         {
             base.OnNewIntent(intent);
             Intent = intent;
+            _alarmStopped = false;
+            _detailsShown = false;
+            FindViewById(Resource.Id.llAlarm).Visibility = ViewStates.Visible;
             ShowReminder();
         }
 
