@@ -58,6 +58,7 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
             {
                 if (IntakeHistoryController.IsUpdatingHistory || !((Activity as AlarmActivity)?.HasLoadedHistory ?? true))
                 {
+                    IntakeHistoryController.UpdatedHistory -= HistoryUpdated;
                     IntakeHistoryController.UpdatedHistory += HistoryUpdated;
                     pbTakeMedication = new ProgressDialog(Context);
                     pbTakeMedication.SetMessage("Inname wordt geregistreerd");
@@ -90,6 +91,8 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
         public override void OnDestroy()
         {
             handler.RemoveCallbacksAndMessages(null);
+            IntakeHistoryController.UpdatedHistory -= HistoryUpdated;
+            pbTakeMedication?.Dismiss();
 
             base.OnDestroy();
         }
