@@ -22,10 +22,13 @@ namespace SelmeTia.Droid.Components.MedicalFile.Activities
             SetContentView(Resource.Layout.activity_lab_measurement_input);
             InitToolBar();
             fragment = FragmentManager.FindFragmentById(Resource.Id.measurementInstance_fragment);
-            fragment = new LabMeasurementInputFragment();
-            FragmentTransaction ft = FragmentManager.BeginTransaction();
-            ft.Add(Resource.Id.measurementInstance_fragment, fragment);
-            ft.CommitAllowingStateLoss();
+            if (fragment == null)
+            {
+                fragment = new LabMeasurementInputFragment();
+                FragmentTransaction ft = FragmentManager.BeginTransaction();
+                ft.Add(Resource.Id.measurementInstance_fragment, fragment);
+                ft.CommitAllowingStateLoss();
+            }
         }
 
         private void InitToolBar()
