@@ -25,6 +25,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Activities
             SetContentView(Resource.Layout.activity_lab_measurement_input);
             InitToolBar();
             var f = FragmentManager.FindFragmentById(Resource.Id.measurementInstance_fragment);
+            if (f != null) return;
             f = new LabMeasurementInstanceInputFragment();
             FragmentTransaction ft = FragmentManager.BeginTransaction();
             ft.Add(Resource.Id.measurementInstance_fragment, f);
