@@ -18,7 +18,15 @@ namespace SelmeTia.Droid.Components.MedicalFile.Dialogs
 
       public AllergyInputDialog()
       {
-         this.Dismiss();
+         this.callbackData = new Dictionary<string, object>();
+      }
+
+      public override void OnCreate(Bundle savedInstanceState)
+      {
+         base.OnCreate(savedInstanceState);
+
+         if (this.callback == null)
+            this.Dismiss();
       }
 
       public AllergyInputDialog(Action<Dictionary<string, object>> action, Dictionary<string, object> dictionary = null)
