@@ -49,7 +49,13 @@ namespace SelmeTia.Droid.Components.MedicalFile.Dialogs
 
       public HandlerNEFAttackDialog()
       {
-         Dismiss();
+      }
+
+      public override void OnCreate(Bundle savedInstanceState)
+      {
+         base.OnCreate(savedInstanceState);
+         if (ReturnAttackToFragment == null)
+            DismissAllowingStateLoss();
       }
 
       public HandlerNEFAttackDialog(AddAttack fragmentCallback, DeleteAttack deleteCallback, TimeLineEntryNEF_Attack attack = null)
@@ -127,7 +133,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Dialogs
             isNew = false;
             PopulateFields(attack, isNew);
 
-            builder.SetNeutralButton(Resource.String.dia_journal_remove, (sender, args) => { DeleteAttackInFragment(attack); });
+            builder.SetNeutralButton(Resource.String.dia_journal_remove, (sender, args) => { DeleteAttackInFragment?.Invoke(attack); });
          }
          else
          {
@@ -163,7 +169,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Dialogs
 
             attack.Save();
 
-            ReturnAttackToFragment(attack, isNew);
+            ReturnAttackToFragment?.Invoke(attack, isNew);
          });
 
          builder.SetNegativeButton(Resource.String.dia_cancel, delegate {
