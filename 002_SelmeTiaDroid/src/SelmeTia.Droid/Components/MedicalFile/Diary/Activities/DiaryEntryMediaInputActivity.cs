@@ -44,6 +44,10 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Activities
             InitToolBar();
 
             fragment = FragmentManager.FindFragmentById(Resource.Id.container);
+            if (fragment != null)
+            {
+                return;
+            }
             if (mediaType == DIARY_MEDIA_IMAGES)
             {
                 fragment = new DiaryEntryImagesInputFragment();
