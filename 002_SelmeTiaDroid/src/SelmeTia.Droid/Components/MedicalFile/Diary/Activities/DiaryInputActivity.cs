@@ -28,6 +28,9 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Activities
             InitToolBar();
             
             string fragmentType = Intent.GetStringExtra(FRAGMENT_TYPE);
+            fragment = FragmentManager.FindFragmentById(Resource.Id.container);
+            if (fragment != null)
+                return;
             fragment = (Fragment) Activator.CreateInstance(Type.GetType(fragmentType));
 
             var transaction = FragmentManager.BeginTransaction();
