@@ -81,7 +81,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Adapters
                     {
                         File imgFile = new File(imageList[position].FileName);
                         Bitmap bitmap = BitmapHelpers.LoadAndResizeBitmap(imgFile.Path, pixelSize, pixelSize);
-                        while (bitmap == null)
+                        if (bitmap == null)
                         {
                             Logger.Log("is null");
                             System.Threading.Thread.Sleep(1000);
