@@ -230,6 +230,10 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
 
             if (!isRequestingPermission)
             {
+                if (sbTimer != null)
+                    sbTimer.Stop();
+                isPlaying = false;
+
                 if (audioPlayer != null)
                 {
                     audioPlayer.Release();
@@ -413,7 +417,16 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
                 elapsedTime = 0;
                 rvTVTimeElapsed.Text = GetString(Resource.String.Empty);
                 rvTVTimeElapsed.Visibility = ViewStates.Invisible;
-                audioRecorder.Stop();
+                try
+                {
+                    audioRecorder.Stop();
+                }
+                catch (Exception ex)
+                {
+                    CrashReporting.Instance.Report(Activity, ex);
+                    DisposeUserRecording();
+                    return;
+                }
                 DisplayUserRecordingDialog();
             }
             else
@@ -530,6 +543,11 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
                 rvSBAudioPlayProgress.SetOnSeekBarChangeListener(this);
 
                 //MediaPlayer wird neu initialisiert
+                if (audioPlayer != null)
+                {
+                    audioPlayer.Release();
+                    audioPlayer.Dispose();
+                }
                 audioPlayer = new MediaPlayer();
                 audioPlayer.SetOnCompletionListener(this);
                 rvIVPlayStopButton.SetImageDrawable(ContextCompat.GetDrawable(Activity, Resource.Drawable.stop));
