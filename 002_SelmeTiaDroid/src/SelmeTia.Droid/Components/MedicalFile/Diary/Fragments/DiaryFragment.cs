@@ -47,6 +47,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
             var view = inflater.Inflate(Resource.Layout.fragment_recycler, container, false);
 
             recyclerView = view.FindViewById<RecyclerView>(Resource.Id.recyclerView);
+            adapter = null;
             recyclerView.SetLayoutManager(new LinearLayoutManager(Context));
             txtEmpty = view.FindViewById<TextView>(Resource.Id.txtEmpty);
             txtEmpty.Text = "U heeft nog niets in uw dagboek geschreven. Voeg een notitie toe met de plusknop.";
