@@ -108,6 +108,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
             base.OnResume();
             isRequestingPermission = false;
 
+            audioPlayer?.Release();
             audioPlayer = new MediaPlayer();
 
             sbTimer = new System.Timers.Timer(1000);
@@ -400,7 +401,8 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
             }
             try
             {
-                new Java.IO.File(entryMedia.FileName);
+                if (!new Java.IO.File(entryMedia.FileName).Exists())
+                    throw new Java.IO.FileNotFoundException();
             }
             catch (Exception e)
             {
@@ -444,6 +446,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
                 rvTVAudioPlayProgress = playingAudioView.FindViewById<TextView>(Resource.Id.media_AudioInputRecyclerPlayProgress);
                 rvSBAudioPlayProgress = playingAudioView.FindViewById<SeekBar>(Resource.Id.media_AudioInputRecyclerSeekBar);
                 rvSBAudioPlayProgress.SetOnSeekBarChangeListener(this);
+                audioPlayer?.Release();
                 audioPlayer = new MediaPlayer();
                 audioPlayer.SetOnCompletionListener(this);
 
