@@ -74,7 +74,11 @@ namespace SelmeTia.Droid.Components.Medicine.Detail
                 if (fragments[i] == null)
                     continue;
 
-                transaction.Add(Resource.Id.llSections, fragments[i], viewModel.Sections[i].SectionType.ToString());
+                var restored = SupportFragmentManager.FindFragmentByTag(viewModel.Sections[i].SectionType.ToString());
+                if (restored != null)
+                    fragments[i] = restored;
+                else
+                    transaction.Add(Resource.Id.llSections, fragments[i], viewModel.Sections[i].SectionType.ToString());
                 SetHiddenChangedAction(viewModel.Sections[i], fragments[i]);
             }
             transaction.CommitNow();
