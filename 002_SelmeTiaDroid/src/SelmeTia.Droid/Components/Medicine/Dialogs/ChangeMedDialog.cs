@@ -58,6 +58,12 @@ namespace SelmeTia.Droid.Components.Medicine.Dialogs
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {
+            if (initialProduct == null)
+            {
+                DismissAllowingStateLoss();
+                return base.OnCreateDialog(savedInstanceState);
+            }
+
             // Use the Builder class for convenient dialog construction
             Android.App.AlertDialog.Builder builder = new Android.App.AlertDialog.Builder(Activity);
             builder.SetTitle(Resource.String.enter_name);
