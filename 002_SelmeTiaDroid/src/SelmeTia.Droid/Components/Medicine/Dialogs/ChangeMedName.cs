@@ -21,7 +21,15 @@ namespace SelmeTia.Droid.Components.Medicine.Dialogs
 
         public TextInputDialog()
         {
-            Dismiss();
+        }
+
+        public override void OnStart()
+        {
+            base.OnStart();
+            if (callback == null)
+            {
+                Dismiss();
+            }
         }
 
         public TextInputDialog(Action<string, Dictionary<string, object>> action, string initial = null, Dictionary<string, Object> dictionary = null)
