@@ -16,7 +16,6 @@ namespace SelmeTia.Droid.Components.More.Modules.NEF
 
         public NEFAttackMergeRequestDialog()
         {
-            Dismiss();
         }
 
         public NEFAttackMergeRequestDialog(MergeExistingEntries fragmentCallback)
@@ -26,6 +25,11 @@ namespace SelmeTia.Droid.Components.More.Modules.NEF
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {
+            if (fragmentCallback == null)
+            {
+                DismissAllowingStateLoss();
+            }
+
             AlertDialog.Builder builder = new AlertDialog.Builder(Activity);
             var view = Activity.LayoutInflater.Inflate(Resource.Layout.nef_attack_merge_request, null);
 
