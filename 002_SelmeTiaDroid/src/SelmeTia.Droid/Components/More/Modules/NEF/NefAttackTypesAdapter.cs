@@ -106,7 +106,7 @@ namespace SelmeTia.Droid.Components.More.Modules.NEF
 
         private void DeleteItem(int position)
         {
-            if (_type != NEF_Attack_MainType.Custom) { return; }
+            if (_type != NEF_Attack_MainType.Custom || position <= 0) { return; }
 
             new Android.App.AlertDialog.Builder(_context)
                 .SetTitle(Resource.String.nef_deleteTitle)
