@@ -107,7 +107,7 @@ namespace SelmeTia.Droid.Components.More.Modules.NEF
             }
 
             if (IsHeader(position)) {
-                if (layoutParams != null) layoutParams.FullSpan = false;
+                if (layoutParams != null) layoutParams.FullSpan = true;
                 OnBindHeaderViewHolder((T)holder, mHeaderLocationMap[position]);
             } else {
                 if (layoutParams != null) layoutParams.FullSpan = false;
