@@ -55,6 +55,11 @@ namespace SelmeTia.Droid.Components.More.MoreMenu
 
             MedApi.Instance().AccountQRLogin(code).ContinueWith(t =>
             {
+                if (IsFinishing || IsDestroyed)
+                {
+                    return;
+                }
+
                 progressDialog.Dismiss();
 
                 if (t.IsFaulted)
