@@ -105,7 +105,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Order
                 CreateFragments();
             }
 
-            for (var i = 0; i < fragments.Length; i++)
+            for (var i = 0; fragments != null && i < fragments.Length; i++)
             {
                 var fragment = fragments[i];
 
@@ -137,7 +137,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Order
 
         private void SendOrder()
         {
-            foreach (var fragment in fragments)
+            foreach (var fragment in fragments ?? new Android.Support.V4.App.Fragment[0])
                 if (fragment is ContactFragment contactFragment)
                     contactFragment.SaveInput();
 
