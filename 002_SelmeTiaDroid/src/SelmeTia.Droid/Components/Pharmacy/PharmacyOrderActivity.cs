@@ -35,11 +35,13 @@ namespace SelmeTia.Droid.Components.Pharmacy
             SupportActionBar.SetHomeButtonEnabled(true);
 
             started = bundle?.GetBoolean("started", false) ?? false;
+            ordersBefore = bundle?.GetInt("ordersBefore", 0) ?? 0;
         }
 
         protected override void OnSaveInstanceState(Bundle outState)
         {
             outState.PutBoolean("started", started);
+            outState.PutInt("ordersBefore", ordersBefore);
             base.OnSaveInstanceState(outState);
         }
 
