@@ -28,12 +28,18 @@ namespace SelmeTia.Droid.Helpers
             _date = date == default(DateTime) ? DateTime.Today : date;
             _listener = listener;
             _onlyPast = onlyPast;
+            var args = new Bundle();
+            args.PutLong("date", _date.Ticks);
+            args.PutBoolean("onlyPast", onlyPast);
+            Arguments = args;
         }
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {
-            var dialog = new DatePickerDialog(_context ?? Activity, this, _date.Year, _date.Month - 1, _date.Day);
-            if (_onlyPast)
+            var date = Arguments != null ? new DateTime(Arguments.GetLong("date", _date.Ticks)) : _date;
+            var onlyPast = _onlyPast || (Arguments != null && Arguments.GetBoolean("onlyPast", false));
+            var dialog = new DatePickerDialog(_context ?? Activity, this, date.Year, date.Month - 1, date.Day);
+            if (onlyPast)
             {
                 dialog.DatePicker.MaxDate = Java.Lang.JavaSystem.CurrentTimeMillis();
             }
@@ -42,7 +48,10 @@ namespace SelmeTia.Droid.Helpers
 
         public void OnDateSet(DatePicker view, int year, int monthOfYear, int dayOfMonth)
         {
-            _listener?.OnDateSet(view, year, monthOfYear, dayOfMonth);
+            var listener = _listener
+                ?? TargetFragment as DatePickerDialog.IOnDateSetListener
+                ?? Activity as DatePickerDialog.IOnDateSetListener;
+            listener?.OnDateSet(view, year, monthOfYear, dayOfMonth);
         }
     }
 }

@@ -90,6 +90,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
                 if (args.HasFocus)
                 {
                     var df = new DatePickerDialogFragment((Context)activity, date, this);
+                    df.SetTargetFragment(this, 0);
                     df.Show(FragmentManager, null);
 
                     valueField.RequestFocus();

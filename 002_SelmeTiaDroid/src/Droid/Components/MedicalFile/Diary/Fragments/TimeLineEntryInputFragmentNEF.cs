@@ -80,6 +80,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
                 if (etDateField.HasFocus)
                 {
                     DatePickerDialogFragment frag = new DatePickerDialogFragment(Activity, dateOfInput, this, true);
+                    frag.SetTargetFragment(this, 0);
                     frag.Show(base.FragmentManager, null);
                 }
             };
@@ -87,6 +88,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
             etDateField.Click += delegate
             {
                 DatePickerDialogFragment frag = new DatePickerDialogFragment(Activity, dateOfInput, this, true);
+                frag.SetTargetFragment(this, 0);
                 frag.Show(base.FragmentManager, null);
             };
 
