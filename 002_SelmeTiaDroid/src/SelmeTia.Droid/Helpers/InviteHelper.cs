@@ -166,7 +166,7 @@ namespace SelmeTia.Droid.Helpers
                 .SetResultCallback<IAppInviteInvitationResult>(GetInviteResult);
         }
 
-        private void GetInviteResult(IAppInviteInvitationResult result)
+        private async void GetInviteResult(IAppInviteInvitationResult result)
         {
             try
             {
@@ -175,6 +175,12 @@ namespace SelmeTia.Droid.Helpers
                     cachedInvitationIntent = result.InvitationIntent;
                     var url = AppInviteReferral.GetDeepLink(cachedInvitationIntent);
                     HandleDeeplink(url);
+
+                    if (googleApiClient != null && googleApiClient.IsConnected)
+                    {
+                        cachedInvitationIntent = null;
+                        await UpdateInvitationStatus(result.InvitationIntent);
+                    }
                 }
             }
             catch (Exception e)
