@@ -99,7 +99,7 @@ namespace SelmeTia.Droid.Components.Generic.Activities
 			ResourceHelper.GetInstance.HideMainFabButton(this, false);
 			if (SupportFragmentManager.FindFragmentById(Resource.Id.content_frame) == null)
 			{
-				Task.Run(() =>
+				new Handler().Post(() =>
 				{
 					StartFirstFragment();
 				});
