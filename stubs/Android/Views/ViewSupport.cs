@@ -533,6 +533,8 @@ namespace Android.Views
             }
         }
 
+        public bool IsPrintingKey => UnicodeChar != 0 && !char.IsControl((char)UnicodeChar);
+
         /// <summary>The key code of a name such as "KEYCODE_DEL".</summary>
         public static Keycode KeyCodeFromString(string symbolicName)
         {

@@ -32,9 +32,10 @@ namespace SelmeTia.Droid
                         // 0|23 => 2, 1, 0
                         if(beforeCursorTextLength == 2 || beforeCursorTextLength == 1)
                         {
-                            if (e.KeyCode != KeyEvent.KeyCodeFromString("KEYCODE_DEL"))
+                            if (e.Action == KeyEventActions.Down && e.IsPrintingKey && e.KeyCode != KeyEvent.KeyCodeFromString("KEYCODE_DEL"))
                             {
                                 _etParent.Text = _etParent.Text.Substring(1, _etParent.Text.Length - 1);
+                                _etParent.SetSelection(beforeCursorTextLength - 1);
                             }
                         }
                     }
