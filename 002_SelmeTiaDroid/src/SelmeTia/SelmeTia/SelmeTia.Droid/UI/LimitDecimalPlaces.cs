@@ -82,7 +82,7 @@ namespace SelmeTia.Droid
                 }
 
                 //the string starts with 0. so do not add 0 after the "."
-                if (dstart == 1 && dend == 1  && source.ToString() == "0")
+                if (dstart == 1 && dend == 1  && source.ToString() == "0" && destString[0] == '0')
                 {
                     return new Java.Lang.String(".");
                 }
