@@ -40,7 +40,6 @@ namespace SelmeTia.Droid
 
         protected override void OnRestoreInstanceState(IParcelable state)
         {
-            base.OnRestoreInstanceState(state);
             if (state == null || !state.GetType().Equals(new SavedState(state).GetType()))
             {
                 base.OnRestoreInstanceState(state);
