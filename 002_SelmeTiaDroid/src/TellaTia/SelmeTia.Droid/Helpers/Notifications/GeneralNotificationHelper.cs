@@ -505,6 +505,10 @@ namespace SelmeTia.Droid.Helpers.Notifications
                 alarmIntent.PutExtra(EXTRA_NOTIFICATION, notstr);
                 alarmIntent.PutExtra(EXTRA_TIME_SCHEDULED, time);
 
+                var guid = Guid.NewGuid().ToString();
+                alarmIntent.PutExtra(EXTRA_ALARM_GUID, guid);
+                newLogGuid?.Invoke(guid);
+
 #pragma warning disable CS0618 // Type or member is obsolete
                 return PendingIntent.GetBroadcast(_context, id, alarmIntent, PendingIntentFlags.UpdateCurrent);
 #pragma warning restore CS0618 // Type or member is obsolete
