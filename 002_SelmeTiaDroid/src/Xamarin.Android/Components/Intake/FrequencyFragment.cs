@@ -100,7 +100,7 @@ namespace SelmeTia.Droid.Components.Intake.PrescriptionFragments
             foreach (var (day, key, resId) in DayKeys)
             {
                 var dayView = view.FindViewById<TextView>(resId);
-                dayViews.Add(day, dayView);
+                dayViews[day] = dayView;
                 dayView.Text = key;
                 dayView.Activated = true;
                 dayView.Click += (sender, args) =>
