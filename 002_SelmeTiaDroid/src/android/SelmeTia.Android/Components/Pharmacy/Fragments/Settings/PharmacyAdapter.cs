@@ -23,6 +23,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Adapters
         {
             public TextView TxtName { get; set; }
             public TextView TxtCity { get; set; }
+            public bool Selected { get; set; }
         }
 
         private Filter filter;
@@ -94,17 +95,19 @@ namespace SelmeTia.Droid.Components.Pharmacy.Adapters
         {
             Android.Views.View row = convertView;
             var item = this[position];
+            bool selected = item != null && item.Name.Contains("SelmeTia");
 
             // Check if convert view is null and if it is set the inflate the default layout in there.
-            if (row == null)
+            if (row == null || ((PharmacyHolder)row.Tag).Selected != selected)
             {
-                row = _activity.LayoutInflater.Inflate(item.Name.Contains("SelmeTia") ? Resource.Layout.pharmacy_dialog_list_item_selected : Resource.Layout.pharmacy_dialog_list_item, null);
+                row = _activity.LayoutInflater.Inflate(selected ? Resource.Layout.pharmacy_dialog_list_item_selected : Resource.Layout.pharmacy_dialog_list_item, null);
 
                 // Create new holder class
                 PharmacyHolder holder = new PharmacyHolder()
                 {
                     TxtName = row.FindViewById<TextView>(Resource.Id.txtPharmacyName),
                     TxtCity = row.FindViewById<TextView>(Resource.Id.txtPharmacyCity),
+                    Selected = selected,
                 };
 
                 // Store the holder
@@ -133,6 +136,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Adapters
         private class SuggestionsFilter : Filter
         {
             PharmacyAdapter a;
+            List<Api.Pharmacy> pendingItems;
 
             public SuggestionsFilter(PharmacyAdapter adapter)
             {
@@ -160,7 +164,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Adapters
                         }
                     }
 
-                    a._filterItems = foundItems;
+                    pendingItems = foundItems;
 
                     Logger.Log("resultCount:" + foundItems.Count);
 
@@ -183,6 +187,10 @@ namespace SelmeTia.Droid.Components.Pharmacy.Adapters
 
             protected override void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results)
             {
+                if (pendingItems != null)
+                {
+                    a._filterItems = pendingItems;
+                }
                 a.NotifyDataSetChangedOnUIThread();
             }
         }
