@@ -40,7 +40,8 @@ namespace SelmeTia.Services
             var database = Db;
             if (database == null) return null;
             if (id == null) return null;
-            if (!_cache.ContainsKey(id))
+            var cached = TryGetCached(id);
+            if (cached == null)
                 try
                 {
                     #region Try getting from DB
@@ -72,14 +73,15 @@ namespace SelmeTia.Services
                     #endregion
                 }
 
-            return _cache[id];
+            return cached;
         }
         public async Task<TObject> GetAsync(string id)
         {
             var database = Db;
             if (database == null) return null;
             if (id == null) return null;
-            if (!_cache.ContainsKey(id))
+            var cached = TryGetCached(id);
+            if (cached == null)
                 try
                 {
                     #region Try getting from DB
@@ -107,7 +109,7 @@ namespace SelmeTia.Services
                     #endregion
                 }
 
-            return _cache[id];
+            return cached;
         }
         public List<TObject> GetAll()
         {
@@ -410,7 +412,9 @@ namespace SelmeTia.Services
                                   Table.CreateQuery(), false, cancellationToken);
 
                 // Refresh from cache so that current items with a pending sync will be sent through again
-                var cache = new Dictionary<string, TObject>(_cache); // Create new Dictionary<> because it can be changed while iterating.
+                Dictionary<string, TObject> cache;
+                lock (_addToCacheLock)
+                    cache = new Dictionary<string, TObject>(_cache); // Create new Dictionary<> because it can be changed while iterating.
 
                 await Task.Run(async () =>
                 {
@@ -459,6 +463,12 @@ namespace SelmeTia.Services
         #endregion
 
         #region Saving
+
+        private TObject TryGetCached(string id)
+        {
+            lock (_addToCacheLock)
+                return _cache.TryGetValue(id, out var item) ? item : null;
+        }
 
         private TObject AddToCache(string ID, TObject item)
         {
