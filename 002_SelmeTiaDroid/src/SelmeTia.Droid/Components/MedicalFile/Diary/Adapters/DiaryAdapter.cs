@@ -143,7 +143,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Adapters
             {
                 string medicine = "";
 
-                if (entry.Medication.Count > 0)
+                if (entry.Medication?.Count > 0)
                 {
                     medicine+= "Medicijnen: ";
                     foreach (UserProduct med in entry.Medication)
