@@ -166,6 +166,10 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
 
             if (!isRequestingPermission)
             {
+                if (sbTimer != null)
+                    sbTimer.Stop();
+                isPlaying = false;
+
                 if (audioPlayer != null)
                 {
                     audioPlayer.Release();
@@ -325,7 +329,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
                 {
                     audioRecorder.Stop();
                 }
-                catch (Java.Lang.IllegalStateException e)
+                catch (Java.Lang.RuntimeException e)
                 {
                     CrashReporting.Instance.Report(Activity, e);
                 }
@@ -559,6 +563,8 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
             isRequestingPermission = true;
+            if (grantResults.Length == 0) // the request was interrupted
+                return;
 
             var allPermissionsGranted = true;
             foreach (var t in grantResults)

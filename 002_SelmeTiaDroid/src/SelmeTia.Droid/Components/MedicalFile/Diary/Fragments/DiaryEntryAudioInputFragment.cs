@@ -166,6 +166,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
         {
             base.OnResume();
             isRequestingPermission = false;
+            audioPlayer?.Release();
             audioPlayer = new MediaPlayer();
 
             PopulateRecyclerView();
@@ -494,7 +495,8 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
 
             try
             {
-                var file = new Java.IO.File(mediaObject.FileName);
+                if (!new Java.IO.File(mediaObject.FileName).Exists())
+                    throw new Java.IO.FileNotFoundException();
             }
             catch (Exception ex)
             {
@@ -775,6 +777,9 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
         //Diese Methode prüft die Permissions um Audiodateien/Bilder aufzunehmen bzw. Dateien auszulesen oder abzuspeichern
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
+            if (grantResults.Length == 0) // the request was interrupted
+                return;
+
             switch (requestCode)
             {
                 case ASK_PERMISSION_RECORD_AUDIO: //Als ASK_PERMISSION_RECORD_AUDIO wenn Audioaufnahmen eine Permission erfordert
