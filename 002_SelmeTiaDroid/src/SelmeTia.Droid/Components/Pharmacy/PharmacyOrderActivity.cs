@@ -92,7 +92,7 @@ namespace SelmeTia.Droid.Components.Pharmacy
         {
             var services = PharmacyController.EnabledServices;
             var takesOrders = services != null
-                && (services.ContainsKey("selmetia_repeat") || services.ContainsKey("ezorg_repeat") || services.ContainsKey("email_repeat"));
+                && ((services.ContainsKey("selmetia_repeat") && services["selmetia_repeat"]) || (services.ContainsKey("ezorg_repeat") && services["ezorg_repeat"]) || (services.ContainsKey("email_repeat") && services["email_repeat"]));
 
             if (!takesOrders)
             {

@@ -41,9 +41,9 @@ namespace SelmeTia.Droid.Components.Pharmacy.Order
 
             var intent = new Intent(context, typeof(CustomOrderActivity));
             intent.PutExtra(SHOW_LIST, !orderId.HasValue);
-            intent.PutExtra(HAS_SELMETIA, services.ContainsKey("selmetia_repeat"));
-            intent.PutExtra(HAS_EZORG, services.ContainsKey("ezorg_repeat"));
-            intent.PutExtra(HAS_EMAIL, services.ContainsKey("email_repeat"));
+            intent.PutExtra(HAS_SELMETIA, services.ContainsKey("selmetia_repeat") && services["selmetia_repeat"]);
+            intent.PutExtra(HAS_EZORG, services.ContainsKey("ezorg_repeat") && services["ezorg_repeat"]);
+            intent.PutExtra(HAS_EMAIL, services.ContainsKey("email_repeat") && services["email_repeat"]);
             if (orderId.HasValue)
             {
                 intent.PutExtra(FROM_OLD_ORDER, true);

@@ -142,8 +142,8 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
             }
 
             bool color;
-            if (enabledPharmacyServices.TryGetValue("email_repeat", out color) ||
-                enabledPharmacyServices.TryGetValue("ezorg_repeat", out color)
+            if ((enabledPharmacyServices.TryGetValue("email_repeat", out color) && color) ||
+                (enabledPharmacyServices.TryGetValue("ezorg_repeat", out color) && color)
             )
             {
                 var fab = new FloatingActionButton(Context);
