@@ -18,7 +18,14 @@ namespace SelmeTia.Droid.Components.MedicalFile.Dialogs
 
       public HandlerDialog()
       {
-         this.Dismiss();
+      }
+
+      public override void OnCreate(Bundle savedInstanceState)
+      {
+         base.OnCreate(savedInstanceState);
+
+         if (this.callback == null)
+            this.Dismiss();
       }
 
       public HandlerDialog(Action<Dictionary<string, object>> action, Dictionary<string, object> dictionary = null)
