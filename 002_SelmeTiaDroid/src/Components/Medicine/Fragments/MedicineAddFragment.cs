@@ -304,6 +304,8 @@ namespace SelmeTia.Droid.Components.Medicine.Fragments
 
         public void UserProductReplaced(bool success, UserProduct userProduct)
         {
+            if (!success)
+                return;
             if(allMedicines.Any(medicine => userProduct.Id == medicine.Id))
             {
                 return;
