@@ -162,6 +162,7 @@ namespace SelmeTia.ViewModels.Schedule
 
             StartStopSection.Hidden = !enabled;
             StartStopUpdated?.Invoke();
+            Edited = true;
             SummaryUpdated?.Invoke();
             Listeners.NotifiyListeners(l =>
             {
@@ -438,7 +439,7 @@ namespace SelmeTia.ViewModels.Schedule
 
         public async Task Delete()
         {
-            await Task.Run(() => { _prescriptionSetupService.Delete(); });
+            await Task.Run(() => _prescriptionSetupService.Delete());
         }
     }
 }

@@ -35,11 +35,13 @@ namespace SelmeTia.Droid.Components.Pharmacy
             SupportActionBar.SetHomeButtonEnabled(true);
 
             started = bundle?.GetBoolean("started", false) ?? false;
+            ordersBefore = bundle?.GetInt("ordersBefore", 0) ?? 0;
         }
 
         protected override void OnSaveInstanceState(Bundle outState)
         {
             outState.PutBoolean("started", started);
+            outState.PutInt("ordersBefore", ordersBefore);
             base.OnSaveInstanceState(outState);
         }
 
@@ -90,7 +92,7 @@ namespace SelmeTia.Droid.Components.Pharmacy
         {
             var services = PharmacyController.EnabledServices;
             var takesOrders = services != null
-                && (services.ContainsKey("selmetia_repeat") || services.ContainsKey("ezorg_repeat") || services.ContainsKey("email_repeat"));
+                && ((services.ContainsKey("selmetia_repeat") && services["selmetia_repeat"]) || (services.ContainsKey("ezorg_repeat") && services["ezorg_repeat"]) || (services.ContainsKey("email_repeat") && services["email_repeat"]));
 
             if (!takesOrders)
             {

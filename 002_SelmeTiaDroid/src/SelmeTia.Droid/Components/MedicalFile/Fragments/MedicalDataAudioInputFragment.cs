@@ -108,6 +108,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
             base.OnResume();
             isRequestingPermission = false;
 
+            audioPlayer?.Release();
             audioPlayer = new MediaPlayer();
 
             sbTimer = new System.Timers.Timer(1000);
@@ -165,6 +166,10 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
 
             if (!isRequestingPermission)
             {
+                if (sbTimer != null)
+                    sbTimer.Stop();
+                isPlaying = false;
+
                 if (audioPlayer != null)
                 {
                     audioPlayer.Release();
@@ -324,7 +329,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
                 {
                     audioRecorder.Stop();
                 }
-                catch (Java.Lang.IllegalStateException e)
+                catch (Java.Lang.RuntimeException e)
                 {
                     CrashReporting.Instance.Report(Activity, e);
                 }
@@ -400,7 +405,8 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
             }
             try
             {
-                new Java.IO.File(entryMedia.FileName);
+                if (!new Java.IO.File(entryMedia.FileName).Exists())
+                    throw new Java.IO.FileNotFoundException();
             }
             catch (Exception e)
             {
@@ -444,6 +450,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
                 rvTVAudioPlayProgress = playingAudioView.FindViewById<TextView>(Resource.Id.media_AudioInputRecyclerPlayProgress);
                 rvSBAudioPlayProgress = playingAudioView.FindViewById<SeekBar>(Resource.Id.media_AudioInputRecyclerSeekBar);
                 rvSBAudioPlayProgress.SetOnSeekBarChangeListener(this);
+                audioPlayer?.Release();
                 audioPlayer = new MediaPlayer();
                 audioPlayer.SetOnCompletionListener(this);
 
@@ -556,6 +563,8 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
             isRequestingPermission = true;
+            if (grantResults.Length == 0) // the request was interrupted
+                return;
 
             var allPermissionsGranted = true;
             foreach (var t in grantResults)

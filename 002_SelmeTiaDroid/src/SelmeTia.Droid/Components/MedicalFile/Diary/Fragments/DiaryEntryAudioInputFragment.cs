@@ -166,6 +166,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
         {
             base.OnResume();
             isRequestingPermission = false;
+            audioPlayer?.Release();
             audioPlayer = new MediaPlayer();
 
             PopulateRecyclerView();
@@ -230,6 +231,10 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
 
             if (!isRequestingPermission)
             {
+                if (sbTimer != null)
+                    sbTimer.Stop();
+                isPlaying = false;
+
                 if (audioPlayer != null)
                 {
                     audioPlayer.Release();
@@ -413,7 +418,16 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
                 elapsedTime = 0;
                 rvTVTimeElapsed.Text = GetString(Resource.String.Empty);
                 rvTVTimeElapsed.Visibility = ViewStates.Invisible;
-                audioRecorder.Stop();
+                try
+                {
+                    audioRecorder.Stop();
+                }
+                catch (Exception ex)
+                {
+                    CrashReporting.Instance.Report(Activity, ex);
+                    DisposeUserRecording();
+                    return;
+                }
                 DisplayUserRecordingDialog();
             }
             else
@@ -481,7 +495,8 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
 
             try
             {
-                var file = new Java.IO.File(mediaObject.FileName);
+                if (!new Java.IO.File(mediaObject.FileName).Exists())
+                    throw new Java.IO.FileNotFoundException();
             }
             catch (Exception ex)
             {
@@ -530,6 +545,11 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
                 rvSBAudioPlayProgress.SetOnSeekBarChangeListener(this);
 
                 //MediaPlayer wird neu initialisiert
+                if (audioPlayer != null)
+                {
+                    audioPlayer.Release();
+                    audioPlayer.Dispose();
+                }
                 audioPlayer = new MediaPlayer();
                 audioPlayer.SetOnCompletionListener(this);
                 rvIVPlayStopButton.SetImageDrawable(ContextCompat.GetDrawable(Activity, Resource.Drawable.stop));
@@ -757,6 +777,9 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
         //Diese Methode prüft die Permissions um Audiodateien/Bilder aufzunehmen bzw. Dateien auszulesen oder abzuspeichern
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
         {
+            if (grantResults.Length == 0) // the request was interrupted
+                return;
+
             switch (requestCode)
             {
                 case ASK_PERMISSION_RECORD_AUDIO: //Als ASK_PERMISSION_RECORD_AUDIO wenn Audioaufnahmen eine Permission erfordert
