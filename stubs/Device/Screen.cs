@@ -23,8 +23,7 @@ namespace SelmeTia.Device
             {
                 return dialog.Window.DecorView;
             }
-            Activity top = Host.TopActivity;
-            return top?.Window?.DecorView;
+            return Host.TopActivity?.Window?.DecorView;
         }
 
         /// <summary>The visible views under root in the order the screen prints them.</summary>

@@ -88,7 +88,7 @@ namespace SelmeTia.Tests
             await Container.SetNewUser(login.User, email);
             await WaitFor<DataPulledState>();
             // The pull of the online start (PullingDataOnlineState), which the reload after the login reaches only
-            // when it finds the user's stored e-mail address (see the report of issue 7).
+            // when it finds the user's stored e-mail address.
             await DatabaseManager.SyncTables();
 
             Assert.Equal(userGuid, AccountState.Current.UserGuid);

@@ -78,7 +78,7 @@ namespace Android.Content.Res
             {
                 ScreenWidthDp = (int)(metrics.WidthPixels / metrics.Density);
                 ScreenHeightDp = (int)(metrics.HeightPixels / metrics.Density);
-                DensityDpi = (int)metrics.DensityDpi;
+                DensityDpi = metrics.DensityDpi;
             }
         }
 

@@ -52,7 +52,7 @@ namespace Android.Support.V4.View
     {
         public static MotionEventActions GetActionMasked(MotionEvent e)
         {
-            return (MotionEventActions)((int)e.Action & 0xff);
+            return e.Action & MotionEventActions.Mask;
         }
     }
 

@@ -49,7 +49,7 @@ namespace Android.Support.V4.Widget
         {
             // Start/End (relative) are left/right in a left-to-right layout.
             int absolute = gravity & 0x7;
-            return absolute == 5 ? RightSide : LeftSide;
+            return absolute == RightSide ? RightSide : LeftSide;
         }
 
         // A drawer is the child whose layout gravity is a side; headless the first child is the content, the second the start drawer, a third the end drawer.

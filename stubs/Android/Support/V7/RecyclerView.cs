@@ -561,8 +561,7 @@ namespace Android.Support.V7.Widget
             {
                 return stack.Pop();
             }
-            var h = adapter.CreateViewHolder(this, viewType);
-            return h;
+            return adapter.CreateViewHolder(this, viewType);
         }
 
         // The layout pass: makes the children match the adapter, binding what is new or changed.
