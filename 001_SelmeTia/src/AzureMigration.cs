@@ -239,7 +239,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 					FirstName = info.FirstName,
 					MiddleName = info.MiddleName,
 					LastName = info.LastName,
-					Gender = (Models.Gender)info.Gender,
+					Gender = info.Gender,
 					BirthDate = info.BirthDate,
 					Email = info.Email,
 					Street = info.Street,
@@ -297,7 +297,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 				return new PersonalInfo.PersonalInfoLabResult
 				{
 					PersonalInfoId = personalInfoId,
-					ResultType = (Models.UserDB.PersonalInfo.ResultType)old.ResultType,
+					ResultType = old.ResultType,
 					CustomName = old.CustomName,
 					CustomUnit = old.CustomUnit,
 					_results = old._results
@@ -335,7 +335,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 					ExpirationDate = old.ExpirationDate,
 					StartDate = old.StartDate,
 					EndDate = old.EndDate,
-					Type = (UserProductType)old.Type,
+					Type = old.Type,
 					productGuid = old.productGuid,
 					articleGuid = old.articleGuid
 				};
@@ -356,7 +356,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 				return new IntakeMoment
 				{
 					IntakeId = intakeId,
-					Day = (Models.UserDB.Day)old.Day,
+					Day = old.Day,
 					Hour = old.Hour,
 					Minute = old.Minute
 				};
@@ -434,9 +434,9 @@ namespace SelmeTia.Database.CloudSyncMigration
 				{
 					new SelmeTia.Models.UserDB.FeelingScore.FeelingScoreNotificationOptions
 					{
-						Value = (SelmeTia.Models.UserDB.FeelingScore.FeelingScoreNotificationOption)option.Value,
-						Timing = (SelmeTia.Models.UserDB.FeelingScore.FeelingScoreNotificationOptionTiming)option.Timing,
-						Day = (SelmeTia.Models.UserDB.Day)option.Day
+						Value = option.Value,
+						Timing = option.Timing,
+						Day = option.Day
 					}.Save();
 
 				}
@@ -476,13 +476,13 @@ namespace SelmeTia.Database.CloudSyncMigration
 
 				return new Models.UserDB.TimeLineEntry
 				{
-					Type = (Models.UserDB.TimeLineEntryType)old.Type,
+					Type = old.Type,
 					DateTime = old.DateTime,
 					Feeling = old.Feeling,
 					_tags = old._tags,
 					typeData = old.typeData,
 					PKBGuid = old.PKBGuid,
-					LegacyType = (Models.UserDB.LegacyTimeLineEntryType)old.LegacyType,
+					LegacyType = old.LegacyType,
 					_serializedMediaIds = JsonConvert.SerializeObject(ids)
 				};
 			});
@@ -491,7 +491,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 				return new Models.UserDB.TimeLineEntryMedia
 				{
 					TimeLineEntryId = timeLineEntryIdMapping.ContainsKey(old.TimeLineEntryId) ? timeLineEntryIdMapping[old.TimeLineEntryId] : null,
-					TimeLineEntryMediaType = (Models.UserDB.TimeLineEntryMediaType)old.TimeLineEntryMediaType,
+					TimeLineEntryMediaType = old.TimeLineEntryMediaType,
 					Title = old.Title,
 					FileName = old.FileName,
 					Id = timeLineMediaIdMapping.ContainsKey(old.ID) ? timeLineMediaIdMapping[old.ID] : null
@@ -503,9 +503,9 @@ namespace SelmeTia.Database.CloudSyncMigration
 				return new Models.UserDB.TimeLineEntryNEF_Attack
 				{
 					TimeLineEntryId = timeLineEntryIdMapping.ContainsKey(old.TimeLineEntryId) ? timeLineEntryIdMapping[old.TimeLineEntryId] : null,
-					NEF_Attack_MainType = (Models.UserDB.NEF_Attack_MainType)old.NEF_Attack_MainType,
-					NEF_Attack_PartialType = (Models.UserDB.NEF_Attack_PartialType)old.NEF_Attack_PartialType,
-					NEF_Attack_GeneralType = (Models.UserDB.NEF_Attack_GeneralType)old.NEF_Attack_GeneralType,
+					NEF_Attack_MainType = old.NEF_Attack_MainType,
+					NEF_Attack_PartialType = old.NEF_Attack_PartialType,
+					NEF_Attack_GeneralType = old.NEF_Attack_GeneralType,
 					NEF_Attack_CustomType = old.NEF_Attack_CustomType,
 					NEF_Attack_Intensity = old.NEF_Attack_Intensity,
 					NEF_Attack_TimeMinutes = old.NEF_Attack_TimeMinutes,
@@ -550,7 +550,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 					PhotoBase64 = old.PhotoBase64,
 					PharmacyGuid = old.PharmacyGuid,
 					PharmacyName = old.PharmacyName,
-					TypeOfOrder = (Models.OrderType)old.TypeOfOrder
+					TypeOfOrder = old.TypeOfOrder
 				};
 			});
 
@@ -563,7 +563,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 					Strength = old.Strength,
 					Color = old.Color,
 					Form = old.Form,
-					UnitType = (Models.MedicineDB.ProductUnitType)old.UnitType,
+					UnitType = old.UnitType,
 					productGuid = old.productGuid,
 					articleGuid = old.articleGuid,
 					HistoryId = orderHistoryItemIdMapping.ContainsKey(old.HistoryId) ? orderHistoryItemIdMapping[old.HistoryId] : 0
@@ -703,7 +703,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 
 					newCard.Content.Add(new Models.UserDB.DashboardCardContent
 					{
-						ContentType = (DashboardCardContentType)content.ContentType,
+						ContentType = content.ContentType,
 						Hidden = content.Hidden,
 						Image = content.Image,
 						Medicine = medicine,
@@ -901,7 +901,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 			serializer.ConstructorHandling = serializerSettings.ConstructorHandling;
 			serializer.Context = serializerSettings.Context;
 
-			serializer.ContractResolver = (IContractResolver)DatabaseManager.Client.SerializerSettings.ContractResolver;
+			serializer.ContractResolver = DatabaseManager.Client.SerializerSettings.ContractResolver;
 
 			serializer.Culture = serializerSettings.Culture;
 			serializer.DateFormatHandling = serializerSettings.DateFormatHandling;
@@ -991,7 +991,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 					FirstName = info.FirstName,
 					MiddleName = info.MiddleName,
 					LastName = info.LastName,
-					Gender = (Models.Gender)info.Gender,
+					Gender = info.Gender,
 					BirthDate = info.BirthDate,
 					Email = info.Email,
 					Street = info.Street,
@@ -1050,7 +1050,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 				return new PersonalInfo.PersonalInfoLabResult
 				{
 					PersonalInfoId = personalInfoId,
-					ResultType = (SelmeTia.Models.UserDB.PersonalInfo.ResultType)old.ResultType,
+					ResultType = old.ResultType,
 					CustomName = old.CustomName,
 					CustomUnit = old.CustomUnit,
 					_results = old._results
@@ -1088,7 +1088,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 					ExpirationDate = old.ExpirationDate,
 					StartDate = old.StartDate,
 					EndDate = old.EndDate,
-					Type = (UserProductType)old.Type,
+					Type = old.Type,
 					productGuid = old.productGuid,
 					articleGuid = old.articleGuid
 				};
@@ -1112,7 +1112,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 				return new IntakeMoment
 				{
 					IntakeId = intakeId,
-					Day = (SelmeTia.Models.UserDB.Day)old.Day,
+					Day = old.Day,
 					Hour = old.Hour,
 					Minute = old.Minute
 				};
@@ -1210,13 +1210,13 @@ namespace SelmeTia.Database.CloudSyncMigration
 
 				return new SelmeTia.Models.UserDB.TimeLineEntry
 				{
-					Type = (SelmeTia.Models.UserDB.TimeLineEntryType)old.Type,
+					Type = old.Type,
 					DateTime = old.DateTime,
 					Feeling = old.Feeling,
 					_tags = old._tags,
 					typeData = old.typeData,
 					PKBGuid = old.PKBGuid,
-					LegacyType = (SelmeTia.Models.UserDB.LegacyTimeLineEntryType)old.LegacyType,
+					LegacyType = old.LegacyType,
 					_serializedMediaIds = JsonConvert.SerializeObject(ids)
 				};
 			});
@@ -1225,7 +1225,7 @@ namespace SelmeTia.Database.CloudSyncMigration
 				return new TimeLineEntryMedia
 				{
 					TimeLineEntryId = timeLineEntryIdMapping.ContainsKey(old.TimeLineEntryId) ? timeLineEntryIdMapping[old.TimeLineEntryId] : null,
-					TimeLineEntryMediaType = (TimeLineEntryMediaType)old.TimeLineEntryMediaType,
+					TimeLineEntryMediaType = old.TimeLineEntryMediaType,
 					Title = old.Title,
 					FileName = old.FileName,
 					Id = timeLineEntryIdMapping.ContainsKey(old.ID) ? timeLineEntryIdMapping[old.ID] : null
@@ -1238,9 +1238,9 @@ namespace SelmeTia.Database.CloudSyncMigration
 				return new TimeLineEntryNEF_Attack
 				{
 					TimeLineEntryId = timeLineEntryIdMapping[old.TimeLineEntryId],
-					NEF_Attack_MainType = (NEF_Attack_MainType)old.NEF_Attack_MainType,
-					NEF_Attack_PartialType = (NEF_Attack_PartialType)old.NEF_Attack_PartialType,
-					NEF_Attack_GeneralType = (NEF_Attack_GeneralType)old.NEF_Attack_GeneralType,
+					NEF_Attack_MainType = old.NEF_Attack_MainType,
+					NEF_Attack_PartialType = old.NEF_Attack_PartialType,
+					NEF_Attack_GeneralType = old.NEF_Attack_GeneralType,
 					NEF_Attack_CustomType = old.NEF_Attack_CustomType,
 					NEF_Attack_Intensity = old.NEF_Attack_Intensity,
 					NEF_Attack_TimeMinutes = old.NEF_Attack_TimeMinutes,

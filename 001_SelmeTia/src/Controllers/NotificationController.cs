@@ -471,8 +471,7 @@ namespace SelmeTia.Controllers
                     subNotification.Type = NotificationType.Feeling;
                     subNotification.Repeat = NotificationRepeat.Week;
                     var dateTime = startTime.Date;
-                    var dateTime1 = startTime.AddDays(-dateTime.DayOfWeek.ToIntWithMondayAs0());
-                    dateTime = dateTime1.Date;
+                    dateTime = startTime.AddDays(-dateTime.DayOfWeek.ToIntWithMondayAs0()).Date;
                     var date = dateTime.AddDays((int)option.Day);
                     var todayDate = date.AddHours(18);
                     var time = todayDate > startTime ? todayDate : todayDate.AddDays(7);

@@ -56,7 +56,7 @@ namespace SelmeTia.Services.Account
                     case HttpStatusCode.NotAcceptable:
                         return VerifyEmailResult.AlreadyTaken;
                     default:
-                        if ((HttpStatusCode)429 == t.Result.StatusCode)
+                        if (HttpStatusCode.TooManyRequests == t.Result.StatusCode)
                         {
                             return VerifyEmailResult.TooManyAttempts;
                         }
@@ -220,7 +220,7 @@ namespace SelmeTia.Services.Account
                     {
                         case HttpStatusCode.Created:
                             return PhoneNumberVerificationResult.RequestSent;
-                        case (HttpStatusCode)429:
+                        case HttpStatusCode.TooManyRequests:
                             return PhoneNumberVerificationResult.TooManyAttempts;
                         default:
                             return PhoneNumberVerificationResult.Failed;

@@ -101,9 +101,9 @@ namespace SelmeTia.Util
                     }
                     catch (Exception)
                     {
-                        //create empty line
-                        Paragraph emptyLine = new Paragraph("Fout bij het schrijven van persoonsgegevens in tabel.", errorLineFont);
-                        doc.Add(emptyLine);
+                        //create error line
+                        Paragraph errorLine = new Paragraph("Fout bij het schrijven van persoonsgegevens in tabel.", errorLineFont);
+                        doc.Add(errorLine);
                     }
 
 
@@ -126,9 +126,9 @@ namespace SelmeTia.Util
                     }
                     catch (Exception)
                     {
-                        //create empty line
-                        Paragraph emptyLine = new Paragraph("Fout bij het schrijven van aandoeningen in tabel.", errorLineFont);
-                        doc.Add(emptyLine);
+                        //create error line
+                        Paragraph errorLine = new Paragraph("Fout bij het schrijven van aandoeningen in tabel.", errorLineFont);
+                        doc.Add(errorLine);
                     }
 
                     //create section for practioners
@@ -153,9 +153,9 @@ namespace SelmeTia.Util
                     }
                     catch (Exception)
                     {
-                        //create empty line
-                        Paragraph emptyLine = new Paragraph("Fout bij het schrijven van voorschrijvers in tabel.", errorLineFont);
-                        doc.Add(emptyLine);
+                        //create error line
+                        Paragraph errorLine = new Paragraph("Fout bij het schrijven van voorschrijvers in tabel.", errorLineFont);
+                        doc.Add(errorLine);
                     }
 
                     //create section for allergies
@@ -177,9 +177,9 @@ namespace SelmeTia.Util
                     }
                     catch (Exception)
                     {
-                        //create empty line
-                        Paragraph emptyLine = new Paragraph("Fout bij het schrijven van allergieën in tabel.", errorLineFont);
-                        doc.Add(emptyLine);
+                        //create error line
+                        Paragraph errorLine = new Paragraph("Fout bij het schrijven van allergieën in tabel.", errorLineFont);
+                        doc.Add(errorLine);
                     }
 
                     //create section for personal info lab entries
@@ -208,9 +208,9 @@ namespace SelmeTia.Util
                     }
                     catch (Exception)
                     {
-                        //create empty line
-                        Paragraph emptyLine = new Paragraph("Fout bij schrijven van labwaarden in tabel.", errorLineFont);
-                        doc.Add(emptyLine);
+                        //create error line
+                        Paragraph errorLine = new Paragraph("Fout bij schrijven van labwaarden in tabel.", errorLineFont);
+                        doc.Add(errorLine);
                     }
 
                     //create diary section
@@ -244,9 +244,9 @@ namespace SelmeTia.Util
                     }
                     catch (Exception)
                     {
-                        //create empty line
-                        Paragraph emptyLine = new Paragraph("Fout bij het schrijven van dagboek in tabel.", errorLineFont);
-                        doc.Add(emptyLine);
+                        //create error line
+                        Paragraph errorLine = new Paragraph("Fout bij het schrijven van dagboek in tabel.", errorLineFont);
+                        doc.Add(errorLine);
                     }
 
                     //create section for medical score
@@ -269,9 +269,9 @@ namespace SelmeTia.Util
                     }
                     catch (Exception)
                     {
-                        //create empty line
-                        Paragraph emptyLine = new Paragraph("Fout bij het schrijven van medische klachten in tabel.", errorLineFont);
-                        doc.Add(emptyLine);
+                        //create error line
+                        Paragraph errorLine = new Paragraph("Fout bij het schrijven van medische klachten in tabel.", errorLineFont);
+                        doc.Add(errorLine);
                     }
 
                     //footer section with do-not-share disclaimer

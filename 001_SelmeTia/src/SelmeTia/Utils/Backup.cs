@@ -55,8 +55,7 @@ namespace SelmeTia.Utils
             Encryption.EncryptStream(backupFileStream, memoryStream, hashedKey);
             memoryStream.Position = 0;
             var data = memoryStream.ToArray();
-            var o = Encoding.UTF8.GetString(data, 0, data.Length); //use this to print Backup and check the content
-            Logger.Log(o);
+            Logger.Log(Encoding.UTF8.GetString(data, 0, data.Length)); //use this to print Backup and check the content
             memoryStream.Position = 0;
 
             isEncrypting = false;

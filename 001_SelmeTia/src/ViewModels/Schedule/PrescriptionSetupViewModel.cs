@@ -297,8 +297,7 @@ namespace SelmeTia.ViewModels.Schedule
                 return;
             }
 
-            var displayMoreOptions = !FrequencySection.Content.DisplayMoreOptions;
-            FrequencySection.Content.DisplayMoreOptions = displayMoreOptions;
+            FrequencySection.Content.DisplayMoreOptions = !FrequencySection.Content.DisplayMoreOptions;
 
             FrequencyUpdated?.Invoke();
             Listeners.NotifiyListeners(l =>

@@ -110,8 +110,7 @@ namespace SelmeTia.Models.UserDB.FeelingScore
                 foreach (var entry in type.Entries)
                 {
                     var _ = entry.Id;
-                    var value = entry.Amount;
-                    dict[(int)entry.Date.ToUniversalTime().Subtract(new DateTime(1970, 1, 1)).TotalSeconds] = value;
+                    dict[(int)entry.Date.ToUniversalTime().Subtract(SelmeTiaExtensions.Epoch).TotalSeconds] = entry.Amount;
                 }
 
                 string strMerker = String.Empty;

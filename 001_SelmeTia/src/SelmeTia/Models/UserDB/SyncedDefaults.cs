@@ -209,24 +209,24 @@ namespace SelmeTia.Models.UserDB
 
         void SerializeIfNeeded()
         {
-            int Dummy = 1;
-            Statics.LogTimeStamp($"SerializeIfNeeded {Dummy++}");
+            int checkpoint = 1;
+            Statics.LogTimeStamp($"SerializeIfNeeded {checkpoint++}");
             if (SelmeTia.Database.DatabaseManager.SyncedUserDb != null)
             {
-                Statics.LogTimeStamp($"SerializeIfNeeded {Dummy++}");
+                Statics.LogTimeStamp($"SerializeIfNeeded {checkpoint++}");
                 if (_events != null)
                 {
-                    Statics.LogTimeStamp($"SerializeIfNeeded {Dummy++}");
+                    Statics.LogTimeStamp($"SerializeIfNeeded {checkpoint++}");
                     SyncedDefaults.Instance._serializedEvents = JsonConvert.SerializeObject(_events);
                 }
                 if (_dateEvents != null)
                 {
-                    Statics.LogTimeStamp($"SerializeIfNeeded {Dummy++}");
+                    Statics.LogTimeStamp($"SerializeIfNeeded {checkpoint++}");
                     SyncedDefaults.Instance._serializedDateEvents = JsonConvert.SerializeObject(_dateEvents);
                 }
-                Statics.LogTimeStamp($"SerializeIfNeeded {Dummy++}");
+                Statics.LogTimeStamp($"SerializeIfNeeded {checkpoint++}");
                 SyncedDefaults.Instance.Save();
-                Statics.LogTimeStamp($"SerializeIfNeeded {Dummy++}");
+                Statics.LogTimeStamp($"SerializeIfNeeded {checkpoint++}");
             }
         }
 

@@ -57,7 +57,7 @@ namespace SelmeTia.Controllers
             switch (_userProduct.StockNotificationType)
             {
                 case StockNotificationType.Days:
-                    return DaysLeftWithMaxDays((_userProduct.StockNotificationDays ?? 10) + 1) > _userProduct.StockNotificationDays;
+                    return DaysLeftWithMaxDays((_userProduct.StockNotificationDays ?? UserProductTable.DefaultStockNotificationDays) + 1) > _userProduct.StockNotificationDays;
 
                 case StockNotificationType.Amount:
                     return _userProduct.Stock > _userProduct.StockNotificationAmount;
@@ -232,7 +232,7 @@ namespace SelmeTia.Controllers
                     return new RelativeStock()
                     {
                         Type = StockNotificationType.Days,
-                        Amount = DaysLeftWithMaxDays((_userProduct.StockNotificationDays ?? 10) + 1)
+                        Amount = DaysLeftWithMaxDays((_userProduct.StockNotificationDays ?? UserProductTable.DefaultStockNotificationDays) + 1)
                     };
                 
                 case StockNotificationType.Amount:

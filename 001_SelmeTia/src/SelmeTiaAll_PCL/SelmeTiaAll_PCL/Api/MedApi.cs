@@ -436,7 +436,7 @@ namespace SelmeTia.Api
                     {
                         Logger.Log(e);
                         int status = (int)e.StatusCode;
-                        if ((500 <= status && status < 600) || status == 429) // Server errors or throttle
+                        if ((500 <= status && status < 600) || status == (int)HttpStatusCode.TooManyRequests) // Server errors or throttle
                             throw;
                     }
                     // exception, but not those we will throw
@@ -545,8 +545,7 @@ namespace SelmeTia.Api
                 }
             }
             string scopes = Features == null ? "" : String.Join(",", Features.AllFeatureNames.ToArray());
-            OauthUser user = await Instance().GetOauthUser(new OauthUserRequest { GrantType = "password", ClientId = CLIENT_ID, ClientSecret = CLIENT_SECRET, Username = username, Password = password, Scopes = scopes });
-            return user;
+            return await Instance().GetOauthUser(new OauthUserRequest { GrantType = "password", ClientId = CLIENT_ID, ClientSecret = CLIENT_SECRET, Username = username, Password = password, Scopes = scopes });
         }
 
         private static async Task<Account> CreateAccount()
@@ -851,8 +850,7 @@ namespace SelmeTia.Api
                 DatabaseManager.ClearAllCaches();
                 DatabaseManager.State.DisconnectDatabase();
                 OauthTokenInfo tokenInfo = new OauthTokenInfo(user.AccessToken, user.ExpiresIn);
-                string accessToken = user.AccessToken;
-                string[] parts = accessToken.Split('.');
+                string[] parts = user.AccessToken.Split('.');
                 string s = parts[1].Replace('-', '+').Replace('_', '/');
                 while (s.Length % 4 != 0)
                     s += "=";

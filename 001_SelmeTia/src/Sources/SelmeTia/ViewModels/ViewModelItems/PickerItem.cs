@@ -43,8 +43,7 @@ namespace SelmeTia.ViewModels.ViewModelItems
                 _selectedItem = selectedItem.Value;
             }
             PossibleItemsUpdated?.Invoke();
-            int component = Component;
-            Delegate?.ItemUpdated(component);
+            Delegate?.ItemUpdated(Component);
         }
     }
 }

@@ -379,8 +379,7 @@ namespace SelmeTia.Models.UserDB.PersonalInfo
         {
             if (this._selectedPharmacy != null)
             {
-                var selectedPharmacy = this._selectedPharmacy;
-                this._serializedSelectedPharmacy = JsonConvert.SerializeObject(selectedPharmacy);
+                this._serializedSelectedPharmacy = JsonConvert.SerializeObject(this._selectedPharmacy);
             }
             
             if (this._allGeneratedNotifications != null)

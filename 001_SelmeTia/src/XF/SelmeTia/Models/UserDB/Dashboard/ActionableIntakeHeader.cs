@@ -59,8 +59,7 @@ namespace SelmeTia.Models.UserDB.Dashboard
                             SynchedBase<IntakeHistoryMoment, IntakeHistoryMomentTable, IntakeHistoryMomentTable.Child>.Get(Card.ObjectGuid);
                         if (intakeHistoryMoment != null)
                         {
-                            var date = intakeHistoryMoment.Date;
-                            return date.ToString(TimeResources.TimeFormat);
+                            return intakeHistoryMoment.Date.ToString(TimeResources.TimeFormat);
                         }
 
                         break;

@@ -649,7 +649,7 @@ namespace SelmeTia.Models.Helpers
                     if (daysActive > 6)
                     {
                         //only send the message if actual not-initiated retention so more than 6 days active
-                        var taken = (double) HistoryStats.PercentageTaken(daysActive, 0);
+                        var taken = HistoryStats.PercentageTaken(daysActive, 0);
                         if (taken > 0.6)
                             return false;
                     }

@@ -481,7 +481,7 @@ namespace SelmeTia.Models.UserDB
         {
             get
             {
-                return Type == UserProductType.Own ? OwnBrand.IsNullOrEmpty() ? AppResources.UserProductOwnInput : (string) OwnBrand : Product.BrandLabelText;
+                return Type == UserProductType.Own ? OwnBrand.IsNullOrEmpty() ? AppResources.UserProductOwnInput : OwnBrand : Product.BrandLabelText;
             }
         }
 
@@ -517,7 +517,7 @@ namespace SelmeTia.Models.UserDB
                         {
                             idForm += " ";
                         }
-                        return (string) (idForm + AppResources.UserProductOwnInput);
+                        return idForm + AppResources.UserProductOwnInput;
                     }
                     else
                     {
