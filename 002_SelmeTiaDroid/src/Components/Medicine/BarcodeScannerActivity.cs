@@ -403,10 +403,10 @@ namespace SelmeTia.Droid.Components.Medicine
         {
             if (scanSingleMedicine)
             {
-                var result2 = new Intent();
-                result2.PutExtra("UserProductId", userProduct.Id);
-                result2.PutExtra("keyResultData", userProduct.Id);
-                SetResult(Result.Ok, result2);
+                var data = new Intent();
+                data.PutExtra("UserProductId", userProduct.Id);
+                data.PutExtra("keyResultData", userProduct.Id);
+                SetResult(Result.Ok, data);
                 Finish();
             }
 

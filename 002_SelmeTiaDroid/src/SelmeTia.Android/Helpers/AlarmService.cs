@@ -35,7 +35,7 @@ namespace SelmeTia.Droid.Helpers
             var notification = CreateNotification(title, messages, contentIntent, fullScreenIntent);
 
             // When you start a foreground service, a notification must be shown to the user. If you do not call Service.StartForeground() before the service.StartForegroundService() timeout period passes, Android stops your service and declares your app to be ANR.
-            StartForeground(-4, notification);
+            StartForeground(Notifications.GeneralNotificationHelper.mNotificationService, notification);
 
             InitAlarm();
             StartAlarm();

@@ -72,7 +72,7 @@ namespace SelmeTia.Droid.BroadcastReceivers
                 .SetAutoCancel(true);
 
             NotificationManager manager = context.GetSystemService(Context.NotificationService) as NotificationManager;
-            manager?.Notify(6, notification.Build());
+            manager?.Notify(GeneralNotificationHelper.mNotificationTimeZoneId, notification.Build());
         }
     }
 }

@@ -30,12 +30,12 @@ namespace SelmeTia.Droid.BroadcastReceivers
             intent.PutExtra("NOTIFICATION", notification);
             intent.PutExtra("NOTIFICATIONID", notificationId);
             Java.Lang.Class jobServiceClass = Java.Lang.Class.FromType(typeof(IntakeTakenJob));
-            EnqueueWork(context, new ComponentName(context, jobServiceClass), 1008, intent);
+            EnqueueWork(context, new ComponentName(context, jobServiceClass), Constants.JOB_ID_INTAKE_TAKEN, intent);
         }
 
         protected override void OnHandleWork(Intent intent)
         {
-            StartForeground(-5, CreateServiceNotification());
+            StartForeground(GeneralNotificationHelper.mTakeMedicineService, CreateServiceNotification());
             Fb.Log("med_alarm_notification_taken");
             DatabaseConnectionHelper.Instance.Connect().GetAwaiter().GetResult();
             IntakeHistoryController.UpdateHistory().GetAwaiter().GetResult();
@@ -46,9 +46,8 @@ namespace SelmeTia.Droid.BroadcastReceivers
             {
                 string historyId = notification.Type == NotificationType.History ? notification.ObjectGuid : null;
                 string momentId = notification.Type == NotificationType.Moment ? notification.ObjectGuid : null;
-                string originalMomentId = historyId;
                 var buildingScheduleCompletionSource = new TaskCompletionSource<bool>();
-                var schedule = Models.UserDB.Schedule.Moment.GetScheduleForMomentOrHistory(momentId, originalMomentId, notification.OriginalDate ?? notification.Date);
+                var schedule = Models.UserDB.Schedule.Moment.GetScheduleForMomentOrHistory(momentId, historyId, notification.OriginalDate ?? notification.Date);
                 bool showMessage = Models.UserDB.Schedule.Moment.MarkFirstMoment(schedule, StockLeft, buildingScheduleCompletionSource).GetAwaiter().GetResult();
                 buildingScheduleCompletionSource.Task.GetAwaiter().GetResult();
 

@@ -269,13 +269,13 @@ namespace SelmeTia.Droid.Components.Pharmacy.Status {
 
             txtTitle.Text = sectionData.Content.Title;
 
-            string subH1 = sectionData.Content.AddressInfo;
-            txtAddress.Visibility = (sectionData.Content.IsInEditMode || subH1.IsNullOrEmpty()) ? ViewStates.Gone : ViewStates.Visible;
-            txtAddress.Text = subH1;
+            string addressInfo = sectionData.Content.AddressInfo;
+            txtAddress.Visibility = (sectionData.Content.IsInEditMode || addressInfo.IsNullOrEmpty()) ? ViewStates.Gone : ViewStates.Visible;
+            txtAddress.Text = addressInfo;
 
-            string subH2 = sectionData.Content.OtherInfo;
-            txtOtherInfo.Visibility = (sectionData.Content.IsInEditMode || subH2.IsNullOrEmpty()) ? ViewStates.Gone : ViewStates.Visible;
-            txtOtherInfo.Text = subH2;
+            string otherInfo = sectionData.Content.OtherInfo;
+            txtOtherInfo.Visibility = (sectionData.Content.IsInEditMode || otherInfo.IsNullOrEmpty()) ? ViewStates.Gone : ViewStates.Visible;
+            txtOtherInfo.Text = otherInfo;
 
             imgIconTitle.SetImageResource(BitmapHelpers.GetResourceDrawable(Context, sectionData.Content.Icon));
             BitmapHelpers.FilterColorImageView(Context, imgIconTitle, Resource.Color.industryDarkerPink);

@@ -95,7 +95,7 @@ namespace SelmeTia.Droid.Components.Dashboard
             var noMessageButton = FeatureDescriptionView.FindViewById<Button>(Resource.Id.btnNoMeds);
             noMessageButton.Visibility = ViewStates.Gone;
 
-            RvDashboardCards = (RecyclerView)view.FindViewById<RecyclerView>(Resource.Id.RvDashboardCards);
+            RvDashboardCards = view.FindViewById<RecyclerView>(Resource.Id.RvDashboardCards);
             RvDashboardCards.SetLayoutManager(new LinearLayoutManager(Context));
             DashboardAdapter adapter = new DashboardAdapter(Activity as AppCompatActivity, this);
             RvDashboardCards.SetAdapter(adapter);
@@ -717,7 +717,7 @@ namespace SelmeTia.Droid.Components.Dashboard
                         Thread.Sleep(500);
                     }
 
-                    (Activity as Activity)?.RunOnUiThread(() => ProcessUpdateMessage(message));
+                    Activity?.RunOnUiThread(() => ProcessUpdateMessage(message));
                 }
                 } catch (ThreadInterruptedException) { }
             }));

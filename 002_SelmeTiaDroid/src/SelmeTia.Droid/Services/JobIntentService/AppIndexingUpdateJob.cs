@@ -31,7 +31,7 @@ namespace SelmeTia.Droid.Services {
          EnqueueWork(
              context,
              new ComponentName(context, cls),
-             1011,
+             Constants.JOB_ID_APP_INDEXING,
              new Intent()
          );
       }

@@ -19,7 +19,7 @@ namespace SelmeTia.Droid.Services {
          EnqueueWork(
                 context,
                 new ComponentName(context, cls),
-                1002,
+                Constants.JOB_ID_ON_BOOT,
                 i
                 );
       }

@@ -109,11 +109,11 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
             string momentId = Arguments.GetString("MomentId");
             string historyMomentId = Arguments.GetString("HistoryMomentId");
             long momentTimeTicks = Arguments.GetLong("momentTimeTicks");
-            var scheduleMoment = SelmeTia.Models.UserDB.Schedule.Moment.GetScheduleForMomentOrHistory(momentId, historyMomentId, momentTimeTicks);
+            var schedule = SelmeTia.Models.UserDB.Schedule.Moment.GetScheduleForMomentOrHistory(momentId, historyMomentId, momentTimeTicks);
 
-            ScheduleMoment day = scheduleMoment.Count > 1 ? scheduleMoment[1].Item2 : null;
+            ScheduleMoment moment = schedule.Count > 1 ? schedule[1].Item2 : null;
 
-            if(day == null)
+            if(moment == null)
             {
                 // Should not occur, this would mean that the moment disappeared in the meantime:
                 // Automaric changes, end of time horizon reached or the medicine was deleted.
@@ -125,7 +125,7 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
                 return;
             }
 
-            if(day.HistoryMoment.AllMedicineTaken(skippedIsTaken: true))
+            if(moment.HistoryMoment.AllMedicineTaken(skippedIsTaken: true))
             {
                 //All medication is already taken:
                 finish();
@@ -133,7 +133,7 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
             }          
             
             // Check if one or more medicines are already taken. If so, alert the user about the end result.
-            if (day.HistoryMoment.AnyMedicineTaken)
+            if (moment.HistoryMoment.AnyMedicineTaken)
             {
                 // Add a alert/confirm for when medicine of a moment has already been taken.
                 new AlertDialog.Builder(Context)
@@ -141,7 +141,7 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
                 .SetMessage(GetString(Resource.String.alreadyTakenMedicationAtIntakeMomentWithDetails))
                 .SetPositiveButton(Resource.String.registerMedication, (a, b) =>
                 {
-                    TakeMedicineAndCloseAlarm(day);
+                    TakeMedicineAndCloseAlarm(moment);
                 })
                 .SetNegativeButton(Resource.String.result_cancel, (a, b) =>
                 {
@@ -151,7 +151,7 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
             }
             else
             {
-                TakeMedicineAndCloseAlarm(day);
+                TakeMedicineAndCloseAlarm(moment);
             }
         }
 
@@ -214,7 +214,7 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
                   .SetStyle(new NotificationCompat.BigTextStyle().BigText(message))
                 .SetColor((int)ResourceHelper.GetInstance.GetColor(Activity, Resource.Color.accent_color))
                 .SetDefaults((int)NotificationDefaults.All)
-                .SetPriority(2)
+                .SetPriority((int)NotificationPriority.Max)
                 .SetCategory(Notification.CategoryAlarm)
                 .SetAutoCancel(true)
                 .AddAction(0, Activity.GetString(Resource.String.alarm_stock_alarm_refill_product_button), prodIntentCallback)

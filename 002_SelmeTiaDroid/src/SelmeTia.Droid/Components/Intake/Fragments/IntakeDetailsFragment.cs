@@ -62,8 +62,7 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
 
 			if (Arguments.ContainsKey("Hour"))
 			{
-				string time = $"{Arguments.GetInt("Hour"):00}" + ":" + $"{Arguments.GetInt("Minute"):00}";
-				txtTime.Text = time;
+				txtTime.Text = $"{Arguments.GetInt("Hour"):00}" + ":" + $"{Arguments.GetInt("Minute"):00}";
 			}
 
 			txtTitle = view.FindViewById<EditText>(Resource.Id.txt_Title);
@@ -137,8 +136,7 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
 				// Clicked when unchecked
 				if (MomentTimeHelper.TimeOfDay.Length == 1 && swAlternativeTimes.Checked)
 				{
-					int time = MomentTimeHelper.UsualTime;
-					MomentTimeHelper = new MomentTimeHelper(time);
+					MomentTimeHelper = new MomentTimeHelper(MomentTimeHelper.UsualTime);
 					InitTimeViews();
 				}
 
@@ -260,10 +258,10 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
 		{
 			if ((Android.App.Result)resultCode == Android.App.Result.Ok && requestCode == 1)
 			{
-				string stringExtra = data.GetStringExtra("IconType");
-				int intExtra = data.GetIntExtra("Id", -1);
-				imgIcon.SetImageResource(intExtra);
-				_iconType = (IconType)Enum.Parse(typeof(IconType), stringExtra);
+				string iconTypeName = data.GetStringExtra("IconType");
+				int iconResourceId = data.GetIntExtra("Id", -1);
+				imgIcon.SetImageResource(iconResourceId);
+				_iconType = (IconType)Enum.Parse(typeof(IconType), iconTypeName);
 			}
 		}
 
@@ -504,8 +502,7 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
 				return;
 			}
 
-			var _AdapterIngredients = new FlexibleRecyclerViewAdapter<MomentDoses>(Activity, _Medicines);
-			SetAdapter(_AdapterIngredients);
+			SetAdapter(new FlexibleRecyclerViewAdapter<MomentDoses>(Activity, _Medicines));
 		}
 
 		void SetAlarm()

@@ -278,11 +278,11 @@ namespace SelmeTia.Droid.Components.MedicalFile.Dialogs
 
       private int getMinutes()
       {
-         string t = txtTimer.Text;
-         string tString = t.Split(':')[0], itString = t.Split(':')[1];
-         int h = Convert.ToInt32(tString), i = Convert.ToInt32(itString);
+         string time = txtTimer.Text;
+         string hoursText = time.Split(':')[0], minutesText = time.Split(':')[1];
+         int hours = Convert.ToInt32(hoursText), minutes = Convert.ToInt32(minutesText);
 
-         return (h * 60) + i;
+         return (hours * 60) + minutes;
       }
 
       // EventHandler wanneer we een tijd aanpassen

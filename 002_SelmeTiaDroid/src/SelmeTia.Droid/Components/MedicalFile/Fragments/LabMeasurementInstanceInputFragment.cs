@@ -89,7 +89,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
             {
                 if (args.HasFocus)
                 {
-                    var df = new DatePickerDialogFragment((Context)activity, date, this);
+                    var df = new DatePickerDialogFragment(activity, date, this);
                     df.SetTargetFragment(this, 0);
                     df.Show(FragmentManager, null);
 

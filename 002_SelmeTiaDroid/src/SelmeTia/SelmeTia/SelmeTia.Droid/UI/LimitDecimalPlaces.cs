@@ -88,15 +88,15 @@ namespace SelmeTia.Droid
                 }
             }
             
-            if (((ICharSequence)dest).ToString().Contains("."))
+            if (dest.ToString().Contains("."))
             {
-                int decimalIndex = ((ICharSequence)dest).ToString().IndexOf(".", StringComparison.Ordinal);
+                int decimalIndex = dest.ToString().IndexOf(".", StringComparison.Ordinal);
                 if (decimalIndex > 0)
                 {
                     //only check edits made before the decimal point
                     if(dstart < decimalIndex && dend < decimalIndex)
                     {
-                        string prefix = ((ICharSequence)dest).ToString().Substring(0, decimalIndex + 1);   
+                        string prefix = dest.ToString().Substring(0, decimalIndex + 1);   
                         //find a case where only count of "0" is greater than 1
                         if(prefix[0] == '0' && prefix.Count(x => x == '0') > 1)
                         {
@@ -108,7 +108,7 @@ namespace SelmeTia.Droid
 
             for (int i = 0; i < dstart; i++)
             {
-                if (((ICharSequence)dest).CharAt(i) == '.')
+                if (dest.CharAt(i) == '.')
                 {
                     if((destLength - (i + 1)) + sourceLength <= _numDigits)
                     {

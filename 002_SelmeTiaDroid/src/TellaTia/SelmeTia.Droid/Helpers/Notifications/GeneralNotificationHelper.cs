@@ -134,13 +134,13 @@ namespace SelmeTia.Droid.Helpers.Notifications
 
         public static bool ShouldAdaptVolume()
         {
-            return Build.Manufacturer.Equals("samsung", StringComparison.OrdinalIgnoreCase) && (int)Build.VERSION.SdkInt >= 26;
+            return Build.Manufacturer.Equals("samsung", StringComparison.OrdinalIgnoreCase) && Build.VERSION.SdkInt >= BuildVersionCodes.O;
         }
 
         private static void EnqueueWork(Context context, Intent work)
         {
             var jobClass = Java.Lang.Class.FromType(typeof(GeneralNotificationHelper));
-            JobIntentService.EnqueueWork(context, new ComponentName(context, jobClass), 1001, work);
+            JobIntentService.EnqueueWork(context, new ComponentName(context, jobClass), Constants.JOB_ID_GENERAL_NOTIFICATION_HELPER, work);
         }
 
         public enum NOTIFICATIONTYPES { All = 0, Medication = 1, Others = 2 };
@@ -345,9 +345,9 @@ namespace SelmeTia.Droid.Helpers.Notifications
                     // using regular schedule time
                     if (!Prefs.Contains(PREFS_REGULAR_SCHEDULE_TIME))
                     {
-                        int _7am = 540;
+                        int _9am = 540;
                         int _9pm = 1260;
-                        prefTime = new Random().Next(_7am, _9pm);
+                        prefTime = new Random().Next(_9am, _9pm);
                         Prefs.Edit().PutInt(PREFS_REGULAR_SCHEDULE_TIME, prefTime).Commit();
                     }
                     else
@@ -501,8 +501,7 @@ namespace SelmeTia.Droid.Helpers.Notifications
                 Intent alarmIntent = new Intent(_context, typeof(GeneralNotificationReceiver));
                 alarmIntent.PutExtra(EXTRA_ALARMID, id);
 
-                var notstr = JsonConvert.SerializeObject(notification);
-                alarmIntent.PutExtra(EXTRA_NOTIFICATION, notstr);
+                alarmIntent.PutExtra(EXTRA_NOTIFICATION, JsonConvert.SerializeObject(notification));
                 alarmIntent.PutExtra(EXTRA_TIME_SCHEDULED, time);
 
                 var guid = Guid.NewGuid().ToString();
@@ -524,7 +523,7 @@ namespace SelmeTia.Droid.Helpers.Notifications
                     }
                     else
                     {
-                        if((int)Build.VERSION.SdkInt < 23)
+                        if(Build.VERSION.SdkInt < BuildVersionCodes.M)
                         {
                             Manager.SetExact(AlarmType.RtcWakeup, time, pi);
                         }
@@ -671,7 +670,7 @@ namespace SelmeTia.Droid.Helpers.Notifications
             jobIntent.PutExtra("NOTIFICATION", notification);
             jobIntent.PutExtra("MomentId", intakeMomentId);
             jobIntent.PutExtra(GeneralNotificationHelper.EXTRA_ALARMID, alarmId);
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.O)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 context.StartForegroundService(jobIntent);
             }

@@ -149,7 +149,7 @@ namespace SelmeTia.Droid.Components.GettingStarted
 
                 if (dragOffset != 0)
                 {
-                    ViewPager.FakeDragBy((float)(dragOffset * (forward ? -1f : 1f)));
+                    ViewPager.FakeDragBy(dragOffset * (forward ? -1f : 1f));
                 }
             };
             valueAnimator.SetDuration(1_000);

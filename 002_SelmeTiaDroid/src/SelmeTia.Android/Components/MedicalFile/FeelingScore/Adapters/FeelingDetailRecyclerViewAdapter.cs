@@ -56,14 +56,14 @@ namespace SelmeTia.Droid.Components.MedicalFile.FeelingScore.Adapters
 
         private void LongClick(object s, int e)
         {
-            var deleteFsType = GetItemForPosition(e);
+            var entry = GetItemForPosition(e);
             new AlertDialog.Builder(_context)
                 .SetTitle(Resource.String.delete)
                 .SetMessage(Resource.String.feelings_status_delete)
                 .SetPositiveButton(Resource.String.delete, (sender, args) =>
                 {
-                    Entries.Remove(deleteFsType);
-                    deleteFsType.Delete();
+                    Entries.Remove(entry);
+                    entry.Delete();
                     CreateSections();
                     NotifyDataSetChanged();
                     if (Entries.Count == 0)

@@ -109,7 +109,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Adapters
                     intent.PutExtra("diary_input_type", typeof(TimeLineEntryInputFragmentNEF).FullName);
                 else
                     intent.PutExtra("diary_input_type", typeof(TimeLineEntryInputFragment).FullName);
-                fr.StartActivityForResult(intent, 4);
+                fr.StartActivityForResult(intent, DiaryFragment.REQUEST_UPDATE_DIARY);
             };
 
             line = view.FindViewById<ViewGroup>(Resource.Id.diary_vertical_scrollable_line);
@@ -165,13 +165,13 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Adapters
 
 
             var backgroundShape = (GradientDrawable)fragment.Resources.GetDrawable(Resource.Drawable.diary_type);
-            var tester = backgroundShape.Mutate();
-            ((GradientDrawable)tester).SetColor((int)Color.ParseColor("#" + entry.TypeColor));
+            var background = backgroundShape.Mutate();
+            ((GradientDrawable)background).SetColor((int)Color.ParseColor("#" + entry.TypeColor));
 
-            if ((int)Build.VERSION.SdkInt < 16)
-                diaryType.SetBackgroundDrawable((Drawable)tester); 
+            if (Build.VERSION.SdkInt < BuildVersionCodes.JellyBean)
+                diaryType.SetBackgroundDrawable(background); 
             else
-                diaryType.Background = (Drawable)tester;
+                diaryType.Background = background;
 
             this.line.RemoveAllViews();
             var textBalloon = new TextBalloon(fragment.Activity, entry);

@@ -36,8 +36,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Adapters
 
         public override int Count {
 			get {
-                int count = imageList.Count + 1;
-                return count;
+                return imageList.Count + 1;
 			}
 		}
 
@@ -66,12 +65,12 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Adapters
             var pixelSize = (int)(scale * widthHeight);
             Logger.Log("pixel size: " + pixelSize);
 			if (position == imageList.Count) {
-                imageView.LayoutParameters = new GridView.LayoutParams((int)pixelSize, (int)pixelSize);
+                imageView.LayoutParameters = new GridView.LayoutParams(pixelSize, pixelSize);
                 imageView.SetScaleType(ImageView.ScaleType.CenterCrop);
                 imageView.SetPadding(8, 8, 8, 8);
                 imageView.SetBackgroundResource(Resource.Drawable.shadow_button_add_image);
 			} else {
-                imageView.LayoutParameters = new GridView.LayoutParams((int)pixelSize, (int)pixelSize);
+                imageView.LayoutParameters = new GridView.LayoutParams(pixelSize, pixelSize);
                 imageView.SetScaleType(ImageView.ScaleType.CenterCrop);
                 imageView.SetPadding(8, 8, 8, 8);
 

@@ -648,17 +648,13 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
             string strTL = $"{tl.ToString(@"mm\:ss")}";
 
             TimeSpan t = TimeSpan.FromSeconds(elapsedPlayingTime);
-            string strTimeProgress = $"{t.ToString(@"mm\:ss")}" + " / " + strTL;
-
-            return strTimeProgress;
+            return $"{t.ToString(@"mm\:ss")}" + " / " + strTL;
         }
 
         public string FormatPlayingTime(int time)
         {
             TimeSpan t = TimeSpan.FromSeconds(elapsedPlayingTime);
-            string strTimeProgress = $"{t.ToString(@"mm\:ss")}";
-
-            return strTimeProgress;
+            return $"{t.ToString(@"mm\:ss")}";
         }
 
         public bool IsNotCurrentlyPlaying(string mediaID)
@@ -729,9 +725,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
         {
             try
             {
-                string[] stringArray = Activity.Intent.GetStringArrayExtra("ori_audio_id_int_array");
-
-                return stringArray;
+                return Activity.Intent.GetStringArrayExtra("ori_audio_id_int_array");
             }
             catch (Exception e)
             {

@@ -144,16 +144,16 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
         public class CountdownDialogFragment : SupportDialogFragment
         {
             private AlarmCountdownController _acc;
-            private SupportFragment _context;
+            private SupportFragment _fragment;
             private AlertDialog _countdownDialog;
 
             public CountdownDialogFragment() : base()
             {
             }
-            public CountdownDialogFragment(AlarmCountdownController acc, SupportFragment context) : base()
+            public CountdownDialogFragment(AlarmCountdownController acc, SupportFragment fragment) : base()
             {
                 this._acc = acc;
-                this._context = context;
+                this._fragment = fragment;
             }
             public override Android.App.Dialog OnCreateDialog(Bundle savedState)
             {
@@ -168,7 +168,7 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
 
                 this._countdownDialog = builder.Create();
 
-                _acc = new AlarmCountdownController(6000, 1000, this._countdownDialog, Activity);
+                _acc = new AlarmCountdownController(TOTAL_WAIT_TIME_MS, INTERVAL_MS, this._countdownDialog, Activity);
                 _acc.Start();
 
                 return this._countdownDialog;

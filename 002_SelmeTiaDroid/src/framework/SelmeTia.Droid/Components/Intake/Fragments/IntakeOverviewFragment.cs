@@ -41,11 +41,11 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
 
 		public static Product NewProduct;
 
-		private IntakeMomentsFragment intakeMomentsFragment => (IntakeMomentsFragment)RegisteredFragment(2);
+		private IntakeMomentsFragment intakeMomentsFragment => (IntakeMomentsFragment)RegisteredFragment(INTAKE_OVERVIEW_TAB_ID);
 
-		public IntakeScheduleFragment scheduleFragment => (IntakeScheduleFragment)RegisteredFragment(0);
+		public IntakeScheduleFragment scheduleFragment => (IntakeScheduleFragment)RegisteredFragment(INTAKE_HISTORY_TAB_ID);
 
-		public MyProductsFragment medicinesFragment => (MyProductsFragment)RegisteredFragment(1);
+		public MyProductsFragment medicinesFragment => (MyProductsFragment)RegisteredFragment(MEDICINES_TAB_ID);
 
 		private static int InitialItem;
 
