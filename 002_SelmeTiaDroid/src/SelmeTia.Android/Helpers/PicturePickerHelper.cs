@@ -104,8 +104,7 @@ namespace SelmeTia.Droid.Helpers
                 throw new Exception("set origin of this view");
 
             }
-            var IS_CAPABLE_TO_TAKE_PICTURES = IsThereAnAppToTakePictures();
-            if (IS_CAPABLE_TO_TAKE_PICTURES)
+            if (IsThereAnAppToTakePictures())
             {
                 var items = new String[] { _activity.GetString(Resource.String.dialog_take_a_picture), _activity.GetString(Resource.String.dialog) };
                 using (var AlertDialogBuilder = new AlertDialog.Builder(_activity))

@@ -45,7 +45,7 @@ namespace SelmeTia.Droid.BroadcastReceivers
 			{
 				JsonConvert.DeserializeObject<ActionPushMessage>(intent.GetStringExtra("action")).Do(this);
 
-				(GetSystemService(Context.NotificationService) as NotificationManager).Cancel(-3);
+				(GetSystemService(Context.NotificationService) as NotificationManager).Cancel((int)SelmeTiaNotification.PUSH_NOTIFICATION);
 
 				Intent closeIntent = new Intent(Intent.ActionCloseSystemDialogs);
 				SendBroadcast(closeIntent);
@@ -79,7 +79,7 @@ namespace SelmeTia.Droid.BroadcastReceivers
 
 			var notificationManager = context.GetSystemService(Context.NotificationService) as NotificationManager;
 			//Show notification
-			notificationManager.Notify(2, notificationBuilder.Build());
+			notificationManager.Notify(GeneralNotificationHelper.mNotificationFeelingId, notificationBuilder.Build());
 
 		}
 	}

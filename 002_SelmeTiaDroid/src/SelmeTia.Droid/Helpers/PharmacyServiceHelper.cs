@@ -71,8 +71,7 @@ namespace SelmeTia.Droid.Helpers
         public string PrefUserName()
         {
             var preferences = Application.Context.GetSharedPreferences(@"MyApp", FileCreationMode.Private);
-            string username = preferences?.GetString("ApiUsername_" + MedApi.API_BASE_HOST, null);
-            return username;
+            return preferences?.GetString("ApiUsername_" + MedApi.API_BASE_HOST, null);
         }
 
         public async Task<CustomerStatus> GetSelmeTiaPharmacyCustomerStatusAsync()

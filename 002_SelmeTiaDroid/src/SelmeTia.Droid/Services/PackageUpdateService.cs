@@ -55,7 +55,7 @@ namespace SelmeTia.Droid.Services
         {
             Intent intent = new Intent(context, typeof(PackageUpdateService));
             Class jobServiceName = Class.FromType(typeof(PackageUpdateService));
-            EnqueueWork(context, new ComponentName(context, jobServiceName), 1003, intent);
+            EnqueueWork(context, new ComponentName(context, jobServiceName), Constants.JOB_ID_APP_UPDATE, intent);
         }
 
         protected override void OnHandleWork(Intent intent)
@@ -77,7 +77,7 @@ namespace SelmeTia.Droid.Services
                 .SetContentText("De nieuwste versie van SelmeTia wordt voor u ingesteld voor optimaal gebruik.")
                 .Build();
 
-            StartForeground(-4, notification);
+            StartForeground((int)SelmeTiaNotification.FOREGROUND_UPDATESERVICE, notification);
         }
 
         private void MigrateAndUpdateDatabase(Intent intent)
@@ -136,7 +136,7 @@ namespace SelmeTia.Droid.Services
         {
             var sharedPrefs = context.GetSharedPreferences("MyApp", 0);
             var initValue = sharedPrefs.GetInt("PREFS_KEY_INITDB_VERSION", 0);
-            if (initValue < 11400)
+            if (initValue < Constants.INITDB_SHIPPED_APP_VERSION)
             {
                 MedApplication.DisconnectDatabaseConnection();
 
@@ -158,7 +158,7 @@ namespace SelmeTia.Droid.Services
                         .Commit();
                 }
 
-                sharedPrefs.Edit().PutInt("PREFS_KEY_INITDB_VERSION", 11400).Commit();
+                sharedPrefs.Edit().PutInt("PREFS_KEY_INITDB_VERSION", Constants.INITDB_SHIPPED_APP_VERSION).Commit();
             }
         }
 

@@ -62,7 +62,7 @@ namespace SelmeTia.Droid.Services
         public static void EnqueueWork(Context context, Intent work)
         {
             Class jobServiceName = Class.FromType(typeof(PushNotificationService));
-            EnqueueWork(context, new ComponentName(context, jobServiceName), 1007, work);
+            EnqueueWork(context, new ComponentName(context, jobServiceName), Constants.JOB_ID_PUSH_NOTIFICATION_SERVICE, work);
         }
 
         protected override void OnHandleWork(Intent intent)
@@ -189,11 +189,11 @@ namespace SelmeTia.Droid.Services
             var neutralAction = actionList.Find(a => a.position == ActionPosition.Neutral && a.showInNotification);
             if (neutralAction != null)
             {
-                var noIntent = new Intent(this, typeof(PushActionBroadcastReceiver));
-                noIntent.PutExtra("action", JsonConvert.SerializeObject(neutralAction));
-                PendingIntent noPendingIntent = PendingIntent.GetBroadcast(context, 2, noIntent, PendingIntentFlags.CancelCurrent);
+                var neutralIntent = new Intent(this, typeof(PushActionBroadcastReceiver));
+                neutralIntent.PutExtra("action", JsonConvert.SerializeObject(neutralAction));
+                PendingIntent neutralPendingIntent = PendingIntent.GetBroadcast(context, 2, neutralIntent, PendingIntentFlags.CancelCurrent);
 
-                notification.AddAction(new NotificationCompat.Action.Builder(Resource.Drawable.selmetia_positive_icon, neutralAction.text, noPendingIntent).Build());
+                notification.AddAction(new NotificationCompat.Action.Builder(Resource.Drawable.selmetia_positive_icon, neutralAction.text, neutralPendingIntent).Build());
             }
 
             var intNotificationPriority = 2;

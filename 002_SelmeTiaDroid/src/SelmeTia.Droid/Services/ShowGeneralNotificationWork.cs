@@ -101,7 +101,7 @@ namespace SelmeTia.Droid.Services
             //Build notification
             Android.App.NotificationManager mNotificationManager = context.GetSystemService(Context.NotificationService) as NotificationManager;
 
-            mNotificationManager?.Notify(1, builder.Build());
+            mNotificationManager?.Notify(GeneralNotificationHelper.mNotificationId, builder.Build());
         }
 
         public async Task DoWork(Context context, Intent intent)
@@ -216,7 +216,7 @@ namespace SelmeTia.Droid.Services
                         .SetDefaults((int)NotificationDefaults.All)
                         .SetAutoCancel(true);
             NotificationManager mNotificationManager = context.GetSystemService(Context.NotificationService) as NotificationManager;
-            mNotificationManager.Notify(3, builder.Build());
+            mNotificationManager.Notify(GeneralNotificationHelper.mNotificationAdherenceId, builder.Build());
         }
         private void ShowFeelingNotification(Context context, Models.Helpers.Notification notificationModel)
         {
@@ -237,7 +237,7 @@ namespace SelmeTia.Droid.Services
                         .SetCategory(Android.Support.V4.App.NotificationCompat.CategoryEvent)
                         .SetAutoCancel(true);
             NotificationManager mNotificationManager = context.GetSystemService(Context.NotificationService) as NotificationManager;
-            mNotificationManager.Notify(2, builder.Build());
+            mNotificationManager.Notify(GeneralNotificationHelper.mNotificationFeelingId, builder.Build());
         }
 
         public partial class MomentNotificationHelper
@@ -331,13 +331,13 @@ namespace SelmeTia.Droid.Services
 
             public void ShowNotification()
             {
-                bool preN = (int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.N;
-                int requestCode = preN ? getMomentNotificationId() : 1;
+                bool isNOrLater = (int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.N;
+                int requestCode = isNOrLater ? getMomentNotificationId() : GeneralNotificationHelper.mNotificationId;
 
                 var builder = CreateIntakeNotification(Context, NotificationModel, CreateLaunchIntent(requestCode), CreateTakenIntent(requestCode), CreateSnoozeIntent(requestCode));
                 ((NotificationManager)Context.GetSystemService(Context.NotificationService))?.Notify(requestCode, builder.Build());
 
-                if (preN)
+                if (isNOrLater)
                     ShowSummaryNotification();
             }
 
@@ -436,7 +436,7 @@ namespace SelmeTia.Droid.Services
 
         public static void DismissMomentNotification(Context context)
         {
-            ((NotificationManager)context.GetSystemService(Context.NotificationService))?.Cancel(1);
+            ((NotificationManager)context.GetSystemService(Context.NotificationService))?.Cancel(GeneralNotificationHelper.mNotificationId);
         }
 
         private void ShowDailySummaryNotification(Context context, int alarmId, Models.Helpers.Notification notificationModel)
@@ -462,7 +462,7 @@ namespace SelmeTia.Droid.Services
                 if (week == null)
                     return;
                 (title, bigText, text, _) = week.Value;
-                notificationId = 10; // WEEKLY_NOTIFICATION_ID
+                notificationId = GeneralNotificationHelper.mNotificationWeeklySummaryId;
             }
             else if (notificationModel.Date.Hour >= 12)
             {
@@ -475,7 +475,7 @@ namespace SelmeTia.Droid.Services
                 PendingIntent insightPendingIntent = PendingIntent.GetActivity(context, 0, insightIntent, PendingIntentFlags.UpdateCurrent);
 
                 builder.AddAction(Resource.Drawable.ic_insight, AppResources.DailySummaryInsightsButtonCaption, insightPendingIntent);
-                notificationId = 9; // EVENING_NOTIFICATION_ID
+                notificationId = GeneralNotificationHelper.mNotificationEveningSummaryId;
             }
             else
             {
@@ -483,7 +483,7 @@ namespace SelmeTia.Droid.Services
                 if (morning == null)
                     return;
                 (title, bigText, text) = morning.Value;
-                notificationId = 8; // MORNING_NOTIFICATION_ID
+                notificationId = GeneralNotificationHelper.mNotificationMorningSummaryId;
             }
 
             builder.SetContentTitle(title)
@@ -557,7 +557,7 @@ namespace SelmeTia.Droid.Services
                         .SetCategory(Android.Support.V4.App.NotificationCompat.CategoryAlarm)
                         .SetAutoCancel(true);
             NotificationManager mNotificationManager = context.GetSystemService(Context.NotificationService) as NotificationManager;
-            mNotificationManager.Notify(1, builder.Build());
+            mNotificationManager.Notify(GeneralNotificationHelper.mNotificationId, builder.Build());
         }
     }
 }

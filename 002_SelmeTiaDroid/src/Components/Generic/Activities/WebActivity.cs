@@ -26,8 +26,7 @@ namespace SelmeTia.Droid.Components.Generic.Activities
 
         public static void ShowPrivacyView(Context context, string url= "https://selmetia.example/privacy?utm_campaign=inapp&utm_medium=app&utm_source=selmetia_v1")
         {
-            var intent = NewIntent(context, context.GetString(Resource.String.PrivacyTitle), url);
-            context.StartActivity(intent);
+            context.StartActivity(NewIntent(context, context.GetString(Resource.String.PrivacyTitle), url));
         }
 
         public enum Type

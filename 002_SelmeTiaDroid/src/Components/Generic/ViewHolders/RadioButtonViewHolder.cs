@@ -25,7 +25,7 @@ namespace SelmeTia.Droid.Components.Generic.ViewHolders
                 if (_radioButtonsModel == null)
                     return;
 
-                var radioButton = _radioGroup.FindViewById((int)args.CheckedId);
+                var radioButton = _radioGroup.FindViewById(args.CheckedId);
                 int index = (int)radioButton.Tag;
                 _radioButtonsModel.SelectedItem = index;
             };

@@ -37,8 +37,7 @@ namespace SelmeTia.Droid.Components.Intake.Activities
             {
                 return;
             }
-            var instance = MedicineSetupFlowFragment.NewInstance(userProductId);
-            SupportFragmentManager.BeginTransaction().Add(Resource.Id.main_frame, instance).CommitAllowingStateLoss();
+            SupportFragmentManager.BeginTransaction().Add(Resource.Id.main_frame, MedicineSetupFlowFragment.NewInstance(userProductId)).CommitAllowingStateLoss();
         }
         public override void OnBackPressed()
         {

@@ -213,7 +213,7 @@ namespace SelmeTia.Droid.Components.Medicine.Fragments
 
             switch (requestCode)
             {
-                case 2:
+                case AddMedicineHelper.SearchRequest:
                     if (resultCode == Result.Ok)
                     {
                         ReloadAllMedicines();
@@ -221,7 +221,7 @@ namespace SelmeTia.Droid.Components.Medicine.Fragments
 
                     break;
 
-                case 13: // ScanResult
+                case AddMedicineHelper.ScanRequest:
                     if (resultCode == Result.Ok)
                     {
                         ReloadAllMedicines();
@@ -276,7 +276,7 @@ namespace SelmeTia.Droid.Components.Medicine.Fragments
 			if (Activity.PackageManager.HasSystemFeature(Android.Content.PM.PackageManager.FeatureCameraAutofocus))
 			{
 				var intent = new Intent(Activity, typeof(BarcodeScannerActivity));
-				StartActivityForResult(intent, 13); // 13 = ScanRequest
+				StartActivityForResult(intent, AddMedicineHelper.ScanRequest);
 			}
 			else
 			{
@@ -288,7 +288,7 @@ namespace SelmeTia.Droid.Components.Medicine.Fragments
         {
 			var intent = new Intent(Activity, typeof(MediPediaActivity));
             intent.PutExtra("FromMedicat", true);
-            StartActivityForResult(intent, 2);
+            StartActivityForResult(intent, AddMedicineHelper.SearchRequest);
         }
 
         private void MedicineRequestDialogOwn()

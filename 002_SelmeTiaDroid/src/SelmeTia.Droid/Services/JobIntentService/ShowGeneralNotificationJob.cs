@@ -24,7 +24,7 @@ namespace SelmeTia.Droid.Services {
          EnqueueWork(
                 context,
                 new ComponentName(context, cls),
-                1004,
+                Constants.JOB_ID_SHOW_NOTIFICATION,
                 work
                );
       }

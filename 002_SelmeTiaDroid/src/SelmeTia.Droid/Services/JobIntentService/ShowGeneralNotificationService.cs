@@ -31,7 +31,7 @@ namespace SelmeTia.Droid.Services {
                 .SetCategory(Notification.CategoryService)
                 .Build();
 
-         StartForeground(-4, notification);
+         StartForeground(GeneralNotificationHelper.mNotificationService, notification);
 
       }
    }

@@ -63,9 +63,7 @@ namespace SelmeTia.Droid.Components.Medicine.Adapters
                 }
 
                 double outValue;
-                var parsed = EtAmount.TryGetDoubleValue(out outValue);
-
-                if (parsed)
+                if (EtAmount.TryGetDoubleValue(out outValue))
                 {
                     Product.SetAmount((float)outValue);
                     txtUnit.Text = Product.Unit;
@@ -206,7 +204,7 @@ namespace SelmeTia.Droid.Components.Medicine.Adapters
             var tv = (TextView) view.FindViewById(Android.Resource.Id.Text1);
             ContextCompat.GetDrawable(Context, images[position]);
 
-            if ((int) Android.OS.Build.VERSION.SdkInt >= 17)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBeanMr1)
             {
                 tv.SetCompoundDrawablesRelativeWithIntrinsicBounds(ContextCompat.GetDrawable(Context, images[position]), null, null, null);
             }

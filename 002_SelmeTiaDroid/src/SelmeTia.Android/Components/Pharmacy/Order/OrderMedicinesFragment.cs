@@ -46,9 +46,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Order
             _header = v.FindViewById(Resource.Id.Header);
 
             _medicineLv = v.FindViewById<RecyclerView>(Resource.Id.medicine);
-            var _layoutManager = new LinearLayoutManager(Activity);
-
-            _medicineLv.SetLayoutManager(_layoutManager);
+            _medicineLv.SetLayoutManager(new LinearLayoutManager(Activity));
             BitmapHelpers.FilterColorImageView(Context, v.FindViewById<ImageView>(Resource.Id.ivDeviceIconRight), Resource.Color.colorPrimary);
             BitmapHelpers.FilterColorImageView(Context, v.FindViewById<ImageView>(Resource.Id.ivDeviceIconLeft), Resource.Color.colorPrimary);
 

@@ -90,15 +90,15 @@ namespace SelmeTia.Droid.Components.Generic.Abstracts
 
         private static void CheckDecimalInputVariable(object sender, AfterTextChangedEventArgs e)
         {
-            if (!(sender is EditText button)) return;
+            if (!(sender is EditText editText)) return;
 
             if (e.Editable.ToString().Contains(".") || e.Editable.ToString().Contains(","))
             {
-                button.KeyListener = DigitsKeyListener.GetInstance("0123456789");
+                editText.KeyListener = DigitsKeyListener.GetInstance("0123456789");
             }
             else
             {
-                button.KeyListener = DigitsKeyListener.GetInstance("0123456789,.");
+                editText.KeyListener = DigitsKeyListener.GetInstance("0123456789,.");
             }
         }
     }

@@ -26,11 +26,10 @@ namespace SelmeTia.Droid.Components.Generic.ViewHolders
         public override View OnBind(object item)
         {
             if (!(item is Spacer)) throw new NotSupportedException("object type " + item.GetType().Name + " is not supported by AbstractViewHolder");
-            var obj = item as Spacer;
-            var pixels = _view.Context.dpToPx(obj.AbsoluteSpace);
+            var spacer = item as Spacer;
+            var pixels = _view.Context.dpToPx(spacer.AbsoluteSpace);
 
-            var viewGroup = new LinearLayoutCompat.LayoutParams(pixels, pixels, obj.RelativeSpace);
-            _view.LayoutParameters = viewGroup;
+            _view.LayoutParameters = new LinearLayoutCompat.LayoutParams(pixels, pixels, spacer.RelativeSpace);
 
             return View;
         }

@@ -43,11 +43,11 @@ namespace SelmeTia.Droid.Components.Generic.ViewHolders
             if (!(item is VerticalBar))
                 throw new NotSupportedException("object type " + item.GetType().Name + " is not supported by AbstractViewHolder");
 
-            var obj = item as VerticalBar;
+            var bar = item as VerticalBar;
             llVerticalBar.RemoveAllViews();
 
             var viewItemViews = new List<View>();
-            foreach (var viewItem in obj.ViewItems)
+            foreach (var viewItem in bar.ViewItems)
             {
                 if (viewItemViews.Count > 0)
                 {
@@ -62,12 +62,12 @@ namespace SelmeTia.Droid.Components.Generic.ViewHolders
 
             foreach (var view in viewItemViews)
             {
-                var width = obj.FillParent ? 0 : ViewGroup.LayoutParams.WrapContent;
-                var weight = obj.FillParent ? 1 : 0;
+                var width = bar.FillParent ? 0 : ViewGroup.LayoutParams.WrapContent;
+                var weight = bar.FillParent ? 1 : 0;
                 view.LayoutParameters = new LinearLayoutCompat.LayoutParams(width, ViewGroup.LayoutParams.WrapContent, weight);
             }
 
-            llVerticalBar.SetPadding(obj.Margin);
+            llVerticalBar.SetPadding(bar.Margin);
 
             return View;
         }

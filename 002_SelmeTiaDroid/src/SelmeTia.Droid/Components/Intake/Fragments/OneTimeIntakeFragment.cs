@@ -66,8 +66,7 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
             dateField.Click += (sender, e) =>
 			{
 				dateAlreadySet = false;
-				var d = DatePickerFragment.NewInstance(this, time);
-				d.Show(FragmentManager, null);
+				DatePickerFragment.NewInstance(this, time).Show(FragmentManager, null);
 			};
 			timeField.Click += (sender, e) =>
 			{
@@ -250,10 +249,10 @@ namespace SelmeTia.Droid.Components.Intake.Fragments
 
         public override void OnActivityResult(int requestCode, int resultCode, Intent data)
 		{
-            bool medAdded = requestCode == 13 && resultCode == (int)Result.Ok;
-            bool isScanSuggestion = requestCode == 2 && resultCode == (int)Result.Ok;
+            bool scanned = requestCode == AddMedicineHelper.ScanRequest && resultCode == (int)Result.Ok;
+            bool searched = requestCode == AddMedicineHelper.SearchRequest && resultCode == (int)Result.Ok;
 
-            if (medAdded || isScanSuggestion)
+            if (scanned || searched)
             {
                 UpdateMedicines();
                 return;

@@ -130,7 +130,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
 
 
                 string timeProgress = GetCurrentTimeProgress();
-                ((Activity)Activity).RunOnUiThread(() =>
+                Activity.RunOnUiThread(() =>
                 {
                     rvTVAudioPlayProgress.Text = timeProgress;
                     rvSBAudioPlayProgress.Progress = progress;
@@ -150,7 +150,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
             elapsedPlayingTime = 0;
             isPlaying = false;
             playerIsPaused = false;
-            ((Activity)Activity).RunOnUiThread(() =>
+            Activity.RunOnUiThread(() =>
             {
                 rvSBAudioPlayProgress.Progress = 0;
                 rvIVPlayStopButton.SetImageDrawable(Resources.GetDrawable(Resource.Drawable.ic_play));
@@ -236,10 +236,10 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
         public void DeleteAudioItem(int pos)
         {
             var meatList = audioList;
-            TimeLineEntryMedia meat;
+            TimeLineEntryMedia media;
             try
             {
-                meat = meatList[pos];
+                media = meatList[pos];
             }
             catch (IndexOutOfRangeException e)
             {
@@ -249,7 +249,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
 
             try
             {
-                var file = new Java.IO.File(meat.FileName);
+                var file = new Java.IO.File(media.FileName);
                 if (file.Exists())
                 {
                     Task.Run(() =>
@@ -268,7 +268,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
                 return;
             }
 
-            meat.Delete();
+            media.Delete();
 
             try
             {
@@ -494,16 +494,16 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
         {
             if (fromUser)
             {
-                var now = audioPlayer.Duration;
-                var all = _progress;
-                var percent = all / 100f;
-                var percentNow = percent * now;
+                var duration = audioPlayer.Duration;
+                var progressPercent = _progress;
+                var percent = progressPercent / 100f;
+                var percentNow = percent * duration;
                 var position = (int)percentNow;
-                progress = (int)all;
+                progress = (int)progressPercent;
                 audioPlayer.SeekTo(position);
                 elapsedPlayingTime = position / 1000; //milis to seconds
 
-                ((Activity)Activity).RunOnUiThread(() =>
+                Activity.RunOnUiThread(() =>
                 {
                     rvTVAudioPlayProgress.Text = GetCurrentTimeProgress();
                 });
@@ -532,13 +532,13 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
         {
             var dialog = new Android.App.AlertDialog
                 .Builder(Activity)
-                .SetView(((Activity)Activity).LayoutInflater.Inflate(Resource.Layout.MedicalDataAudioInputFragment_DialogAddNewTitle, null))
+                .SetView(Activity.LayoutInflater.Inflate(Resource.Layout.MedicalDataAudioInputFragment_DialogAddNewTitle, null))
                 .SetTitle(Resource.String.audioDialog_additionalDataChoices)
                 .SetPositiveButton(
-                    ((Activity)Activity).GetString(Resource.String.generic_ok),
+                    Activity.GetString(Resource.String.generic_ok),
                     delegate { })
                 .SetNegativeButton(
-                    ((Activity)Activity).GetString(Resource.String.generic_cancel),
+                    Activity.GetString(Resource.String.generic_cancel),
                     delegate { })
                 .SetCancelable(true)
                 .Create();
@@ -581,7 +581,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
                     if (allPermissionsGranted)
                         RecordAudio();
                     else
-                        Snackbar.Make(baseView, Activity.GetString(Resource.String.media_missingRecordAudioPermission_minor), -1).Show();
+                        Snackbar.Make(baseView, Activity.GetString(Resource.String.media_missingRecordAudioPermission_minor), Snackbar.LengthShort).Show();
                     break;
                 case ASK_PERMISSION_STORAGE:
                     if (grantResults[0] == Permission.Granted)
@@ -590,7 +590,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
                     }
                     else
                     {
-                        Snackbar.Make(baseView, GetString(Resource.String.media_missingStoragePermission), -1).Show();
+                        Snackbar.Make(baseView, GetString(Resource.String.media_missingStoragePermission), Snackbar.LengthShort).Show();
                     }
                     break;
                 case ASK_PERMISSION_STORAGE_READ:
@@ -600,7 +600,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
                     }
                     else
                     {
-                        Snackbar.Make(baseView, GetString(Resource.String.media_missingStoragePermission), -1).Show();
+                        Snackbar.Make(baseView, GetString(Resource.String.media_missingStoragePermission), Snackbar.LengthShort).Show();
                     }
                     break;
             }
@@ -637,7 +637,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
                                ShouldShowRequestPermissionRationale(permissionRead))
                     {
                         Snackbar
-                            .Make(baseView, GetString(Resource.String.app_permissionRideAudio), -2)
+                            .Make(baseView, GetString(Resource.String.app_permissionRideAudio), Snackbar.LengthIndefinite)
                             .SetAction(AppResources.DialogOk, (v) =>
                             {
                                 RequestPermissions(permissionsToAsk.ToArray(), ASK_PERMISSION_RECORD_AUDIO);
@@ -646,7 +646,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
                     else if (ShouldShowRequestPermissionRationale(permissionRecordAudio))
                     {
                         Snackbar
-                    .Make(baseView, GetString(Resource.String.app_permissionRideAudio), -2)
+                    .Make(baseView, GetString(Resource.String.app_permissionRideAudio), Snackbar.LengthIndefinite)
                     .SetAction(AppResources.DialogOk, (v) =>
                     {
                         RequestPermissions(permissionsToAsk.ToArray(), ASK_PERMISSION_RECORD_AUDIO);
@@ -677,7 +677,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
                 elapsedTime++;
                 TimeSpan t = TimeSpan.FromSeconds(elapsedTime);
                 string strTime = t.ToString(@"mm\:ss");
-                ((Activity)Activity).RunOnUiThread(() =>
+                Activity.RunOnUiThread(() =>
                 {
                     rvTVTimeElapsed.Text = strTime;
                 });
@@ -715,7 +715,7 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
             var titleDialog = dialog.FindViewById<EditText>(Resource.Id.media_AudioAddNewTitleET);
             if (titleDialog.Text.Length == 0)
             {
-                titleDialog.SetError(((Activity)Activity).GetString(Resource.String.dialog_enterValue), null);
+                titleDialog.SetError(Activity.GetString(Resource.String.dialog_enterValue), null);
                 titleDialog.RequestFocus();
                 return;
             }

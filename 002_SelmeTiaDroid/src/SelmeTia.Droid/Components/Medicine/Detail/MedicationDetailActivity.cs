@@ -211,11 +211,11 @@ namespace SelmeTia.Droid.Components.Medicine.Detail
                     if (!(fragment is ISectionFragment<Models.UserDB.Schedule.ILocalPrescription[]> momentsSection))
                         return;
 
-                    var section2 = new Section<Models.UserDB.Schedule.ILocalPrescription[]>();
-                    section2.Title = "Innames";
-                    section2.Content = prescriptions.ToArray();
+                    var momentsSectionData = new Section<Models.UserDB.Schedule.ILocalPrescription[]>();
+                    momentsSectionData.Title = "Innames";
+                    momentsSectionData.Content = prescriptions.ToArray();
 
-                    momentsSection.SetSectionData(section2);
+                    momentsSection.SetSectionData(momentsSectionData);
                     break;
                 case MedicationDetailSectionType.Information:
                     (fragment as ISectionFragment<MediaItem[]>)?.SetSectionData(viewModel.InfoItemsSection);
@@ -254,12 +254,12 @@ namespace SelmeTia.Droid.Components.Medicine.Detail
 
         private void UpdateMoments()
         {
-            (fragments[1] as ISectionFragment<Moment[]>)?.SetSectionData(viewModel.MomentsSection);
+            (fragments[(int)MedicationDetailSectionType.Moments] as ISectionFragment<Moment[]>)?.SetSectionData(viewModel.MomentsSection);
         }
 
         private void UpdateInformation()
         {
-            (fragments[2] as ISectionFragment<MedicationInfo>)?.SetSectionData(viewModel.MedicationInfoSection);
+            (fragments[(int)MedicationDetailSectionType.MedicationInfo] as ISectionFragment<MedicationInfo>)?.SetSectionData(viewModel.MedicationInfoSection);
         }
 
         public async Task SaveViewmodel()
@@ -298,8 +298,7 @@ namespace SelmeTia.Droid.Components.Medicine.Detail
             {
                 SelmeTia.Droid.Components.Medicine.Medipedia.MedicineDialogHelper.BuildProductsDialog(this, products, product =>
                 {
-                    var dialog = SelmeTia.Droid.Components.Medicine.Medipedia.MedicineDialogHelper.BuildConfirmationDialog(this, viewModel.UserProduct.Product, product, ChangeProduct);
-                    dialog.Show();
+                    SelmeTia.Droid.Components.Medicine.Medipedia.MedicineDialogHelper.BuildConfirmationDialog(this, viewModel.UserProduct.Product, product, ChangeProduct).Show();
                 })?.Show();
                 return;
             }

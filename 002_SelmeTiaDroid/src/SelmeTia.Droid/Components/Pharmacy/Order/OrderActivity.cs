@@ -190,9 +190,9 @@ namespace SelmeTia.Droid.Components.Pharmacy.Order
                 ViewModel.ProcessCheckedMedicines();
 
                 AnalyticsSDkHelper.Instance.LogEvent("profile_details_view");
-                var nextTransaction = OrderOverviewFragment.NewInstance(true);
+                var nextFragment = OrderOverviewFragment.NewInstance(true);
                 var transaction = SupportFragmentManager.BeginTransaction();
-                transaction.Replace(Resource.Id.container, nextTransaction);
+                transaction.Replace(Resource.Id.container, nextFragment);
                 transaction.AddToBackStack(null);
                 transaction.CommitAllowingStateLoss();
             }

@@ -55,7 +55,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Order
         {
             fragments = new Android.Support.V4.App.Fragment[ViewModel.Sections.Length];
 
-            var manager = FragmentManager.BeginTransaction();
+            var transaction = FragmentManager.BeginTransaction();
             for (int i = 0; i < ViewModel.Sections.Length; i++)
             {
                 Android.Support.V4.App.Fragment fragment = null;
@@ -80,12 +80,12 @@ namespace SelmeTia.Droid.Components.Pharmacy.Order
 
                 if (fragment != null)
                 {
-                    manager.Add(Resource.Id.order_overview_fragment_container, fragment, "orderstatussection" + i);
+                    transaction.Add(Resource.Id.order_overview_fragment_container, fragment, "orderstatussection" + i);
                     fragments[i] = fragment;
                 }
             }
           
-            manager.Commit();
+            transaction.Commit();
         }
 
         protected override void OnDatabaseConnected()

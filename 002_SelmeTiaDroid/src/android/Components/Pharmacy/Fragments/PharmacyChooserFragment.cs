@@ -93,7 +93,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
         public void UpdatePharmacies()
         {
             adapter.UpdateList(activity.Pharmacies);
-            ((BaseAdapter)adapter).NotifyDataSetChanged();
+            adapter.NotifyDataSetChanged();
         }        
     }
 }

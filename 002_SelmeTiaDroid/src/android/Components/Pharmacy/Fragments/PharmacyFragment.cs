@@ -130,7 +130,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
 
         public override Android.Support.V4.App.Fragment CreateNewFragment(int page)
         {
-            if (page == 0)
+            if (page == TabIdInfo)
             {
                 var infoFragment = new PharmacyInfoFragment() { Arguments = new Bundle() };
                 infoFragment.Arguments.PutString("title", Activity.GetString(Resource.String.pharmacy_information));
@@ -144,7 +144,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
 
         public override string GetTitle(int page)
         {
-            if (page == 0)
+            if (page == TabIdInfo)
                 return Activity.GetString(Resource.String.pharmacy_information);
             else
                 return Activity.GetString(Resource.String.pharmacy_orders);
@@ -324,10 +324,10 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
         {
             switch (position)
             {
-                case 0:
+                case TabIdInfo:
                     AnalyticsSDkHelper.Instance.LogEvent("pharmacy_information_view");
                     break;
-                case 1:
+                case TabIdOrders:
                     AnalyticsSDkHelper.Instance.LogEvent("pharmacy_orders_view");
                     break;
                 default:

@@ -20,6 +20,7 @@ using Android.Net;
 using SelmeTia.Droid.Components.Medicine.Medipedia;
 using SelmeTia.Droid.Components.Pharmacy;
 using SelmeTia.Droid.Components.Dashboard;
+using SelmeTia.Droid.Components.More.Security;
 
 namespace SelmeTia.Droid.Helpers
 {
@@ -139,7 +140,7 @@ namespace SelmeTia.Droid.Helpers
             else if (target == MoreMenuItem.MenuItemTarget.PincodeSettings)
             {
                 SecurityHelper security = new SecurityHelper();
-                security.NavigateToActivityThroughLock(context, 0);
+                security.NavigateToActivityThroughLock(context, PincodeActivity.TARGET_PINCODE_SETTINGS);
             }
             else if (target == MoreMenuItem.MenuItemTarget.NotificationSettings)
             {
@@ -183,11 +184,11 @@ namespace SelmeTia.Droid.Helpers
                 devOptionClickCount++;
                 if (devOptionClickCount > DEV_OP_BOUND && devOptionClickCount < DEV_OP_CLICKS)
                 {
-                    ((Activity)fragment.Activity).RunOnUiThread(() =>
+                    fragment.Activity.RunOnUiThread(() =>
                     {
                         if (devOptionToast != null)
                             devOptionToast.Cancel();
-                        devOptionToast = Toast.MakeText((Context)fragment.Activity, "Klik nog " + (DEV_OP_CLICKS - devOptionClickCount).ToString() + " keer om developer options te activeren.", ToastLength.Short);
+                        devOptionToast = Toast.MakeText(fragment.Activity, "Klik nog " + (DEV_OP_CLICKS - devOptionClickCount).ToString() + " keer om developer options te activeren.", ToastLength.Short);
                         devOptionToast.Show();
                     });
                 }
@@ -232,9 +233,9 @@ namespace SelmeTia.Droid.Helpers
 
         void ShowDeveloperOptionsNotYetOnDialog(Android.Support.V4.App.Fragment fragment)
         {
-            ((Activity)fragment.Activity).RunOnUiThread(() =>
+            fragment.Activity.RunOnUiThread(() =>
             {
-                Android.App.AlertDialog.Builder builder = new Android.App.AlertDialog.Builder((Context)fragment.Activity);
+                Android.App.AlertDialog.Builder builder = new Android.App.AlertDialog.Builder(fragment.Activity);
                 builder.SetMessage("Wil je de developer opties van SelmeTia activeren?")
                     .SetTitle("Developer options activeren")
                     .SetPositiveButton("Ja", delegate
@@ -253,9 +254,9 @@ namespace SelmeTia.Droid.Helpers
 
         void ShowDeveloperOptionsAlreadyOnDialog(Android.Support.V4.App.Fragment fragment)
         {
-            ((Activity)fragment.Activity).RunOnUiThread(() =>
+            fragment.Activity.RunOnUiThread(() =>
             {
-                Android.App.AlertDialog.Builder builder = new Android.App.AlertDialog.Builder((Context)fragment.Activity);
+                Android.App.AlertDialog.Builder builder = new Android.App.AlertDialog.Builder(fragment.Activity);
                 builder.SetMessage("Developer options staan al aan, wil je ze deactiveren?")
                     .SetTitle("Developer options")
                     .SetPositiveButton("Ja", delegate
@@ -295,7 +296,7 @@ namespace SelmeTia.Droid.Helpers
                 var rtf = ClipData.NewPlainText(item.Title, item.Data["clip"]);
                 cm.PrimaryClip = rtf;
 
-                ((Activity)fragment.Activity).RunOnUiThread(() =>
+                fragment.Activity.RunOnUiThread(() =>
                 {
                     Toast.MakeText(context, item.Title + " was copied to clipboard ", ToastLength.Short).Show();
                 });

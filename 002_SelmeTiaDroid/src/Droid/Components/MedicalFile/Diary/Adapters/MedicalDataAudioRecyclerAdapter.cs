@@ -58,9 +58,9 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Adapters
                 return new AudioItemViewHolder(_context, v, ItemClick, ItemLongClick);
             }
 
-            View x = LayoutInflater.From(parent.Context).Inflate(Resource.Layout
+            View view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout
                 .MedicalDataItemNew, parent, false);
-            return new NewItemViewholder(_context, x, ItemNewClick, null);
+            return new NewItemViewholder(_context, view, ItemNewClick, null);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)

@@ -202,19 +202,19 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
             if (!(lv.Adapter is Adapters.SimpleAttributeAdapter))
                 return;
 
-            int measureSpecW = View.MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified);
+            int heightSpec = View.MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified);
             int totalHeight = lv.PaddingTop + lv.PaddingBottom;
-            int measureSpecH;
+            int widthSpec;
 
             for (int i = 0; i < lv.Count; i++)
             {
                 View item = lv.Adapter.GetView(i, null, lv);
-                measureSpecH = View.MeasureSpec.MakeMeasureSpec(item.Width, MeasureSpecMode.AtMost);
+                widthSpec = View.MeasureSpec.MakeMeasureSpec(item.Width, MeasureSpecMode.AtMost);
                 if (item.GetType() == typeof(ViewGroup))
                 {
                     item.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
                 }
-                item.Measure(measureSpecH, measureSpecW);
+                item.Measure(widthSpec, heightSpec);
 
                 totalHeight += item.MeasuredHeight;
                 Logger.Log("Hoogte item: " + item.MeasuredHeight.ToString());
@@ -255,10 +255,10 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Fragments
             }
             entry.Save();
 
-            foreach (TimeLineEntryNEF_Attack I in entry.NEF_Attacks)
+            foreach (TimeLineEntryNEF_Attack attack in entry.NEF_Attacks)
             {
-                I.TimeLineEntry = entry;
-                I.Save();
+                attack.TimeLineEntry = entry;
+                attack.Save();
             }
 
             if (ExistingEntries())

@@ -125,7 +125,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
         private void ChooseOtherPharmacy(Object sender, EventArgs e)
         {
             var intent = new Intent(Activity, typeof(PharmacyChooserActivity));
-            ParentFragment.StartActivityForResult(intent, 11);
+            ParentFragment.StartActivityForResult(intent, PharmacyFragment.ACTION_GET_PHARMACY);
         }
 
         public override void OnResume()
@@ -277,7 +277,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
             Intent intent = new Intent(this.activity, typeof(PharmacySettingsActivity));
             intent.SetFlags(ActivityFlags.ReorderToFront);
 
-            ParentFragment.StartActivityForResult(intent, 11);
+            ParentFragment.StartActivityForResult(intent, PharmacyFragment.ACTION_GET_PHARMACY);
 
         }
 

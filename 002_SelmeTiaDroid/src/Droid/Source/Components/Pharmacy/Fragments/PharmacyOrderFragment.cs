@@ -141,9 +141,9 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
                 return;
             }
 
-            bool color;
-            if ((enabledPharmacyServices.TryGetValue("email_repeat", out color) && color) ||
-                (enabledPharmacyServices.TryGetValue("ezorg_repeat", out color) && color)
+            bool enabled;
+            if ((enabledPharmacyServices.TryGetValue("email_repeat", out enabled) && enabled) ||
+                (enabledPharmacyServices.TryGetValue("ezorg_repeat", out enabled) && enabled)
             )
             {
                 var fab = new FloatingActionButton(Context);
@@ -186,21 +186,21 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
                 return;
             }
 
-            bool b;
-            if ((enabledPharmacyServices.TryGetValue("selmetia_repeat", out b) && b) ||
-                (enabledPharmacyServices.TryGetValue("email_repeat", out b) && b) ||
-                (enabledPharmacyServices.TryGetValue("ezorg_repeat", out b) && b)
+            bool enabled;
+            if ((enabledPharmacyServices.TryGetValue("selmetia_repeat", out enabled) && enabled) ||
+                (enabledPharmacyServices.TryGetValue("email_repeat", out enabled) && enabled) ||
+                (enabledPharmacyServices.TryGetValue("ezorg_repeat", out enabled) && enabled)
             )
             {
                 options.Add(_ownInputOrder);
             }
 
-            if (enabledPharmacyServices.TryGetValue("linscriptum", out b) && b)
+            if (enabledPharmacyServices.TryGetValue("linscriptum", out enabled) && enabled)
             {
                 options.Add(_linscriptumOrder);
             }
 
-            if (enabledPharmacyServices.TryGetValue("photo_prescription", out b) && b)
+            if (enabledPharmacyServices.TryGetValue("photo_prescription", out enabled) && enabled)
             {
                 options.Add(_photoOrder);
             }
@@ -231,7 +231,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
 
         private void AddOrderCustom()
         {
-            StartActivityForResult(SelmeTia.Droid.Components.Pharmacy.Order.CustomOrderActivity.GetIntent(Context), ACTION_GET_PHARMACY);
+            StartActivityForResult(SelmeTia.Droid.Components.Pharmacy.Order.CustomOrderActivity.GetIntent(Context), REQUEST_NEW_ORDER);
         }
 
         public override void OnPause()
@@ -271,12 +271,12 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
             {
                 var layoutManager = new Android.Support.V7.Widget.LinearLayoutManager(Activity);
                 layoutManager.Orientation = Android.Support.V7.Widget.LinearLayoutManager.Vertical;
-                var view1 = view.FindViewById<Android.Support.V7.Widget.RecyclerView>(Resource.Id.recyclerView_orderlist);
-                view1.SetLayoutManager(layoutManager);
+                var recyclerView = view.FindViewById<Android.Support.V7.Widget.RecyclerView>(Resource.Id.recyclerView_orderlist);
+                recyclerView.SetLayoutManager(layoutManager);
 
                 Adapter = new PharmacyOrderMonthsAdapter(PharmacyOrderList, Activity);
 
-                view1.SetAdapter(Adapter);
+                recyclerView.SetAdapter(Adapter);
 
                 view.FindViewById(Resource.Id.llNoOrders).Visibility = ViewStates.Gone;
                 view.FindViewById(Resource.Id.ll_recycler_view).Visibility = ViewStates.Visible;
@@ -294,9 +294,9 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
         {
             base.OnActivityResult(requestCode, resultCode, data);
 
-            if (requestCode == ACTION_GET_PHARMACY)
+            if (requestCode == REQUEST_NEW_ORDER)
             {
-                if (resultCode == -1)
+                if (resultCode == (int)Result.Ok)
                 {
                     AnalyticsSDkHelper.Instance.LogEvent("pharmacy_order_flow_done");
 
@@ -325,7 +325,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
         {
             var intent = new Intent(Activity, typeof(PharmacyOrderActivity));
             AnalyticsSDkHelper.Instance.LogEvent("pharmacy_order_flow_new");
-            StartActivityForResult(intent, ACTION_GET_PHARMACY);
+            StartActivityForResult(intent, REQUEST_NEW_ORDER);
         }
     }
 }

@@ -50,10 +50,10 @@ namespace SelmeTia.Droid.Components.Medicine.Medipedia
 
         public static MediPediaFragment NewInstance(bool fromMedicat, bool addToIntake)
         {
-            var orderOnboardingFragment = new MediPediaFragment() { Arguments = new Bundle() };
-            orderOnboardingFragment.Arguments.PutBoolean(KEY_FROMMEDICAT, fromMedicat);
-            orderOnboardingFragment.Arguments.PutBoolean(KEY_ADDTOINTAKE, addToIntake);
-            return orderOnboardingFragment;
+            var fragment = new MediPediaFragment() { Arguments = new Bundle() };
+            fragment.Arguments.PutBoolean(KEY_FROMMEDICAT, fromMedicat);
+            fragment.Arguments.PutBoolean(KEY_ADDTOINTAKE, addToIntake);
+            return fragment;
         }
 
         public override void OnActivityCreated(Bundle savedInstanceState)
@@ -106,8 +106,8 @@ namespace SelmeTia.Droid.Components.Medicine.Medipedia
                     Toast.MakeText(Activity, itemIGroup.Key + GetString(Resource.String.not_medicines_in_panel), ToastLength.Long).Show();
                     return;
                 }
-                var itemType = itemIGroup.First();
-                if (itemType is Models.MedicineDB.Product)
+                var firstItem = itemIGroup.First();
+                if (firstItem is Models.MedicineDB.Product)
                 {
                     Models.MedicineDB.Product product = itemIGroup.First() as Models.MedicineDB.Product;
                     if (product.Brand.IsNullOrWhiteSpace())
@@ -133,7 +133,7 @@ namespace SelmeTia.Droid.Components.Medicine.Medipedia
                     }
                 }
 
-                if (itemType is Models.MedicineDB.Medicine)
+                if (firstItem is Models.MedicineDB.Medicine)
                 {
                     MedicineDialogHelper.BuildProductsDialog(Context, new List<Models.MedicineDB.Medicine>(itemIGroup.Select(g => g as Models.MedicineDB.Medicine)), ProductSelected)?.Show();
                 }
@@ -159,11 +159,11 @@ namespace SelmeTia.Droid.Components.Medicine.Medipedia
 
         void UpdateSearchPadding(object sender, View.FocusChangeEventArgs e)
         {
-            var defaultHorizontalPadding = this.Context.dpToPx(16);
-            int defaultVerticalPadding = defaultHorizontalPadding;
-            var extraHorizontalPadding = this.Context.dpToPx(112);
-            var extraVerticalPadding = this.Context.dpToPx(16);
-            bool isSearchElevated = llSearchView.PaddingTop > defaultHorizontalPadding;
+            var defaultTopPadding = this.Context.dpToPx(16);
+            int defaultSidePadding = defaultTopPadding;
+            var extraTopPadding = this.Context.dpToPx(112);
+            var extraSidePadding = this.Context.dpToPx(16);
+            bool isSearchElevated = llSearchView.PaddingTop > defaultTopPadding;
             if (!e.HasFocus || !isSearchElevated)
                 return;
 
@@ -171,9 +171,9 @@ namespace SelmeTia.Droid.Components.Medicine.Medipedia
             animator.SetDuration(300);
             animator.Update += (o, args) =>
             {
-                int horizontalPadding = (int)(defaultHorizontalPadding + (float)args.P0.AnimatedValue * extraHorizontalPadding);
-                int verticalPadding = (int)(defaultVerticalPadding + (float)args.P0.AnimatedValue * extraVerticalPadding);
-                llSearchView.SetPadding(verticalPadding, horizontalPadding, verticalPadding, 0);
+                int topPadding = (int)(defaultTopPadding + (float)args.P0.AnimatedValue * extraTopPadding);
+                int sidePadding = (int)(defaultSidePadding + (float)args.P0.AnimatedValue * extraSidePadding);
+                llSearchView.SetPadding(sidePadding, topPadding, sidePadding, 0);
             };
             animator.Start();
         }
@@ -195,8 +195,7 @@ namespace SelmeTia.Droid.Components.Medicine.Medipedia
 
                     Task.Run(() =>
                     {
-                        var products = Models.MedicineDB.Product.ProductsForSearch(searchString);                
-                        return products;
+                        return Models.MedicineDB.Product.ProductsForSearch(searchString);
                     }).ContinueWith(t =>
                     {
                         if (searchString != _searchView.Text)
@@ -268,8 +267,7 @@ namespace SelmeTia.Droid.Components.Medicine.Medipedia
 
         void AddMedicine(string medicineId)
         {
-            var replaceUserProductHelper = new ReplaceUserProductHelper(Activity, this);
-            replaceUserProductHelper.AddOrReplace(medicineId);
+            new ReplaceUserProductHelper(Activity, this).AddOrReplace(medicineId);
         }
 
 		private ContentModule triggeredModule = null;

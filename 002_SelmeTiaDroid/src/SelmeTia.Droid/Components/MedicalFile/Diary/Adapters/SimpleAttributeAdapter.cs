@@ -57,18 +57,17 @@ namespace SelmeTia.Droid.Components.MedicalFile.Diary.Adapters
 			};
 			
 			view.Tag = holder;
-			var curHolder = (AttrViewHolder)view.Tag;
 
 			if (position == _model.Count)
 			{
-                curHolder.AddNew.Visibility = ViewStates.Visible;
-                curHolder.TxtName.Visibility = ViewStates.Gone;
+                holder.AddNew.Visibility = ViewStates.Visible;
+                holder.TxtName.Visibility = ViewStates.Gone;
 			}
 			else
 			{
-                curHolder.AddNew.Visibility = ViewStates.Gone;
-                curHolder.TxtName.Visibility = ViewStates.Visible;
-				curHolder.TxtName.Text = this[position];
+                holder.AddNew.Visibility = ViewStates.Gone;
+                holder.TxtName.Visibility = ViewStates.Visible;
+				holder.TxtName.Text = this[position];
 			}
 			 
 			return view;

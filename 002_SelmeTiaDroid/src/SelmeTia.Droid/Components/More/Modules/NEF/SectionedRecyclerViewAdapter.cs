@@ -1,4 +1,5 @@
 using Android.Support.V7.Widget;
+using Android.Views;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -101,7 +102,7 @@ namespace SelmeTia.Droid.Components.More.Modules.NEF
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position) {
             StaggeredGridLayoutManager.LayoutParams layoutParams = null;
             if (holder.ItemView.LayoutParameters is GridLayoutManager.LayoutParams) {
-                layoutParams = new StaggeredGridLayoutManager.LayoutParams(-1, -2);
+                layoutParams = new StaggeredGridLayoutManager.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
             } else if (holder.ItemView.LayoutParameters is StaggeredGridLayoutManager.LayoutParams) {
                 layoutParams = (StaggeredGridLayoutManager.LayoutParams)holder.ItemView.LayoutParameters;
             }

@@ -175,13 +175,13 @@ namespace SelmeTia.Droid.Components.Generic.Activities
 			switch (intent.Data.Host)
 			{
 				case "medication":
-					GoToTab<IntakeOverviewFragment>(1, Resource.Id.action_intake);
+					GoToTab<IntakeOverviewFragment>(IntakeOverviewFragment.MEDICINES_TAB_ID, Resource.Id.action_intake);
 					break;
 				case "intake":
-					GoToTab<IntakeOverviewFragment>(0, Resource.Id.action_intake);
+					GoToTab<IntakeOverviewFragment>(IntakeOverviewFragment.INTAKE_HISTORY_TAB_ID, Resource.Id.action_intake);
 					break;
 				case "dashboard":
-					GoToTab<HomeFragment>(0, Resource.Id.action_home);
+					GoToTab<HomeFragment>(HomeFragment.TIMELINE_TAB_ID, Resource.Id.action_home);
 					new Handler().PostDelayed(() =>
 					{
 						if (IsActive)
@@ -196,15 +196,15 @@ namespace SelmeTia.Droid.Components.Generic.Activities
 					}, 500);
 					break;
 				case "diary":
-					GoToTab<ProfileFragment>(1, Resource.Id.action_profile);
+					GoToTab<ProfileFragment>(ProfileFragment.TabIdDiary, Resource.Id.action_profile);
 					break;
 				case "medicalrecord":
-					GoToTab<ProfileFragment>(0, Resource.Id.action_profile);
+					GoToTab<ProfileFragment>(ProfileFragment.TabIdDataOverview, Resource.Id.action_profile);
 					if (intent.Data.QueryParameterNames.Contains(AppUri.Query.ScrollTo))
 						Task.Delay(200).ContinueWith(t => (SupportFragmentManager.FindFragmentById(Resource.Id.content_frame) as ProfileFragment)?.ScrollToAccountView(intent.Data.GetQueryParameter(AppUri.Query.ScrollTo)), TaskScheduler.FromCurrentSynchronizationContext());
 					break;
 				case "pharmacy":
-					GoToTab<PharmacyFragment>(0, Resource.Id.action_pharmacy);
+					GoToTab<PharmacyFragment>(PharmacyFragment.TabIdInfo, Resource.Id.action_pharmacy);
 					break;
 			}
 		}
@@ -214,29 +214,29 @@ namespace SelmeTia.Droid.Components.Generic.Activities
 			switch (path)
 			{
 				case "/timeline":
-					this.GoToTab<HomeFragment>(0, Resource.Id.action_home);
+					this.GoToTab<HomeFragment>(HomeFragment.TIMELINE_TAB_ID, Resource.Id.action_home);
 					break;
 				case "/moments":
-					this.GoToTab<IntakeOverviewFragment>(2, Resource.Id.action_intake);
+					this.GoToTab<IntakeOverviewFragment>(IntakeOverviewFragment.INTAKE_OVERVIEW_TAB_ID, Resource.Id.action_intake);
 					break;
 				case "/history/week":
-					this.GoToTab<IntakeOverviewFragment>(0, Resource.Id.action_intake);
+					this.GoToTab<IntakeOverviewFragment>(IntakeOverviewFragment.INTAKE_HISTORY_TAB_ID, Resource.Id.action_intake);
 					break;
 				case "/medicines":
 				case "/add/medicine":
-					this.GoToTab<IntakeOverviewFragment>(1, Resource.Id.action_intake);
+					this.GoToTab<IntakeOverviewFragment>(IntakeOverviewFragment.MEDICINES_TAB_ID, Resource.Id.action_intake);
 					break;
 				case "/diary":
-					this.GoToTab<ProfileFragment>(1, Resource.Id.action_profile);
+					this.GoToTab<ProfileFragment>(ProfileFragment.TabIdDiary, Resource.Id.action_profile);
 					break;
 				case "/dossier/overview":
-					this.GoToTab<ProfileFragment>(0, Resource.Id.action_profile);
+					this.GoToTab<ProfileFragment>(ProfileFragment.TabIdDataOverview, Resource.Id.action_profile);
 					break;
 				case "/pharmacy/mypharmacy":
-					this.GoToTab<PharmacyFragment>(0, Resource.Id.action_pharmacy);
+					this.GoToTab<PharmacyFragment>(PharmacyFragment.TabIdInfo, Resource.Id.action_pharmacy);
 					break;
 				case "/pharmacy/neworder":
-					this.GoToTab<PharmacyFragment>(1, Resource.Id.action_pharmacy);
+					this.GoToTab<PharmacyFragment>(PharmacyFragment.TabIdOrders, Resource.Id.action_pharmacy);
 					break;
 				case "/more":
 					GoTo<MoreMenuFragment>(Resource.Id.action_more);
@@ -358,10 +358,10 @@ namespace SelmeTia.Droid.Components.Generic.Activities
 			}
 			if (intent.GetBooleanExtra("from_feel_notification", false))
 			{
-				var intakeIntent = new Intent(this, typeof(NewFeelingScoreActivity));
-				intakeIntent.PutExtras(intent.Extras);
+				var feelingIntent = new Intent(this, typeof(NewFeelingScoreActivity));
+				feelingIntent.PutExtras(intent.Extras);
 				Intent.PutExtra("from_feel_notification", false);
-				StartActivityForResult(intakeIntent, 0);
+				StartActivityForResult(feelingIntent, 0);
 			}
 			if (intent.HasExtra("POST_TRIGGER_KEY"))
 			{
@@ -374,7 +374,7 @@ namespace SelmeTia.Droid.Components.Generic.Activities
 				{
 					case RetentionPtad.PillIntakeResult:
 						if (fragment is IntakeOverviewFragment)
-							(fragment as MedTabbedFragment).Pager.CurrentItem = 2;
+							(fragment as MedTabbedFragment).Pager.CurrentItem = IntakeOverviewFragment.INTAKE_OVERVIEW_TAB_ID;
 						else
 							Navigate(Resource.Id.action_intake);
 						break;

@@ -83,14 +83,14 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
                 return new AccountFragment
                 {
                     Arguments = new Bundle()
-                }.With(da => ((Bundle)da.Arguments).PutString("title", ProfileResources.AccountTabTitle));
+                }.With(da => da.Arguments.PutString("title", ProfileResources.AccountTabTitle));
             }
             else
             {
                 return new DiaryFragment
                 {
                     Arguments = new Bundle()
-                }.With(da => ((Bundle)da.Arguments).PutString("title", GetString(Resource.String.diary_name)));
+                }.With(da => da.Arguments.PutString("title", GetString(Resource.String.diary_name)));
             }
         }
 

@@ -135,12 +135,12 @@ namespace SelmeTia.Droid.Components.Pharmacy.Adapters
 
         private class SuggestionsFilter : Filter
         {
-            PharmacyAdapter a;
+            PharmacyAdapter adapter;
             List<Api.Pharmacy> pendingItems;
 
             public SuggestionsFilter(PharmacyAdapter adapter)
             {
-                this.a = adapter;
+                this.adapter = adapter;
             }
 
             protected override FilterResults PerformFiltering(Java.Lang.ICharSequence constraint)
@@ -155,7 +155,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Adapters
 
                     var foundItems = new List<Api.Pharmacy>();
 
-                    var foundResults = a._model.Where(i => i.Name.ToLower().Contains(searchFor) || i.City.ToLower().StartsWith(searchFor));
+                    var foundResults = adapter._model.Where(i => i.Name.ToLower().Contains(searchFor) || i.City.ToLower().StartsWith(searchFor));
                     if (foundResults != null)
                     {
                         foreach (var s in foundResults)
@@ -171,11 +171,11 @@ namespace SelmeTia.Droid.Components.Pharmacy.Adapters
                     var showingItems = new Java.Lang.Object[foundItems.Count];
                     if (foundItems != null)
                     {
-                        int c = 0;
+                        int index = 0;
                         foreach (var item in foundItems)
                         {
-                            showingItems[c] = new Java.Lang.String(item.Name);
-                            c++;
+                            showingItems[index] = new Java.Lang.String(item.Name);
+                            index++;
                         }
                     }
                     returnObj.Values = showingItems;
@@ -189,9 +189,9 @@ namespace SelmeTia.Droid.Components.Pharmacy.Adapters
             {
                 if (pendingItems != null)
                 {
-                    a._filterItems = pendingItems;
+                    adapter._filterItems = pendingItems;
                 }
-                a.NotifyDataSetChangedOnUIThread();
+                adapter.NotifyDataSetChangedOnUIThread();
             }
         }
     }

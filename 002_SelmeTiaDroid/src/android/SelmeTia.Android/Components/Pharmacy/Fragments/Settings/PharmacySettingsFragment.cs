@@ -179,12 +179,12 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
 
                 Activity?.RunOnUiThread(() =>
                 {
-                    var script = new Android.App.AlertDialog.Builder(Activity);
-                    script.SetTitle(2131821470);
-                    script.SetMessage(2131821469);
-                    script.SetPositiveButton(Resource.String.no_back_button, (sender, args) => { Activity.Finish(); });
-                    script.SetCancelable(false);
-                    script.Show();
+                    var builder = new Android.App.AlertDialog.Builder(Activity);
+                    builder.SetTitle(2131821470);
+                    builder.SetMessage(2131821469);
+                    builder.SetPositiveButton(Resource.String.no_back_button, (sender, args) => { Activity.Finish(); });
+                    builder.SetCancelable(false);
+                    builder.Show();
                 });
             }            
         }
