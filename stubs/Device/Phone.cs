@@ -34,7 +34,7 @@ namespace SelmeTia.Device
 
         public string AppDir { get; private set; }
 
-        /// <summary>The app's folder (002_SelmeTiaDroid): looked for upwards from the program's output, its source and the current folder.</summary>
+        /// <summary>The app's folder (SelmeTia.Droid): looked for upwards from the program's output, its source and the current folder.</summary>
         public static string FindAppDir()
         {
             foreach (string start in new[] { AppContext.BaseDirectory, Path.GetDirectoryName(SourceFile()), Environment.CurrentDirectory })
@@ -45,14 +45,14 @@ namespace SelmeTia.Device
                 }
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                 {
-                    string candidate = Path.Combine(dir.FullName, "002_SelmeTiaDroid");
+                    string candidate = Path.Combine(dir.FullName, "SelmeTia.Droid");
                     if (File.Exists(Path.Combine(candidate, "Properties", "AndroidManifest.xml")))
                     {
                         return candidate;
                     }
                 }
             }
-            throw new DirectoryNotFoundException("002_SelmeTiaDroid not found above " + AppContext.BaseDirectory + "; give --app DIR");
+            throw new DirectoryNotFoundException("SelmeTia.Droid not found above " + AppContext.BaseDirectory + "; give --app DIR");
         }
 
         static string SourceFile([CallerFilePath] string path = null)
