@@ -88,7 +88,7 @@ namespace SelmeTia.Tests
             phone.Do("type input_labvalue 5,4");
             Assert.Contains("TxtValue TextView \"5,4 mmol/l\"", phone.Do("menu action_savedata"));
 
-            var screen = phone.Do("back");
+            var screen = phone.Do("menu action_save");
 
             Assert.Contains("TxtTitle TextView \"Glucose\"", screen);
             Assert.Contains("TxtValueUnit TextView \"5,4 mmol/l\"", screen);

@@ -203,6 +203,7 @@ namespace SelmeTia.Droid.Fragments
 
 		public void SaveLabMeasurement()
 		{
+			persInfoLR = exLabMeasurement;
 			string[] customMeasurementTypesArray = Resources.GetStringArray(Resource.Array.LabMeasurementCustomTypeArray);
 			if (persInfoLR.ResultType == ResultType.Custom && persInfoLR.CustomName.Length == 0)
 			{
