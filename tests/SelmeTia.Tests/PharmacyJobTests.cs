@@ -38,7 +38,7 @@ namespace SelmeTia.Tests
             Assert.Contains("TextView \"Bestellingen\"", screen);
             var userInfo = Account("UserInfo");
             Assert.Equal(Linde, (string)userInfo["pharmacy"]);
-            Assert.Contains("selmetia_repeat", userInfo["pharmacy_services"].AsArray().Select(s => (string)s));
+            Assert.Equal(new[] { "selmetia_repeat" }, userInfo["pharmacy_services"].AsArray().Select(s => (string)s));
         }
 
         [Fact]
@@ -113,6 +113,11 @@ namespace SelmeTia.Tests
             var found = phone.Do("type search Linde");
             Assert.DoesNotContain("Apotheek Centrum", found);
             Assert.Contains("tvPharmacyInfoAddress TextView \"Lindelaan 12 Utrecht\"", phone.Do("item lvPharmacies 0"));
+            // the services it offers to switch, and the setting one of them asks for
+            var settings = phone.WaitFor("\"Telefoonnummer\"");
+            Assert.Contains("txtTitle TextView \"Herinneringen van de apotheek\"", settings);
+            Assert.Contains("txtSubtitle TextView \"Nog niet ingevuld (verplicht)\"", settings);
+            Assert.DoesNotContain("\"Telefoonnummer\"", phone.Do("item rvPharmacyServices 0 swToggle"));
             phone.Do("tap btnPharmacySelect");
             // the settings keep the choice on a worker thread while the tab gets the result: the tab opened again shows it
             phone.Do("menu action_home");

@@ -376,6 +376,12 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
             {
                 pharmacyServicesAdapter = new PharmacyServicesAdapter(Activity, VisiblePharmacyServices, EnabledPharmacyServices);
                 pharmacyServicesAdapter.Toggled += ServiceToggled;
+                Activity.RunOnUiThread(() =>
+                {
+                    var rvServices = view.FindViewById<Android.Support.V7.Widget.RecyclerView>(Resource.Id.rvPharmacyServices);
+                    rvServices.SetLayoutManager(new Android.Support.V7.Widget.LinearLayoutManager(Activity));
+                    rvServices.SetAdapter(pharmacyServicesAdapter);
+                });
             }
         }
 
@@ -384,6 +390,9 @@ namespace SelmeTia.Droid.Components.Pharmacy.Fragments
             if(VisibleConfigurationOptions != null)
             {
                 pharmacyConfigurationAdapter = new PharmacyConfigurationAdapter(Activity, VisibleConfigurationOptions, pharmacyConfigurationOptionsSettings);
+                var rvConfiguration = view.FindViewById<Android.Support.V7.Widget.RecyclerView>(Resource.Id.rvPharmacyConfiguration);
+                rvConfiguration.SetLayoutManager(new Android.Support.V7.Widget.LinearLayoutManager(Activity));
+                rvConfiguration.SetAdapter(pharmacyConfigurationAdapter);
             }
         }
 
