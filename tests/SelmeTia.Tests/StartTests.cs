@@ -54,6 +54,37 @@ namespace SelmeTia.Tests
         }
 
         [Fact]
+        public void AfterAnUpdateAMedicinesOldStartDateIsKeptInItsNote()
+        {
+            var phone = new PhoneSession();
+            phone.PassGettingStarted();
+            phone.Do("menu action_intake");
+            phone.Do("item pager 1");
+            phone.Do("tap fabMenu");
+            phone.Do("tap \"Zoeken op naam\"");
+            phone.Do("type searchInput Kruidenthee");
+            phone.Do("tap btn_emptyview");
+            Assert.Contains("\"KRUIDENTHEE\"", phone.Do("tap \"Opslaan\""));
+            // the medicine as an older version kept it, with a start date of its own; the version before this one
+            var userDb = Path.Combine(phone.DataFolder, "Documents", "User_offline_synched.sqlite");
+            using (var db = new SQLiteConnection(userDb))
+            {
+                db.Execute("update UserMedicine set StartDate = DateAdded, Note = 'Na het eten'");
+                db.Execute("update KeyValueStore set Value = '1.0.0' where Key = 'APP_VERSION'");
+                db.Execute("delete from KeyValueStore where Key = '20192903_old start and end date to notes'");
+            }
+
+            Assert.DoesNotContain("crash:", new PhoneSession(phone.DataFolder).Screen);
+
+            using (var db = new SQLiteConnection(userDb))
+            {
+                var note = db.ExecuteScalar<string>("select Note from UserMedicine");
+                Assert.Contains("Startdatum: ", note);
+                Assert.EndsWith("Na het eten", note);
+            }
+        }
+
+        [Fact]
         public void WithAPincodeSetANewStartAsksForItAndRefusesAWrongOne()
         {
             var phone = new PhoneSession();

@@ -30,6 +30,7 @@ namespace SelmeTia.Controllers.Migrations
 					addToNote += "\n";
 
                     userProduct.Note = addToNote + userProduct.Note;
+                    userProduct.Save();
                 }
             }
 
