@@ -60,6 +60,7 @@ namespace SelmeTia.Models.Helpers
                 GenericName = userProduct.Name;
                 Strength = userProduct.Strength;
                 SelmeTia.Controllers.StockController _stockController = new SelmeTia.Controllers.StockController(userProduct);
+                Quantity = _stockController.RemainingStockTimeString().Result;
             }
         }
 
