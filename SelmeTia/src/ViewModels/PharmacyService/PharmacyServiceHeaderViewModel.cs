@@ -11,7 +11,7 @@ namespace SelmeTia.ViewModels.PharmacyService
         private readonly string _message;
         private readonly IRouter _router;
 
-        public PharmacyServiceHeaderViewModel(string title, string message)
+        public PharmacyServiceHeaderViewModel(string title, string message, IRouter router) : this(router)
         {
             _title = title;
             _message = message;
