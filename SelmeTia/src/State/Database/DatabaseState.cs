@@ -37,7 +37,8 @@ namespace SelmeTia.State.Database
 
                 DatabaseManager.State = state;
                 state.Start();
-                UpdateListeners.NotifiyListeners(l => l.DatabaseUpdated(state));
+                if (DatabaseManager.State == state)
+                    UpdateListeners.NotifiyListeners(l => l.DatabaseUpdated(state));
             }
         }
 
