@@ -8,6 +8,8 @@ namespace SelmeTia.Models.Helpers.Report
     {
         [JsonIgnore]
         private IntakeScheme IntakeScheme;
+        [JsonIgnore]
+        private HistoryObject HistoryObject;
 
         public void AddObject(ReportObject reportObject)
         {
@@ -15,11 +17,16 @@ namespace SelmeTia.Models.Helpers.Report
             {
                 this.IntakeScheme = intakeScheme;
             }
+            else if (reportObject is HistoryObject historyObject)
+            {
+                this.HistoryObject = historyObject;
+            }
         }
 
         public void Fill()
         {
             IntakeScheme?.Fill();
+            HistoryObject?.Fill();
         }
 
         public static Report GenerateAdherenceReport()
