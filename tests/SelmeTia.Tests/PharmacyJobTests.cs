@@ -91,6 +91,41 @@ namespace SelmeTia.Tests
         }
 
         [Fact]
+        public void AnEZorgOrderGoesWithTheChosenDeliveryMethod()
+        {
+            var phone = PhoneSession.PointedAt(_server);
+            phone.Do("menu action_pharmacy");
+            phone.Do("tap btnChooseChooseOtherSelmeTiaPharmacyFromFeatureDescription");
+            phone.WaitFor("\"Apotheek Centrum\"");
+            phone.Do("type search Centrum");
+            phone.Do("item lvPharmacies 0");
+            phone.Do("tap btnPharmacySelect");
+            phone.Do("menu action_home");
+            phone.Do("menu action_pharmacy");
+            var email = "zorg." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@voorbeeld.nl";
+            StartOrderWithAccount(phone, email, "Apotheek Centrum");
+            phone.Do("tap no_meds_btn");
+            phone.Do("tap \"Zoeken in de medicijnendatabase\"");
+            phone.Do("type searchInput paracetamol");
+            phone.Do("item list 1");
+            phone.Do("tap \"Panadol - Paracetamol 500 mg tablet\"");
+            phone.Do("tap btnNext");
+            foreach (var field in new[] { "tilFirstName Jan", "tilLastName Jansen", "tilEmail " + email, "tilBSN 123456782",
+                "tilStreetName Dorpsstraat", "tilHouseNumber 5", "tilZipCode 3511AB", "tilCity Utrecht" })
+            {
+                phone.Do("type " + field);
+            }
+            phone.Do("type tilDOB \"\"");
+            phone.Do("date 1960-05-01");
+            Assert.Contains("android:text1 TextView \"Thuis bezorgen\"", phone.Do("item spDeliveryType 1"));
+
+            phone.Do("tap btn_order");
+
+            phone.WaitFor("\"Bestelling verstuurd\"");
+            Assert.Equal("H", (string)State()["Orders"].AsArray().Single()["Order"]["location"]);
+        }
+
+        [Fact]
         public void AnOrderWithoutMedicinesIsNotSent()
         {
             var phone = PhoneSession.PointedAt(_server);
@@ -127,7 +162,7 @@ namespace SelmeTia.Tests
 
         // A new order from the orders tab; the wizard asks for an account, which the user registers (the mailed link,
         // the SMS code, a password) and is back in the wizard.
-        private void StartOrderWithAccount(PhoneSession phone, string email)
+        private void StartOrderWithAccount(PhoneSession phone, string email, string pharmacy = "Apotheek De Linde")
         {
             phone.Do("tap \"Bestellingen\"");
             Assert.Contains("dialog AlertDialog \"Account nodig\"", phone.Do("tap btn_new_order"));
@@ -148,7 +183,7 @@ namespace SelmeTia.Tests
             phone.Do("tap \"Account aanmaken\"");
             var wizard = phone.WaitFor("HeaderTitle TextView");
             Assert.StartsWith("== CustomOrderActivity", wizard);
-            Assert.Contains("HeaderTitle TextView \"Apotheek De Linde\"", wizard);
+            Assert.Contains("HeaderTitle TextView \"" + pharmacy + "\"", wizard);
         }
 
         private JsonNode State() => JsonNode.Parse(File.ReadAllText(Path.Combine(_server.DataFolder, "state.json")));

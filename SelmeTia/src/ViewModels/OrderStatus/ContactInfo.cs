@@ -71,6 +71,7 @@ namespace SelmeTia.ViewModels.OrderStatus
                 HouseNumberAddition = order.Patient.HouseNumberAddition;
                 ZipCode = order.Patient.ZipCode;
                 CityName = order.Patient.CityName;
+                DeliveryMethod = order.DeliveryMethod;
             }
 
             IsInEditMode = !HasValidInput();
@@ -412,10 +413,12 @@ namespace SelmeTia.ViewModels.OrderStatus
                 order.Patient.HouseNumberAddition = HouseNumberAddition;
                 order.Patient.ZipCode = ZipCode;
                 order.Patient.CityName = CityName;
+                order.DeliveryMethod = DeliveryMethod;
             }
         }
 
         public bool IsInEditMode;
         public string Name;
+        public OrderDeliveryMethod DeliveryMethod;
     }
 }

@@ -203,6 +203,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Status {
                 ArrayAdapter adapter = new ArrayAdapter(Activity, Android.Resource.Layout.SimpleSpinnerItem, content.DeliveryMethods);
                 adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
                 spDeliveryType.Adapter = adapter;
+                spDeliveryType.SetSelection((int)content.DeliveryMethod);
             }
         }
 
@@ -254,6 +255,7 @@ namespace SelmeTia.Droid.Components.Pharmacy.Status {
 
             content.Gender = content.EditableGender ? spGender.SelectedItemPosition == 0 ? "Male" : "Female" : content.Gender;
             content.SendCopy = cbSendCopy.Checked;
+            content.DeliveryMethod = content.EditableDeliveryMethod ? (Models.Helpers.OrderDeliveryMethod)spDeliveryType.SelectedItemPosition : content.DeliveryMethod;
 
             Models.UserDB.PersonalInfo.PersonalInfo.Instance.Save();
 
