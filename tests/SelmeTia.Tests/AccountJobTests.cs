@@ -97,6 +97,8 @@ namespace SelmeTia.Tests
 
             var email = NewEmail();
             var mobile = NewMobile();
+            // the password of the account the server gave the phone is kept, but not in the app's plain preferences
+            Assert.DoesNotContain("ApiPassword_", File.ReadAllText(Path.Combine(first.DataFolder, "shared_prefs", "MyApp.xml")));
             Register(first, email, mobile, "Geheim123", mailAgain: true);
             // the synced store goes online and pushes: the profile, opened again, shows when the backup was made
             string screen = first.Screen;

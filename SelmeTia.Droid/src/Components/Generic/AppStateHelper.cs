@@ -12,8 +12,8 @@ using SelmeTia.State.App;
 namespace SelmeTia.Droid.Components.Generic
 {
     /// <summary>
-    /// What the core's app state asks the phone: the installed version, the stored login of the API (in the
-    /// preferences "MyApp", where the rest of the app reads the user name) and the refresh tokens.
+    /// What the core's app state asks the phone: the installed version, the stored login of the API (the user name in
+    /// the preferences "MyApp", where the rest of the app reads it, the password in the secure storage) and the refresh tokens.
     /// </summary>
     public class AppStateHelper : IAppStateHelper
     {
@@ -99,8 +99,11 @@ namespace SelmeTia.Droid.Components.Generic
         {
             Preferences.Edit()
                 .PutString(KeyUsername + host, userCredentials.Username)
-                .PutString(KeyPassword + host, userCredentials.Password)
                 .Commit();
+            if (userCredentials.Password == null)
+                Xamarin.Essentials.SecureStorage.Remove(KeyPassword + host);
+            else
+                Xamarin.Essentials.SecureStorage.SetAsync(KeyPassword + host, userCredentials.Password).Wait();
         }
 
         public UserCredentials GetUserCredentials(string host)
@@ -108,7 +111,7 @@ namespace SelmeTia.Droid.Components.Generic
             return new UserCredentials
             {
                 Username = Preferences.GetString(KeyUsername + host, null),
-                Password = Preferences.GetString(KeyPassword + host, null)
+                Password = Xamarin.Essentials.SecureStorage.GetAsync(KeyPassword + host).Result
             };
         }
     }
