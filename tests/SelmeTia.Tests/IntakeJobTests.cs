@@ -74,6 +74,25 @@ namespace SelmeTia.Tests
         }
 
         [Fact]
+        public void WithTheAlarmRepeatedOnlyTheMomentsReminderRepeats()
+        {
+            var phone = WithPanadolOnOpstaan();
+            phone.Do("menu action_more");
+            phone.Do("tap \"Meldingen\"");
+            phone.Do("tap \"Alarm automatisch herhalen\"");
+            Assert.Contains("\"Alarm automatisch herhalen\n10 minuten\"", phone.Do("tap \"10 minuten\""));
+            phone.Do("back");
+            DateTime at = MoveOpstaanToSoon(phone);
+
+            string alarms = phone.Do("alarms");
+
+            Assert.Matches(Regex.Escape(at.ToString("yyyy-MM-dd HH:mm")) + ":00 repeating every 10 min -> .*GeneralNotificationReceiver.*\"typeString\":\"Moment\"", alarms);
+            // the day's planning and the other notifications keep to their one time
+            Assert.Matches(":00 set -> .*DailyAlarmSchedulerReceiver", alarms);
+            Assert.DoesNotMatch("repeating every 10 min -> (?!.*\"typeString\":\"Moment\")", alarms);
+        }
+
+        [Fact]
         public void AReminderAsAlarmOpensTheAlarmScreenThatTakesTheMomentsMedicines()
         {
             var phone = WithPanadolOnOpstaan();

@@ -538,7 +538,8 @@ namespace SelmeTia.Droid.Helpers.Notifications
                 {
                     Manager.Set(AlarmType.RtcWakeup, time, pi);
                 }
-                setAutoRepeat(time, pi);
+                if (exact)
+                    setAutoRepeat(time, pi);
             }
 
             private void setAutoRepeat(long time, PendingIntent pi)
