@@ -42,6 +42,14 @@ namespace SelmeTia.Models.UserDB.FeelingScore
                     return FeelingScoreResources.FeelingScoreNotificationOptionEveryDay;
                 case FeelingScoreNotificationOption.EveryWeek:
                     return FeelingScoreResources.FeelingScoreNotificationOptionEveryWeek;
+                case FeelingScoreNotificationOption.OnWeekday:
+                    return FeelingScoreResources.FeelingScoreNotificationOptionOnWeekday;
+                case FeelingScoreNotificationOption.OnLastAllergyAttack:
+                    return FeelingScoreResources.FeelingScoreNotificationOptionOnLastAllergyAttack;
+                case FeelingScoreNotificationOption.OnAllergyAttack:
+                    return FeelingScoreResources.FeelingScoreNotificationOptionOnAllergyAttack;
+                case FeelingScoreNotificationOption.OnMedicineUsage:
+                    return FeelingScoreResources.FeelingScoreNotificationOptionOnMedicineUsage;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(value), value, null);
             }
