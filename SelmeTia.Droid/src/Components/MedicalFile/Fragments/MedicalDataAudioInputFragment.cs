@@ -179,6 +179,11 @@ namespace SelmeTia.Droid.Components.MedicalFile.Fragments
 
                 if (audioRecorder != null)
                 {
+                    if (audioTimer != null)
+                        audioTimer.Stop();
+
+                    elapsedTime = 0;
+                    isRecording = false;
                     audioRecorder.Release();
                     audioRecorder.Dispose();
                     audioRecorder = null;
