@@ -49,21 +49,7 @@ namespace SelmeTia.Tests
             var email = "bestel." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@voorbeeld.nl";
             StartOrderWithAccount(phone, email);
 
-            phone.Do("tap no_meds_btn");
-            phone.Do("tap \"Zoeken in de medicijnendatabase\"");
-            phone.Do("type searchInput paracetamol");
-            phone.Do("item list 1");
-            var screen = phone.Do("tap \"Panadol - Paracetamol 500 mg tablet\"");
-            Assert.Matches("txtMedName TextView \"Panadol\"(.*\\n)*?.*cbMedicine CheckBox \\[x\\]", screen);
-            screen = phone.Do("tap btnNext");
-            Assert.Contains("txtTitle TextView \"Paracetamol\"", screen);
-            foreach (var field in new[] { "tilFirstName Jan", "tilLastName Jansen", "tilEmail " + email, "tilBSN 123456782",
-                "tilStreetName Dorpsstraat", "tilHouseNumber 5", "tilZipCode 3511AB", "tilCity Utrecht" })
-            {
-                phone.Do("type " + field);
-            }
-            phone.Do("type tilDOB \"\"");
-            phone.Do("date 1960-05-01");
+            FillPanadolOrder(phone, email);
             phone.Do("type etComments \"Graag bezorgen\"");
             phone.Do("tap btn_order");
             Assert.Contains("\"Uw bestelling is verstuurd naar Apotheek De Linde.", phone.WaitFor("\"Bestelling verstuurd\""));
@@ -80,7 +66,7 @@ namespace SelmeTia.Tests
             phone.Do("menu action_home");
             phone.Do("menu action_pharmacy");
             phone.Do("tap \"Bestellingen\"");
-            screen = phone.WaitFor("Afgeleverd\"");
+            var screen = phone.WaitFor("Afgeleverd\"");
             Assert.Matches("txtTitle TextView \"Paracetamol\"\\s+txtSubtitle TextView \".* - Afgeleverd\"", screen);
             Assert.Contains("txtStatus TextView \"Afgeleverd\"", phone.Do("item recyclerView_orderlist 1"));
             using (var db = new SQLiteConnection(UserDatabase(phone, "local"), SQLiteOpenFlags.ReadOnly))
@@ -104,19 +90,7 @@ namespace SelmeTia.Tests
             phone.Do("menu action_pharmacy");
             var email = "zorg." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@voorbeeld.nl";
             StartOrderWithAccount(phone, email, "Apotheek Centrum");
-            phone.Do("tap no_meds_btn");
-            phone.Do("tap \"Zoeken in de medicijnendatabase\"");
-            phone.Do("type searchInput paracetamol");
-            phone.Do("item list 1");
-            phone.Do("tap \"Panadol - Paracetamol 500 mg tablet\"");
-            phone.Do("tap btnNext");
-            foreach (var field in new[] { "tilFirstName Jan", "tilLastName Jansen", "tilEmail " + email, "tilBSN 123456782",
-                "tilStreetName Dorpsstraat", "tilHouseNumber 5", "tilZipCode 3511AB", "tilCity Utrecht" })
-            {
-                phone.Do("type " + field);
-            }
-            phone.Do("type tilDOB \"\"");
-            phone.Do("date 1960-05-01");
+            FillPanadolOrder(phone, email);
             Assert.Contains("android:text1 TextView \"Thuis bezorgen\"", phone.Do("item spDeliveryType 1"));
 
             phone.Do("tap btn_order");
@@ -184,6 +158,27 @@ namespace SelmeTia.Tests
             var wizard = phone.WaitFor("HeaderTitle TextView");
             Assert.StartsWith("== CustomOrderActivity", wizard);
             Assert.Contains("HeaderTitle TextView \"" + pharmacy + "\"", wizard);
+        }
+
+        // In the wizard: Panadol chosen from the medicine database, then the contact and address of the overview
+        // filled in, the birth date from its picker.
+        private static void FillPanadolOrder(PhoneSession phone, string email)
+        {
+            phone.Do("tap no_meds_btn");
+            phone.Do("tap \"Zoeken in de medicijnendatabase\"");
+            phone.Do("type searchInput paracetamol");
+            phone.Do("item list 1");
+            var screen = phone.Do("tap \"Panadol - Paracetamol 500 mg tablet\"");
+            Assert.Matches("txtMedName TextView \"Panadol\"(.*\\n)*?.*cbMedicine CheckBox \\[x\\]", screen);
+            screen = phone.Do("tap btnNext");
+            Assert.Contains("txtTitle TextView \"Paracetamol\"", screen);
+            foreach (var field in new[] { "tilFirstName Jan", "tilLastName Jansen", "tilEmail " + email, "tilBSN 123456782",
+                "tilStreetName Dorpsstraat", "tilHouseNumber 5", "tilZipCode 3511AB", "tilCity Utrecht" })
+            {
+                phone.Do("type " + field);
+            }
+            phone.Do("type tilDOB \"\"");
+            phone.Do("date 1960-05-01");
         }
 
         private JsonNode State() => JsonNode.Parse(File.ReadAllText(Path.Combine(_server.DataFolder, "state.json")));
