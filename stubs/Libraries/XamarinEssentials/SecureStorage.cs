@@ -17,6 +17,8 @@ namespace Xamarin.Essentials
 
         private static string Folder => Directory.CreateDirectory(Path.Combine(FileSystem.AppDataDirectory, "securestorage")).FullName;
 
+        private static string ValuesPath => Path.Combine(Folder, "values.json");
+
         public static Task<string> GetAsync(string key)
         {
             lock (StorageLock)
@@ -33,7 +35,7 @@ namespace Xamarin.Essentials
             {
                 var values = Values();
                 values[key] = Convert.ToBase64String(Encrypt(value));
-                File.WriteAllText(Path.Combine(Folder, "values.json"), JsonSerializer.Serialize(values));
+                File.WriteAllText(ValuesPath, JsonSerializer.Serialize(values));
             }
             return Task.CompletedTask;
         }
@@ -44,14 +46,14 @@ namespace Xamarin.Essentials
             {
                 var values = Values();
                 var removed = values.Remove(key);
-                File.WriteAllText(Path.Combine(Folder, "values.json"), JsonSerializer.Serialize(values));
+                File.WriteAllText(ValuesPath, JsonSerializer.Serialize(values));
                 return removed;
             }
         }
 
         private static Dictionary<string, string> Values()
         {
-            var path = Path.Combine(Folder, "values.json");
+            var path = ValuesPath;
             return File.Exists(path) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path)) : new Dictionary<string, string>();
         }
 
